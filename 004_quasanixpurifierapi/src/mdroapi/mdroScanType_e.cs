@@ -1,0 +1,17 @@
+using System.Runtime.InteropServices;
+
+namespace mdroapi
+{
+	[Guid("5E69E76C-A132-43A7-9EFC-A098BBCD0BB5")]
+	public enum mdroScanType_e
+	{
+		/// <summary>
+		/// Implicit values follow from -1, so MS is 0 and MSX is 3.
+		/// </summary>
+		mdroScanTypeUnknown = -1,
+		mdroScanTypeMS,
+		mdroScanTypeZoom,
+		mdroScanTypeMSMS,
+		mdroScanTypeMSX
+	}
+}

@@ -1,0 +1,29 @@
+using quasanix.purifier_api;
+using quasanix.purifier_api.Results;
+
+namespace quasanix.purifier.gui.Toolkits
+{
+    internal partial class DppSppScan : ISpectrumSource
+    {
+        public MS1QuantMatch QuantitationPeptide { get; private set; }
+        private bool suppressIonMobility_;
+
+        /// <summary>
+        /// Ion mobility is kept unless the caller asks to suppress it.
+        /// </summary>
+        public DppSppScan(Scan scan, MS1QuantMatch match, bool suppressIonMobility = false)
+        {
+            Scan = scan;
+            QuantitationPeptide = match;
+
+            suppressIonMobility_ = suppressIonMobility;
+        }
+
+        public ISource GetSource()
+        {
+            // Delegates to the wrapped scan, so a null scan passed to the constructor fails here
+            // rather than at construction.
+            return Scan.GetSource();
+        }
+    }
+}
