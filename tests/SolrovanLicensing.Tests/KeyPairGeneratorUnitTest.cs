@@ -22,15 +22,15 @@ namespace Solrovan.Licensing.Test
 			Assert.That(decyrptedProductName, Is.EqualTo(ProductName));
 		}
 
-		[Test, ExpectedException(typeof(WrongPasswordException))]
+		[Test]
 		public void CreateAndLoadEncryptedPrivateKeyWithWrongPassword()
 		{
 			var keyCreator = new KeyCreator();
 			var privateKey = keyCreator.CreateEncryptedPrivateKey(ProductName, 
 				Password);
 			string decyrptedProductName;
-			var key = keyCreator.LoadAndDecryptPrivateKey(privateKey, "123", out 
-				decyrptedProductName);
+			Assert.Throws<WrongPasswordException>(() => keyCreator.LoadAndDecryptPrivateKey(privateKey, "123", out 
+				decyrptedProductName));
 		}
 
 		[Test]
