@@ -1489,7 +1489,7 @@ namespace AxScanViewLib
         }
 
         /// <summary>
-        /// This exposes out parameters to .NET, while the COM signature takes ref.
+        /// This exposes out parameters to .NET, as the COM signature does.
         /// </summary>
         public virtual void GetViewRegion(out double rangeStart, out double rangeEnd)
         {
@@ -1497,11 +1497,10 @@ namespace AxScanViewLib
             {
                 throw new AxHost.InvalidActiveXStateException("GetViewRegion", AxHost.ActiveXInvokeKind.MethodInvoke);
             }
-            // A ref argument must be definitely assigned before it is passed. Zeroing both
-            // satisfies that, and the control then overwrites them.
+            // Both start at zero, and the control then overwrites them.
             rangeStart = 0;
             rangeEnd = 0;
-            this.ocx.GetViewRegion(ref rangeStart, ref rangeEnd);
+            this.ocx.GetViewRegion(out rangeStart, out rangeEnd);
         }
 
         public virtual void PeakListChanged()

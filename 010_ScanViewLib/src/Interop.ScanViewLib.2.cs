@@ -874,6 +874,12 @@ namespace ScanViewLib {
         htSeqTagSegment = 10,
         htSequenceExtend = 11,
         htSeqTagStart = 12,
+        // Names the callers use for the values above.
+        mvMassHit = htMassMark,
+        PEAKLIST = htPeak,
+        mvSequenceHit = htSeqTagSegment, SEQUENCETAG = htSeqTagSegment,
+        // Hit kinds the callers name that have no value above.
+        mvChargeHit = 13, HitScanOriginal = 14, HitScanConverted = 15,
     }
 
     /// <summary>
@@ -888,6 +894,8 @@ namespace ScanViewLib {
         ftEnd = 5,
         ftLargeUp = 6,
         ftLargeDown = 7,
+        // Names the callers use for the values above.
+        factorHome = ftHome,
     }
 
     /// <summary>
@@ -896,6 +904,10 @@ namespace ScanViewLib {
     public enum DrawMethods {
         DrawAsLine = 0,
         DrawAsSolid = 1,
+        // Names the callers use for the values above.
+        Line = DrawAsLine, Solid = DrawAsSolid,
+        // A method the callers name that has no value above.
+        dmParallel = 2,
     }
 
     /// <summary>
@@ -907,6 +919,10 @@ namespace ScanViewLib {
         csDot = 2,
         csDash = 3,
         csDashDot = 4,
+        // Names the callers use for the values above.
+        None = csNone, ms_CursorSolid = csSolid, ms_CursorDot = csDot, ms_CursorDash = csDash, ms_CursorDashDotDash = csDashDot,
+        // Styles the callers name that have no value above.
+        csDisjoint = 5, Cross = 6, Cursor = 7, Vertical = 8, Horizontal = 9,
     }
 
     /// <summary>
@@ -919,5 +935,8 @@ namespace ScanViewLib {
         feaCursor = 3,
         feaDistance = 4,
         feaMax = 5,
+        // Features the callers name that have no value above; they lie past feaMax.
+        F_CALIBRATION = 6, F_FINXCURRUN = 7, F_DEISOTOPED = 8, F_MOBILOGRAM = 9,
+        FEATURE_POINTSELECTION = 10, FEATURE_REGIONSELECTION = 11, FEATURE_REGIONZOOM = 12, FEATURE_CONTINUOUSZOOM = 13,
     }
 }

@@ -13,12 +13,44 @@ namespace ScanViewLib
     [Guid("E5DF48DD-A8F5-443A-B881-3E72F7FAE1EB"), TypeLibType((short) 0x1040), ComImport]
     public interface IScanViewer
     {
+        [DispId(1), ComAliasName("stdole.OLE_COLOR")]
+        uint GridColour { get; set; }
+        [DispId(2), ComAliasName("stdole.OLE_COLOR")]
+        uint ScanColour { get; set; }
+        [DispId(3), ComAliasName("stdole.OLE_COLOR")]
+        uint TextColour { get; set; }
+        [DispId(4), ComAliasName("stdole.OLE_COLOR")]
+        uint BackgroundColour { get; set; }
+        [DispId(5)]
+        bool ShowSlider { get; set; }
         [DispId(6), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void ViewRegion(double ViewStart, double ViewEnd);
+        [DispId(7)]
+        DrawMethods DrawMethod { get; set; }
+        [DispId(8)]
+        RenderTypes RenderMethod { get; set; }
+        [DispId(9)]
+        double YRangeFactor { get; set; }
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(10)]
         void SetControlFocus();
         [DispId(11), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void SetSpotMarker(SpotTypes Spot, MarkerStyles Marker, [ComAliasName("stdole.OLE_COLOR")] uint Colour);
+        [DispId(12)]
+        bool ShowXUnits { get; set; }
+        [DispId(13)]
+        bool ShowXTicks { get; set; }
+        [DispId(14)]
+        bool ShowYUnits { get; }
+        [DispId(15)]
+        bool ShowYTicks { get; set; }
+        [DispId(16), ComAliasName("stdole.OLE_COLOR")]
+        uint CursorColour { get; set; }
+        [DispId(17)]
+        CursorStyles CursorStyle { get; set; }
+        [DispId(18), SpecialName]
+        bool get_EnableFeature([In] Features feature);
+        [DispId(18), SpecialName]
+        void set_EnableFeature([In] Features feature, [In] bool pEnabled);
         [DispId(0x13), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void ChargeStateSetup(int MaxChargeState, int MaxChargeStateTicks);
         /// <summary>
@@ -32,8 +64,16 @@ namespace ScanViewLib
         void DistanceSetup(int MaxChargeState);
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x17)]
         void ChangeYFactor(FactorTypes Direction);
+        [DispId(25)]
+        int CursorPos { get; set; }
+        [DispId(26)]
+        int ZoomHistoryLength { get; }
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x1b)]
         void ZoomBack(int Count);
+        [DispId(28), ComAliasName("stdole.OLE_COLOR")]
+        uint ChargeStateColour { get; set; }
+        [DispId(29), ComAliasName("stdole.OLE_COLOR")]
+        uint DistanceColour { get; set; }
         /// <summary>
         /// IUnknown marshalling hands the native control a COM interface pointer. The argument must
         /// be a COM object, or a managed object exposed to COM, not a plain managed value.
@@ -59,6 +99,8 @@ namespace ScanViewLib
         /// </summary>
         [DispId(0x24), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void GetViewRange(ref int ScanFirst, ref int ScanLast);
+        [DispId(37)]
+        bool AutoArrangeY { get; set; }
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x26)]
         void SequenceTag([MarshalAs(UnmanagedType.IUnknown)] object IGlue);
         [DispId(0x27), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -78,18 +120,32 @@ namespace ScanViewLib
         void PeakListChanged();
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x2d)]
         void SetFragmentMgr([MarshalAs(UnmanagedType.IUnknown), In] object fragMgr);
+        [DispId(46)]
+        bool YRangeLocked { get; }
         [DispId(0x2f), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void SetDigestMgr([MarshalAs(UnmanagedType.IUnknown), In] object digestGlue);
+        [DispId(48), ComAliasName("stdole.OLE_COLOR")]
+        uint ResidueColour { get; set; }
+        [DispId(49), ComAliasName("stdole.OLE_COLOR")]
+        uint ModifiedResidueColour { get; set; }
+        [DispId(50)]
+        int FontSize { get; set; }
         /// <summary>
         /// The returned int is the pane handle that DeletePane and the other pane calls expect.
         /// </summary>
         [DispId(0x33), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         int CreatePane([In] int group);
+        [DispId(52)]
+        int ActivePane { get; set; }
         /// <summary>
         /// The pane argument is the value that CreatePane returned.
         /// </summary>
         [DispId(0x35), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void DeletePane([In] int pane);
+        [DispId(54)]
+        bool OverLay { get; set; }
+        [DispId(55)]
+        int NumPanes { get; }
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x38)]
         void ShowTrace([In] int trace, [In] bool Show);
         [DispId(0x39), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -104,12 +160,26 @@ namespace ScanViewLib
         void set_TraceColor([In] int trace, [In, ComAliasName("stdole.OLE_COLOR")] uint p1);
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(60)]
         void DeleteAllPanes();
+        [DispId(61)]
+        UnitTypes XUnits { get; set; }
         [DispId(0x3e), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void SetPaneTitle([In, MarshalAs(UnmanagedType.BStr)] string Title);
         [DispId(0x3f), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         void SetMouseLeftDown([In] int xPos, [In] int yPos, [In] bool shiftDown, [In] bool ctrlDown);
+        [DispId(64)]
+        bool IsWPF { get; set; }
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(0x41)]
         void InitialiseTooltip();
+        [DispId(66)]
+        bool IsMemoryEfficientReplicate { get; set; }
+        [DispId(67)]
+        int MajorVersion { get; }
+        [DispId(68)]
+        int MinorVersion { get; }
+        [DispId(69)]
+        int BuildVersion { get; }
+        [DispId(70)]
+        int BuildQFEVersion { get; }
     }
 
     /// <summary>
@@ -122,7 +192,15 @@ namespace ScanViewLib
         MarkerStyleSquare,
         MarkerStyleCircle,
         MarkerStyleCross,
-        MarkerStyleDiamond
+        MarkerStyleDiamond,
+        // Names the callers use for the values above.
+        None = MarkerStyleNone,
+        ms_MarkerSquare = MarkerStyleSquare,
+        ms_MarkerCircle = MarkerStyleCircle, msCircle = MarkerStyleCircle,
+        ms_MarkerCross = MarkerStyleCross, CrossMarker = MarkerStyleCross,
+        ms_MarkerDiamond = MarkerStyleDiamond,
+        // Styles the callers name that have no value above.
+        msUpTriangle = 5, msLine = 6, DotMarker = 7, PlusMarker = 8, NormalMarker = 9, X_small = 10
     }
 
     /// <summary>
@@ -141,7 +219,7 @@ namespace ScanViewLib
     /// declared, namespace included, or event sinking cannot find it.
     /// </summary>
     [Guid("7DAAFFA4-550D-4DE8-8396-B19DC6FDDBB5"), TypeLibType(TypeLibTypeFlags.FCanCreate), ClassInterface(ClassInterfaceType.None), ComSourceInterfaces("ScanViewLib._IScanViewerEvents\0\0"), ComImport]
-    public class ScanViewerClass : IScanViewer, ScanViewer, _IScanViewerEvents_Event
+    public partial class ScanViewerClass : IScanViewer, ScanViewer, _IScanViewerEvents_Event
     {
         [DispId(6), MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         public virtual extern void ViewRegion(double ViewStart, double ViewEnd);
@@ -223,7 +301,13 @@ namespace ScanViewLib
         stSurvey,
         stZoom,
         stMSMS,
-        stCalibrate
+        stCalibrate,
+        // Names the callers use for the values above.
+        None = stNone,
+        ms_SpotSurvey = stSurvey, SP_NORMALSURVEY = stSurvey, Survey = stSurvey,
+        ms_SpotZoom = stZoom, SP_ZOOM = stZoom, Zoom = stZoom,
+        ms_SpotMSMS = stMSMS, SP_MSMS = stMSMS, Msms = stMSMS,
+        ms_SpotCalibration = stCalibrate, SP_CALIBRATION = stCalibrate, Calibrate = stCalibrate
     }
 
     /// <summary>
@@ -239,7 +323,17 @@ namespace ScanViewLib
         utMinutesSeconds,
         utScanNumber,
         utMoverZ,
-        utIntensity
+        utIntensity,
+        // Names the callers use for the values above.
+        None = utUnknown, utNone = utUnknown, stNone = utUnknown,
+        ms_UnitSeconds = utSeconds, utSecs = utSeconds, utTime_secs = utSeconds, UNITS_SECONDS = utSeconds, stVORTimeInSec = utSeconds, Secs = utSeconds, Time = utSeconds,
+        ms_UnitMinutes = utMinutes, utMins = utMinutes, utTime_mins = utMinutes, UNITS_MINUTES = utMinutes, stVORTimeInMin = utMinutes, Min = utMinutes,
+        ms_UnitMinutesSeconds = utMinutesSeconds, utMinsSecs = utMinutesSeconds, Msecs = utMinutesSeconds,
+        ms_UnitScanNumber = utScanNumber, utSpot = utScanNumber, utTimeMeasure = utScanNumber, UNITS_NSCANS = utScanNumber, stVORScanNumber = utScanNumber, Pts = utScanNumber, ScanNum = utScanNumber,
+        ms_UnitMZ = utMoverZ, utMOverZ = utMoverZ, utMZ = utMoverZ, stVORMassToChargeRatio = utMoverZ,
+        ms_UnitIntensity = utIntensity, stVORIntensity = utIntensity, Counts = utIntensity,
+        // Units the callers name that have no value above.
+        utMinutesWithMsPrecision = 7, UNITS_SCANS = 8, DutyCycle = 9
     }
 
     /// <summary>
