@@ -867,7 +867,7 @@ namespace BellaVia.CxT.Lc.UntU2
   #endregion
 
   #region SpectrumSourceDeclartion
-  public class SpectrumSourceDeclaration : ISpectrumSourceDeclaration, IDisposable
+  public partial class SpectrumSourceDeclaration : ISpectrumSourceDeclaration, IDisposable
   {
     #region Non trivial propertys
     // ----  Non trivial propertys  ----
@@ -1050,7 +1050,7 @@ namespace BellaVia.CxT.Lc.UntU2
   #endregion
 
   #region TraceDeclaration
-  public class TraceDeclaration : ITraceDeclaration, IDisposable
+  public partial class TraceDeclaration : ITraceDeclaration, IDisposable
   {
     #region Non trivial properties
     // ----  Non trivial properties  ----
@@ -1147,7 +1147,7 @@ namespace BellaVia.CxT.Lc.UntU2
   #endregion
 
   #region TraceDeclarationColumn
-  public class TraceDeclarationColumn : ITraceDeclarationColumn, IDisposable
+  public partial class TraceDeclarationColumn : ITraceDeclarationColumn, IDisposable
   {
     #region Non trivial properties
     // ----  Non trivial properties  ----
@@ -1257,7 +1257,7 @@ namespace BellaVia.CxT.Lc.UntU2
   #endregion
 
   #region TraceDeclarationPump
-  public class TraceDeclarationPump : ITraceDeclarationPump, IDisposable
+  public partial class TraceDeclarationPump : ITraceDeclarationPump, IDisposable
   {
     #region Non trivial properties
     // ----  Non trivial properties  ----
@@ -1368,7 +1368,7 @@ namespace BellaVia.CxT.Lc.UntU2
   #endregion
 
   #region TraceDeclarationPumpSolvent
-  public class TraceDeclarationPumpSolvent : ITraceDeclarationPumpSolvent, IDisposable
+  public partial class TraceDeclarationPumpSolvent : ITraceDeclarationPumpSolvent, IDisposable
   {
     #region Non trivial properties
     // ----  Non trivial properties  ----
