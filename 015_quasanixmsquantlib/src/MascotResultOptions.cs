@@ -176,19 +176,38 @@ public class MascotResultOptions : IDisposable {
     ProteinFamilySwitch,
     ProteinGrouping,
     ScoringType,
-    SpectralLibraryDisplayOption
+    SpectralLibraryDisplayOption,
+    // Names the callers use for the same options.
+    INT_OPTION_FIRST = MinPepLenInPeptideSummary,
+    MINPEPLENINPEPSUMMARY = MinPepLenInPeptideSummary,
+    REPORTNUMBERHITS = Report,
+    PROTEINFAMILYSWITCH = ProteinFamilySwitch,
+    PROTEINGROUPING = ProteinGrouping,
+    PROTEINSCORING = ScoringType,
+    MATCH_OPTION_I = SpectralLibraryDisplayOption
   };
 
   public enum UnsignedIntOptions_e {
     Flags = 1,
-    Flags2
+    Flags2,
+    // Names the callers use for the same options.
+    UNSIGNED_INT_OPTION_FIRST = Flags,
+    FLAGS_1 = Flags,
+    UNSIGNED_INT_OPTION_RESULT_SIGNIFICANCE_FLAGS = Flags,
+    FLAGS_2 = Flags2
   };
 
   public enum DoubleOptions_e {
     IgnoreIonsScoreBelow = 1,
     MudpitSwitch,
     ShowSubsets,
-    SigThreshold
+    SigThreshold,
+    // Names the callers use for the same options.
+    DOUBLE_OPTION_FIRST = IgnoreIonsScoreBelow,
+    IGNOREIONSBELOW = IgnoreIonsScoreBelow,
+    MUDPIT_SWITCH = MudpitSwitch,
+    SHOW_SUBSETS = ShowSubsets,
+    SIGTHRESH = SigThreshold
   };
 
   public enum BoolOptions_e {
@@ -200,12 +219,28 @@ public class MascotResultOptions : IDisposable {
     ShowSamesets,
     ShowSamesetsFamily,
     LoadUnassigned,
-    ErrTolPeptide
+    ErrTolPeptide,
+    // Names the callers use for the same options.
+    BOOL_OPTION_FIRST = Percolator,
+    OFFLINE_RESULTS_IS_PERCOLATOR = Percolator,
+    IS_PERCOLATOR_USE_PROTEINS = PercolatorUseProteins,
+    IS_PERCOLATOR_USE_RT = PercolatorUseRT,
+    IS_REQUIRE_BOLD_RED = RequireBoldRed,
+    BOOL_OPTION_MUST_CONTAIN_VILLAINS = RequireBoldRed,
+    IS_FAMILY_SHOW_SUBSETS = ShowSubsetsFamily,
+    IS_SHOW_SAMESETS = ShowSamesets,
+    IS_FAMILY_SHOW_SAMESETS = ShowSamesetsFamily,
+    IS_LOAD_UNASSIGNED = LoadUnassigned,
+    IS_DISPLAY_ERRORTOL_PEPTIDES = ErrTolPeptide
   };
 
   public enum StringOptions_e {
     MascotServerURL = 1,
-    MascotServerVersion
+    MascotServerVersion,
+    // Names the callers use for the same options.
+    STRING_OPTION_FIRST = MascotServerURL,
+    MASCOTSERVERURL = MascotServerURL,
+    MASCOTSERVERVERSION = MascotServerVersion
   };
 
 }

@@ -79,7 +79,29 @@ public class ms_purifierlic : QuantlibErrs {
     DENOVO_TOOLBOX = 32,
     QUANTITATION_TOOLBOX = 64,
     MASCOT_DAEMON_TOOLBOX = 128,
-    DEVELOPER_TOOLBOX = 256
+    DEVELOPER_TOOLBOX = 256,
+    // Names the callers use for the same features.
+    FEATURE_VIEWER = VIEWER_MODE_ONLY,
+    FEATURE_TBX_LIBRARY_CORE = LIBRARY_CORE_FUNCTIONALITY,
+    FEATURE_TBX_LIBRARY_MS = LIBRARY_PMF_PROCESSING,
+    FEATURE_TBX_LIBRARY_MSMS = LIBRARY_MSMS_PROCESSING,
+    CoreGUI = GUI_CORE_FUNCTIONALITY,
+    FEATURE_TBX_GUI_CORE = GUI_CORE_FUNCTIONALITY,
+    SearchToolbox = MASCOT_SEARCH_TOOLBOX,
+    FEATURE_TBX_MASCOT_SRCH = MASCOT_SEARCH_TOOLBOX,
+    FEATURE_TBX_DENOVO = DENOVO_TOOLBOX,
+    QuantitationToolbox = QUANTITATION_TOOLBOX,
+    FEATURE_TBX_QUANT = QUANTITATION_TOOLBOX,
+    DistillerDaemon = MASCOT_DAEMON_TOOLBOX,
+    FEATURE_TBX_MASCOT = MASCOT_DAEMON_TOOLBOX,
+    FEATURE_TBX_DEV = DEVELOPER_TOOLBOX,
+    // Features the callers name that the library has no bit for, and UNKNOWN, which is none.
+    WIFFFilesProcessing = 512,
+    DMAFilesProcessing = 1024,
+    FLEX = 2048,
+    MGFWriting = 4096,
+    MSNWriting = 8192,
+    UNKNOWN = -1
   }
 
   public bool isFeatureLicensed(ms_purifierlic.Feature_e feature) {
@@ -93,7 +115,15 @@ public class ms_purifierlic : QuantlibErrs {
     NOT_VIEWER_MODE,
     LICENCE_FILE_MISSING,
     LICENCE_FILE_EXPIRED,
-    LICENCE_FILE_BAD
+    LICENCE_FILE_BAD,
+    // Names the callers use for the same reasons.
+    NONE = NOT_VIEWER_MODE,
+    KEY = LICENCE_FILE_MISSING,
+    EXPIRED = LICENCE_FILE_EXPIRED,
+    // Reasons the callers name that the library has no value for.
+    NETWORK = 4,
+    INI = 5,
+    OTHER = 6
   }
 
   public ms_purifierlic.ViewerModeReason_e getReasonForViewerMode() {

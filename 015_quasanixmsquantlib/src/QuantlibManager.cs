@@ -58,7 +58,11 @@ public class QuantlibManager : QuantlibErrs {
     SRC_PURIFIERAPP = 7,
     SRC_DENOVOLIB = 8,
     SRC_VENDORSTART = 100,
-    SRC_ALL = 0xFFFF
+    SRC_ALL = 0xFFFF,
+    // Names the callers use for the same sources.
+    points_stats = SRC_MSPARSER,
+    file_progress = SRC_MDRO,
+    mascot_quant = SRC_MSQUANTLIB
   }
 
   /// <summary>

@@ -1,0 +1,25 @@
+namespace quasanix.msquantlib {
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque handle to a native list of (accession, database index) pairs; managed code only passes it on.
+/// </summary>
+public class SWIGTYPE_p_std__vectorT_std__pairT_std__string_int_t_t {
+  private HandleRef swigCPtr;
+
+  internal SWIGTYPE_p_std__vectorT_std__pairT_std__string_int_t_t(IntPtr cPtr, bool futureUse) {
+    swigCPtr = new HandleRef(this, cPtr);
+  }
+
+  protected SWIGTYPE_p_std__vectorT_std__pairT_std__string_int_t_t() {
+    swigCPtr = new HandleRef(null, IntPtr.Zero);
+  }
+
+  internal static HandleRef getCPtr(SWIGTYPE_p_std__vectorT_std__pairT_std__string_int_t_t obj) {
+    return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+  }
+}
+
+}

@@ -1,0 +1,364 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace quasanix.msquantlib {
+
+  /// <summary>
+  /// Managed IList of string over a natively held sequence (std::vector). The native sequence is
+  /// freed on Dispose or finalization only by a wrapper that owns it.
+  /// </summary>
+  public class VectorString : IDisposable, IList<string>  {
+    private HandleRef swigCPtr;
+    protected bool swigCMemOwn;
+
+    /// <summary>
+    /// Pass true only when this wrapper should free the native sequence on Dispose or finalization.
+    /// </summary>
+    internal VectorString(IntPtr cPtr, bool cMemoryOwn) {
+      swigCMemOwn = cMemoryOwn;
+      swigCPtr = new HandleRef(this, cPtr);
+    }
+
+    /// <summary>
+    /// A null wrapper passes a zero handle to native calls.
+    /// </summary>
+    internal static HandleRef getCPtr(VectorString obj) {
+      return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+    }
+
+    ~VectorString() {
+      Dispose();
+    }
+
+    /// <summary>
+    /// This runs under a lock and is idempotent: the native delete happens once, and later calls
+    /// only suppress finalization again.
+    /// </summary>
+    public virtual void Dispose() {
+      lock(this) {
+        if (swigCPtr.Handle != IntPtr.Zero) {
+          if (swigCMemOwn) {
+            swigCMemOwn = false;
+            msquantlibPINVOKE.delete_VectorString(swigCPtr);
+          }
+          swigCPtr = new HandleRef(null, IntPtr.Zero);
+        }
+        GC.SuppressFinalize(this);
+      }
+    }
+
+      /// <summary>
+      /// Each element must be a string, or the cast throws partway through with the earlier items
+      /// already added.
+      /// </summary>
+      public VectorString(ICollection c) : this() {
+        if (c == null)
+          throw new ArgumentNullException("c");
+        foreach (string item in c) {
+          Add(item);
+        }
+      }
+
+    public bool IsFixedSize {
+      get {
+        return false;
+      }
+    }
+
+    public bool IsReadOnly {
+      get {
+        return false;
+      }
+    }
+
+    public string this[int index]  {
+      get {
+        return getitem(index);
+      }      
+      set {
+        setitem(index, value);
+      }
+    }
+
+    public int Capacity {
+      get {
+        return (int)capacity();
+      } 
+      // A value below the current count is rejected, which also keeps negative numbers away from
+      // the uint cast.
+      set {
+        if (value < size())
+          throw new ArgumentOutOfRangeException("Capacity");
+        reserve((uint)value);
+      }
+    }
+
+    public int Count {
+      get {
+        return (int)size();
+      } 
+    }
+
+    public bool IsSynchronized {
+      get {
+        return false;
+      }
+    }
+
+    public void CopyTo(string[] array)
+    {
+      CopyTo(0, array, 0, this.Count);
+    }
+
+    public void CopyTo(string[] array, int arrayIndex)
+    {
+      CopyTo(0, array, arrayIndex, this.Count);
+    }
+
+    /// <summary>
+    /// Validation happens in full before copying. For example, a count of 4 from index 1 needs
+    /// Count of at least 5 and room for arrayIndex plus 4 in the array.
+    /// </summary>
+    public void CopyTo(int index, string[] array, int arrayIndex, int count)
+    {
+      if (array == null)
+        throw new ArgumentNullException("array");
+      if (index < 0)
+        throw new ArgumentOutOfRangeException("index", "Value is less than zero");
+      if (arrayIndex < 0)
+        throw new ArgumentOutOfRangeException("arrayIndex", "Value is less than zero");
+      if (count < 0)
+        throw new ArgumentOutOfRangeException("count", "Value is less than zero");
+      if (array.Rank > 1)
+        throw new ArgumentException("Multi dimensional array.", "array");
+      if (index+count > this.Count || arrayIndex+count > array.Length)
+        throw new ArgumentException("Number of elements to copy is too large.");
+      for (int i=0; i<count; i++)
+        array.SetValue(getitemcopy(index+i), arrayIndex+i);
+    }
+
+    IEnumerator<string> IEnumerable<string>.GetEnumerator() {
+      return new VectorStringEnumerator(this);
+    }
+
+    IEnumerator IEnumerable.GetEnumerator() {
+      return new VectorStringEnumerator(this);
+    }
+
+    public VectorStringEnumerator GetEnumerator() {
+      return new VectorStringEnumerator(this);
+    }
+
+    // Type-safe enumerator
+    /// Note that the IEnumerator documentation requires an InvalidOperationException to be thrown
+    /// whenever the collection is modified. This has been done for changes in the size of the
+    /// collection but not when one of the elements of the collection is modified as it is a bit
+    /// tricky to detect unmanaged code that modifies the collection under our feet.
+    public sealed class VectorStringEnumerator : IEnumerator<string>, IDisposable
+    {
+      private VectorString collectionRef;
+      private int currentIndex;
+      private object currentObject;
+      private int currentSize;
+
+      /// <summary>
+      /// The count at creation is the baseline used to detect size changes.
+      /// </summary>
+      public VectorStringEnumerator(VectorString collection) {
+        collectionRef = collection;
+        currentIndex = -1;
+        currentObject = null;
+        currentSize = collectionRef.Count;
+      }
+
+      // Type-safe iterator Current
+      public string Current {
+        get {
+          if (currentIndex == -1)
+            throw new InvalidOperationException("Enumeration not started.");
+          if (currentIndex > currentSize - 1)
+            throw new InvalidOperationException("Enumeration finished.");
+          // A null stored value means the last MoveNext failed, and that is reported as a
+          // modification.
+          if (currentObject == null)
+            throw new InvalidOperationException("Collection modified.");
+          return (string)currentObject;
+        }
+      }
+
+      // Type-unsafe IEnumerator.Current
+      object IEnumerator.Current {
+        get {
+          return Current;
+        }
+      }
+
+      public bool MoveNext() {
+        int size = collectionRef.Count;
+        // The move ends at the last index or when the count has changed. Replacing a value in
+        // place is not detected.
+        bool moveOkay = (currentIndex+1 < size) && (size == currentSize);
+        if (moveOkay) {
+          currentIndex++;
+          currentObject = collectionRef[currentIndex];
+        } else {
+          currentObject = null;
+        }
+        return moveOkay;
+      }
+
+      public void Reset() {
+        currentIndex = -1;
+        currentObject = null;
+        if (collectionRef.Count != currentSize) {
+          throw new InvalidOperationException("Collection modified.");
+        }
+      }
+
+      public void Dispose() {
+        currentIndex = -1;
+        currentObject = null;
+      }
+    }
+
+    public void Clear() {
+      msquantlibPINVOKE.VectorString_Clear(swigCPtr);
+    }
+
+    /// <summary>
+    /// A null string is refused natively and comes back as a pending ArgumentNullException.
+    /// </summary>
+    public void Add(string x) {
+      msquantlibPINVOKE.VectorString_Add(swigCPtr, x);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    private uint size() {
+      uint ret = msquantlibPINVOKE.VectorString_size(swigCPtr);
+      return ret;
+    }
+
+    private uint capacity() {
+      uint ret = msquantlibPINVOKE.VectorString_capacity(swigCPtr);
+      return ret;
+    }
+
+    private void reserve(uint n) {
+      msquantlibPINVOKE.VectorString_reserve(swigCPtr, n);
+    }
+
+    public VectorString() : this(msquantlibPINVOKE.new_VectorString__SWIG_0(), true) {
+    }
+
+    public VectorString(VectorString other) : this(msquantlibPINVOKE.new_VectorString__SWIG_1(VectorString.getCPtr(other)), true) {
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public VectorString(int capacity) : this(msquantlibPINVOKE.new_VectorString__SWIG_2(capacity), true) {
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    private string getitemcopy(int index) {
+      string ret = msquantlibPINVOKE.VectorString_getitemcopy(swigCPtr, index);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    private string getitem(int index) {
+      string ret = msquantlibPINVOKE.VectorString_getitem(swigCPtr, index);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    private void setitem(int index, string val) {
+      msquantlibPINVOKE.VectorString_setitem(swigCPtr, index, val);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public void AddRange(VectorString values) {
+      msquantlibPINVOKE.VectorString_AddRange(swigCPtr, VectorString.getCPtr(values));
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public VectorString GetRange(int index, int count) {
+      IntPtr cPtr = msquantlibPINVOKE.VectorString_GetRange(swigCPtr, index, count);
+      // A zero native pointer becomes null. Any pending native error takes precedence and is
+      // thrown.
+      VectorString ret = (cPtr == IntPtr.Zero) ? null : new VectorString(cPtr, true);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    public void Insert(int index, string x) {
+      msquantlibPINVOKE.VectorString_Insert(swigCPtr, index, x);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public void InsertRange(int index, VectorString values) {
+      msquantlibPINVOKE.VectorString_InsertRange(swigCPtr, index, VectorString.getCPtr(values));
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public void RemoveAt(int index) {
+      msquantlibPINVOKE.VectorString_RemoveAt(swigCPtr, index);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public void RemoveRange(int index, int count) {
+      msquantlibPINVOKE.VectorString_RemoveRange(swigCPtr, index, count);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public static VectorString Repeat(string value, int count) {
+      IntPtr cPtr = msquantlibPINVOKE.VectorString_Repeat(value, count);
+      VectorString ret = (cPtr == IntPtr.Zero) ? null : new VectorString(cPtr, true);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    public void Reverse() {
+      msquantlibPINVOKE.VectorString_Reverse__SWIG_0(swigCPtr);
+    }
+
+    public void Reverse(int index, int count) {
+      msquantlibPINVOKE.VectorString_Reverse__SWIG_1(swigCPtr, index, count);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    public void SetRange(int index, VectorString values) {
+      msquantlibPINVOKE.VectorString_SetRange(swigCPtr, index, VectorString.getCPtr(values));
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+    }
+
+    /// <summary>
+    /// The search calls below take a string, so a null value is refused natively like in Add.
+    /// </summary>
+    public bool Contains(string value) {
+      bool ret = msquantlibPINVOKE.VectorString_Contains(swigCPtr, value);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    public int IndexOf(string value) {
+      int ret = msquantlibPINVOKE.VectorString_IndexOf(swigCPtr, value);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    public int LastIndexOf(string value) {
+      int ret = msquantlibPINVOKE.VectorString_LastIndexOf(swigCPtr, value);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+    public bool Remove(string value) {
+      bool ret = msquantlibPINVOKE.VectorString_Remove(swigCPtr, value);
+      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+
+  }
+
+}
