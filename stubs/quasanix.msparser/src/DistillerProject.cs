@@ -1,0 +1,508 @@
+// Stand-in for quasanix.msparser: the project XML classes (project data, searches, quantitation, sub-projects, search status) and the string input stream.
+// Written from what the callers use. A value set is kept and read back, a collection holds what
+// is added to it; reading a file or talking to a server reports the failure through ms_errors.
+namespace quasanix.msparser
+{
+    public partial class ms_distiller_data : ms_errors
+    {
+        public ms_distiller_data() { }
+
+        public static long getDistillerResfileTimestamp()
+        {
+            return ms_errors.StaticBag(typeof(ms_distiller_data)).Get<long>("distillerresfiletimestamp");
+        }
+
+        public virtual int addQuant(string taskId)
+        {
+            Bag.Add("quant", taskId);
+            return (int)(Bag.Count("quant") - 1);
+        }
+
+        public virtual bool loadXml(string xmlSchemaPath, string xmlText)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+
+        public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+
+        public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+
+        public virtual ms_datfile getDatfile()
+        {
+            return Bag.GetOrNew<ms_datfile>("datfile");
+        }
+
+        public virtual int getLoadedSearchIndex()
+        {
+            return Bag.Get<int>("loadedsearchindex");
+        }
+
+        public virtual ms_fragrulesfile getFragRulesFile()
+        {
+            return Bag.GetOrNew<ms_fragrulesfile>("fragrulesfile");
+        }
+
+        public virtual ms_quant_method getQuantMethod()
+        {
+            return Bag.GetOrNew<ms_quant_method>("quantmethod");
+        }
+
+        public virtual bool saveXmlFile(string xmlSchemaPath, string xmlFilename)
+        {
+            CannotWrite(xmlSchemaPath);
+            return default(bool);
+        }
+    }
+
+    public partial class ms_distiller_data_quant : ms_errors
+    {
+        public ms_distiller_data_quant() { }
+
+        public ms_distiller_data_quant(string taskId, int projectStreamId)
+        {
+            Bag.Set("ctor.taskId", taskId);
+            Bag.Set("ctor.projectStreamId", projectStreamId);
+        }
+
+        public int getStreamNumber()
+        {
+            return Bag.Get<int>("streamnumber");
+        }
+
+        public string getTaskId()
+        {
+            return Bag.Get<string>("taskid") ?? "";
+        }
+    }
+
+    public partial class ms_distiller_data_search : ms_errors
+    {
+        public enum eGrouping
+        {
+            eGDef = 0,
+            eGProtein = 1,
+            eGSimple = 2,
+        }
+
+        public enum eScoring
+        {
+            eScDef = 0,
+            eScMudpit = 1,
+            eScStandard = 2,
+        }
+
+        public enum eSpectralLibrary
+        {
+            eSpecLibFASTAOnly = 0,
+            eSpecLibSLOnly = 1,
+            eSpecLibIntegrated = 2,
+            eSpecLibNotDef = 3,
+        }
+
+        public ms_distiller_data_search() { }
+
+        public ms_distiller_data_search.eGrouping getProteinGrouping()
+        {
+            return Bag.Get<ms_distiller_data_search.eGrouping>("proteingrouping");
+        }
+
+        public ms_distiller_data_search.eScoring getScoring()
+        {
+            return Bag.Get<ms_distiller_data_search.eScoring>("scoring");
+        }
+
+        public double getScoreExpectCutOff()
+        {
+            return Bag.Get<double>("scoreexpectcutoff");
+        }
+
+        public bool getErrTolPeptide()
+        {
+            return Bag.Get<bool>("errtolpeptide");
+        }
+
+        public double getShowSubset()
+        {
+            return Bag.Get<double>("showsubset");
+        }
+
+        public bool getShowSubsetFamily()
+        {
+            return Bag.Get<bool>("showsubsetfamily");
+        }
+
+        public bool getPercolator()
+        {
+            return Bag.Get<bool>("percolator");
+        }
+
+        public bool getRequireBoldRed()
+        {
+            return Bag.Get<bool>("requireboldred");
+        }
+
+        public int getReporttop()
+        {
+            return Bag.Get<int>("reporttop");
+        }
+
+        public double getSignificanceThreshold()
+        {
+            return Bag.Get<double>("significancethreshold");
+        }
+
+        public bool getLoadUnassigned()
+        {
+            return Bag.Get<bool>("loadunassigned");
+        }
+
+        public bool getShowSamesets()
+        {
+            return Bag.Get<bool>("showsameset");
+        }
+
+        public bool getShowSamesetsFamily()
+        {
+            return Bag.Get<bool>("showsamesetsfamily");
+        }
+
+        public ms_distiller_data_search.eSpectralLibrary getSpectralLibraryDisplayOption()
+        {
+            return Bag.Get<ms_distiller_data_search.eSpectralLibrary>("spectrallibrarydisplayoption");
+        }
+
+        public uint getPeptideSummaryFlags2()
+        {
+            return Bag.Get<uint>("peptidesummaryflags2");
+        }
+
+        public int getMinPepLenInPepSummary()
+        {
+            return Bag.Get<int>("minpepleninpepsummary");
+        }
+
+        public ms_distiller_data_search(string taskid, bool loaded, string cacheFileName, string quantMethodXML, string uRL, string version, uint arg6, uint arg7, bool isRequireBoldRed, bool isShowSamesets, double showSubsets, bool isLoadUnassigned, double significanceThreshold, object arg13, int reportNumberHits, bool isDisplayErrorTolPeptides, object arg16, bool isPercolator, double ignoreIonsBelow, bool isFamilyShowSamesets, bool isFamilyShowSubsets, object arg21, bool recalcPercolator, bool recalcRT, int minPeptideLenInPeptideSummary)
+        {
+            Bag.Set("ctor.taskid", taskid);
+            Bag.Set("ctor.loaded", loaded);
+            Bag.Set("ctor.cacheFileName", cacheFileName);
+            Bag.Set("ctor.quantMethodXML", quantMethodXML);
+            Bag.Set("ctor.uRL", uRL);
+            Bag.Set("ctor.version", version);
+            Bag.Set("ctor.arg6", arg6);
+            Bag.Set("ctor.arg7", arg7);
+            Bag.Set("ctor.isRequireBoldRed", isRequireBoldRed);
+            Bag.Set("ctor.isShowSamesets", isShowSamesets);
+            Bag.Set("ctor.showSubsets", showSubsets);
+            Bag.Set("ctor.isLoadUnassigned", isLoadUnassigned);
+            Bag.Set("ctor.significanceThreshold", significanceThreshold);
+            Bag.Set("ctor.arg13", arg13);
+            Bag.Set("ctor.reportNumberHits", reportNumberHits);
+            Bag.Set("ctor.isDisplayErrorTolPeptides", isDisplayErrorTolPeptides);
+            Bag.Set("ctor.arg16", arg16);
+            Bag.Set("ctor.isPercolator", isPercolator);
+            Bag.Set("ctor.ignoreIonsBelow", ignoreIonsBelow);
+            Bag.Set("ctor.isFamilyShowSamesets", isFamilyShowSamesets);
+            Bag.Set("ctor.isFamilyShowSubsets", isFamilyShowSubsets);
+            Bag.Set("ctor.arg21", arg21);
+            Bag.Set("ctor.recalcPercolator", recalcPercolator);
+            Bag.Set("ctor.recalcRT", recalcRT);
+            Bag.Set("ctor.minPeptideLenInPeptideSummary", minPeptideLenInPeptideSummary);
+        }
+
+        public string getQuantMethodXml()
+        {
+            return Bag.Get<string>("quantmethodxml") ?? "";
+        }
+
+        public string getTaskId()
+        {
+            return Bag.Get<string>("taskid") ?? "";
+        }
+
+        public string getCacheFileName()
+        {
+            return Bag.Get<string>("cachefilename") ?? "";
+        }
+
+        public uint getPeptideSummaryFlags()
+        {
+            return Bag.Get<uint>("peptidesummaryflag");
+        }
+
+        public bool getPercolatorUseProteins()
+        {
+            return Bag.Get<bool>("percolatoruseprotein");
+        }
+
+        public double getPercolatorUseRT()
+        {
+            return Bag.Get<double>("percolatorusert");
+        }
+
+        public string getMascotServerURL()
+        {
+            return Bag.Get<string>("mascotserverurl") ?? "";
+        }
+
+        public string getMascotSearchURL(string serverDatfile)
+        {
+            return Bag.Get<string>("mascotsearchurl", serverDatfile) ?? "";
+        }
+    }
+
+    public partial class ms_distiller_master_project : ms_errors
+    {
+        public ms_distiller_master_project() { }
+
+        public virtual int getNumSearches()
+        {
+            return (int)Bag.Count("searche");
+        }
+
+        public virtual ms_distiller_sub_project getSubproject(int index)
+        {
+            return Bag.Get<ms_distiller_sub_project>("subproject", index);
+        }
+
+        public virtual int getNumSubprojects()
+        {
+            return (int)Bag.Count("subproject");
+        }
+
+        public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+
+        public virtual ms_distiller_master_search getSearch(int index)
+        {
+            return Bag.Get<ms_distiller_master_search>("search", index);
+        }
+
+        public virtual bool loadXml(string xmlSchemaPath, string xmlText)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+
+        public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+    }
+
+    public partial class ms_distiller_master_search : ms_errors
+    {
+        public ms_distiller_master_search() { }
+
+        public virtual int getId()
+        {
+            return Bag.Get<int>("id");
+        }
+
+        public virtual int getNumSubsearches()
+        {
+            return (int)Bag.Count("subsearche");
+        }
+
+        public virtual ms_distiller_subsearch getSubsearch(int index)
+        {
+            return Bag.Get<ms_distiller_subsearch>("subsearch", index);
+        }
+
+        public virtual string getCacheFilename()
+        {
+            return Bag.Get<string>("cachefilename") ?? "";
+        }
+
+        public virtual string getCombinedPeptideSummaryCacheStreamName()
+        {
+            return Bag.Get<string>("combinedpeptidesummarycachestreamname") ?? "";
+        }
+    }
+
+    public partial class ms_distiller_search_status : ms_errors
+    {
+        public ms_distiller_search_status() { }
+
+        public int getId()
+        {
+            return Bag.Get<int>("id");
+        }
+
+        public string getTaskId()
+        {
+            return Bag.Get<string>("taskid") ?? "";
+        }
+
+        public string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
+        }
+
+        public string getServer()
+        {
+            return Bag.Get<string>("server") ?? "";
+        }
+
+        public string getSubmitTime()
+        {
+            return Bag.Get<string>("submittime") ?? "";
+        }
+
+        public string getResultsFile()
+        {
+            return Bag.Get<string>("resultsfile") ?? "";
+        }
+
+        public string getStatusMsg()
+        {
+            return Bag.Get<string>("statusmsg") ?? "";
+        }
+
+        public int getError()
+        {
+            return Bag.Get<int>("error");
+        }
+    }
+
+    public partial class ms_distiller_search_status_list : ms_errors
+    {
+        public ms_distiller_search_status_list() { }
+
+        public bool loadXmlFile(string xmlSchemaPath, string srchStatusFile)
+        {
+            CannotRead(xmlSchemaPath);
+            return default(bool);
+        }
+
+        public int getNumSearches()
+        {
+            return (int)Bag.Count("searche");
+        }
+
+        public ms_distiller_search_status getSearch(int arg0)
+        {
+            return Bag.Get<ms_distiller_search_status>("search", arg0);
+        }
+    }
+
+    public partial class ms_distiller_sub_project : ms_errors
+    {
+        public ms_distiller_sub_project() { }
+
+        public virtual bool getHavePeakList()
+        {
+            return Bag.Get<bool>("havepeaklist");
+        }
+
+        public virtual int getId()
+        {
+            return Bag.Get<int>("id");
+        }
+
+        public virtual string getName()
+        {
+            return Bag.Get<string>("name") ?? "";
+        }
+
+        public virtual string getProjectRelativePath()
+        {
+            return Bag.Get<string>("projectrelativepath") ?? "";
+        }
+
+        public virtual string getRawAbsolutePath()
+        {
+            return Bag.Get<string>("rawabsolutepath") ?? "";
+        }
+
+        public virtual int getRawFormat()
+        {
+            return Bag.Get<int>("rawformat");
+        }
+
+        public virtual string getRawRelativePath()
+        {
+            return Bag.Get<string>("rawrelativepath") ?? "";
+        }
+
+        public virtual int getRawSampleNumber()
+        {
+            return Bag.Get<int>("rawsamplenumber");
+        }
+
+        public virtual string getType()
+        {
+            return Bag.Get<string>("type") ?? "";
+        }
+    }
+
+    public partial class ms_distiller_subsearch : ms_errors
+    {
+        public ms_distiller_subsearch() { }
+
+        public virtual string getResultsFile()
+        {
+            return Bag.Get<string>("resultsfile") ?? "";
+        }
+
+        public virtual string getTaskId()
+        {
+            return Bag.Get<string>("taskid") ?? "";
+        }
+
+        public virtual string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
+        }
+    }
+
+    public partial class ms_fileutilities : ms_errors
+    {
+        public ms_fileutilities() { }
+
+        public static void setLastModificationTime(string path, object arg1, ms_errs err)
+        {
+            ms_errors.StaticBag(typeof(ms_fileutilities)).Set("lastmodificationtime", path, arg1, err);
+        }
+
+        public static void setLastModificationTime(string resultFile, long dataTimestamp)
+        {
+            ms_errors.StaticBag(typeof(ms_fileutilities)).Set("lastmodificationtime", resultFile, dataTimestamp);
+        }
+
+        public static bool compareXmlFiles(string filePath, string filePath2, object xmlSchemaLocation, int arg3, VectorString arg4, VectorString arg5, ms_errs errors, out string outPath1, out string outPath2, out string outPath3)
+        {
+            outPath1 = "";
+            outPath2 = "";
+            outPath3 = "";
+            return default(bool);
+        }
+    }
+
+    public partial class ms_input_string_stream : ms_errors
+    {
+        public ms_input_string_stream() { }
+
+        public virtual void beginRead() { }
+
+        public virtual string read(uint maxToRead)
+        {
+            return "";
+        }
+
+        public virtual void endRead() { }
+    }
+}
