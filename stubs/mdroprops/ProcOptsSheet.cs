@@ -1,0 +1,18 @@
+// Stand-in for the mdroprops processing-options property sheet (a COM dialog of the raw-data engine).
+// The sheet is a window of the engine and is not rebuilt: showing it reports that the options were
+// not accepted (0), so the caller keeps the options it had.
+namespace mdroprops
+{
+	public interface ProcOptsSheet
+	{
+		/// <summary>Shows the sheet for the options; returns 1 when the user accepted changes.</summary>
+		int ShowStdModalDialogEx(string title, object opts);
+	}
+
+	public interface ISelectProcessingOptionsStandardModalDialogWindow : ProcOptsSheet { }
+
+	public class ProcOptsSheetClass : ISelectProcessingOptionsStandardModalDialogWindow
+	{
+		public int ShowStdModalDialogEx(string title, object opts) { return 0; }
+	}
+}
