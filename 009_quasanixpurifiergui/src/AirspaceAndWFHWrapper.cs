@@ -115,7 +115,7 @@ namespace quasanix.purifier.gui
                 asd_.IsInputRedirectionEnabled = true;
                 // Redirected output is shown only in a remote session whose airspace mode is None;
                 // in every other case it stays hidden.
-                asd_.RedirectionVisibility = (PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == PurifierGlobals.EAirspaceMode.None) ? 
+                asd_.RedirectionVisibility = (PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.None) ? 
                     RedirectionVisibility.RedirectionVisible : RedirectionVisibility.RedirectionHidden;
                 asd_.OutputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
                 asd_.InputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
@@ -135,7 +135,7 @@ namespace quasanix.purifier.gui
             }
             else
             {
-                asd_.RedirectionVisibility = (PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == PurifierGlobals.EAirspaceMode.None) ?
+                asd_.RedirectionVisibility = (PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.None) ?
                     RedirectionVisibility.RedirectionVisible : RedirectionVisibility.RedirectionHidden;
             }
             // Puts the decorator back as the panel content only if the snapshot or something else

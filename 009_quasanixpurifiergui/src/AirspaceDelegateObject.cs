@@ -1,3 +1,4 @@
+using Microsoft.DwayneNeed.Interop;
 using System;
 using System.Windows;
 using System.Collections.Generic;

@@ -3,13 +3,12 @@ namespace quasanix.purifier.gui
     using DevExpress.Xpf.Core;
 
     using quasanix.msparser;
-    using quasanix.msparser.ms_http_client;
+    using static quasanix.msparser.ms_http_client;
     using quasanix.purifier_api;
     using quasanix.purifier_api.config;
     using quasanix.purifier_api.distillerdata;
     using quasanix.purifier_api.errors;
     using quasanix.purifier_api.internalclasses;
-    using quasanix.purifier_api.ms_http_client;
     using quasanix.purifier_api.settings;
     using quasanix.purifier_api.Utils;
     using quasanix.purifier.gui.Dialogs;
@@ -58,7 +57,7 @@ namespace quasanix.purifier.gui
                 return;
             }
 
-            if (!quasanix.purifier_api.Settings.Versions.CheckMDROVersion(ref errStr))
+            if (!quasanix.purifier_api.Settings.Versions.CheckMDROVersion(out errStr))
             {
                 MessageBox.Show(errStr, Purifier.TXT_MASCOT_DISTILLER);
                 Application.Current.Shutdown();

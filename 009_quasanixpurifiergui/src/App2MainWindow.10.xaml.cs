@@ -16,30 +16,20 @@ using DevExpress.Xpf.Grid;
 
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.Feedback;
-using quasanix.purifier.gui.Results;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.events;
-using quasanix.purifier.gui.layout;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier_api;
-using quasanix.purifier_api.commands;
-using quasanix.purifier_api.recentfiles;
 using quasanix.purifier_api.Results;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.gui.displaymodels;
 using quasanix.purifier_api.progress;
-using quasanix.purifier_api.filters;
-using quasanix.purifier_api.densitometry;
 using quasanix.purifier_api.denovo;
-using quasanix.purifier_api.quantitation;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.settings;
 using quasanix.purifier_api.tasks;
 using quasanix.msparser;
 using quasanix.msquantlib;
-using PurifierApi.mmservercli;
 using PurifierApiExtensionMethods;
 
 
@@ -52,7 +42,7 @@ namespace quasanix.purifier.gui
     {
 
 
-        private async void addNewProject(IList<quasanix.purifier_api.IProjectFileDefinition> definition)
+        private async void addNewProject(NewProjectDefinition definition)
         {
             // Anything other than exactly true, including null, takes the STA path, and this
             // method does nothing more for that case.
@@ -149,7 +139,7 @@ namespace quasanix.purifier.gui
         /// <summary>
         /// Submits search tags.
         /// </summary>
-        private async void OnSubmitSeqTagSearchCmd(Object sender, ExecutedRoutedEventArgs e)
+        internal async void MascotSearchAllTags_Executed(Object sender, ExecutedRoutedEventArgs e)
         {
             try
             {
@@ -243,7 +233,7 @@ namespace quasanix.purifier.gui
         /// <summary>
         /// Executes the report command.
         /// </summary>
-        private async void OnExecuteReportCmd(Object sender, ExecutedRoutedEventArgs e)
+        private async void RunReportCommand_Executed(Object sender, ExecutedRoutedEventArgs e)
         {
             this.SetIsEnabled(false);
 
@@ -409,6 +399,7 @@ namespace quasanix.purifier.gui
     /// </summary>
     internal partial class WaitForPeakDetectionCompleted
     {
+        private IProjectManager manager_;
         int projectIndex_;
         private bool _finished;
         readonly object lock_;

@@ -101,8 +101,8 @@ namespace quasanix.purifier.gui {
 								return;
 							}
 						} catch (Exception x) {
-							ReportException(x, Monitors_Source._GUI_CREATEPROJECTERROR);
-							ms_loggingmonitor.getDefaultMonitor().LogException(x, Monitors_Source._GUI_CREATEPROJECTERROR, PurifierApiEnvironment.IsLogExceptionStackTrace);
+							ReportException(x, ms_loggingmonitor.Source_e.LOGGING_SOURCE_DISTILLER_GUI);
+							ms_loggingmonitor.getDefaultMonitor().LogException(x, ms_loggingmonitor.Source_e.LOGGING_SOURCE_DISTILLER_GUI, PurifierApiEnvironment.IsLogExceptionStackTrace);
 						} finally {
 							// Runs on every exit, including the early returns and exceptions, so
 							// the window is never left disabled.
@@ -244,7 +244,7 @@ namespace quasanix.purifier.gui {
 			ActiveProjectManager = manager;
 
 			var po = ActiveProjectManager.GetProcessingOptions();
-			if (ActiveProjectManager.AnyLocksprayWarning(po, ref msg)) {
+			if (ActiveProjectManager.AnyLocksprayWarning(po, out msg)) {
 				new DismissableDlg("DontDisplayLocksprayWarning", DismissableDlg.DismissableDlgMode_e.Ok) {
 					WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner,
 					Owner = PurifierGUISettings.PurifierApplication.ApplicationMainWindow,
@@ -434,7 +434,7 @@ namespace quasanix.purifier.gui {
 								}
 							} catch (COMException cex) {
 								ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.WARNING, ms_loggingmonitor.Source_e.datasource, cex.HResult, cex.Message);
-								GUIUtils.ReportException(cex, Monitors_Source._GUI_COM_EXCEPTION, true);
+								GUIUtils.ReportException(cex, ms_loggingmonitor.Source_e.LOGGING_SOURCE_DISTILLER_GUI, true);
 								return;
 							}
 						} else {

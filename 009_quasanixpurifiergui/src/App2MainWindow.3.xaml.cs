@@ -5,8 +5,8 @@ namespace quasanix.purifier.gui
   using quasanix.purifier.gui.Utilities;
   using quasanix.purifier_api;
   using quasanix.purifier_api.internalclasses;
-  using quasaNix.purifier_utilities;
   using mdroapi;
+  using Spectrum = quasanix.purifier_api.Spectrum;
   using mdroprops;
   using PurifierApiExtensionMethods;
   using System;
@@ -32,7 +32,6 @@ namespace quasanix.purifier.gui
   using SortOrder = System.Windows.Forms.SortOrder;
   using Settings = global::quasanix.purifier.gui.settings.PurifierGUISettings;
   using File = System.IO.File;
-  using quasanix.purifier.gui.cgrad;
   using Microsoft.Win32;
   using Dialogs;
   using FileDlgExtenders;
@@ -75,11 +74,11 @@ using quasanix.purifier.gui.Trees;
             {
               // Uses the first project's database source format. An empty Projects list throws
               // here, and the catch below reports it.
-              var format = ActiveProjectManager.Projects[0].MdroDataSourceSpecCollection[(int)DataSourceType_e.SOURCETYPE_DATABASE].Format;
+              var format = ActiveProjectManager.Projects[0].MdroDataSourceSpecCollection[1].Format;
               var fieldname = format.GetOptFileLastDirectoryFieldName();
               // The last folder used is kept per project document in a dynamic field keyed by the
               // format. Without that field the global processing-option folder is used.
-              var defaultoptfolder = this.ActiveProjectDocument.IsDynamicFieldPresent(fieldname) ? this.ActiveProjectDocument.GetDynamicFieldValue<string>(fieldname) : global::quasanix.purifier.gui.settings.PurifierGUISettings.ProcessingOptionFolder;
+              var defaultoptfolder = this.ActiveProjectDocument.IsDynamicFieldPresent(fieldname) ? this.ActiveProjectDocument.GetDynamicFieldValue<string>(fieldname) : this.Settings.ProcessingOptionFolder;
 
               var procOptsDlgWindow = new global::quasanix.purifier.gui.ProcOptsDlg.ProcessingOptionsDlg(ProcOpts)
               {
@@ -136,7 +135,7 @@ using quasanix.purifier.gui.Trees;
             // The lockspray warning is shown only when the user has chosen to continue. It is
             // informational and does not stop the update. The dialog can be suppressed by the user
             // under the given key.
-            if (bContinue && ActiveProjectDocument.ProjectManager.AnyLocksprayWarning(ProcOpts, ref sLocksprayMessage))
+            if (bContinue && ActiveProjectDocument.ProjectManager.AnyLocksprayWarning(ProcOpts, out sLocksprayMessage))
               new DismissableDlg("DontDisplayLocksprayWarning", DismissableDlg.DismissableDlgMode_e.Ok)
               {
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
@@ -171,8 +170,8 @@ using quasanix.purifier.gui.Trees;
       {
         // COM exceptions are logged with no source, so they are not attributed to the GUI. All
         // other exceptions are tagged as GUI errors.
-        PurifierApiEnvironment.LoggingMonitor.LogException(excep, excep is System.Runtime.InteropServices.COMException ? null : Source_e.SOURCE_GUI, PurifierApiEnvironment.IsLogExceptionStackTrace);
-        GUIUtils.ReportException(excep, excep is System.Runtime.InteropServices.COMException ? null : Source_e.SOURCE_GUI);
+        PurifierApiEnvironment.LoggingMonitor.LogException(excep, excep is System.Runtime.InteropServices.COMException ? default(Source_e) : Source_e.SOURCE_GUI, PurifierApiEnvironment.IsLogExceptionStackTrace);
+        GUIUtils.ReportException(excep, excep is System.Runtime.InteropServices.COMException ? default(Source_e) : Source_e.SOURCE_GUI);
       }
     }
 

@@ -28,39 +28,17 @@ using PurifierApiExtensionMethods;
 
 using quasanix.purifier_api;
 using quasanix.purifier_api.Utils;
-using quasanix.purifier_api.Denovo;
-using quasanix.purifier_api.Search;
-using quasanix.purifier_api.SearchCAM;
+using static quasanix.purifier_api.Search;
 using quasanix.purifier_api.Results;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.repository;
-using quasanix.purifier_api.autoworker;
-using quasanix.purifier_api.Discovery;
-using quasanix.purifier_api.DataStore;
-using quasanix.purifier_api.Storage;
-using quasanix.purifier_api.files;
-using quasanix.purifier_api.DataIntegrity;
-using quasanix.purifier_api.dataintegrity;
 using quasanix.purifier_api.settings;
-using quasanix.purifier_api.server;
-using quasanix.purifier_api.ProteinDigestions;
-using quasanix.purifier_api.iontypes;
-using quasanix.purifier_api.views.displaysettings;
 
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.SearchCAM;
-using quasanix.purifier.gui.Controls;
-using quasanix.purifier.gui.ExplorerTree;
 using quasanix.purifier.gui.ScanView;
-using quasanix.purifier.gui.SpectrumRedundancy;
-using quasanix.purifier.gui.MS2DeCon;
-using quasanix.purifier.gui.Labelling;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.QuantFactorsPanel;
-using quasanix.purifier.gui.Docking;
 using quasanix.purifier.gui.resources;
 
 namespace quasanix.purifier.gui
@@ -754,8 +732,8 @@ namespace quasanix.purifier.gui
                         var frm = new SubmitMascotSearchDlg(
                             this,
                             ActiveProjectDocument.IsMSMSSearchDataSet
-                                ? SubmitMascotSearchDlg.SearchFormType_e.Mascot
-                                : SubmitMascotSearchDlg.SearchFormType_e.MascotPeptideFinger,
+                                ? SubmitMascotSearchDlg.SearchFormType_e.MIS
+                                : SubmitMascotSearchDlg.SearchFormType_e.PMF,
                             null);
 
                         frm.Owner = this;

@@ -452,7 +452,7 @@ namespace quasanix.purifier.gui
 
 				// The form type depends on the data: MS/MS peak lists get the MSMS search form,
 				// and all others get the plain peak list form.
-				SubmitMascotSearchDlg submitDlg = new SubmitMascotSearchDlg(this, peakList.MdroPeakList.IsMSMS() ? SubmitMascotSearchDlg.SearchFormType_e.MSMS : SubmitMascotSearchDlg.SearchFormType_e.PeakList, caption);
+				SubmitMascotSearchDlg submitDlg = new SubmitMascotSearchDlg(this, peakList.MdroPeakList.IsMSMS() ? SubmitMascotSearchDlg.SearchFormType_e.MIS : SubmitMascotSearchDlg.SearchFormType_e.PMF, caption);
 				bool? result = submitDlg.DoShowDialog(false);
 
 				submitDlg.Owner = this;

@@ -18,7 +18,6 @@ using FileDlgExtenders;
 using Microsoft.DwayneNeed.Interop;
 
 using quasanix.msparser;
-using quasanix.purifier.ddabranch;
 using quasanix.purifier_api.errors;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.Events;
@@ -28,11 +27,9 @@ using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Trees.Manager;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.projects;
 using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.msparser.scafi;
 using quasanix.purifier_api.Utils;
 
 using mdroapi;
@@ -76,7 +73,7 @@ namespace quasanix.purifier.gui
                         if (returnValue.HasValue && returnValue.Value)
                         {
                             // Did the user choose to save the changes?
-                            if (preferences.ReturnAction == PreferencesDlg.SelectedAction.APPLY && ActiveProjectDocument != null)
+                            if (preferences.ReturnAction == PreferencesDlg.SelectedAction.OK && ActiveProjectDocument != null)
                             {
                                 // Only reached for APPLY with an open project; the preferences
                                 // replace the project's settings, not the application defaults.
@@ -114,7 +111,7 @@ namespace quasanix.purifier.gui
                                     }
                                 }
                             }
-                            else if (preferences.ReturnAction == PreferencesDlg.SelectedAction.APPLY
+                            else if (preferences.ReturnAction == PreferencesDlg.SelectedAction.OK
                                      || preferences.ReturnAction == PreferencesDlg.SelectedAction.SAVE_AS
                                      || preferences.ReturnAction == PreferencesDlg.SelectedAction.SAVE_AS_DEFAULTS)
                             {

@@ -25,39 +25,24 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using quasanix.msparser;
 using quasanix.msquantlib;
-using quasanix.purifier.gui.jobs;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Markup;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.ScanView;
-using quasanix.purifier.gui.Tree;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
 using PurifierApiExtensionMethods;
-using GenericListViewColumnCollection = quasanix.purifier.gui.DataGridControls.GenericListView.ColumnCollection;
-using GenericListViewColumnCollectionID = quasanix.purifier.gui.DataGridControls.GenericListView.ColumnCollectionID;
-using ResolutionMethod = quasanix.purifier.gui.Utilities.ApplicationRestartManager.ResolutionMethod;
 using Point = System.Windows.Point;
 using DevExpress.Data.Async;
 using DevExpress.Data;
-using quasanix.mdro;
-using quasanix.purifier.glyco.search;
-using quasanix.purifier.ptm.search;
-using quasanix.purifier.semicleavage.search;
-using quasanix.purifier.database;
 
 #if PEPTIDERECOVERYSUPPORTED
 	using quasanix.prm;
 #endif
 
-using userdata;
-using quasanix.purifier.gui.DataGridControls.PrecursorDataGrid;
-using quasanix.purifier.gui.DataGridControls.PeakDataGrid;
-using quasanix.purifier.msparser;
 using DevExpress.Xpf.WindowsUI;
 using quasanix.purifier_api.Utils;
 using ScanViewAx;

@@ -1,23 +1,16 @@
+using Microsoft.DwayneNeed.Interop;
 using quasanix.purifier_api;
-using quasanix.purifier_api.adapter;
-using quasanix.purifier_api.cache;
-using quasanix.purifier_api.compatibility;
 using quasanix.purifier_api.config;
 using quasanix.purifier_api.distillerdata;
-using quasanix.purifier_api.distillerdata.denovo;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.models;
-using quasanix.purifier_api.models.results;
 using quasanix.purifier_api.settings;
-using quasanix.purifier_api.tree;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier.gui.ScanView;
 using quasanix.msparser;
-using quasanix.msparser.ms_http_client;
-using quasanix.msparser.ms_loggingmonitor;
-using quasanix.msparser.ms_mascotresfile;
-using quasanix.msparser.ms_mscore;
+using static quasanix.msparser.ms_http_client;
+using static quasanix.msparser.ms_loggingmonitor;
+using static quasanix.msparser.ms_mascotresfile;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.Help;
@@ -42,15 +35,11 @@ using DevExpress.Xpf.Grid;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Docking.Base;
 using DevExpress.Xpf.LayoutControl;
-using quasanix.purifier.gui.ScanView.ScanViewCommands;
 using DevExpress.Data;
 using FileDlgExtenders;
 using System.Printing;
 using System.Windows.Xps;
 using System.Windows.Forms;
-using quasanix.purifier.gui.Lib.Data3D;
-using quasanix.purifier_api.dataimporter;
-using quasanix.purifier_api.datafiles;
 using DevExpress.Xpf.Grid.TreeList.Internal;
 using DevExpress.Xpf.Controls.Helpers;
 
@@ -59,7 +48,7 @@ namespace quasanix.purifier.gui
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields, System.Windows.Markup.IComponentConnector
+    public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
     {
         /// <summary>
         /// The commandBinding_ can execute sort peak lists tree.
@@ -110,8 +99,8 @@ namespace quasanix.purifier.gui
         {
             this.dxMenuHelp_.Content = MenuHelper.HelpHeader;
             this.dxMenuLaunchHelp_.Content = MenuHelper.LaunchHelpHeader;
-            this.dxMenuLaunchHelp_.Glyph = Standard16Images.GetWpfImage(Standard16ImagesEnum.Help2Color).Source;
-            this.dxMenuLaunchHelp_.LargeGlyph = Standard24Images.GetWpfImage(Standard24ImagesEnum.Help2Color).Source;
+            this.dxMenuLaunchHelp_.Glyph = Standard16Images.GetWpfImage((int)Standard16ImagesEnum.Help2Color).Source;
+            this.dxMenuLaunchHelp_.LargeGlyph = Standard24Images.GetWpfImage((int)Standard24ImagesEnum.Help2Color).Source;
             this.dxMenuAbout_.Content = MenuHelper.AboutHeader;
             this.dxMenuEnterSerial_.Content = MenuHelper.EnterSerialHeader;
             this.dxMenuEnterLic_.Content = MenuHelper.EnterLicenceDataHeader;

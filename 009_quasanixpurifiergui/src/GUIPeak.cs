@@ -1,5 +1,6 @@
 using quasanix.purifier_api;
 using mdroapi;
+using Peak = quasanix.purifier_api.Peak;
 
 namespace quasanix.purifier.gui
 {
@@ -21,5 +22,11 @@ namespace quasanix.purifier.gui
 
         }
         public static string PeakListSPPSelectedString = "PeakListSPPSelectedString";
+
+        /// <summary>
+        /// Whether the peak is selected for the single-peak (SPP) quantitation; the peak list keeps
+        /// these flags under PeakListSPPSelectedString.
+        /// </summary>
+        public bool SPPSelected { get; set; }
     }
 }

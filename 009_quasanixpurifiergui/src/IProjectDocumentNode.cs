@@ -13,5 +13,10 @@ namespace quasanix.purifier.gui
         {
             get;
         }
+
+        /// <summary>
+        /// The node's child nodes.
+        /// </summary>
+        System.Collections.Generic.IEnumerable<IPurifierTreeNode> GetNodes();
     }
 }

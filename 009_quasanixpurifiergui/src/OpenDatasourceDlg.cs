@@ -34,6 +34,7 @@ namespace quasanix.purifier.gui
 {
     public class OpenDatasourceDlg : FileDialogControlBase
     {
+        private PurifierDataSourceHeader header_;
         #region Private members
 
         private const int ExceptionErrorCode = 262148;

@@ -1,6 +1,5 @@
 using mdroapi;
 using quasanix.msparser;
-using quasanix.purifier.gui.distillerdata;
 using quasanix.purifier.gui.Events;
 using quasanix.purifier.gui.Help;
 using quasanix.purifier.gui.Lib;
@@ -29,6 +28,7 @@ namespace quasanix.purifier.gui
     /// </summary>
     public partial class PeakListTable : UserControl, INotifyPropertyChanged
     {
+        private ObservableCollection<GUIPeak> aPeakList_;
         private string peakListTitle_;
         private PeakListTreePeakListNode node_;
         private mdroapi.PeakCollection peakCollection_;

@@ -4,14 +4,9 @@ using DevExpress.Xpf.Grid;
 using quasanix.msparser;
 using quasanix.purifier;
 using quasanix.purifier.gui;
-using quasanix.purifier.gui.core;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.progress;
-using quasanix.purifier.gui.PurifierInstrument;
-using quasanix.purifier.gui.Readers;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.Utilities.FileDialog;
 using quasanix.purifier.gui.settings;
 using PurifierApiExtensionMethods;
 using quasanix.purifier_api;
@@ -21,24 +16,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using quasanix.purifier.gui.events;
-using quasanix.purifier_api.reports;
 using System.Text;
 using System.Windows;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
-using quasanix.purifier_api.groups;
-using quasanix.purifier.gui.Utilities.DialogBox;
-using quasanix.purifier.gui.Utilities.Exceptions;
 using System.Windows.Forms.Integration;
-using quasanix.purifier.gui.Lib.Copy;
 using quasanix.purifier_api.sequencetags;
-using quasanix.purifier_api.reporter_ions;
-using quasanix.purifier.gui.Lib.deNovo;
 
-using quasanix.purifier_api.Denovo;
 
 using System.Windows.Threading;
-using quasanix.purifier.gui.Trees.MouseManagers;
 using DevExpress.Xpf.LayoutControl;
 
 namespace quasanix.purifier.gui
@@ -49,6 +35,8 @@ namespace quasanix.purifier.gui
     /// </summary>
     internal class PeakListTreePeakListNode : PurifierNode, IPeakListSource
     {
+        private IProject project_;
+        private PeakList peaklist_;
         private int index_;
         private PeakListTreeProjectManagerNode pmNode_;
         private int[] precursorCharges_;
@@ -137,7 +125,7 @@ namespace quasanix.purifier.gui
                 {
                     int[] charges = new int[this.Precursor.ChargeCount];
                     int i = 0;
-                    foreach (int charge in this.Precursor.ChargeList)
+                    foreach (int charge in (System.Collections.IEnumerable)this.Precursor.ChargeList)
                     {
                         charges[i] = charge;
                         ++i;
@@ -279,7 +267,7 @@ namespace quasanix.purifier.gui
                 if (peakListDescription.Length > 0)
                     peakListDescription.Append(", ");
                 bool first = true;
-                foreach (int charge in precursor.ChargeList)
+                foreach (int charge in (System.Collections.IEnumerable)precursor.ChargeList)
                 {
                     if (!first)
                     {

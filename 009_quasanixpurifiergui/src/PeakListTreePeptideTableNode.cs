@@ -2,7 +2,6 @@ using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Peptide;
-using quasanix.purifier_api.Utilities;
 
 namespace quasanix.purifier.gui
 {

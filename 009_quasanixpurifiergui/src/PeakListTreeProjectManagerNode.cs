@@ -4,9 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using quasanix.purifier.gui.events;
 using quasanix.purifier_api;
-using quasanix.purifier_api.assert;
-using quasanix.purifier_api.data;
-using quasanix.purifier_api.misc;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.progress;
 using quasanix.purifier.gui.Trees;
@@ -14,14 +11,12 @@ using quasanix.purifier.gui.Trees.Managers;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.mascot;
 using quasanix.purifier.gui.Utilities;
 using quasanix.msparser;
 using System.Windows.Threading;
 using DevExpress.Xpf.Bars;
 using quasanix.msquantlib;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier_api.logging;
 
 namespace quasanix.purifier.gui
 {
@@ -135,7 +130,7 @@ namespace quasanix.purifier.gui
         worker.DoWork += new quasanix.purifier_api.tasks.DoWorkEventHandler(doExpandNodeImpl);
         worker.RunWorkerCompleted += new quasanix.purifier_api.tasks.RunWorkerCompletedEventHandler(doFinishExpandNode);
         WorkerJobQueue.GetDefaultWorkerJobQueue().QueueWorker(
-          new WorkerJob(worker, args, (short)TraceLevel_e.TLE_DEBUG_INTERNAL, TaskNames.TASK_LOADPEAKLISTS,
+          new WorkerJob(worker, args, 2, TaskNames.TASK_LOADPEAKLISTS,
             WorkerJob.ThreadSettings.MdroBackgroundThread));
       }
     }

@@ -10,11 +10,9 @@ using quasanix.purifier_api;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.tasks;
 
-using quasanix.purifier.gui.governor;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Trees;
-using quasanix.purifier.gui.Controls;
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Utilities;
 
@@ -27,6 +25,8 @@ namespace quasanix.purifier.gui
     /// </summary>
     internal class PeakListTreeProjectNode : PurifierNode
     {
+        private IProject project_;
+        private ISource source_;
         /// <summary>
         /// Gets the project represented by this node
         /// </summary>

@@ -3,7 +3,6 @@ using System.Drawing;
 
 using quasanix.msparser;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Protein;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Protein;
 using System.Windows.Controls;

@@ -1,15 +1,14 @@
 using System;
 using quasanix.purifier_api;
 using quasanix.purifier_api.internalclasses;
+using Protein = quasanix.purifier_api.Protein;
 using quasanix.msparser;
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.resources;
 using System.Windows;
 using System.Windows.Controls;
-using quasanix.purifier.Utilities.localclasses;
 using System.Windows.Media;
-using quasanix.purifier.gui.Trees.MouseManagers;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Utilities;
 using PurifierApiExtensionMethods;

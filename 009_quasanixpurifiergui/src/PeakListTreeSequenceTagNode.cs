@@ -7,7 +7,6 @@ using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.sequencetags;
-using quasanix.purifier_api.Utilities;
 
 namespace quasanix.purifier.gui
 {
@@ -17,6 +16,7 @@ namespace quasanix.purifier.gui
   /// </summary>
   class PeakListTreeSequenceTagNode : PurifierNode, ISpectrumSource, ISequenceTagProvider, IPeakListSource
   {
+    private ISource source_;
     private PeakListTreeSequenceTagsNode parentNode_;
     private ms_sequencetag tag_;
     private WeakReference<List<PurifierSequenceTag>> sequenceTags_;

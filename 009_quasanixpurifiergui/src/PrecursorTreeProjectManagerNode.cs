@@ -8,21 +8,17 @@ using CommonTools;
 using quasanix.msparser;
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Messages;
-using quasanix.purifier.gui.Parsing;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Trees.Managers;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
-using quasanix.purifier_api.devices;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.tasks;
 using mdroapi;
 using PurifierApiExtensionMethods;
-using ProgressArgs = quasanix.purifier_api.progress.ProgressArgs;
 
 namespace quasanix.purifier.gui
 {
@@ -33,6 +29,7 @@ namespace quasanix.purifier.gui
     /// </summary>
     public class PrecursorTreeProjectManagerNode : PurifierNode, IProjectDocumentNode
     {
+        private ISource source_;
         private SourceTreeProjectManagerNode projectManagerNode_;
 
         internal bool HasSource

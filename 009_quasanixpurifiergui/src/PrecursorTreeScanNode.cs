@@ -2,6 +2,7 @@ using System;
 using quasanix.purifier.gui.events;
 using quasanix.purifier_api;
 using mdroapi;
+using Scan = quasanix.purifier_api.Scan;
 
 namespace quasanix.purifier.gui
 {

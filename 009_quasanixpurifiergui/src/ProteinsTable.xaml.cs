@@ -142,7 +142,7 @@ namespace quasanix.purifier.gui
                             //clean up grid columns
                             if (currentSearch_ == null || !currentSearch_.Loaded || currentSearch_.QuantitationMethod == null || currentSearch_.QuantitationResults == null)
                             {
-                                ((gridControl_.DataContext as ProteinTableData).PROTEINS.Clear());
+                                (gridControl_.DataContext as ProteinTableData).PROTEINS.Clear();
                                 tableView_.ClearFormatConditionsFromAllColumns();
                                 gridControl_.Columns.Clear();
                                 quantitationPeptidesHelper_.Search = null;

@@ -1,6 +1,5 @@
 using System.Linq;
 
-using quasanix.purifier.gui.Lib.mvvm;
 
 namespace quasanix.purifier.gui
 {
@@ -51,7 +50,7 @@ namespace quasanix.purifier.gui
         /// Strings may include actual control characters e.g. "\n" so pass this though the sanitizer.
         /// This is better done at a lower level but would break backwards compatibility
         /// </summary>
-        public static string FormatControlCharacters(string source)
+        public static string FormatControlCharacters(this string source)
         {
             // Only the two-character sequences backslash-n and backslash-t are turned into real
             // characters; other escapes, such as backslash-r, stay as literal text.

@@ -1,3 +1,4 @@
+using Microsoft.DwayneNeed.Interop;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,8 +31,6 @@ using quasanix.purifier.gui;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.ScanView;
-using quasanix.purifier.gui.Tools;
-using quasanix.purifier.gui.Runtime;
 using quasanix.purifier.gui.Trees.Managers;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.Menus;
@@ -42,21 +41,16 @@ using quasanix.purifier.gui.Utilities;
 
 using quasanix.purifier_api;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.projects;
-using quasanix.purifier_api.projects.masterscan;
 using quasanix.purifier_api.tasks;
-using quasanix.purifier_api.masterscanloaders;
 using quasanix.purifier_api.settings;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.resources;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 using quasanix.purifier_api.Utils;
-using quasanix.purifier_api.binarydata;
-using quasanix.purifier_api.projects.quantification;
 
 using quasanix.msparser;
-using quasanix.quasanix;
 
 namespace quasanix.purifier.gui
 {

@@ -21,7 +21,6 @@ using quasanix.msparser;
 using quasanix.purifier_api;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.Utils;
-using quasanix.purifier_api.exceptions;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier.gui.Help;
 using quasanix.purifier.gui.Lib;
@@ -29,13 +28,7 @@ using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Tables;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.resources;
-using quasanix.purifier.gui.Resources;
-using quasanix.purifier.gui.Styling;
-using quasanix.purifier.gui.ViewModels;
 using quasanix.purifier.gui.Dialogs;
-using quasanix.purifier.gui.Dialogs.Calculator;
-using quasanix.purifier.gui.Interop;
-using quasanix.purifier.gui.Controls.Charts;
 using quasanix.purifier.gui.Utilities;
 
 namespace quasanix.purifier.gui {
@@ -369,7 +362,7 @@ namespace quasanix.purifier.gui {
                 {//file by file loading
 
                     using (WaitCursor wc = new WaitCursor())
-                    using (var longWaitHelper = new WFHLongWaitHelper((ScanViewManager), (IExplorerTreesManager)ExplorerTreesManager))
+                    using (var longWaitHelper = new WFHLongWaitHelper((ScanViewManager), ExplorerTreesManager))
                     {
                         //Spectrum files included
                         MultiFileInfo[] spectrumFiles = dlg.Files.Where(f => f.IsValid).ToArray();
@@ -401,7 +394,7 @@ namespace quasanix.purifier.gui {
                 else
                 {
                     using (WaitCursor wc = new WaitCursor())
-                    using (var longWaitHelper = new WFHLongWaitHelper((ScanViewManager), (IExplorerTreesManager)ExplorerTreesManager))
+                    using (var longWaitHelper = new WFHLongWaitHelper((ScanViewManager), ExplorerTreesManager))
                     {
                         string rovSettingsPath = (dlg.IsOptFileComboEnabled) ? (dlg.RovSettingsImportPath) : (String.Empty);
 
@@ -445,9 +438,9 @@ namespace quasanix.purifier.gui {
                         return;
 
                     bool? res2 = null;
-                    using ( var longWaitHelper = new WFHLongWaitHelper( ( ScanViewManager ), ( IExplorerTreesManager )ExplorerTreesManager ) ) {
+                    using ( var longWaitHelper = new WFHLongWaitHelper( ( ScanViewManager ), ExplorerTreesManager ) ) {
                         using ( var w = new WaitCursor() ) {
-                            res2 = ActiveProjectManager.ManageIndependentMultifile( filesToRemove, filesToAdd );
+                            res2 = IProjectManagerFactory.ManageIndependentMultifile( ActiveProjectManager, filesToRemove, filesToAdd );
                         }
                     }
 
@@ -527,7 +520,7 @@ namespace quasanix.purifier.gui {
 
         private void doSave( ) {
             // Saving runs inside a long wait helper tied to the scan view and the explorer trees.
-            using ( var longWait = new WFHLongWaitHelper( ( ScanViewManager ), ( IExplorerTreesManager )ExplorerTreesManager ) ) {
+            using ( var longWait = new WFHLongWaitHelper( ( ScanViewManager ), ExplorerTreesManager ) ) {
                 ActiveProjectDocument.DoSave( );
             }
         }

@@ -1,17 +1,14 @@
+using Microsoft.DwayneNeed.Interop;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Docking.Base;
 using System.Windows.Input;
-using quasanix.purifier_api.enums;
-using quasanix.purifier_api.datamanagement;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Utils;
-using quasanix.purifier.gui.ExplorerTrees;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Tables;
-using quasanix.purifier.gui.DataWrappers;
 using quasanix.purifier.gui.Printing;
 using quasanix.purifier.gui.ScanView;
 using Microsoft.Win32;
@@ -46,8 +43,8 @@ namespace quasanix.purifier.gui
             dxMenuPrint_.SetBinding(BarItem.ContentProperty, new Binding("PrintHeader") { Source = MenuHelper });
             dxMenuPrintPreview_.SetBinding(BarItem.ContentProperty, new Binding("PrintPreviewHeader") { Source = MenuHelper });
             // Magenta is passed as the bitmap's transparency key colour.
-            dxMenuPrint_.Glyph = Standard16Images.GetWpfImage((int)Standard16Images.enum_t.print, System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Magenta)).Source;
-            dxMenuPrint_.LargeGlyph = Standard24Images.GetWpfImage((int)Standard24Images.enum_t.print, System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Magenta)).Source;
+            dxMenuPrint_.Glyph = Standard16Images.GetWpfImage((int)WpfImageStrip.enum_t.print, System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Magenta)).Source;
+            dxMenuPrint_.LargeGlyph = Standard24Images.GetWpfImage((int)WpfImageStrip.enum_t.print, System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.Magenta)).Source;
         }
 
         private void printCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -156,8 +153,8 @@ namespace quasanix.purifier.gui
             dxSavePeakListAs_.SetBinding(BarItem.ContentProperty, new Binding("SavePeakListHeader") { Source = MenuHelper });
             dxSaveCollectionAs_.SetBinding(BarItem.ContentProperty, new Binding("SaveCollectionHeader") { Source = MenuHelper });
             dxSaveSubProjectAs_.SetBinding(BarItem.ContentProperty, new Binding("SaveSubProjectHeader") { Source = MenuHelper });
-            dxSavePeakListAs_.Glyph = Peak16Images.GetWpfImage((int)Peak16Images.enum_t.save_16, Magenta).Source;
-            dxSavePeakListAs_.LargeGlyph = Peak24Images.GetWpfImage((int)Peak24Images.enum_t.save_24, Magenta).Source;
+            dxSavePeakListAs_.Glyph = Peak16Images.GetWpfImage((int)WpfImageStrip.enum_t.save_16, Magenta).Source;
+            dxSavePeakListAs_.LargeGlyph = Peak24Images.GetWpfImage((int)WpfImageStrip.enum_t.save_24, Magenta).Source;
 
             // Only Save Peak List As has its own enabled flag. The four format items under each
             // scope share one flag per scope.

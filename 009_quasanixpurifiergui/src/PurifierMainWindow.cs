@@ -1,30 +1,16 @@
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
-using quasanix.purifier.gui.Converters;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Dialogs;
-using quasanix.purifier.gui.datamodels;
-using quasanix.purifier.gui.validation;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Events;
 using FileDlgExtenders;
-using quasanix.purifier.updates;
 using mdroapi;
-using quasanix.purifier.platelette;
 using quasanix.purifier_api.progress;
-using quasanix.purifier_api.slimdd;
 using quasanix.purifier_api.errors;
-using quasanix.purifier.gui.callibration;
-using quasanix.purifier.roverlib;
-using quasanix.purifier.dbextension;
 using quasanix.purifier_api.tasks;
-using quasanix.purifier.gui.inspector;
-using quasanix.purifier_api.license;
-using quasanix.purifier.gui.LoginResults;
-using quasanix.purifier_api.license.exceptions;
-using quasanix.purifier.gui.Exceptions;
 using ScanViewLib;
 using Microsoft.Win32;
 using System.Linq;
@@ -39,18 +25,12 @@ using System.ComponentModel;
 using System;
 using Microsoft.DwayneNeed.Win32;
 using System.Windows.Threading;
-using PresentationHelper;
 using quasanix.purifier_api;
-using quasanix.purifier_api.Algorithms;
 using quasanix.purifier_api.Utils;
-using quasanix.purifier.gui.Lib.Dialogs;
 using quasanix.msparser;
+using static quasanix.msparser.ms_loggingmonitor;
 using quasanix.msquantlib;
-using quasanix.purifier.gui.Actions;
-using quasanix.purifier.gui.Scheduler;
 using quasanix.purifier_api.denovo;
-using quasanix.purifier.gui.Denovo;
-using quasanix.purifier.gui.Quantitation;
 using quasanix.purifier_api.internalclasses;
 using PurifierApiExtensionMethods;
 namespace quasanix.purifier.gui
@@ -137,15 +117,6 @@ namespace quasanix.purifier.gui
             RaiseArrangeMDIWindowsEvent(PurifierMDIView_e.RESIZE, this, false);
         }
 
-        /// <summary>
-        /// Unlike RefreshTitle, this reads ActiveProjectManager without a null check, so it must
-        /// only be called while a project is active.
-        /// </summary>
-        void UpdateTitle()
-        {
-            Title = Purifier.IDH_MASCOT_DISTILLER + " - " + ActiveProjectManager.Title;
-        }
-
         void UpdateLoadedSearch()
         {
             SelectedSearch = ActiveProjectManager.LoadedSearch;
@@ -153,7 +124,7 @@ namespace quasanix.purifier.gui
 
         /// <summary>
         /// Appends "*" while the document has unsaved changes, giving for example "&lt;app name&gt;
-        /// - MyProject*". Otherwise the title matches UpdateTitle.
+        /// - MyProject*". Otherwise the title is the project title.
         /// </summary>
         void UpdateTitleToIndicateOutstandingChanges()
         {
@@ -192,7 +163,8 @@ namespace quasanix.purifier.gui
             }
         }
 
-        private async void OpenExistingProject(string filename)
+        // Called by OpenExistingProject (App2MainWindow.2.xaml.cs) on the UI thread.
+        private async void addExistingProject(string filename)
         {
             using (new ApplicationBusyLock())
             {
@@ -344,7 +316,7 @@ namespace quasanix.purifier.gui
                                         // The failed result code is passed as an int, and
                                         // automatic-login errors are suppressed so that only the
                                         // interactive prompt is shown.
-                                        LogOnToMascotServer(manager.MascotServer, wt.Cursor, loginOnly: true, supressLoginErrors: true, promptForLoginReasons: (int)loginResult);
+                                        LogOnToMascotServer(manager.MascotServer, wt.Cursor, true, true, (int)loginResult);
                                     }
                                     // Nothing more is done when the configuration files come from
                                     // the Mascot server. Any other explicit source only triggers

@@ -1,3 +1,4 @@
+using Microsoft.DwayneNeed.Interop;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,12 +9,10 @@ using DevExpress.Xpf.Docking;
 using quasanix.msparser;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.Events;
-using quasanix.purifier.gui.Interfaces;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Menus;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.ScanView;
-using quasanix.purifier.gui.Trees.Dialog_Panes;
 using quasanix.purifier.gui.Trees.Manager;
 using quasanix.purifier.gui.Trees.Managers;
 using quasanix.purifier.gui.Utilities;
@@ -21,12 +20,14 @@ using quasanix.purifier_api;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Utils;
 using PurifierApiExtensionMethods;
+using quasanix.purifier_api.errors;
 
 
 namespace quasanix.purifier.gui
 {
     public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
     {
+        private List<IProjectManager> aProjectManagers_;
         #region Instance Fields
         private bool openEnabled_ = true;
         System.Windows.Forms.ToolTip TT = new System.Windows.Forms.ToolTip();

@@ -5,7 +5,6 @@ using quasanix.purifier.gui.Trees;
 using DevExpress.Xpf.Core;
 using quasanix.purifier.gui.events;
 using System.Windows;
-using quasanix.purifier_api.core;
 using quasanix.purifier.gui.Trees.Managers;
 using quasanix.purifier_api.errors;
 using quasanix.msparser;
@@ -632,5 +631,40 @@ namespace quasanix.purifier.gui
         /// selection are matched by this value.
         /// </summary>
         public abstract string GetNodeId();
+
+        /// <summary>
+        /// Icons of source tree nodes in the tree strip (tree16white).
+        /// </summary>
+        public enum ImageIds
+        {
+            TIC = 1,
+            TIC_UNLOADED,
+            SUMMED_SCAN,
+            PARENT_SCAN_FUNCTION
+        }
+
+        /// <summary>
+        /// Icons of peak list and protein tree nodes in the tree strip (tree16white).
+        /// </summary>
+        public enum Image
+        {
+            IDB_PEPTIDE = 20,
+            IDB_PROTEIN_PEAKLIST,
+            IDB_PROTEIN_VIEW,
+            IDB_SAMESETS,
+            IDB_SUBSET,
+            IDB_SEQUENCETAGS,
+            IDB_SEQUENCETAG_TREE
+        }
+
+        /// <summary>
+        /// Whether this node shows data of the given project manager; by default, whether the
+        /// node's project document belongs to it.
+        /// </summary>
+        public virtual bool IsNodeFromProjectManager(quasanix.purifier_api.IProjectManager manager)
+        {
+            IProjectDocumentNode documentNode = GetProjectDocumentNode();
+            return documentNode != null && documentNode.ProjectDocument != null && documentNode.ProjectDocument.ProjectManager == manager;
+        }
     }
 }

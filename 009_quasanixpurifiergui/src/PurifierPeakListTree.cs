@@ -40,6 +40,7 @@ namespace quasanix.purifier.gui
     /// </summary>
     public class PurifierPeakListTree : PurifierTree
     {
+        private System.Collections.Generic.Dictionary<IProject, System.Collections.Generic.List<PeakListTreePeakListNode>> projectPeakListNodes_;
         /// <summary>
         /// Orders the peak list nodes can be sorted in. The setter of SortOrder re-sorts the tree
         /// through the property changed handler.

@@ -10,13 +10,13 @@ using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.ScanView;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier.gui.Spectra;
 using quasanix.purifier.gui.Trees.Managers;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.tasks;
 using mdroapi;
+using Scan = quasanix.purifier_api.Scan;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui

@@ -9,7 +9,7 @@ using quasanix.purifier_api.internalclasses;
 
 namespace quasanix.purifier.gui
 {
-    using settings = global::quasanix.purifier.gui.Properties;
+    using props = global::quasanix.purifier.gui.Properties;
 
     /// <summary>
     /// Purifier properties
@@ -41,11 +41,11 @@ namespace quasanix.purifier.gui
                 property.PropertyType = typeof(SpotMarker);
                 // Properties.Add throws if a property of the same name already exists, so this
                 // method should run only once per process.
-                property.Provider = settings.Settings.Default.Providers["LocalFileSettingsProvider"];
+                property.Provider = props.Settings.Default.Providers["LocalFileSettingsProvider"];
                 // Without UserScopedSettingAttribute the provider treats the property as
                 // application scoped and will not persist changes made by the user.
                 property.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
-                settings.Settings.Default.Properties.Add(property);
+                props.Settings.Default.Properties.Add(property);
             }
 
             // The key here is "csTICCursorStyle" with a capital C in Cursor; readers must use that
@@ -54,17 +54,17 @@ namespace quasanix.purifier.gui
             csTICcursorStyleProp.DefaultValue = CursorStyles.csDisjoint;
             csTICcursorStyleProp.IsReadOnly = false;
             csTICcursorStyleProp.PropertyType = typeof(CursorStyles);
-            csTICcursorStyleProp.Provider = settings.Settings.Default.Providers["LocalFileSettingsProvider"];
+            csTICcursorStyleProp.Provider = props.Settings.Default.Providers["LocalFileSettingsProvider"];
             csTICcursorStyleProp.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
-            settings.Settings.Default.Properties.Add(csTICcursorStyleProp);
+            props.Settings.Default.Properties.Add(csTICcursorStyleProp);
 
             SettingsProperty dmTICDrawingMethodProp = new SettingsProperty("dmTICDrawingMethod");
             dmTICDrawingMethodProp.DefaultValue = DrawMethods.dmParallel;
             dmTICDrawingMethodProp.IsReadOnly = false;
             dmTICDrawingMethodProp.PropertyType = typeof(DrawMethods);
-            dmTICDrawingMethodProp.Provider = settings.Settings.Default.Providers["LocalFileSettingsProvider"];
+            dmTICDrawingMethodProp.Provider = props.Settings.Default.Providers["LocalFileSettingsProvider"];
             dmTICDrawingMethodProp.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
-            settings.Settings.Default.Properties.Add(dmTICDrawingMethodProp);
+            props.Settings.Default.Properties.Add(dmTICDrawingMethodProp);
 
             SettingsProperty ticUnitProp = new SettingsProperty("TICUnit");
             // Stored as the mdroapi unit enum and converted to the viewer's UnitTypes by
@@ -72,21 +72,21 @@ namespace quasanix.purifier.gui
             ticUnitProp.DefaultValue = mdroapi.mdroUnits_e.mdroUnitsSeconds;
             ticUnitProp.IsReadOnly = false;
             ticUnitProp.PropertyType = typeof(mdroapi.mdroUnits_e);
-            ticUnitProp.Provider = settings.Settings.Default.Providers["LocalFileSettingsProvider"];
+            ticUnitProp.Provider = props.Settings.Default.Providers["LocalFileSettingsProvider"];
             ticUnitProp.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
-            settings.Settings.Default.Properties.Add(ticUnitProp);
+            props.Settings.Default.Properties.Add(ticUnitProp);
 
             SettingsProperty dmScanDrawingMethodProp = new SettingsProperty("dmScanDrawingMethod");
             dmScanDrawingMethodProp.DefaultValue = DrawMethods.dmParallel;
             dmScanDrawingMethodProp.IsReadOnly = false;
             dmScanDrawingMethodProp.PropertyType = typeof(DrawMethods);
-            dmScanDrawingMethodProp.Provider = settings.Settings.Default.Providers["LocalFileSettingsProvider"];
+            dmScanDrawingMethodProp.Provider = props.Settings.Default.Providers["LocalFileSettingsProvider"];
             dmScanDrawingMethodProp.Attributes.Add(typeof(UserScopedSettingAttribute), new UserScopedSettingAttribute());
-            settings.Settings.Default.Properties.Add(dmScanDrawingMethodProp);
+            props.Settings.Default.Properties.Add(dmScanDrawingMethodProp);
 
             // Reload must come after every property is added, so stored user values replace the
             // defaults set above; reading before this returns only defaults.
-            settings.Settings.Default.Reload();
+            props.Settings.Default.Reload();
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace quasanix.purifier.gui
         {
             // The cast assumes initProperties has run, since otherwise the "TICUnit" key does not
             // exist.
-            switch((mdroapi.mdroUnits_e)settings.Settings.Default["TICUnit"])
+            switch((mdroapi.mdroUnits_e)props.Settings.Default["TICUnit"])
             {
                 case mdroapi.mdroUnits_e.mdroUnitsMinutes:
                     return UnitTypes.utMinutes;              

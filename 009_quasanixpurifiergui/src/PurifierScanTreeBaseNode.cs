@@ -140,6 +140,7 @@ namespace quasanix.purifier.gui
     // are changed in the project explorer.
     partial class ScanDescriptionWrapper
     {
+        private readonly quasanix.purifier_api.Scan scan;
         /// <summary>
         /// Keeps a reference to the scan rather than its text, so each call to ToString reads the
         /// current description.

@@ -8,34 +8,17 @@ using System.Windows;
 using System.Windows.Controls;
 
 using quasanix.msparser;
-using quasanix.purifier.gui.Lib.FileSystem;
 using quasanix.purifier_api;
-using quasanix.purifier_api.data;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.filecontainerhandlers;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.mdro_api;
-using quasanix.purifier_api.quantitation;
-using quasanix.purifier_api.ptu;
-using quasanix.purifier_api.identifications;
-using quasanix.purifier_api.peddaemon;
 using quasanix.purifier_api.progress;
-using quasanix.purifier_api.sqlite;
 using quasanix.purifier_api.tasks;
-using quasanix.purifier_api.utils;
 using quasanix.purifier_api.Utils;
 
-using quasanix.purifier.gui.dialogs.quantitation;
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Lib.TasksFramework;
-using quasanix.purifier.gui.Lib.FileSystem.Export;
-using quasanix.purifier.gui.pages;
-using quasanix.purifier.gui.pages.Quantitation;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier.gui.uctl;
-using quasanix.purifier.gui.Utils;
 using quasanix.purifier.gui.Trees;
 
 using PurifierApiExtensionMethods;
@@ -48,6 +31,11 @@ namespace quasanix.purifier.gui
     public partial class SourceTreeTicNode : PurifierNode, IPurifierApiSourceNode
     {
         private bool disposedValue_;
+
+        /// <summary>
+        /// The source whose TIC the node shows.
+        /// </summary>
+        public ISource Source { get; private set; }
 
         /// <summary>
         /// Constructor.
@@ -842,6 +830,7 @@ namespace quasanix.purifier.gui
     /// </summary>
     public abstract partial class SourceTreeScanNode : PurifierNode
     {
+        private System.WeakReference<Scan> scan_;
         /// <summary>
         /// List of child scans.
         /// </summary>

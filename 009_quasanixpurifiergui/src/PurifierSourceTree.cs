@@ -35,7 +35,7 @@ namespace quasanix.purifier.gui
         {
             if (projectDocument != null)
             {
-                var n = new quasanix.purifier.gui.Trees.SourceTreeProjectManagerNode(projectDocument);
+                var n = new quasanix.purifier.gui.SourceTreeProjectManagerNode(projectDocument);
                 this.AddNode(n);
                 n.Expand();
                 this.RecalcLayout();
@@ -71,7 +71,7 @@ namespace quasanix.purifier.gui
 
                             // Making a project active also adds it to the tree if no project node
                             // for it exists yet, so the active document always has a node here.
-                            if (GetNodes().Cast<object>().Where(n => n is quasanix.purifier.gui.Trees.SourceTreeProjectManagerNode).Where(n => (n as quasanix.purifier.gui.Trees.SourceTreeProjectManagerNode).ProjectDocument == value).FirstOrDefault() == null)
+                            if (GetNodes().Cast<object>().Where(n => n is quasanix.purifier.gui.SourceTreeProjectManagerNode).Where(n => (n as quasanix.purifier.gui.SourceTreeProjectManagerNode).ProjectDocument == value).FirstOrDefault() == null)
                             {
                                 this.AddProjectToTree(value);
                             }
@@ -88,7 +88,7 @@ namespace quasanix.purifier.gui
                     // notifications are refreshed even when the assignment is a no-op or throws.
                     // Outside a remote session the airspace decorator is always used; in a remote
                     // session only in ScanView airspace mode.
-                    if (!PurifierMainWindow.IsRemoteSession || (PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == RemoteSessionAirspaceMode_e.ScanView))
+                    if (!PurifierMainWindow.IsRemoteSession || (PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.ScanView))
                     {
                         this.TreeUIElement = this.AirspaceDecorator;
                     }

@@ -15,13 +15,11 @@ using Microsoft.DwayneNeed.Interop;
 using DevExpress.Xpf.Docking;
 
 using quasanix.msparser;
-using quasanix.purifier.gui.enums;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Menus;
 using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Properties;
-using quasanix.purifier.gui.repository;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Utilities;
@@ -306,7 +304,7 @@ namespace quasanix.purifier.gui
                     asdTree_.IsInputRedirectionEnabled = true;
                     // Over remote desktop, with the remote airspace mode set to None, the tree is
                     // shown through the Direct2D source instead of automatic redirection.
-                    asdTree_.RedirectionVisibility = PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == AirspaceMode.None ?
+                    asdTree_.RedirectionVisibility = PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.None ?
                                                     RedirectionVisibility.Direct2DSource : RedirectionVisibility.Automatic;
                     // Reduce the refresh rate
                     asdTree_.OutputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
@@ -469,6 +467,25 @@ namespace quasanix.purifier.gui
             rect.Width = 10;
 
             // Adjust vertically for the displayed position
+            rect.Y = Columns.Options.HeaderHeight + visibleRowIndex * RowOptions.ItemHeight;
+            rect.Height = RowOptions.ItemHeight;
+            return rect;
+        }
+
+        /// <summary>
+        /// The part of the node's row to the left of its text: indent, expander and image, and the
+        /// check box when the node has one (see GetCheckBoxRectangle for the offsets).
+        /// </summary>
+        private System.Drawing.Rectangle getLeftHandRectangle(Node node, TreeListColumn firstColumn, int visibleRowIndex)
+        {
+            var scrollMinusRowHeader = HorizontalScrollBar.Visible ? HorizontalScrollBar.Value : 0;
+            var rect = firstColumn.CalculatedRect; // this is a copy
+            rect.X -= scrollMinusRowHeader;
+
+            var checkBox = GetCheckBoxRectangle(node, firstColumn, visibleRowIndex);
+            int right = checkBox.IsEmpty ? rect.X + GetIndentSize(node) + Columns.Options.LeftMargin + 24 : checkBox.Right;
+            rect.Width = Math.Max(0, right - rect.X);
+
             rect.Y = Columns.Options.HeaderHeight + visibleRowIndex * RowOptions.ItemHeight;
             rect.Height = RowOptions.ItemHeight;
             return rect;
@@ -1096,7 +1113,7 @@ namespace quasanix.purifier.gui
         {
             // One flag per item, indexed the same way as the loop. Every skipped item still
             // increments i to keep the indexes lined up.
-            var expanded = new bool[nodes.Count()];
+            var expanded = new bool[nodes.Cast<object>().Count()];
             int i = 0;
             foreach (var item in nodes)
             {

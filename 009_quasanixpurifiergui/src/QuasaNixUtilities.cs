@@ -44,7 +44,7 @@ namespace quasanix.purifier.gui
             }
 
             loggingMonitor_.logMessage(
-                severity_,
+                (ms_loggingmonitor.Level_e)severity_,
                 ms_loggingmonitor.Source_e.DISTILLERGUI,
                 (int)ec,
                 String.Format(gui.resources.Purifier.IDS_STARTING_TASK,
@@ -75,7 +75,7 @@ namespace quasanix.purifier.gui
             loggingMonitor_ = monitor;
 
             loggingMonitor_.logMessage(
-                severity_,
+                (ms_loggingmonitor.Level_e)severity_,
                 ms_loggingmonitor.Source_e.DISTILLERGUI,
                 (int)ec,
                 String.Format(gui.resources.Purifier.IDS_STARTING_TASK,
@@ -108,7 +108,7 @@ namespace quasanix.purifier.gui
                     String sLogMessage = 
                         String.Format("{0} := {1:#######0.######} s", sTaskName_, timeInSeconds);
                     loggingMonitor_.logMessage(
-                        severity_,
+                        (ms_loggingmonitor.Level_e)severity_,
                         ms_loggingmonitor.Source_e.DISTILLERGUI,
                         (int)this.errorCode_, sLogMessage);
                     stopWatch_ = null;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Lib.MassSpec;
 using quasanix.purifier.gui.resources;
-using quasanix.purifier.gui.resources.images;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Trees.Managers;
@@ -18,6 +16,7 @@ namespace quasanix.purifier.gui
 {
     public class SourceTreeRawFileNode : PurifierNode
     {
+        public ISource Source { get; private set; }
 
         public SourceTreeRawFileNode(ISource source)
         {

@@ -7,7 +7,7 @@ using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Protein;
-using quasanix.purifier_api.QuantitationData;
+using static quasanix.purifier_api.QuantitationData;
 using quasanix.purifier_api.Results;
 using DevExpress.Xpf.Grid;
 using quasanix.msparser;

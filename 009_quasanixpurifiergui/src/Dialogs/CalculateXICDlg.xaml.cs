@@ -13,6 +13,7 @@ namespace quasanix.purifier.gui.Dialogs
     using System;
     using System.ComponentModel;
     using System.Windows;
+    using quasanix.purifier_api.errors;
 
     /// <summary>
     /// Interaction logic for CalculateXICDlg.xaml

@@ -17,6 +17,7 @@ namespace quasanix.purifier.gui.Dialogs
     /// </summary>
     public partial class DataSourceInfoDlg : Window, INotifyPropertyChanged
     {
+        public ObservableCollection<ISource> RawFilesCollection { get; private set; }
 
         /// <summary>
         /// Document whose data sources are displayed

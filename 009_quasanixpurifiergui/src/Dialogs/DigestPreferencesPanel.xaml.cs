@@ -11,7 +11,6 @@ using System.Linq;
 using System.Windows;
 using quasanix.purifier.gui.Help;
 using quasanix.purifier_api.Rover;
-using quasanix.purifier_api.PurifierApiExtensionMethods;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier.gui.Lib;
 using System.ComponentModel;
@@ -21,6 +20,7 @@ using System.Text;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Dialogs
 {

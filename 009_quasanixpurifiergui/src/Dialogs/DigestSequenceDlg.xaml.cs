@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Controls;
 using quasanix.msparser;
-using quasanix.msparser.generics;
 using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.internalclasses;
@@ -8,7 +7,6 @@ using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifierlib.settings;
 using PurifierApiExtensionMethods;
 using System;
 using System.Collections.Generic;

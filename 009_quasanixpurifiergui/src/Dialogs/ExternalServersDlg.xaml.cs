@@ -4,7 +4,6 @@ using System.Windows.Data;
 using Alphaleonis.Win32.Filesystem;
 using DevExpress.Xpf.Core;
 using quasanix.purifier_api.distillerdata;
-using MSD = quasanix.msdata;
 using DE = quasanix.denovo;
 using System.ComponentModel;
 using PurifierApiExtensionMethods;
@@ -358,7 +357,7 @@ namespace quasanix.purifier.gui.Dialogs
             }
             else
             {
-                ParentWindow.LogMessage("Restoring default external server preference values", Lib.MessageType.Info);
+                ParentWindow.LogMessage("Restoring default external server preference values", quasanix.msparser.ms_loggingmonitor.Level_e.INFO);
 
                 // Closes the split-button popup before restoring values into the panels.
                 saveOkButton_.IsPopupOpen = false;

@@ -8,15 +8,16 @@ using System.Threading.Tasks;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.PurifierApiExtensionMethods;
 using quasanix.purifier.gui.Trees;
 using pep = quasanix.purifier_api.Peptide;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Dialogs {
     /// <summary>
     /// Interaction logic for FragmentIonsPanel.xaml
     /// </summary>
     public partial class FragmentIonsPanel : UserControl, INotifyPropertyChanged {
+        private quasanix.purifier_api.Fragment.MSMSFragmentation fragmentation_;
 
         /// <summary>
         /// Constructor

@@ -17,6 +17,7 @@ namespace quasanix.purifier.gui.Dialogs
     /// </summary>
     public partial class IonSeriesDlg : Window
     {
+        private DistillerData2 preferences_;
         public string DlgTitle { get { return resources.Purifier.IDS_ION_SERIES; } }
         public string Instrument { get { return resources.Purifier.TXT_INSTRUMENT; } }
         public string Ok { get { return resources.Purifier.TXT_OK; } }

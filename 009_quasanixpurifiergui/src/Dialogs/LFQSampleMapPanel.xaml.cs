@@ -246,7 +246,7 @@ namespace quasanix.purifier.gui.Dialogs
                 ms_quant_component quantComponent = null;
                 // File index i + 1 matches the 1-based numbering that updateQuantComponents writes
                 // back, so row i always maps to source i.
-                selectedQuantMethod_.TryGetReplicateComponentFromFileIndex(i + 1, ref quantComponent);
+                selectedQuantMethod_.TryGetReplicateComponentFromFileIndex(i + 1, out quantComponent);
                 int? fraction = selectedQuantMethod_.TryGetReplicateComponentFractionFromFileIndex(i + 1);
                 SampleMap.AddRowValue(Purifier.IDH_RAW_FILE, sources[i].GetRawFileName());
                 SampleMap.AddRowValue(Purifier.IDH_COMPONENT, quantComponent != null ? quantComponent.getName() : string.Empty);

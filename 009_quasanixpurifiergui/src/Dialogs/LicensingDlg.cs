@@ -298,7 +298,7 @@ namespace quasanix.purifier.gui.Dialogs
 
             if ( result == MessageBoxResult.Yes )
             {
-               PurifierApiEnvironment.SaveLicence( false );
+               PurifierApiEnvironment.SaveLicence( false, true );
                string errMsg;
                bool trialExpired;
                bool demoLicence;

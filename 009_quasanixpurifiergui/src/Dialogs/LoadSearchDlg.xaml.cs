@@ -223,7 +223,7 @@ namespace quasanix.purifier.gui.Dialogs
       bool? result = dlg.BusyShowDialog();
 
       // Settings are written back only when the dialog was accepted and reported a change.
-      if (result.HasValue && result.Value && dlg.BlueChanges != quasanix.msparser.ms_peptidesdata.changes.NOCHANGE)
+      if (result.HasValue && result.Value && dlg.BlueChanges != FormatOptionsBluePanel.FormatOptionsChanges_e.NO_CHANGES)
       {
         search_.SearchDisplaySettings = dlg.BlueOptions;
       }

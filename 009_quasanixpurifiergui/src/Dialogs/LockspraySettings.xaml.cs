@@ -1,5 +1,6 @@
 using quasanix.purifier_api;
 using quasanix.purifier_api.Calibration;
+using quasanix.purifier.gui.resources;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -302,7 +302,7 @@ namespace quasanix.purifier.gui.Dialogs
                     {
                         // Success needs no message; any result not listed here is also passed over
                         // silently.
-                        case MSBlastServerExtensions.MSBlastLaunchRespose_e.LAUNCH_SUCCESSFUL:
+                        case MSBlastServerExtensions.MSBlastLaunchRespose_e.OK:
                             // Do nothing
                             break;
                         case MSBlastServerExtensions.MSBlastLaunchRespose_e.LAUNCH_FAILED:

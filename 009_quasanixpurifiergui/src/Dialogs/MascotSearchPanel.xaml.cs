@@ -30,6 +30,7 @@ namespace quasanix.purifier.gui.Dialogs
     /// </summary>
     public partial class MascotSearchPanel : UserControl, INotifyPropertyChanged
     {
+        private DistillerData2 preferences_;
         #region Private properties...
 
         private List<string> selectedDatabases_ = null;

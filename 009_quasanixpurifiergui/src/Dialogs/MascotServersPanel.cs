@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using FileDlgExtenders;
 using quasanix.msparser;
-using quasanix.purifier.gui.bean;
 using quasanix.purifier.gui.Help;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Utilities;

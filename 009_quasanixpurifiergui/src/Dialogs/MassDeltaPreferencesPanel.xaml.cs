@@ -434,7 +434,7 @@ namespace quasanix.purifier.gui.Dialogs
                     {
                         if (options.LastErrorMessage != null)
                         {
-                            ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.LEVEL_ERROR, ms_loggingmonitor.Source_e.SOURCE_UNKNOWN, options.LastErrorMessage.Item1, options.LastErrorMessage.Item2);
+                            ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.LEVEL_ERROR, ms_loggingmonitor.Source_e.SOURCE_UNKNOWN, (int)options.LastErrorMessage.Item1, options.LastErrorMessage.Item2);
                             GUIUtils.ReportError(options.LastErrorMessage.Item2, true);
                         }
                     }
@@ -479,7 +479,7 @@ namespace quasanix.purifier.gui.Dialogs
 
                             // This branch uses LastErrorMessage without a null check, unlike the
                             // save path.
-                            ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.LEVEL_ERROR, ms_loggingmonitor.Source_e.SOURCE_UNKNOWN, Preferences.LastErrorMessage.Item1, Preferences.LastErrorMessage.Item2);
+                            ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.LEVEL_ERROR, ms_loggingmonitor.Source_e.SOURCE_UNKNOWN, (int)Preferences.LastErrorMessage.Item1, Preferences.LastErrorMessage.Item2);
                             GUIUtils.ReportError(Preferences.LastErrorMessage.Item2, true);
                         }
                     }

@@ -20,6 +20,8 @@ namespace quasanix.purifier.gui.Dialogs
     /// </summary>
     public partial class MultiFileInfo : INotifyPropertyChanged, IProjectFileDefinition
     {
+        // the source of a file of the open project (null for a file being added)
+        public ISource Source { get; private set; }
         private string sampleName_;
         /// <summary>
         /// Return / Set the SampleName of the datasource
@@ -238,7 +240,7 @@ namespace quasanix.purifier.gui.Dialogs
                     mdroapi.MDROProjectManager spMgr = PurifierApiExtensionMethods.PurifierApiExtensionMethods.CreateMDROProjectManager(quasanix.purifier_api.settings.MdroEnvironment.GetMdroEnvironment());
                     // The project is opened read-only and closed again in the finally block. Only
                     // its first data source spec is read.
-                    project = spMgr.Open(filename, (int)MDROOpenModeEnum.mdroReadOnly);
+                    project = spMgr.Open(filename, (int)mdroapi.MDROProjectFlags.MDROPROJECT_FLAG_OPEN_READ_ONLY);
 
                     if (project.IsOpen)
                     {

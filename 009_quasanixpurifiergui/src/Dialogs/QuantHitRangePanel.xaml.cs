@@ -234,7 +234,7 @@ namespace quasanix.purifier.gui.Dialogs
             else if (IsQuantitateDatabaseHits == true)
             {
                 // Needs a combo selection; with SelectedIndex at -1 the indexer throws.
-                success = Search.GetProteinRangesForDatabase(Databases[cbDatabases_.SelectedIndex], ref ranges);
+                success = Search.GetProteinRangesForDatabase(Databases[cbDatabases_.SelectedIndex], out ranges);
             }
             return success;
         }

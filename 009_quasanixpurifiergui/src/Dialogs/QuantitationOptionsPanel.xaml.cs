@@ -12,7 +12,7 @@ namespace quasanix.purifier.gui.Dialogs {
     using quasanix.purifier.gui.Utilities;
     using quasanix.purifier.gui.resources;
     using quasanix.purifier_api;
-    using quasanix.purifier_api.QuantitationData;
+    using static quasanix.purifier_api.QuantitationData;
     using PurifierApiExtensionMethods;
     using System;
 

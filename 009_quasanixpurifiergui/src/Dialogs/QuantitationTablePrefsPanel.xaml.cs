@@ -12,6 +12,7 @@ namespace quasanix.purifier.gui.Dialogs
 
     public partial class QuantitationTablePrefsPanel : UserControl, INotifyPropertyChanged
     {
+        private DistillerData2 preferences_;
         /// <summary>
         /// Header strings are read from the resource class and raise no change notification, so
         /// each label keeps the text it got when its binding first resolved.

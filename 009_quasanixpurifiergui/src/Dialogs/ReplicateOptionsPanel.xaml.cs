@@ -10,7 +10,6 @@ using quasanix.purifier_api;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier.gui.Lib;
-using mdrolib;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Dialogs

@@ -11,11 +11,8 @@ using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Results;
-using quasanix.purifier_api.Results.CrossLinking;
-using quasanix.purifier_api.Results.ReportingMethods;
-using quasanix.purifier_api.Utilities;
+using static quasanix.purifier_api.Results.ReportingMethods;
 using PurifierApiExtensionMethods;
-using PurifierExtensionMethods;
 
 namespace quasanix.purifier.gui.Dialogs
 {
@@ -30,6 +27,7 @@ namespace quasanix.purifier.gui.Dialogs
     /// </summary>
     public partial class ReportWizardDlg : Window
     {
+        private IProjectManager[] projectManagers_;
         private RadioButtonGrid ratioGroups_;
 
         /// <summary>Display a report wizard</summary>

@@ -13,11 +13,9 @@ using System.Windows.Xps.Packaging;
 using PurifierApiExtensionMethods;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.resources;
-using quasanix.purifier.gui.Workflow;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier.gui.Tables;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier.gui.Selection;
 
 namespace quasanix.purifier.gui.Dialogs
 {

@@ -248,7 +248,7 @@ namespace quasanix.purifier.gui.Dialogs {
 			scanPreferences.ClrGrid = ClrGrid.ToColorRef();
 			scanPreferences.ClrScan = ClrScan.ToColorRef();
 			scanPreferences.ClrText = ClrText.ToColorRef();
-			scanPreferences.DrawMethod = IsLineChecked ? ScanDraw.SD_Line : ScanDraw.SD_Solid;
+			scanPreferences.DrawMethod = IsLineChecked ? (int)ScanViewLib.DrawMethods.DrawAsLine : (int)ScanViewLib.DrawMethods.DrawAsSolid;
 			scanPreferences.OverView = IsOverviewScan;
             scanPreferences.AutoArrange = IsAutoRange;
 			scanPreferences.ClrDistance = ClrDistance.ToColorRef();
@@ -269,7 +269,7 @@ namespace quasanix.purifier.gui.Dialogs {
 			ClrScan = scanPreferences.ClrScan.ToWpfColor();
 			ClrText = scanPreferences.ClrText.ToWpfColor();
 			ClrDistance = scanPreferences.ClrDistance.ToWpfColor();
-			IsLineChecked = scanPreferences.DrawMethod == ScanDraw.SD_Line;
+			IsLineChecked = scanPreferences.DrawMethod == (int)ScanViewLib.DrawMethods.DrawAsLine;
 			IsOverviewScan = scanPreferences.OverView;
 			IsAutoRange = scanPreferences.AutoArrange;
 			ChargeDistance = scanPreferences.ChargeDistance;

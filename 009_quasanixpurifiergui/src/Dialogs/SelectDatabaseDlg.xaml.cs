@@ -8,12 +8,12 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using DevExpress.Xpf.Editors;
 using quasanix.purifier_api.distillerdata;
-using quasanix.purifier_api.PurifierApiExtensionMethods;
 
 using Purifier = quasanix.purifier.gui.resources.Purifier;
 using quasanix.msparser;
 using quasanix.purifier.gui.Help;
 using quasanix.purifier.gui.Lib;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Dialogs {
 	/// <summary>

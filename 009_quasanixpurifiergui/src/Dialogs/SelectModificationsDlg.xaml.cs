@@ -13,8 +13,8 @@ using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.config;
 using quasanix.purifier_api.distillerdata;
-using quasanix.purifier_api.PurifierApiExtensionMethods;
 using quasanix.purifier.gui.resources;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Dialogs
 {

@@ -198,7 +198,7 @@ namespace quasanix.purifier.gui.Dialogs
 						// code decides whether the server is reachable.
 						parent_.ActiveProjectDocument.ProjectManager.MascotServer.Connection.Login();
 
-						if (parent_.ActiveProjectDocument.ProjectManager.MascotServer.Connection.ErrorCode != Connection.ERR_CODE.ERR_NO_ERR)
+						if (parent_.ActiveProjectDocument.ProjectManager.MascotServer.Connection.ErrorCode != 0)
 						{
 							if (GUIUtils.DisplayYesNoMessage(string.Format(Purifier.IDS_MASCOT_SERVER_UNAVAILABLE, parent_.ActiveProjectManager.MascotServer.Host), true) != MessageBoxResult.Yes)
 							{
@@ -218,7 +218,7 @@ namespace quasanix.purifier.gui.Dialogs
 
 							waitCursor.UnpauseWait();
 
-							if (parent_.ActiveProjectManager.MascotServer.Connection.ErrorCode != Connection.ERR_CODE.ERR_NO_ERR || parent_.ActiveProjectManager.MascotServer.Connection.LastLoginResultCode != ms_http_client.LoginResultCode.QR_OK
+							if (parent_.ActiveProjectManager.MascotServer.Connection.ErrorCode != 0 || parent_.ActiveProjectManager.MascotServer.Connection.LastLoginResultCode != ms_http_client.LoginResultCode.QR_OK
 								)
 							{
 								parent_.DisplayWarningMessage(parent_.ActiveProjectManager.MascotServer.Connection.ErrorMessage);
@@ -313,7 +313,7 @@ namespace quasanix.purifier.gui.Dialogs
 					// When running in a remote session with the Never mode configured, redirection
 					// is forced to Always, and otherwise it is Never. This flips the configured
 					// value.
-					asd_.RedirectionVisibility = PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == Microsoft.DwayneNeed.Interop.RedirectionVisibility.Never ? Microsoft.DwayneNeed.Interop.RedirectionVisibility.Always : Microsoft.DwayneNeed.Interop.RedirectionVisibility.Never;
+					asd_.RedirectionVisibility = PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.Never ? Microsoft.DwayneNeed.Interop.RedirectionVisibility.Always : Microsoft.DwayneNeed.Interop.RedirectionVisibility.Never;
 					asd_.OutputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
 					asd_.InputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
 
@@ -493,7 +493,7 @@ namespace quasanix.purifier.gui.Dialogs
 
 			// If the connection is in an error state the form is left as it is and nothing is
 			// filled in.
-			if (parent_.ActiveProjectDocument.ProjectManager.MascotServer.Connection.ErrorCode != Connection.ERR_CODE.ERR_NO_ERR)
+			if (parent_.ActiveProjectDocument.ProjectManager.MascotServer.Connection.ErrorCode != 0)
 			{
 				return;//no databases?
 			}

@@ -12,8 +12,8 @@ using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.Events;
 using quasanix.purifier.gui.Tables;
 using quasanix.purifier_api.Peptide;
-using quasanix.purifier_api.PurifierApiExtensionMethods;
 using quasanix.purifier_api.Rover;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Graphs
 {

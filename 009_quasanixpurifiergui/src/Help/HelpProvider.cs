@@ -6,6 +6,7 @@ using System.Windows.Input;
 using DevExpress.Xpf.Bars;
 using quasanix.purifier_api;
 using PurifierApiExtensionMethods;
+using quasanix.purifier.gui.Utilities;
 
 namespace quasanix.purifier.gui.Help
 {
@@ -132,6 +133,37 @@ namespace quasanix.purifier.gui.Help
         }
 
 
+
+        /// <summary>
+        /// The help string attached to the element itself (FindHelp searches its parents too).
+        /// </summary>
+        public static string GetHelpString(DependencyObject obj)
+        {
+            return obj.GetValue(HelpStringProperty) as string;
+        }
+
+        /// <summary>
+        /// F1 on a WPF element: raises HelpRequest with the help of the element that has focus (or
+        /// of its nearest parent with one), else the default help of its type, else DefaultHelp.
+        /// </summary>
+        private static void executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (HelpRequest != null)
+            {
+                DependencyObject element = (e.OriginalSource as DependencyObject) ?? (sender as DependencyObject);
+                string helpString = element != null ? element.FindHelp() : string.Empty;
+                if (helpString.IsNullOrWhiteSpace() && element != null && typeDefaultHelp.ContainsKey(element.GetType()))
+                {
+                    helpString = typeDefaultHelp[element.GetType()];
+                }
+                if (helpString.IsNullOrWhiteSpace())
+                {
+                    helpString = DefaultHelp;
+                }
+                e.Handled = true;
+                HelpRequest(sender, new HelpEventArgs(helpString));
+            }
+        }
 
         public static string GetWinFormsHelpString(Component obj)
         {

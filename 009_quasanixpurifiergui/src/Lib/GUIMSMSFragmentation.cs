@@ -2,7 +2,6 @@ using System;
 using quasanix.purifier_api.Fragment;
 using quasanix.msparser;
 using mdroapi;
-using quasanix.purifier.distiller_gui;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
@@ -12,6 +11,23 @@ namespace quasanix.purifier.gui.Lib
 {
     public class GUIMSMSFragmentation : MSMSFragmentation
     {
+        private MassMarkLayout mmLayout_;
+
+        /// <summary>
+        /// Colours (COLORREF) of the N- and C-terminal ion series.
+        /// </summary>
+        public int NTermColour { get; set; }
+        public int CTermColour { get; set; }
+
+        /// <summary>
+        /// The preferences the fragmentation was made with.
+        /// </summary>
+        public DistillerData2 Preferences { get { return preferences_; } }
+
+        /// <summary>
+        /// The search the fragmentation was made for (null when made from a saved fragment).
+        /// </summary>
+        public Search Search { get; private set; }
 
         public override MassMarkLayout MMLayout
         {

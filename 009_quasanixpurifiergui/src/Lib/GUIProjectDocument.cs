@@ -27,6 +27,7 @@ using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.denovo;
+using quasanix.purifier_api.Digest;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.Events;
@@ -40,8 +41,10 @@ using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.xic;
 
 using mdroapi;
+using PeakList = quasanix.purifier_api.PeakList;
+using Scan = quasanix.purifier_api.Scan;
+using ProcessingOptions = mdroapi.ProcessingOptions;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.IO;
 using quasanix.purifier_api.Peptide;
 
 using PurifierApiExtensionMethods;
@@ -66,6 +69,7 @@ namespace quasanix.purifier.gui.Lib {
     public event RequestGUIRefreshHandler GUIRefreshRequested;
 
     public IPurifierGUIApplication Application { get; private set; }
+    public IProjectManager ProjectManager { get; private set; }
     private int selectedPeakListIndex_;
     private IPurifierTreeNode lastSelectedNode_ = null;
     private bool changed_ = false;
@@ -84,6 +88,11 @@ namespace quasanix.purifier.gui.Lib {
     private LockableValue<bool> closing_ = new LockableValue<bool>(false);
     private LockableValue<bool> closed_ = new LockableValue<bool>(false);
     private List<PeakListTreePeakListNode> pklNodes_ = new List<PeakListTreePeakListNode>();
+    private QueueWrapper<PeakList> ntaDenovoPeakLists_;
+    private Dictionary<FragmentT, GUIMSMSFragmentation> fragmentFragmentations_;
+    private Dictionary<DigestT, EnzymeDigest> digestDigests_;
+    private ISource currentSource_;
+    private Scan currentScan_;
 
     internal LoadProteinsTreeHandler LoadProteinsTreeHandler;
     internal LoadSearchHandler LoadSearchHandler;
@@ -97,6 +106,7 @@ namespace quasanix.purifier.gui.Lib {
     internal FragmentPeptideHandler FragmentPeptideHandler;
     internal StartSequenceTagMenuHandler StartSequenceTagMenuHandler;
     internal UpdateSequenceTagHandler UpdateSequenceTagHandler;
+    internal DeNovoPeakListHandler DeNovoPeakListHandler;
     internal DeNovoAllPeakListsHandler DeNovoAllPeakListsHandler;
     internal DeNovoScanRangeHandler DeNovoScanRangeHandler;
     internal DeNovoUnassignedListHandler DeNovoUnassignedListHandler;
@@ -565,7 +575,7 @@ namespace quasanix.purifier.gui.Lib {
                   Application.ScanViewManager.GetScanViewer(ProjectManager, out scanView);
                   if (scanView != null) {
                     try {
-                      scanView.ShowSpectrum(node as ISpectrumSource);
+                      scanView.ShowSpectrum(node as ISpectrumSource, false, Application.Settings.IsDisplayedMassRangeLocked);
                     }
                     catch (Exception ex) {
                       GUIUtils.ReportException(ex, Source_e.gui, true);
@@ -985,7 +995,7 @@ namespace quasanix.purifier.gui.Lib {
 
           // Loading or unloading a source updates the main window title.
           if ((Application != null) && (Application is PurifierMainWindow)) {
-            ((Application as PurifierMainWindow).UpdateTitle());
+            (Application as PurifierMainWindow).UpdateTitle();
           }
         }
       }
@@ -1064,7 +1074,7 @@ namespace quasanix.purifier.gui.Lib {
     public void DoSave() {
       if (ProjectManager.IsExistingProjectFile) {
         using (new ApplicationBusyLock()) {
-          using (ProjectManager.CreateSaveProgressWrapper()) {
+          using (ProjectManager.CreateSaveProgressWrapper(false, true)) {
             try {
               using (new WFHLongWaitHelper(Application.ScanViewManager, Application.ExplorerTreesManager)) {
                 if (!ProjectManager.SaveAs(ProjectManager.ProjectFilename)) {
@@ -1135,7 +1145,7 @@ namespace quasanix.purifier.gui.Lib {
           using (new WinFormsHelpHelper(sfd, "Documents/Reference/Toolbars.htm")) {
             res = sfd.BusyShowDialog();
             if (res == DialogResult.OK) {
-              using (ProjectManager.CreateSaveProgressWrapper()) {
+              using (ProjectManager.CreateSaveProgressWrapper(false, true)) {
                 using (new WFHLongWaitHelper(Application.ScanViewManager, Application.ExplorerTreesManager)) {
                   if (!sfd.FileName.IsNullOrWhiteSpace()) {
                     try {
@@ -1224,7 +1234,7 @@ namespace quasanix.purifier.gui.Lib {
               wc.PauseWait();
               Dictionary<string, string> searchOptions = null;
               SubmitMascotSearchDlg subDlg = new SubmitMascotSearchDlg(Application, IsMSMSSearchDataSet ?
-                      SubmitMascotSearchDlg.SearchFormType_e.ProcessAndSearch : SubmitMascotSearchDlg.SearchFormType_e.MS1SearchOnly);
+                      SubmitMascotSearchDlg.SearchFormType_e.MIS : SubmitMascotSearchDlg.SearchFormType_e.PMF);
               subDlg.Owner = Application.ApplicationMainWindow;
               bool? ret = subDlg.DoShowDialog(false);
               if (ret.HasValue && ret.Value) {
@@ -1359,8 +1369,8 @@ namespace quasanix.purifier.gui.Lib {
             }
           }
           if (submitSearch) {
-            SubmitMascotSearchDlg subDlg = new SubmitMascotSearchDlg(Application, IsMSMSSearchDataSet ? SubmitMascotSearchDlg.SearchFormType_e.ProcessAndSearch :
-                                                                                      SubmitMascotSearchDlg.SearchFormType_e.MS1SearchOnly);
+            SubmitMascotSearchDlg subDlg = new SubmitMascotSearchDlg(Application, IsMSMSSearchDataSet ? SubmitMascotSearchDlg.SearchFormType_e.MIS :
+                                                                                      SubmitMascotSearchDlg.SearchFormType_e.PMF);
             subDlg.Owner = Application.ApplicationMainWindow;
             ret = subDlg.DoShowDialog(false);
             if (ret.HasValue && ret.Value) {
@@ -1450,7 +1460,7 @@ namespace quasanix.purifier.gui.Lib {
               Search search = null;
               // Reusing a matching merged result avoids submitting the search again. NewSearch is
               // false, so the completion handler selects the existing node instead of adding one.
-              if (ProjectManager.TryFindMatchingSearchResult(searchOptions, ref search, progress)) {
+              if (ProjectManager.TryFindMatchingSearchResult(searchOptions, out search, progress)) {
                 Application.LogMessage("Process And Search: Matching search result found");
                 args.Result = search;
                 sender.AddRunWorkerCompletedEventArgsParameters("NewSearch", false);
@@ -3042,6 +3052,18 @@ namespace quasanix.purifier.gui.Lib {
           fragmentFragmentations_.Remove(fragment);
         }
       }
+    }
+
+    public EnzymeDigest GetDigest(DigestT digest) {
+      if (digestDigests_ == null) {
+        digestDigests_ = new Dictionary<DigestT, EnzymeDigest>();
+      }
+      if (!digestDigests_.ContainsKey(digest)) {
+        // Digests are cached per calculator digest, like the fragmentations above, until
+        // RemoveEnzymeDigest is called.
+        digestDigests_.Add(digest, new EnzymeDigest(ProjectManager));
+      }
+      return digestDigests_[digest];
     }
 
     public void RemoveEnzymeDigest(DigestT digest) {

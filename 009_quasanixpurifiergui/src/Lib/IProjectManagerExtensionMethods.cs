@@ -108,7 +108,7 @@ namespace quasanix.purifier.gui.Lib
 					case MascotConfigFiles.ConfigFileSources_e.CACHED:
 						if (PurifierGUISettings.PurifierApplication.Settings.IsShowUseCachedConfigFilesAgain)
 						{
-							var dlg = new Dialogs.DismissableDlg("DontDisplayUseConfigFromCache") {Owner = PurifierGUISettings.PurifierApplication.ApplicationMainWindow};
+							var dlg = new Dialogs.DismissableDlg("DontDisplayUseConfigFromCache", Dialogs.DismissableDlg.DismissableDlgMode_e.YesNo) {Owner = PurifierGUISettings.PurifierApplication.ApplicationMainWindow};
 							// The server name is filled in only for the CGI error; otherwise that
 							// placeholder is left empty.
 							dlg.Message = string.Format(ErrorMessagesGUI.ERR_USE_LOCAL_CACHED_CONFIG, error == CgiReturnError ? manager.MascotServer.ServerWithoutCGI() : string.Empty, reason);
@@ -122,7 +122,7 @@ namespace quasanix.purifier.gui.Lib
 					case MascotConfigFiles.ConfigFileSources_e.FILE:
 						if (PurifierGUISettings.PurifierApplication.Settings.IsShowUseFileConfigFilesAgain)
 						{
-							var dlg = new Dialogs.DismissableDlg("DontDisplayUseConfigFromFile") { Owner = PurifierGUISettings.PurifierApplication.ApplicationMainWindow };
+							var dlg = new Dialogs.DismissableDlg("DontDisplayUseConfigFromFile", Dialogs.DismissableDlg.DismissableDlgMode_e.YesNo) { Owner = PurifierGUISettings.PurifierApplication.ApplicationMainWindow };
 							dlg.Message = string.Format(ErrorMessagesGUI.ERR_WILL_USE_CACHED_CONFIG, error == CgiReturnError ? manager.MascotServer.ServerWithoutCGI() : string.Empty, reason);
 							var res = dlg.DoShowDialog();
 							if (res == false)

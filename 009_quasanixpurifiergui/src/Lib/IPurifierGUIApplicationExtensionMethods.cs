@@ -9,7 +9,6 @@ using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.internalclasses;
-using QuasaNix.Purifier.GUI;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Lib

@@ -1,7 +1,7 @@
 using quasanix.purifier_api;
 using quasanix.purifier.gui.resources;
 using System.IO;
-using static MDROExtensionMethods.MDROExtensionMethods;
+using static quasanix.purifier.gui.Lib.MDROExtensionMethods;
 
 namespace quasanix.purifier.gui.Lib
 {

@@ -2,7 +2,6 @@ using System.Windows;
 
 using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
-using quasanix.purifier_api.extensionmethods;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.settings;
@@ -11,9 +10,10 @@ using quasanix.purifier.gui.resources;
 using PurifierApiExtensionMethods;
 using ScanViewLib;
 using mdroapi;
+using ProcessingOptions = mdroapi.ProcessingOptions;
 using Alphaleonis.Win32.Filesystem;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.settings.FileTypes;
+using static quasanix.purifier.gui.settings.FileTypes;
 
 namespace quasanix.purifier.gui.Lib
 {
@@ -206,10 +206,10 @@ namespace quasanix.purifier.gui.Lib
             switch (scanType.Class)
             {
                 case mdroScanClass_e.mdroScanClassSIM:
-                    return Trees.IDS_SCANCLASS_SIM;
+                    return resources.Trees.IDS_SCANCLASS_SIM;
 
                 case mdroScanClass_e.mdroScanClassZoom:
-                    return Trees.IDS_SCANCLASS_ZOOM;
+                    return resources.Trees.IDS_SCANCLASS_ZOOM;
 
                 case mdroScanClass_e.mdroScanClassMS:
                     short ms_level = scanType.MSLevel;
@@ -218,38 +218,38 @@ namespace quasanix.purifier.gui.Lib
                     {
                         if (ms_level == 1)
                         {
-                            return Trees.IDS_SCANCLASS_DIA_MS;
+                            return resources.Trees.IDS_SCANCLASS_DIA_MS;
                         }
                         else if (ms_level == 2)
                         {
-                            return Trees.IDS_SCANCLASS_DIA_MSMS;
+                            return resources.Trees.IDS_SCANCLASS_DIA_MSMS;
                         }
                     }
 
                     if (ms_level == 1)
                     {
-                        return Trees.IDS_SCANCLASS_MS;
+                        return resources.Trees.IDS_SCANCLASS_MS;
                     }
                     else if (ms_level == 2)
                     {
-                        return Trees.IDS_SCANCLASS_MSMS;
+                        return resources.Trees.IDS_SCANCLASS_MSMS;
                     }
                     return string.Format("MS{0}", ms_level);
 
                 case mdroScanClass_e.mdroScanClassNL:
-                    return Trees.IDS_SCANCLASS_NL;
+                    return resources.Trees.IDS_SCANCLASS_NL;
 
                 case mdroScanClass_e.mdroScanClassSRM:
-                    return Trees.IDS_SCANCLASS_SRM;
+                    return resources.Trees.IDS_SCANCLASS_SRM;
 
                 case mdroScanClass_e.mdroScanClassNG:
-                    return Trees.IDS_SCANCLASS_NG;
+                    return resources.Trees.IDS_SCANCLASS_NG;
 
                 case mdroScanClass_e.mdroScanClassCalib:
-                    return Trees.IDS_SCANCLASS_CALIB;
+                    return resources.Trees.IDS_SCANCLASS_CALIB;
 
                 default: // mdroScanClassUnknown
-                    return Trees.IDS_SCANCLASS_UNKNOWN;
+                    return resources.Trees.IDS_SCANCLASS_UNKNOWN;
             }
         }
 

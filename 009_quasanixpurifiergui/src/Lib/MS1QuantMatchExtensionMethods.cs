@@ -57,7 +57,7 @@ namespace quasanix.purifier.gui.Lib
 					}
 				}
 				
-				foreach ( ms_ms1quant_match_ratio.ratioStatusCode status in EnumExtensions.GetEnumerator(default(ms_ms1quant_match_ratio.ratioStatusCode)) )
+				foreach ( ms_ms1quant_match_ratio.ratioStatusCode status in EnumExtensions.GetEnumerator<ms_ms1quant_match_ratio.ratioStatusCode>(default(ms_ms1quant_match_ratio.ratioStatusCode)) )
 				{
 					// A status flag is listed only if its bit is set in the ratio status. The low
 					// total intensity flag is also dropped unless the total intensity quality

@@ -14,10 +14,11 @@ using quasanix.purifier_api;
 using quasanix.purifier_api.Events;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.progress;
-using quasanix.purifier_api.quantitationresults;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.Utils;
 using PurifierApiExtensionMethods;
+using IPeakListFormatOptions = mdroapi.IPeakListFormatOptions;
+using IPeakListFormatOptions7 = mdroapi.IPeakListFormatOptions7;
 using DoWorkEventArgs = System.ComponentModel.DoWorkEventArgs;
 using RunWorkerCompletedEventArgs = System.ComponentModel.RunWorkerCompletedEventArgs;
 
@@ -1055,7 +1056,7 @@ namespace quasanix.purifier.gui.Lib
                     // A failed status query means the task is not known to the server; it is
                     // logged and the method returns with args.Result left unset, so the node
                     // priority is not updated.
-                    if (clientSrch.getStatus(ref startSearchStatus, ref tempQueryNumb))
+                    if (clientSrch.getStatus(out startSearchStatus, out tempQueryNumb))
                     {
 
                         if (startSearchStatus == ASC_SEARCHING ||
@@ -1421,7 +1422,7 @@ namespace quasanix.purifier.gui.Lib
                     bool newQuant = false;
                     try
                     {
-                        (args.Argument as Search).Load(ref newQuant, isLoadQuant);
+                        (args.Argument as Search).Load(out newQuant, isLoadQuant);
                         if (!(args.Argument as Search).IsValid)
                         {
                             sender.SetError((args.Argument as Search).getLastError(), (args.Argument as Search).getLastErrorString());

@@ -7,7 +7,7 @@ using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier_api.QuantitationData;
+using static quasanix.purifier_api.QuantitationData;
 using quasanix.purifier_api.Utils;
 using PurifierApiExtensionMethods;
 
@@ -349,7 +349,7 @@ namespace quasanix.purifier.gui.Lib
             isolatedPrecursorTest.SetSetMethodString("setIsolatedPrecursor", quality);
             list.Add(isolatedPrecursorTest);
 
-            var isolatedPrecursorThresholdTest = new PurifierTreeViewItem(quality.getIsolatedPrecursorThreshold(), !isreadonly && !method.IsMS2QuantMethod(), Purifier.IDH_FRACTION_THRESHOLD, typeof(double), 0, 1, bold: false);
+            var isolatedPrecursorThresholdTest = new PurifierTreeViewItem(quality.getIsolatedPrecursorThreshold(), !isreadonly && !method.IsMS2QuantMethod(), Purifier.IDH_FRACTION_THRESHOLD, typeof(double), 0, 1);
             isolatedPrecursorThresholdTest.SetHelpTextString(HtmlFormattedText.TXT_FRACTION_THRESHOLD_HELP);
             isolatedPrecursorThresholdTest.SetSetMethodString("setIsolatedPrecursorThreshold", quality);
             list.Add(isolatedPrecursorThresholdTest);
@@ -370,7 +370,7 @@ namespace quasanix.purifier.gui.Lib
                 intensityTest.SetSetMethodString("setTotalIntensity", quality);
                 list.Add(intensityTest);
 
-                var intensityThresholdTest = new PurifierTreeViewItem(quality.getTotalIntensityThreshold().ToDouble(0), !isreadonly && !method.IsMS2QuantMethod(), Purifier.IDH_INTENSITY_THRESHOLD, typeof(double), 0, null, bold: false);
+                var intensityThresholdTest = new PurifierTreeViewItem(quality.getTotalIntensityThreshold().ToDouble(0), !isreadonly && !method.IsMS2QuantMethod(), Purifier.IDH_INTENSITY_THRESHOLD, typeof(double), 0, null);
                 intensityThresholdTest.SetHelpTextString(HtmlFormattedText.TXT_INTENSITY_THRESHOLD_HELP);
                 intensityThresholdTest.SetSetMethodString("setTotalIntensityThreshold", quality);
                 list.Add(intensityThresholdTest);
@@ -507,14 +507,14 @@ namespace quasanix.purifier.gui.Lib
                 stdErrorThresholdTest.SetSetMethodString("setElutionProfileCorrelationThreshold", integration);
                 list.Add(stdErrorThresholdTest);
 
-                var matchedThresholdTest = new PurifierTreeViewItem(integration.getMatchedRho().ToDouble(0), !isreadonly, Purifier.IDH_CORRELATION_THRESHOLD, typeof(double), 0, 1, bold: false);
+                var matchedThresholdTest = new PurifierTreeViewItem(integration.getMatchedRho().ToDouble(0), !isreadonly, Purifier.IDH_CORRELATION_THRESHOLD, typeof(double), 0, 1);
                 matchedThresholdTest.SetHelpTextString(HtmlFormattedText.TXT_CORRELATION_THRESHOLD_HELP);
                 matchedThresholdTest.SetSetMethodString("setMatchedRho", integration);
                 list.Add(matchedThresholdTest);
 
                 // The XIC threshold, all charge states threshold, maximum XIC width and smoothing
                 // are created with editable set to false.
-                var XICThresholdTest = new PurifierTreeViewItem(integration.getXicThreshold().ToDouble(0), !isreadonly, Purifier.IDH_XIC_THRESHOLD, typeof(double), 0, 1, editable: false, bold: false);
+                var XICThresholdTest = new PurifierTreeViewItem(integration.getXicThreshold().ToDouble(0), false, Purifier.IDH_XIC_THRESHOLD, typeof(double), 0, 1);
                 XICThresholdTest.SetHelpTextString(HtmlFormattedText.TXT_XIC_THRESHOLD_HELP);
                 XICThresholdTest.SetSetMethodString("setXicThreshold", integration);
                 list.Add(XICThresholdTest);
@@ -523,17 +523,17 @@ namespace quasanix.purifier.gui.Lib
                 allChargesTest.SetHelpTextString(HtmlFormattedText.TXT_ALL_CHARGE_STATES_HELP);
                 allChargesTest.SetSetMethodString("setAllChargeStates", integration);
                 list.Add(allChargesTest);
-                var allChargesThresholdTest = new PurifierTreeViewItem(integration.getAllChargeStatesThreshold().ToDouble(0), !isreadonly, Purifier.IDH_ALL_CHARGE_STATES_THRESHOLD, typeof(double), 0, 1, editable: false, bold: false);
+                var allChargesThresholdTest = new PurifierTreeViewItem(integration.getAllChargeStatesThreshold().ToDouble(0), false, Purifier.IDH_ALL_CHARGE_STATES_THRESHOLD, typeof(double), 0, 1);
                 allChargesThresholdTest.SetHelpTextString(HtmlFormattedText.TXT_ALL_CHARGE_STATES_THRESHOLD_HELP);
                 allChargesThresholdTest.SetSetMethodString("setAllChargeStatesThreshold", integration);
                 list.Add(allChargesThresholdTest);
 
-                var maxXICTest = new PurifierTreeViewItem(integration.getXicMaxWidth(), !isreadonly, Purifier.IDH_MAX_XIC_WIDTH, typeof(int), 0, null, editable: false);
+                var maxXICTest = new PurifierTreeViewItem(integration.getXicMaxWidth(), false, Purifier.IDH_MAX_XIC_WIDTH, typeof(int), 0, null);
                 maxXICTest.SetHelpTextString(HtmlFormattedText.TXT_XIC_MAX_WIDTH_HELP);
                 maxXICTest.SetSetMethodString("setXicMaxWidth", integration);
                 list.Add(maxXICTest);
 
-                var smootheTest = new PurifierTreeViewItem(integration.getXicSmoothing(), !isreadonly, Purifier.IDH_XIC_SMOOTHING, typeof(int), 0, null, editable: false);
+                var smootheTest = new PurifierTreeViewItem(integration.getXicSmoothing(), false, Purifier.IDH_XIC_SMOOTHING, typeof(int), 0, null);
                 smootheTest.SetHelpTextString(HtmlFormattedText.TXT_XIC_SMOOTHING_HELP);
                 smootheTest.SetSetMethodString("setXicSmoothing", integration);
                 list.Add(smootheTest);

@@ -16,6 +16,7 @@ namespace quasanix.purifier.gui.Lib
     /// </summary>
     public class PeakDetectionThread : quasanix.purifier_api.Utils.ThreadBase
     {
+        private quasanix.purifier_api.Project project_;
 		private PeakListsManager manager_;
 		private Worker sender_;
 		private int index_;

@@ -613,7 +613,7 @@ namespace quasanix.purifier.gui.Lib
                         return;
                     }
 
-                    if (sender.Error != ErrorCodes_e.SUCCESS)
+                    if ((ErrorCodes_e)sender.Error != ErrorCodes_e.SUCCESS)
                     {
                         this.Application.ReportError(sender.ErrorMessage);
 
@@ -666,8 +666,8 @@ namespace quasanix.purifier.gui.Lib
                                                            // 1-based.
                                                            PeakDetectionCompletedEventArgs.PeakListCompletionStatus_e peakListCompletionStatus =
                                                                ((sender.CancellationPending || sender.IsCancelled)
-                                                                    ? PeakDetectionCompletedEventArgs.PeakListCompletionStatus_e.AbortedWithPartialResult
-                                                                    : PeakDetectionCompletedEventArgs.PeakListCompletionStatus_e.Completed);
+                                                                    ? PeakDetectionCompletedEventArgs.PeakListCompletionStatus_e.CANCELLED
+                                                                    : PeakDetectionCompletedEventArgs.PeakListCompletionStatus_e.COMPLETED);
                                                            this.PeakDetectionFinished(this,
                                                                                       new PeakDetectionCompletedEventArgs(
                                                                                                                           manager,
@@ -836,7 +836,7 @@ namespace quasanix.purifier.gui.Lib
 
             // The processed range is recorded only after a successful run that was not cancelled,
             // so a partial run never looks like it matches later.
-            if (sender.Error == ErrorCodes_e.SUCCESS && !args.Cancel)
+            if ((ErrorCodes_e)sender.Error == ErrorCodes_e.SUCCESS && !args.Cancel)
             {
                 this.SetPeaklistsProcessingRange(document, (int)parameters["start_scan"],
                                        (int)parameters["end_scan"], mdroUnits_e.mdroUnitsScanNumber);
@@ -988,7 +988,7 @@ namespace quasanix.purifier.gui.Lib
                         {
                             // The message shown is the cancel message only for a clean
                             // cancellation; otherwise it carries the worker's error text.
-                            sender.UpdateProgressIndeterminate(args.Cancel && sender.Error == ErrorCodes_e.SUCCESS
+                            sender.UpdateProgressIndeterminate(args.Cancel && (ErrorCodes_e)sender.Error == ErrorCodes_e.SUCCESS
                                                                    ? Purifier.TXT_CANCEL_PENDING
                                                                    : string.Format(Purifier.TXT_ERROR_CANCEL_PENDING, sender.ErrorMessage),
                                                                ProgressStatus.SEVERE_ERROR);
@@ -1003,7 +1003,7 @@ namespace quasanix.purifier.gui.Lib
                         }
 
                         // thread had some error, detect that situation and exit
-                        if (sender.Error != ErrorCodes_e.SUCCESS)
+                        if ((ErrorCodes_e)sender.Error != ErrorCodes_e.SUCCESS)
                         {
                             return;
                         }
@@ -1058,7 +1058,7 @@ namespace quasanix.purifier.gui.Lib
                 }
             }
 
-            if (sender.Error == ErrorCodes_e.SUCCESS && !args.Cancel)
+            if ((ErrorCodes_e)sender.Error == ErrorCodes_e.SUCCESS && !args.Cancel)
             {
                 this.SetPeaklistsProcessingRange(document, (int)parameters["start_scan"],
                                                  (int)parameters["end_scan"], mdroUnits_e.mdroUnitsScanNumber);
@@ -1073,6 +1073,29 @@ namespace quasanix.purifier.gui.Lib
             {
                 this.peakListsProcessRange_.Remove(document);
             }
+        }
+
+        /// <summary>
+        /// Runs the peak detection of one project over the processing range held in the worker's
+        /// parameters ("start_scan", "end_scan"; -1 for every scan) and writes the peak lists to the
+        /// project's temp peak list file. Returns that file's name, or an empty string when the
+        /// processing was cancelled or gave no peak lists.
+        /// </summary>
+        internal string ProcessScans(Worker sender, Project project, int projectIndex, short percentPerProject,
+                                     DoWorkEventArgs args, Dictionary<string, object> parameters)
+        {
+            int startScan = parameters.ContainsKey("start_scan") ? (int)parameters["start_scan"] : -1;
+            int endScan = parameters.ContainsKey("end_scan") ? (int)parameters["end_scan"] : -1;
+
+            mdroProcessingStatus_e status;
+            PeakLists peakLists = project.ProcessScans(out status, startScan, endScan, sender);
+            if (peakLists == null || sender.IsCancelled || args.Cancel)
+            {
+                return string.Empty;
+            }
+
+            string filename = project.GetTempPeakListsFilename(startScan, endScan);
+            return peakLists.ExportTempFile(ref filename) ? filename : string.Empty;
         }
 
         /// <summary>

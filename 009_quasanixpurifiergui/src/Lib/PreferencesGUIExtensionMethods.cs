@@ -8,7 +8,6 @@ using quasanix.purifier_api.legacy;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.modificationimport;
 using quasanix.purifier_api.Peptide;
 using quasanix.purifier_api.Protein;
 using quasanix.purifier_api.Rover;

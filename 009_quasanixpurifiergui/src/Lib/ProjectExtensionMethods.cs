@@ -11,6 +11,7 @@ using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.tasks;
 using mdroapi;
+using Scan = quasanix.purifier_api.Scan;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Lib
@@ -35,7 +36,7 @@ namespace quasanix.purifier.gui.Lib
 				Action processFunction =
 					delegate
 					{
-						result = project.ProcessScans(ref resultStatus, minScanNumber, maxScanNumber, sender, updateProjectSettingsRange);
+						result = project.ProcessScans(out resultStatus, minScanNumber, maxScanNumber, sender, updateProjectSettingsRange);
 					};
 				if (PurifierApiEnvironment.IsMDRONTA == true || GUIUtils.IsUIThread)
 				{

@@ -55,7 +55,7 @@ namespace quasanix.purifier.gui.Lib
             BindingOperations.SetBinding(this, ValueProperty, binding);
             // The store is fetched and the handler subscribed in the constructor, so a notifier
             // that is never disposed stays on the store's event.
-            _fields = agp.DynamicFieldsImp.GetDynamicFields();
+            _fields = quasanix.purifier.gui.Lib.DynamicFieldsImp.GetDynamicFields();
             _fields.DynamicPropertyChanged += _fields_DynamicPropertyChanged;
         }
 

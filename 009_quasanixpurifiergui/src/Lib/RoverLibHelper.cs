@@ -24,8 +24,7 @@ using quasanix.purifier.gui.settings;
 using quasanix.purifier_api.denovo;
 using quasanix.denovo;
 using mdroapi;
-using quasanix.purifier.gui.Documents;
-using quasanix.purifier_api.Processing;
+using PeakList = quasanix.purifier_api.PeakList;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Lib
@@ -1060,7 +1059,7 @@ namespace quasanix.purifier.gui.Lib
                 trace.Init(purifierTrace.Count);
                 for (int i = 0; i < purifierTrace.Count; ++i)
                 {
-                    purifierTrace.GetXY(i, ref mz, ref intensity);
+                    purifierTrace.GetXY(i, out mz, out intensity);
                     trace.SetXY(i, mz, intensity);
                 }
             }

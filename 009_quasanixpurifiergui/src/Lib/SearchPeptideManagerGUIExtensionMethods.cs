@@ -284,7 +284,7 @@ namespace quasanix.purifier.gui.Lib
 										string offset = new string(' ', sb.Length);
 										string name = null;
 										double delta = 0;
-										ms_modvector mv = manager.FindErrorTolerantAssignments(query, rank, secter, res, ref name, ref delta);
+										ms_modvector mv = manager.FindErrorTolerantAssignments(query, rank, secter, res, out name, out delta);
 										sb.Append(resources.Purifier.IDS_POSSIBLE_ASSIGNMENTS);
 										sb.Append(@"\line ");
 										if (mv.getNumberOfModifications() > 0)
@@ -384,7 +384,7 @@ namespace quasanix.purifier.gui.Lib
 							tooltipText.AppendLine(@"\row ");
 						}
 						ms_peptide p = null;
-						if (manager.GetPeptide(query, i, ref p))
+						if (manager.GetPeptide(query, i, out p))
 						{
 							bool boldIt = (i == rank);
 							bool isETAssignment = p.getIsFromErrorTolerant();
@@ -488,7 +488,7 @@ namespace quasanix.purifier.gui.Lib
 					string component = peptide.getComponentStr();
 					string msgs = string.Empty;
 					ms_ms1quant_peptide_status status = null;
-					if (manager.GetPeptideMS1QuantStatus(query, rank, ref status))
+					if (manager.GetPeptideMS1QuantStatus(query, rank, out status))
 					{
 						// A component reported by the quant status takes priority over the one
 						// stored on the peptide.

@@ -6,8 +6,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using Alphaleonis.Win32.Filesystem;
-using quasanix.purifier.gui.IOClasses;
-using PurifierApi;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Lib

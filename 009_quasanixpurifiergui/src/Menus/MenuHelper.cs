@@ -15,7 +15,6 @@ using DevExpress.Xpf.Docking.Base;
 using quasanix.msparser;
 using quasanix.purifier.gui.Utilities;
 using Alphaleonis.Win32.Filesystem;
-using quasanix.msparser.configuration;
 using quasanix.purifier_api;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier.gui.Lib;
@@ -30,6 +29,8 @@ using quasanix.purifier.gui.settings;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.Utils;
 using mdroapi;
+using ProcessingOptions = mdroapi.ProcessingOptions;
+using Peak = quasanix.purifier_api.Peak;
 using quasanix.purifier_api.errors;
 using PurifierApiExtensionMethods;
 

@@ -7,11 +7,7 @@ namespace quasanix.purifier.gui.Menus {
 	using System.Windows.Data;
 
 	using quasanix.purifier.gui;
-	using quasanix.purifier.gui.Agilent;
-	using quasanix.purifier.gui.Data;
 	using quasanix.purifier.gui.Lib;
-	using quasanix.purifier.gui.Part1;
-	using quasanix.purifier.gui.Part2;
 	using quasanix.purifier.gui.resources;
 	using quasanix.purifier.gui.Trees;
 	using quasanix.purifier.gui.Utilities;
@@ -269,7 +265,7 @@ namespace quasanix.purifier.gui.Menus {
 					menu.Items.Add(deleteSummedScanMenu);
 					menu.Items.Add(makeExportProfileDataMenuItem(node, wnd));
 					return;
-				} else if (node is SourceTreeCalibrationNode || node is SourceTreeNLNode || node is SourceTreeNGNode || (node is SourceTreeMSNode && node.GetSource().ExperimentType != ExperimentType.mgf)) {
+				} else if (node is SourceTreeCalibrationNode || node is SourceTreeNLNode || node is SourceTreeNGNode || (node is SourceTreeMSNode && node.GetSource().Format != mdroapi.mdroDataSourceFormat_e.mdroDataSourceFormatText)) {
 					menu.Items.Add(makeExportProfileDataMenuItem(node, wnd));
 					return;
 				} else if (node is SourceTreeRawFileNode) {

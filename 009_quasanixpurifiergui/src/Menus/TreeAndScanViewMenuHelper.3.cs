@@ -1,6 +1,5 @@
 using DevExpress.Xpf.Docking;
 using quasanix.msparser;
-using quasanix.purifier.fragmentation;
 using System;
 using System.Windows.Controls;
 using System.Windows;
@@ -12,23 +11,11 @@ using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.Trees;
 using quasanix.purifier_api;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.extensions;
-using quasanix.purifier.gui.LabelFree;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier.gui.iTRAQ;
-using quasanix.purifier.gui.reports;
-using quasanix.purifier.params_editor.controls;
 using quasanix.purifier_api.Protein;
 using quasanix.purifier_api.Digest;
-using quasanix.purifier_api.Opair;
 using quasanix.purifier.gui.Menus;
 using quasanix.purifier_api.Peptide;
-using quasanix.purifier.gui.Experiment;
-using quasanix.purifier.gui.Modifications;
-using PurifierApi;
-using quasanix.purifier.gui.Quantification;
-using quasanix.purifier.params_editor;
-using quasanix.purifier.gui.Profiles;
 using ScanViewAx;
 
 namespace quasanix.purifier.gui.Menus

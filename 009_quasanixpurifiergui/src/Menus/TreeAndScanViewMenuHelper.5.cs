@@ -5,6 +5,8 @@ using quasanix.purifier_api;
 using quasanix.purifier_api.Fragment;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Results;
+using Peptide = quasanix.purifier_api.Peptide;
+using Protein = quasanix.purifier_api.Protein;
 using PurifierApiExtensionMethods;
 using System;
 using System.Windows;

@@ -411,7 +411,7 @@ namespace quasanix.purifier.gui.Menus
         {
             if ((sender is MenuItem) && ((sender as MenuItem).CommandParameter != null))
             {
-                await ExtensionMethods.ApplicationMSBlast((sender as MenuItem).CommandParameter as IMSBlastSupport);
+                CreateGoogleSearchHandler(sender, e);
             }
         }
         #endregion

@@ -15,8 +15,9 @@ using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api.Fragment;
 using quasanix.purifier_api.errors;
 using mdroapi;
+using Scan = quasanix.purifier_api.Scan;
 using quasanix.purifier.gui.Dialogs;
-using quasanix.purifier.gui.Lib.MSBlastServerExtensions;
+using static quasanix.purifier.gui.Lib.MSBlastServerExtensions;
 using AxScanViewLib;
 using quasanix.purifier.gui.resources;
 using DevExpress.Xpf.Docking;
@@ -117,7 +118,7 @@ namespace quasanix.purifier.gui.Menus
             if (sender is MenuItem && (sender as MenuItem).CommandParameter != null && (sender as MenuItem).CommandParameter is Search)
             {
                 Search srch = (sender as MenuItem).CommandParameter as Search;
-                ProjectErrors errors = null;
+                ErrorHandler errors = null;
 
                 CancellationTokenSource ctSource = new CancellationTokenSource();
                 CancellationToken ct = ctSource.Token;
@@ -128,12 +129,7 @@ namespace quasanix.purifier.gui.Menus
                 // that value is read back on the UI thread after the await.
                 bool res = await Task.Factory.StartNew<bool>(() =>
                 {
-                    if (srch.CanDownloadPercolator(
-                        out errors) && errors.isValid())
-                    {
-                        return srch.DownloadPercolator(out errors);
-                    }
-                    return false;
+                    return srch.DownloadPercolatorFiles(out errors);
                 }, ct);
                 // A true result shows a confirmation. A false result reports only when errors is
                 // invalid, so a refusal that records no error shows no message.
@@ -228,7 +224,7 @@ namespace quasanix.purifier.gui.Menus
                     {
                         // The preferences are replaced only when the dialog returns true and also
                         // reports e_OK as its action.
-                        if (preferencesDlg.ReturnAction == PreferencesDlg.ReturnAction_e.e_OK)
+                        if (preferencesDlg.ReturnAction == PreferencesDlg.SelectedAction.OK)
                         {
                             doc.ProjectManager.DistillerData = preferencesDlg.Preferences;
                         }

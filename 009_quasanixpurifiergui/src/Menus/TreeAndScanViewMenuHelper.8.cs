@@ -18,9 +18,6 @@ using PurifierApiExtensionMethods;
 using System.Windows;
 using System.Reflection;
 using System.Windows.Forms;
-using quasanix.purifier_api.Percolator;
-using quasanix.purifier.gui.xic.dialog.pane;
-using IActiveDocumentTracking = quasanix.purifier.gui.Lib.IActiveDocumentTracking;
 using MenuItem = System.Windows.Controls.MenuItem;
 
 namespace quasanix.purifier.gui.Menus
@@ -29,7 +26,7 @@ namespace quasanix.purifier.gui.Menus
     {
         private static async void CreateGoogleSearchHandler(object sender, RoutedEventArgs e)
         {
-            PurifierProjectManager manager = null;
+            IProjectManager manager = null;
             // Starts as LAUNCH_FAILED so any path that never reaches a Launch call reports a
             // launch failure.
             MSBlastServerExtensions.MSBlastLaunchRespose_e launchResponse = MSBlastServerExtensions.MSBlastLaunchRespose_e.LAUNCH_FAILED;
@@ -113,6 +110,8 @@ namespace quasanix.purifier.gui.Menus
             }
         }
 
+#if false // No caller, and these name types that exist nowhere (DataFieldManager, PurifierProgressDialog, LogManager,
+          // ContextMenuItem, GUIUtils.FindOwningWindow); the Percolator job is getPercolator_Click (.7), digest/fragmentation deletes are in .7.
         /// <summary>
         /// Downloads rescoring files for the Search in the menu's CommandParameter and, on success,
         /// runs the regression over its data field.
@@ -211,5 +210,6 @@ namespace quasanix.purifier.gui.Menus
             scanView?.RefreshPanels(document);
             document.MarkAsModified();
         }
+#endif
     }
 }

@@ -5,9 +5,6 @@ using quasanix.purifier.gui.Menus;
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.ScanView;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier.gui.tagwizard.fasta;
-using quasanix.purifier.gui.tagwizard.mods;
-using quasanix.purifier.gui.tagwizard.tags;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.internalclasses;
@@ -15,8 +12,9 @@ using quasanix.purifier_api.Peptide;
 using quasanix.purifier_api.Protein;
 using quasanix.purifier_api.Results;
 using quasanix.purifier_api.xic;
-using quasanix.purifier_api.xic.XICBuilder;
 using mdroapi;
+using PeakList = quasanix.purifier_api.PeakList;
+using Scan = quasanix.purifier_api.Scan;
 using PurifierApiExtensionMethods;
 using RoverLibLib;
 using ScanViewLib;
@@ -80,15 +78,15 @@ namespace quasanix.purifier.gui.Menus
 
             // Select is disabled when the segment is already selected, so selecting it again is
             // not offered.
-            MenuItem menuItemSelect = new MenuItem() { Header = ScanView.IDM_SELECT, IsEnabled = !(tagSegment.State == SegmentState.ssSelected), CommandParameter = contextMenuParams };
+            MenuItem menuItemSelect = new MenuItem() { Header = resources.ScanView.IDM_SELECT, IsEnabled = !(tagSegment.State == SegmentState.ssSelected), CommandParameter = contextMenuParams };
             menuItemSelect.Click += selectSequenceTagSegment_Click;
             cm.Items.Add(menuItemSelect);
 
-            MenuItem menuItemDelete = new MenuItem() { Header = ScanView.IDM_DELETE, CommandParameter = contextMenuParams };
+            MenuItem menuItemDelete = new MenuItem() { Header = resources.ScanView.IDM_DELETE, CommandParameter = contextMenuParams };
             menuItemDelete.Click += deleteSequenceTagSegment_Click;
             cm.Items.Add(menuItemDelete);
 
-            MenuItem menuItemExtend = new MenuItem() { Header = ScanView.IDM_EXTEND, IsCheckable = true, IsChecked = tagSegment.Extended, IsEnabled = tagSegment.CanExtend, CommandParameter = contextMenuParams };
+            MenuItem menuItemExtend = new MenuItem() { Header = resources.ScanView.IDM_EXTEND, IsCheckable = true, IsChecked = tagSegment.Extended, IsEnabled = tagSegment.CanExtend, CommandParameter = contextMenuParams };
             menuItemExtend.Click += extendSequenceTagSegment_Click;
             cm.Items.Add(menuItemExtend);
 

@@ -13,9 +13,9 @@ using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.ScanView;
 using quasanix.purifier.gui.Trees;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.Widgets;
 using quasanix.purifier_api;
 using quasanix.purifier_api.errors;
+using PurifierApiExtensionMethods;
 using System.ComponentModel;
 using File = Alphaleonis.Win32.Filesystem.File;
 using Path = Alphaleonis.Win32.Filesystem.Path;
@@ -315,7 +315,7 @@ namespace quasanix.purifier.gui.Printing {
       // other work while printing.
       using (new ApplicationBusyLock()) {
         if (dlg_.ShowDialog() == true) {
-          using (WaitAndTaskTimer printTimer = new WaitAndTaskTimer("Printing ScanView")) { 
+          using (WaitAndTaskTimer printTimer = new WaitAndTaskTimer("Printing ScanView", ms_loggingmonitor.getDefaultMonitor())) { 
             //you cannot specify the page range...
             dlg_.PrintVisual(scanView.GetPrintable(dlg_), scanView.GetPrintDescription());
           }
@@ -366,7 +366,7 @@ namespace quasanix.purifier.gui.Printing {
             }
           }
 
-          using (WaitAndTaskTimer printTimer = new WaitAndTaskTimer("Printing PeakListTable")) { 
+          using (WaitAndTaskTimer printTimer = new WaitAndTaskTimer("Printing PeakListTable", ms_loggingmonitor.getDefaultMonitor())) { 
             // The page range is applied only when the user chose one; PageFrom and PageTo are
             // 1-based and the constructor clamps and orders them.
             if (dlg_.PageRangeSelection != PageRangeSelection.AllPages) {
@@ -420,7 +420,7 @@ namespace quasanix.purifier.gui.Printing {
 
           grid.SetupPrintTable(paginator as DataGridDocumentPaginator);
 
-          using (WaitAndTaskTimer printTimer = new WaitAndTaskTimer("Printing DataGrid")) { 
+          using (WaitAndTaskTimer printTimer = new WaitAndTaskTimer("Printing DataGrid", ms_loggingmonitor.getDefaultMonitor())) { 
             if (dlg_.PageRangeSelection != PageRangeSelection.AllPages) {
               paginator = new PageRangePaginator(paginator, dlg_.PageRange.PageFrom, dlg_.PageRange.PageTo, dlg_.PrintQueue.ShareName.IsNullOrWhiteSpace() ? dlg_.PrintQueue.Name : dlg_.PrintQueue.ShareName);
             } else {

@@ -246,6 +246,27 @@ namespace quasanix.purifier.gui.ProcOptsDlg
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
 
+        /// <summary>
+        /// Writes the page's values to the processing options; each MS/MS-MS page writes its own.
+        /// </summary>
+        public virtual void ApplyChanges()
+        {
+        }
+
+        /// <summary>
+        /// Reads the page's values from the processing options once the tab type is set; each
+        /// MS/MS-MS page reads its own.
+        /// </summary>
+        protected virtual void msInitialise()
+        {
+        }
+
+        // The page's controls that ValidatePage reads and points the user at; each page returns its own.
+        protected virtual TextBox GetPeakHalfWidthTextBox() { return null; }
+        protected virtual TextBox GetPointsPerDaTextBox() { return null; }
+        protected virtual TextBox GetPeaksMinimumNumberTextBox() { return null; }
+        protected virtual UIElement GetPeaksMaximumChargeUIElement() { return null; }
+
         public virtual bool ValidatePage(out UIElement errorElement)
         {
             errorElement = null;

@@ -10,29 +10,22 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using quasanix.msparser;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Preferences;
 using quasanix.purifier.gui.Properties;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.ViewModels;
-using quasanix.purifier.gui.Views;
-using quasanix.purifier.gui.xic;
 using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.operations;
-using quasanix.purifier_api.projectdata;
 using quasanix.purifier_api.Results;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.xic;
-using Matrix.Scaffold.Xpf;
-using MDROUnitsLib;
 using mdroapi;
+using PeakList = quasanix.purifier_api.PeakList;
+using Scan = quasanix.purifier_api.Scan;
 using PurifierApiExtensionMethods;
 using RoverLibLib;
-using WPFScanViewLib;
-using Representation = quasanix.purifier_api.distillerdata.Representation;
+using Features = ScanViewLib.Features;
 using Source_e = quasanix.msparser.ms_loggingmonitor.Source_e;
 using Level_e = quasanix.msparser.ms_loggingmonitor.Level_e;
 
@@ -45,6 +38,7 @@ namespace quasanix.purifier.gui.ScanView
     /// </summary>
     public class PurifierMultiTICView : PurifierTICView
     {
+        private List<ISource> displayedSources_;
         /// <summary>
         /// -1 means all sources are shown; any other value is the position of the single shown
         /// source in displayedSources_.
@@ -193,7 +187,7 @@ namespace quasanix.purifier.gui.ScanView
             // reported as an invalid project.
             if (ProjectManager != source.Project.ProjectManager)
             {
-                PurifierError error = ErrorCodes_e.ERR_PROJECT_INVALID.GenerateException(source.Project.ProjectManager.Title);
+                var error = ErrorCodes_e.ERR_PROJECT_INVALID.GenerateException(source.Project.ProjectManager.Title);
                 throw error;
             }
 
@@ -241,7 +235,7 @@ namespace quasanix.purifier.gui.ScanView
                         ProjectDocument.Application.ReportException(ex, Source_e.SRC_GUI);
                         ProjectDocument.Application.LoggingMonitor.LogException(ex, Source_e.SRC_GUI, PurifierApiEnvironment.IsLogExceptionStackTrace);
                     }
-                    Matrix.Scaffold.ScanView.IRanges ranges = ticRanges.GetRanges(new RGB(200, 200, 200));
+                    PurifierRanges ranges = ticRanges.GetRanges(new RGB(200, 200, 200));
                     RoverRanges rovRanges = (RoverRanges)ranges.ToRoverLib();
                     bool first = true;
                     IEnumerable<ISource> sources = source.Project.Sources;

@@ -33,6 +33,7 @@ using props = quasanix.purifier.gui.Properties;
 using dxdock = DevExpress.Xpf.Docking;
 
 using mdroapi;
+using PeakList = quasanix.purifier_api.PeakList;
 using ScanViewLib;
 using System.Xml.Serialization;
 using PurifierApiExtensionMethods;
@@ -46,6 +47,11 @@ namespace quasanix.purifier.gui.ScanView
     /// </summary>
     public class PurifierTICView : ScanViewAxWrapper, IDisposable
     {
+        private quasanix.purifier_api.xic.TICRanges ticRanges_;
+        private IProjectManager projectManager_;
+        private quasanix.purifier_api.TIC currentTIC_;
+        private Scan currentScan_;
+        protected quasanix.purifier_api.ISource currentSource_;
         protected bool beenSeen_       = false;
         protected bool preview_        = false;
         protected bool showTIC_;
@@ -770,7 +776,7 @@ namespace quasanix.purifier.gui.ScanView
 
                         ISource pointedToScanSource = null;
                         if (purifierScan.Source.Project.ProjectManager.LoadedSearch.QuantitationResults.TryGetReplicateComponentSource(
-                            xic.ComponentName, fractionIndex, ref pointedToScanSource))
+                            xic.ComponentName, fractionIndex, out pointedToScanSource))
                         {
                             if (pointedToScanSource != currentSource_)
                             {

@@ -18,7 +18,9 @@ using quasanix.purifier.gui.Utilities;
 using RoverLibLib;
 using quasanix.purifier_api.Results;
 using mdroapi;
+using PeakList = quasanix.purifier_api.PeakList;
 using PurifierApiExtensionMethods;
+using quasanix.purifier_api.errors;
 
 namespace quasanix.purifier.gui.ScanView
 {

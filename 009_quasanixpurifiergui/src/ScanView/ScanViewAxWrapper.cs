@@ -108,7 +108,7 @@ namespace quasanix.purifier.gui.ScanView
                     asd_.IsInputRedirectionEnabled = true;
                     // Everything is redirected only in a remote session set to Mixed mode.
                     // Otherwise redirection is left on Automatic.
-                    asd_.RedirectionVisibility = PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == AirspaceMode.Mixed ? RedirectionVisibility.All : RedirectionVisibility.Automatic;
+                    asd_.RedirectionVisibility = PurifierMainWindow.IsRemoteSession && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.Mixed ? RedirectionVisibility.All : RedirectionVisibility.Automatic;
                     asd_.OutputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
                     asd_.InputRedirectionPeriod = TimeSpan.FromMilliseconds(30);
                     asd_.Content = wfh_;

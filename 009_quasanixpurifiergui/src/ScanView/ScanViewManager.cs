@@ -7,7 +7,6 @@ using quasanix.purifier.gui.Menus;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.Toolkits;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier.gui.Views;
 using quasanix.purifier_api;
 using quasanix.msparser;
 using quasanix.purifier.gui.Events;
@@ -15,10 +14,6 @@ using quasanix.purifier.gui.Lib;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Results;
-using quasanix.purifier.gui.grouping;
-using quasanix.purifier.gui.Matching;
-using quasanix.purifier.gui.settings.Preferences;
-using quasanix.purifier_api.Mdro;
 using quasanix.purifier_api.xic;
 using quasanix.purifier_api.Utils;
 using Microsoft.DwayneNeed.Interop;
@@ -34,13 +29,12 @@ using System.Windows.Media;
 using WinForms = System.Windows.Forms;
 using System.Threading;
 using DevExpress.Xpf.Docking.VisualElements;
-using quasanix.purifier.gui.Utilities.WindowHelpers;
-using quasanix.purifier.gui.Environment;
 
 namespace quasanix.purifier.gui.ScanView
 {
     public partial class ScanViewManager
     {
+        private MultiMap<IProjectManager, ScanViewAxWrapper> scanViewers_;
         /// <summary>
         /// Wires the manager to the application, starts with an empty project-to-viewer map and
         /// keeps the main window's fixed raw and TIC panes closed, so only the per-project panes

@@ -232,7 +232,7 @@ namespace quasanix.purifier.gui.ScanView
                                 for (int j = 0; j < xics[i].Ranges.Count; j++)
                                 {
                                     PurifierRange v = null;
-                                    if (xics[i].Ranges.GetRange(j, ref v))
+                                    if (xics[i].Ranges.GetRange(j, out v))
                                     {
                                         double v3 = v.Start - xicShiftValues2[i];
                                         double v4 = v.End - xicShiftValues2[i];
@@ -302,7 +302,7 @@ namespace quasanix.purifier.gui.ScanView
                                 for (int j = 0; j < xics[i].OriginalRanges.Count; j++)
                                 {
                                     PurifierRange range = null;
-                                    if (xics[i].OriginalRanges.GetRange(j, ref range))
+                                    if (xics[i].OriginalRanges.GetRange(j, out range))
                                         xics[i].Ranges.AddRange(range.Start + (double)xics[i].ShiftValue, range.End + (double)xics[i].ShiftValue, range.Colour);
                                 }
                             }
@@ -405,7 +405,7 @@ namespace quasanix.purifier.gui.ScanView
                                 for (int j = 0; j < xics[i].Ranges.Count; j++)
                                 {
                                     PurifierRange range = null;
-                                    if (xics[i].Ranges.GetRange(j, ref range))
+                                    if (xics[i].Ranges.GetRange(j, out range))
                                     {
                                         // The same per-trace shift is applied to the range bounds,
                                         // so the highlighted ranges stay over the points that
@@ -576,7 +576,7 @@ namespace quasanix.purifier.gui.ScanView
                             ms_quant_component replicate = null;
                             // Otherwise the reference is the trace whose component and fraction
                             // match the active file. If nothing matches, no alignment is done.
-                            if (document_.LoadedSearch.QuantitationMethod.TryGetReplicateComponentFromFileIndex(currentFileIndex, ref replicate))
+                            if (document_.LoadedSearch.QuantitationMethod.TryGetReplicateComponentFromFileIndex(currentFileIndex, out replicate))
                             {
                                 int? fraction = replicate.GetComponentFractionFromFileIndex(currentFileIndex);
                                 if (fraction != null)

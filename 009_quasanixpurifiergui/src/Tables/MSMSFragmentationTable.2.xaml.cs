@@ -15,12 +15,10 @@ namespace quasanix.purifier.gui.Tables
   using quasanix.msparser;
   using quasanix.purifier.gui.settings;
   using quasanix.purifier_api;
-  using quasanix.purifier_api.belib;
   using quasanix.purifier_api.distillerdata;
   using quasanix.purifier_api.errors;
   using quasanix.purifier_api.Fragment;
   using quasanix.purifier_api.internalclasses;
-  using quasanix.purifier_api.Properties;
   using PurifierApiExtensionMethods;
   
   // Shows modified residues in blue text
@@ -57,7 +55,9 @@ namespace quasanix.purifier.gui.Tables
 
   public partial class FragmentMatchConverter : IValueConverter
   {
+    private MSMSFragmentation fragmentation_;
     public MultiMap<int, DataGridColumn> Columns { get; set;}
+    public MassList MassList { get; set; }
     public MSMSFragmentation Fragmentation
     {
       get { return fragmentation_; }
@@ -234,6 +234,7 @@ namespace quasanix.purifier.gui.Tables
   /// </summary>
   public partial class ProteinDigestTable : UserControl, INotifyPropertyChanged
   {
+    private EnzymeDigest digest_;
     private GeneralPreferences preferences_;
     private double fontSize_;
 
@@ -564,7 +565,6 @@ namespace quasanix.purifier.gui.Tables
   using quasanix.purifier_api;
   using quasanix.purifier_api.distillerdata;
   using quasanix.purifier_api.errors;
-  using quasanix.purifier_api.Properties;
 
 
   public partial class PurifierDataTable : UserControl, INotifyPropertyChanged

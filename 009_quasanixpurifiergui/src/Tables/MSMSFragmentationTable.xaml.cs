@@ -8,21 +8,19 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using quasanix.msparser;
-using quasanix.purifier.gui.Node;
 using quasanix.purifier.gui.Events;
 using quasanix.purifier.gui.Graphs;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Fragment;
 using System.Runtime.CompilerServices;
+using JetBrains.Annotations;
 using quasanix.purifier.gui.Lib;
-using quasanix.purifier.gui.Annotations;
 using quasanix.purifier.gui.Dialogs;
 using quasanix.purifier.gui.resources;
 using System.Windows.Documents;
 using System.Diagnostics.CodeAnalysis;
 using PurifierApiExtensionMethods;
-using quasanix.purifier.gui.Managers;
 
 namespace quasanix.purifier.gui.Tables
 {
@@ -31,6 +29,8 @@ namespace quasanix.purifier.gui.Tables
     /// </summary>
     public partial class MSMSFragmentationTable : UserControl, INotifyPropertyChanged
     {
+        private MassList massList_;
+        private MSMSFragmentation fragmentation_;
         #region Fields
 
         private bool internal_ = false;
@@ -510,8 +510,8 @@ namespace quasanix.purifier.gui.Tables
             }
             double? deltaDa = null;
             int? maxCharge = null;
-            bool matched = charge == 0 ? redTextConverter_.MassList.CheckMass(mass, ref maxCharge, ref deltaDa) :
-                redTextConverter_.MassList.CheckMass(mass, charge, ref maxCharge, ref deltaDa);
+            bool matched = charge == 0 ? redTextConverter_.MassList.CheckMass(mass, out maxCharge, out deltaDa) :
+                redTextConverter_.MassList.CheckMass(mass, charge, out maxCharge, out deltaDa);
             row.SetCellRed(series.GetMascotIonNumber(), charge, matched);
             // deltaDa is only read when the mass matched, so its Value is not taken when it may be
             // unset.

@@ -1333,6 +1333,10 @@ namespace quasanix.purifier.gui.Tables
             {
                 return (this.quantMatch_);
             }
+            set
+            {
+                this.quantMatch_ = value;
+            }
         }
 
     }

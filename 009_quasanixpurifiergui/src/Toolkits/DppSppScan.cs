@@ -6,6 +6,7 @@ namespace quasanix.purifier.gui.Toolkits
     internal partial class DppSppScan : ISpectrumSource
     {
         public MS1QuantMatch QuantitationPeptide { get; private set; }
+        public Scan Scan { get; private set; }
         private bool suppressIonMobility_;
 
         /// <summary>
@@ -17,6 +18,11 @@ namespace quasanix.purifier.gui.Toolkits
             QuantitationPeptide = match;
 
             suppressIonMobility_ = suppressIonMobility;
+        }
+
+        public Spectrum ToSpectrum()
+        {
+            return Scan.ToSpectrum();
         }
 
         public ISource GetSource()

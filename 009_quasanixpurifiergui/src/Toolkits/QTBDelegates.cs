@@ -29,10 +29,8 @@ using quasanix.purifier_api.settings;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.Peptide;
 using PurifierApiExtensionMethods;
-using quasanix.purifier_api.Charts;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.esequant;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.Rover;
@@ -500,7 +498,7 @@ namespace quasanix.purifier.gui.Toolkits
 					if (document.ProjectManager.LoadedSearch == null || document.ProjectManager.LoadedSearch.QuantitationMethod == null ||
 						!document.ProjectManager.LoadedSearch.QuantitationMethod.IsMS1QuantMethod())
 					{
-						PurifierApiExtensionMethods.MsParserExtensionMethods.logMessage(PurifierGUISettings.PurifierApplication.LoggingMonitor, ms_loggingmonitor.Level_e.WARNING_LVL, ms_loggingmonitor.Source_e.PURIFIER, ErrorCodes_e.MSMS_QUANT_FAILURE, "Current search is not an ms1 quantitation dataset");
+						PurifierApiExtensionMethods.MsParserExtensionMethods.logMessage(PurifierGUISettings.PurifierApplication.LoggingMonitor, ms_loggingmonitor.Level_e.WARNING_LVL, ms_loggingmonitor.Source_e.PURIFIER, (int)ErrorCodes_e.MSMS_QUANT_FAILURE, "Current search is not an ms1 quantitation dataset");
 						return;
 					}
 
@@ -801,11 +799,11 @@ namespace quasanix.purifier.gui.Toolkits
 					ms_quant_configfile configFile = new ms_quant_configfile();
 					configFile.setSchemaDirectory(document.ProjectManager.XmlSchemaPath);
 
-					IPurifierProject proj = document.ProjectManager;
+					IProjectManager proj = document.ProjectManager;
 
 					// A stored updated method takes precedence over the distiller's named method,
 					// which in turn takes precedence over the search's method.
-					if (proj.LoadedSearch.TryGetStoredUpdatedQuantitationMethod(ref method))
+					if (proj.LoadedSearch.TryGetStoredUpdatedQuantitationMethod(out method))
 					{
 						configFile.appendMethod(method);
 					}
@@ -848,7 +846,7 @@ namespace quasanix.purifier.gui.Toolkits
 					}
 				}
 
-				QuantlibProject.QUANTITATE_RETURN_VAL returnValue = document.ProjectManager.Quantitate(ranges, ref quantData);
+				QuantlibProject.QUANTITATE_RETURN_VAL returnValue = document.ProjectManager.Quantitate(ranges, out quantData);
 
 				if (returnValue == QuantlibProject.QUANTITATE_RETURN_VAL.QUANTITATION_OK)
 				{
@@ -895,7 +893,7 @@ namespace quasanix.purifier.gui.Toolkits
 				// Exception was thrown from code in Worker.doWork() and not caught
 				PurifierGUISettings.PurifierApplication.ReportException(args.Error, ms_loggingmonitor.Source_e.GUI);
 			}
-			else if (!args.Cancelled && sender.Error != ErrorCodes_e.ERR_NONE)
+			else if (!args.Cancelled && (ErrorCodes_e)sender.Error != ErrorCodes_e.ERR_NONE)
 			{
 				PurifierGUISettings.PurifierApplication.ReportError(sender.ErrorMessage);
 			}
@@ -940,7 +938,7 @@ namespace quasanix.purifier.gui.Toolkits
 								ms_quant_method quantMethod = null;
 								try
 								{
-									if (srch.TryGetStoredUpdatedQuantitationMethod(ref quantMethod))
+									if (srch.TryGetStoredUpdatedQuantitationMethod(out quantMethod))
 									{
 										return document.QuestionRecalcQuantitation(ms1QuantRanges, quantMethod);
 									}
@@ -1486,7 +1484,7 @@ namespace quasanix.purifier.gui.Toolkits
 				double? sMax = null;
 				// Ion mobility filtering is applied only when the match has a range and the stored
 				// method allows filtering.
-				if (match.TryGetIonMobilityFilteringRange(ref sMin, ref sMax)
+				if (match.TryGetIonMobilityFilteringRange(out sMin, out sMax)
 					&& match.Search.QuantitationResults.GetQuantitationMethod().IsCompatibleWithIonMobilityFiltering())
 				{
 					disMsOptions.SetSpectrumIonMobilityRange(sMin.Value, sMax.Value);
@@ -1578,7 +1576,7 @@ namespace quasanix.purifier.gui.Toolkits
 				ms_ms1quantitation mms1q = null;
 				try
 				{
-					if (match.Search.ProjectManager.Multiproject.GetSubSearchReplicateQuantitationResults(projectId.Value, ref mms1q) == true)
+					if (match.Search.ProjectManager.Multiproject.GetSubSearchReplicateQuantitationResults(projectId.Value, out mms1q) == true)
 					{
 						// relies on the match.Id being the same between ms1quant and ms1quantreplicate
 						// this may not be the case when unrelated search results are merged.
@@ -1656,7 +1654,7 @@ namespace quasanix.purifier.gui.Toolkits
 			double minIntensity = 0;
 			double rangeStartMz, rangeEndMz;
 			comps.GetMZRange(out rangeStartMz, out rangeEndMz);
-			profileSpectrum.CalcNumPointsFindMinIntensity(rangeStartMz, rangeEndMz, ref minIntensity);
+			profileSpectrum.CalcNumPointsFindMinIntensity(rangeStartMz, rangeEndMz, out minIntensity);
 			double totalAlignment = alignment;
 
 			double minMz = oneSpectrum.XMin;
@@ -1711,7 +1709,7 @@ namespace quasanix.purifier.gui.Toolkits
 				disMsOptions.SetPeakChargeRange((short)(match.QuantMatch.getChargeState()), (short)(match.QuantMatch.getChargeState()));
 				double? sMin = null;
 				double? sMax = null;
-				if (match.TryGetIonMobilityFilteringRange(ref sMin, ref sMax))
+				if (match.TryGetIonMobilityFilteringRange(out sMin, out sMax))
 				{
 					disMsOptions.SetSpectrumIonMobilityRange(sMin.Value, sMax.Value);
 				}
@@ -1736,9 +1734,9 @@ namespace quasanix.purifier.gui.Toolkits
 					for (int i = 1; i < xyTrace.Count - 1; i++)
 					{
 						double x1 = 0, y1 = 0, x2 = 0, y2 = 0, x3 = 0, y3 = 0;
-						xyTrace.GetXY(i - 1, ref x1, ref y1);
-						xyTrace.GetXY(i, ref x2, ref y2);
-						xyTrace.GetXY(i + 1, ref x3, ref y3);
+						xyTrace.GetXY(i - 1, out x1, out y1);
+						xyTrace.GetXY(i, out x2, out y2);
+						xyTrace.GetXY(i + 1, out x3, out y3);
 
 						// local maxima
 						if (y2 > y1 && y2 > y3)
@@ -1825,7 +1823,7 @@ namespace quasanix.purifier.gui.Toolkits
 				{
 					double mzRange = endMz - startMz;
 					double retTime = 0;
-					int numPoints = profileSpectrum.CalcNumPointsFindMinIntensity(startMz, endMz, ref retTime);
+					int numPoints = profileSpectrum.CalcNumPointsFindMinIntensity(startMz, endMz, out retTime);
 					numPoints = numPoints * 2;
 
 					// calculate a number of bins based on the m/z range to give acceptable resolution.
@@ -2017,7 +2015,7 @@ namespace quasanix.purifier.gui.Toolkits
 			double minIntensity = 0;
 			double rangeStartMz, rangeEndMz;
 			comps.GetMZRange(out rangeStartMz, out rangeEndMz);
-			profileSpectrum.CalcNumPointsFindMinIntensity(rangeStartMz, rangeEndMz, ref minIntensity);
+			profileSpectrum.CalcNumPointsFindMinIntensity(rangeStartMz, rangeEndMz, out minIntensity);
 
 			double minMz = oneSpectrum.XMin;
 			double maxMz = oneSpectrum.XMax;
@@ -2060,7 +2058,7 @@ namespace quasanix.purifier.gui.Toolkits
 				{
 					double mzRange = endMz - startMz;
 					double retTime = 0;
-					int numPoints = profileSpectrum.CalcNumPointsFindMinIntensity(startMz, endMz, ref retTime);
+					int numPoints = profileSpectrum.CalcNumPointsFindMinIntensity(startMz, endMz, out retTime);
 					numPoints = numPoints * 2;
 
 					// calculate a number of bins based on the m/z range to give acceptable resolution.
@@ -2174,7 +2172,7 @@ namespace quasanix.purifier.gui.Toolkits
 						//  Get full data on distiller fit precursors
 						double? sMin = null;
 						double? sMax = null;
-						if (match.TryGetIonMobilityFilteringRange(ref sMin, ref sMax) &&
+						if (match.TryGetIonMobilityFilteringRange(out sMin, out sMax) &&
 							match.Search.QuantitationResults.GetQuantitationMethod().IsCompatibleWithIonMobilityFiltering())
 						{
 							disMsOptions.SetSpectrumIonMobilityRange(sMin.Value, sMax.Value);
@@ -2304,7 +2302,7 @@ namespace quasanix.purifier.gui.Toolkits
 
 			double? sMin = null;
 			double? sMax = null;
-			bool filteredIM = match.TryGetIonMobilityFilteringRange(ref sMin, ref sMax) &&
+			bool filteredIM = match.TryGetIonMobilityFilteringRange(out sMin, out sMax) &&
 				match.Search.QuantitationResults.GetQuantitationMethod().IsCompatibleWithIonMobilityFiltering();
 
 			sppPeakSelection.SetPeakWidthRange(cs.getCorrectedMinSPPwidth(), cs.getCorrectedSPPwidth(),

@@ -1296,7 +1296,7 @@ namespace quasanix.purifier.gui.Toolkits
             {
                 // Closing the dialog with OK but no blue or quantitation change leaves everything
                 // untouched.
-                if (fod.BlueChanges != quasanix.purifier.gui.Dialogs.FormatOptionsBluePanel.FormatOptionsChanges_e.NONE || fod.IsQuantMethodChanged == true)
+                if (fod.BlueChanges != quasanix.purifier.gui.Dialogs.FormatOptionsBluePanel.FormatOptionsChanges_e.NO_CHANGES || fod.IsQuantMethodChanged == true)
                 {
                     bool hasQuantDataChanges = false;
 
@@ -1311,7 +1311,7 @@ namespace quasanix.purifier.gui.Toolkits
                     quasanix.purifier_api.Utils.PurifierNumberRanges oldRangesIfMS1Quant = null;
                     quasanix.purifier_api.Utils.PurifierNumberRanges newRangesIfMS1Quant = null;
 
-                    if (fod.YellowOptionsVisibility == quasanix.purifier.gui.Dialogs.FormatOptionsYellowPanel.Visibility_e.Visible)
+                    if (fod.YellowOptionsVisibility == System.Windows.Visibility.Visible)
                     {
                         if (document.ProjectManager.LoadedSearch.QuantitationResults != null && document.ProjectManager.LoadedSearch.QuantitationResults.Loaded)
                         {
@@ -1376,7 +1376,7 @@ namespace quasanix.purifier.gui.Toolkits
 
                     // The && binds tighter than ||. This branch runs for an unassigned-only
                     // change, or for no blue change with an unchanged method.
-                    if (fod.BlueChanges == quasanix.purifier.gui.Dialogs.FormatOptionsBluePanel.FormatOptionsChanges_e.LOAD_UNASSIGNED_ONLY || fod.BlueChanges == quasanix.purifier.gui.Dialogs.FormatOptionsBluePanel.FormatOptionsChanges_e.NONE &&
+                    if (fod.BlueChanges == quasanix.purifier.gui.Dialogs.FormatOptionsBluePanel.FormatOptionsChanges_e.LOAD_UNASSIGNED_ONLY || fod.BlueChanges == quasanix.purifier.gui.Dialogs.FormatOptionsBluePanel.FormatOptionsChanges_e.NO_CHANGES &&
                         isQuantMethodChanged == false)
                     {
                         // Only thing different when none is that drop-down may of been changed
@@ -1661,7 +1661,7 @@ namespace quasanix.purifier.gui.Toolkits
             {
                 quasanix.purifier_api.distillerdata.DigestT newDigest = new quasanix.purifier_api.distillerdata.DigestT(document.ProjectManager.DistillerData.DigestPrefs);
 
-                using (quasanix.purifier.gui.Dialogs.DigestSequenceDlg dlg = new quasanix.purifier.gui.Dialogs.DigestSequenceDlg())
+                quasanix.purifier.gui.Dialogs.DigestSequenceDlg dlg = new quasanix.purifier.gui.Dialogs.DigestSequenceDlg();
                 {
                     dlg.Owner = quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.ApplicationMainWindow;
                     dlg.Digest = newDigest;
@@ -1691,7 +1691,7 @@ namespace quasanix.purifier.gui.Toolkits
             {
                 quasanix.purifier_api.distillerdata.FragmentT newFragmentation = new quasanix.purifier_api.distillerdata.FragmentT(document.ProjectManager.DistillerData.FragmentationPrefs);
 
-                using (quasanix.purifier.gui.Dialogs.FragmentPeptideDlg dlg = new quasanix.purifier.gui.Dialogs.FragmentPeptideDlg())
+                quasanix.purifier.gui.Dialogs.FragmentPeptideDlg dlg = new quasanix.purifier.gui.Dialogs.FragmentPeptideDlg();
                 {
                     dlg.Owner = quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.ApplicationMainWindow;
                     dlg.Fragmentation = newFragmentation;

@@ -31,6 +31,9 @@ namespace quasanix.purifier.gui.Trees
     public partial class ProteinsTreePeptideNode : 
         PurifierNode, ISpectrumSource, IPeptideSource, INodeRenderingHints, IPeakListSource
     {
+        private PeakList peakList_;
+        private ISource source_;
+        private IProject project_;
 
         /// <value> A value indicating whether this node can expand all. </value>
         public override bool CanExpandAll

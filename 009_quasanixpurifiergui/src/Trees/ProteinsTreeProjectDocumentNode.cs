@@ -8,7 +8,6 @@ using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.resources;
 using PurifierApiExtensionMethods;
 using quasanix.purifier_api;
-using quasanix.purifier_gui_api;
 using quasanix.purifier.gui.Utilities;
 using quasanix.msparser;
 
@@ -147,7 +146,7 @@ namespace quasanix.purifier.gui.Trees
                     {
                         settingsNode_ = new ProteinsTreeSearchDisplaySettingsNode(ProjectDocument);
                         AddChildNode(settingsNode_);
-                        ProteinsTreeTextNode overview = new ProteinsTreeTextNode(Trees.IDS_SEARCH_HEADER);
+                        ProteinsTreeTextNode overview = new ProteinsTreeTextNode(resources.Trees.IDS_SEARCH_HEADER);
                         AddChildNode(overview);
 
                         foreach (Tuple<string, string> item in ProjectDocument.ProjectManager.LoadedSearch.GetSearchHeader(false))

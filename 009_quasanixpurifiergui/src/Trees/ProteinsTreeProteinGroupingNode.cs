@@ -4,7 +4,6 @@ using quasanix.msparser;
 
 using quasanix.purifier_api;
 using quasanix.purifier_api.Protein;
-using quasanix.purifier_api.assignment_method;
 
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Lib;

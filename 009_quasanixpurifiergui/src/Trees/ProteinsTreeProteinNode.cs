@@ -6,7 +6,6 @@ using quasanix.purifier.gui.resources;
 using quasanix.purifier_api;
 using PurifierApiExtensionMethods;
 using quasanix.purifier.gui.Utilities;
-using quasanix.purifier_gui_api;
 
 using quasanix.purifier_api.Protein;
 using quasanix.purifier_api.internalclasses;
@@ -66,13 +65,13 @@ namespace quasanix.purifier.gui.Trees
                 // The hit is shown as "hit.member" only when the member number is positive and the
                 // family has more than one member, e.g. "3.2"; otherwise just the hit number, or
                 // empty when there is none.
-                this[0] = string.Format(Trees.IDS_PROTEIN_TREE_PROTEIN, (hitnumber.HasValue && memberNumber.HasValue && memberNumber.Value > 0 &&
+                this[0] = string.Format(resources.Trees.IDS_PROTEIN_TREE_PROTEIN, (hitnumber.HasValue && memberNumber.HasValue && memberNumber.Value > 0 &&
                     search.ProteinsManager.GetNumberOfFamilyMembers(hitnumber.Value).HasValue && search.ProteinsManager.GetNumberOfFamilyMembers(hitnumber.Value).Value>1) ? string.Format("{0}.{1}", hitnumber.Value, memberNumber.Value) : (!hitnumber.HasValue) ? "" : string.Format("{0}", hitnumber.Value), 
                     protein.Accession, kda, protein.Score, protein.GetMascotProtein() != null ? protein.GetMascotProtein().getNumDisplayPeptides() : 0);
             }
             else
             {
-                this[0] = string.Format(Trees.IDS_PROTEIN_TREE_PROTEIN, "", protein.Accession, kda, protein.Score, protein.GetMascotProtein() != null ? protein.GetMascotProtein().getNumDisplayPeptides() : 0);
+                this[0] = string.Format(resources.Trees.IDS_PROTEIN_TREE_PROTEIN, "", protein.Accession, kda, protein.Score, protein.GetMascotProtein() != null ? protein.GetMascotProtein().getNumDisplayPeptides() : 0);
             }
 
             // A top-level protein can be expanded only when it has at least one peptide; children

@@ -1,5 +1,6 @@
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
+using quasanix.purifier.gui.events;
 
 using PurifierApiExtensionMethods;
 

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using quasanix.purifier_api;
-using quasanix.purifier_api.assignment_method;
 
 using quasanix.purifier.gui.events;
 using quasanix.purifier.gui.Lib;

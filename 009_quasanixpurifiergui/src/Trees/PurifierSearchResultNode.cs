@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.resources;
-using quasanix.purifier.gui.RightPane;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier.gui.events;
 using quasanix.purifier_api;
@@ -21,6 +20,7 @@ namespace quasanix.purifier.gui.Trees {
     /// Class to handle the display and behaviour details of submited search result
     /// </summary>
     public class PurifierSearchResultNode : PurifierNode, INotifyPropertyChanged {
+        protected IProjectManager projectManager_;
         /// <summary>
         /// Guards the fileset lookup and creation in doWork_OpenFileset so that two background
         /// opens of the same master search cannot both create a fileset.
@@ -421,7 +421,7 @@ namespace quasanix.purifier.gui.Trees {
                 if(createNewFileset) {
                     // The fileset id is stored only when creation and appending of subsearches
                     // both succeed, so a partial fileset is never remembered.
-                    if(projectManager_.MascotServer.CreateFileset(ref fileSet)
+                    if(projectManager_.MascotServer.CreateFileset(out fileSet)
                         && projectManager_.MascotServer.AppendSubsearchesToFileset(MultiFileMasterSearch, fileSet, sender.ProgressJobId)) {
                         MultiFileMasterSearch.FilesetId = fileSet;
                     } else {

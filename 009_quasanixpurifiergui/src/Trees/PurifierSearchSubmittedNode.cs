@@ -5,7 +5,6 @@ using quasanix.purifier_api.progress;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier.gui.Lib;
 using quasanix.purifier.gui.resources;
-using quasanix.purifier.gui.FormControls;
 using _msparser = quasanix.msparser;
 using quasanix.purifier_api;
 using quasanix.purifier.gui.settings;

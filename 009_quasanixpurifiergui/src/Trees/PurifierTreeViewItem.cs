@@ -1,6 +1,5 @@
 using quasanix.purifier.gui.resources;
 using quasanix.purifier.gui.settings;
-using quasanix.purifier_api.Builders;
 using quasanix.purifier_api.Utils;
 using PurifierApiExtensionMethods;
 using System;

@@ -6,7 +6,6 @@ namespace quasanix.purifier.gui.Trees
     using System.Windows.Controls;
     using quasanix.msparser;
     using quasanix.purifier.gui.Lib;
-    using quasanix.purifier.gui.Trees.XICTree;
     using quasanix.purifier.gui.settings;
     using quasanix.purifier.gui.Utilities;
     using quasanix.purifier_api;
@@ -76,7 +75,7 @@ namespace quasanix.purifier.gui.Trees
                 node.ClearChildNodes(true);
                 //Put this lower priority so Purifer stays responsive while it's doing it
                 WorkerJobQueue.GetDefaultWorkerJobQueue().QueueWorker(new WorkerJob(disposer, allnodes,
-                    WorkerJobPriorities.Medium, "Cleaning up", WorkerJob.ThreadSettings.STA));
+                    1, "Cleaning up", WorkerJob.ThreadSettings.STA));
             }
         }
 

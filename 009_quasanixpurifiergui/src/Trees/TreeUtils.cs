@@ -18,7 +18,6 @@ namespace quasanix.purifier.gui.Trees
     using quasanix.purifier.gui.settings;
     using quasanix.purifier.gui.Utilities;
     using quasanix.purifier_api;
-    using quasanix.purifier_api.mda;
     using quasanix.purifier_api.progress;
     using quasanix.purifier_api.tasks;
     using quasanix.purifier_api.settings;

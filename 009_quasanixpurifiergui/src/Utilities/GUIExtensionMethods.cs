@@ -16,9 +16,6 @@ using System.Windows.Forms.Integration;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Reflection;
-using quasanix.purifier.gui.DevExpress;
-using quasanix.purifier.gui.Resources;
-using quasanix.purifier_api.data;
 using quasanix.purifier.gui.settings;
 using quasanix.purifier_api;
 using quasanix.purifier.gui.Help;
@@ -26,12 +23,9 @@ using ScanViewAx;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Layout.Core;
 using PurifierApiExtensionMethods;
-using quasanix.purifier.settings;
-using quasanix.purifier.identifications;
 using quasanix.purifier.gui.Utilities;
 using System.Windows.Media.Effects;
 using System.Threading;
-using quasanix.purifier.gui.GUIData;
 
 namespace quasanix.purifier.gui.Utilities
 {

@@ -8,9 +8,7 @@ using System.Windows.Threading;
 using quasanix.purifier.gui.settings;
 
 using quasanix.purifier_api;
-using quasanix.purifier_api.adapters;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.helpers;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.tasks;
 

@@ -105,7 +105,7 @@ namespace quasanix.purifier.gui.Utilities
                     // In a remote session with client redirection prevented, the hosts are hidden.
                     // Otherwise they are restored to local-only redirection.
                     scanViewManager_.SetAirspaceRedirectionVisibility(PurifierMainWindow.IsRemoteSession 
-                        && PurifierGlobals.RemoteSessionAirspaceMode == RemoteSessionAirspaceOptionsE.PREVENT_CLIENT_REDIRECTION ? RedirectionVisibility.Hidden : RedirectionVisibility.LocalOnly);
+                        && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.PREVENT_CLIENT_REDIRECTION ? RedirectionVisibility.Hidden : RedirectionVisibility.LocalOnly);
 
                     foreach (TreeType_e val in Enum.GetValues(typeof(TreeType_e)))
                     {
@@ -113,7 +113,7 @@ namespace quasanix.purifier.gui.Utilities
                         if (tree != null && tree.IsWinForms())
                         {
                             (tree as IPurifierWinFormsTree).AirspaceDecorator.RedirectionVisibility= PurifierMainWindow.IsRemoteSession
-                        && PurifierGlobals.RemoteSessionAirspaceMode == RemoteSessionAirspaceOptionsE.PREVENT_CLIENT_REDIRECTION ? RedirectionVisibility.Hidden : RedirectionVisibility.LocalOnly;
+                        && PurifierGlobals.RemoteSessionAirspaceMode == global::RemoteDesktopAirspaceMode.PREVENT_CLIENT_REDIRECTION ? RedirectionVisibility.Hidden : RedirectionVisibility.LocalOnly;
                         }
 
                     }

@@ -14,6 +14,16 @@ namespace quasanix.purifier.gui.Utilities
     {
         private List<BitmapSource> images_;
 
+        /// <summary>
+        /// Icons that more than one strip holds, by name.
+        /// </summary>
+        public enum enum_t
+        {
+            print = 2,
+            save_16 = 1,
+            save_24 = 1
+        }
+
         public int Count
         {
             get

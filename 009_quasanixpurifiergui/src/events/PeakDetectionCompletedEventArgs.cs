@@ -45,6 +45,11 @@ namespace quasanix.purifier.gui.events
         public int ProjectIndex { get; private set; }
 
         /// <summary>
+        /// The project manager whose peak detection finished.
+        /// </summary>
+        public IProjectManager Manager { get; private set; }
+
+        /// <summary>
         /// Create completion status specifier
         /// </summary>
         /// <param name="manager">ProjectManager instance</param>

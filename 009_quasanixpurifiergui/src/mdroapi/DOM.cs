@@ -2,6 +2,7 @@ namespace mdroapi {
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
+#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
     /// <summary>
     /// Signature of the engine's progress callback. sPercentComplete is a short, and bFinished is
     /// passed on its own, so the callback can't treat 100 percent as the end. lContextId is the
@@ -10,6 +11,7 @@ namespace mdroapi {
     /// </summary>
     [TypeIdentifierAttribute("5fed64a1-38ff-4829-9df1-57a8ce59b43a", "mdroapi._IMonitorEvents_OnProgressUpdateEventHandler")]
     public delegate void _IMonitorEvents_OnProgressUpdateEventHandler([In] short sPercentComplete, [In] bool bFinished, [In] [MarshalAs(UnmanagedType.BStr)] string sMessage, [In] int lContextId);
+#endif
 
     /// <summary>
     /// TypeIdentifier marks this as an embedded interop type, matched to the engine's type library
@@ -38,6 +40,7 @@ namespace mdroapi {
         mdroChargeSourceSurveyScan = 1, 
     }
 
+#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
     [GuidAttribute("659E27B3-33A1-4A55-B1A4-3067512F5BE2")]
     [TypeIdentifierAttribute("5fed64a1-38ff-4829-9df1-57a8ce59b43a", "mdroapi.mdroDataSourceFormat_e")]
     public enum mdroDataSourceFormat_e {
@@ -91,6 +94,7 @@ namespace mdroapi {
         mdroIonPolarityPos = 0, 
         mdroIonPolarityNeg = 1, 
     }
+#endif
 
     [GuidAttribute("D13CC726-6BD2-4A25-927F-FE75833BC800")]
     [TypeIdentifierAttribute("5fed64a1-38ff-4829-9df1-57a8ce59b43a", "mdroapi.mdroIsotopeEnvelope_e")]
@@ -99,6 +103,7 @@ namespace mdroapi {
         mdroIsotopeEnvelopeFixedRelIntensity = 1, 
     }
 
+#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
     [GuidAttribute("69F21CA9-C13A-4BBE-BB6B-156C24556C3D")]
     [TypeIdentifierAttribute("5fed64a1-38ff-4829-9df1-57a8ce59b43a", "mdroapi.mdroMSCVDissociationTypes_e")]
     public enum mdroMSCVDissociationTypes_e {
@@ -192,6 +197,7 @@ namespace mdroapi {
         mdroProjectCtlrIdDaemon = 1, 
         mdroProjectCtlrIdRover = 2, 
     }
+#endif
 
     /// <summary>
     /// Embedded COM interface. Members are called through the vtable in declaration order, so never
@@ -239,7 +245,7 @@ namespace mdroapi {
     [ComImportAttribute()]
     [GuidAttribute("254F8099-9DD2-452B-9D07-C46137C6935F")]
     [TypeIdentifierAttribute()]
-    public interface IProcessingOptions3 : IProcessingOptions2 {
+    public partial interface IProcessingOptions3 : IProcessingOptions2 {
         
         /// <summary>
         /// Redeclared with "new" so the slot keeps its place in this interface's vtable layout. It
@@ -334,7 +340,7 @@ namespace mdroapi {
     [ComImportAttribute()]
     [GuidAttribute("7A7D2EFF-1EC4-4726-847B-A0D71528D941")]
     [TypeIdentifierAttribute()]
-    public interface IScan {
+    public partial interface IScan {
         
         [DispId(1)]
         int Id {
@@ -360,7 +366,7 @@ namespace mdroapi {
     [ComImportAttribute()]
     [GuidAttribute("695905B4-1817-4AD2-8FE8-5E60530F61F6")]
     [TypeIdentifierAttribute()]
-    public interface IScan3 : IScan2 {
+    public partial interface IScan3 : IScan2 {
         
         [DispId(11)]
         int SourceId {
@@ -370,6 +376,7 @@ namespace mdroapi {
         }
     }
 
+#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
     [ComImportAttribute()]
     [GuidAttribute("BD1C5086-C51B-4A38-A86E-D010EC7D17EE")]
     [TypeIdentifierAttribute()]
@@ -404,6 +411,7 @@ namespace mdroapi {
         [SpecialName]
         IScan get_Scan([In] int lScanNum);
     }
+#endif
 
     [ComImportAttribute()]
     [GuidAttribute("E450D7F1-6393-4F0C-9C1F-0137DA431987")]
@@ -430,6 +438,7 @@ namespace mdroapi {
         }
     }
 
+#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
     [ComImportAttribute()]
     [GuidAttribute("A7059506-F251-4442-A203-F87497CB00C5")]
     [TypeIdentifierAttribute()]
@@ -523,6 +532,7 @@ namespace mdroapi {
             get;
         }
     }
+#endif
 
     [ComImportAttribute()]
     [GuidAttribute("F3B905B5-91B8-4D4D-80AD-9CD09597C236")]

@@ -5,7 +5,7 @@ namespace mdroapi
     /// embedded interop type, so the runtime treats any embedded copy with the same GUID as the
     /// same type. Changing the GUID makes QueryInterface fail at run time.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("0448BC00-6D3F-46B2-BCEF-415544E1C8B3")]
     public interface IPeakSelectionOptions2 : mdroapi.IPeakSelectionOptions
@@ -221,10 +221,10 @@ namespace mdroapi
     /// This is the base format-options interface. Derived versions add members after the ones
     /// declared here.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("9B73410D-55EE-47E8-AEC9-EC94ADDEB92C")]
-    public interface IPeakListFormatOptions
+    public partial interface IPeakListFormatOptions
     {
         [System.Runtime.InteropServices.DispId(1)]
         mdroapi.mdroPeakListFormat_e Format
@@ -239,10 +239,10 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("E0DA15E1-42C2-4B22-A635-E1CAEE1C46E0")]
-    public interface IPeakListFormatOptions2 : mdroapi.IPeakListFormatOptions
+    public partial interface IPeakListFormatOptions2 : mdroapi.IPeakListFormatOptions
     {
         [System.Runtime.InteropServices.DispId(10)]
         mdroapi.mdroMassType_e FragmentIonsMassType
@@ -257,7 +257,7 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("F64D9177-A2DF-4C81-840F-AB49F1D3B9FB")]
     public interface IPeakListFormatOptions7 : mdroapi.IPeakListFormatOptions6
@@ -309,7 +309,7 @@ namespace mdroapi
 
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("2AF3EC8F-EE27-463E-8FE3-9B796F70A89D")]
     public interface IPeakSelectionOptions3 : mdroapi.IPeakSelectionOptions2
@@ -441,10 +441,10 @@ namespace mdroapi
         void SetVendorOption([System.Runtime.InteropServices.In()] mdroapi.mdroPeakFitMethod_e method, [System.Runtime.InteropServices.In()] mdroapi.mdroPeakVendorOption_e vType, [System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string strValue);
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("8417B7CD-DCD3-42C4-B764-77CC2E2F6DEA")]
-    public interface IPeakList
+    public partial interface IPeakList
     {
         /// <summary>
         /// Returns the collection as an interface pointer. Callers get a runtime-callable wrapper,
@@ -468,10 +468,10 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("3A7CFBCD-6EE5-4312-AD38-3A6136FE6C4C")]
-    public interface IPeakList2 : mdroapi.IPeakList
+    public partial interface IPeakList2 : mdroapi.IPeakList
     {
         /// <summary>
         /// Peaks is declared again in IPeakList2 because a ComImport interface does not take its
@@ -496,10 +496,10 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("F4580FE4-1F97-4880-BF6A-33BF78522CAF")]
-    public interface IPeakList5 : mdroapi.IPeakList4
+    public partial interface IPeakList5 : mdroapi.IPeakList4
     {
         /// <summary>
         /// ScanType2 is declared again in IPeakList5 for the same slot reason. It keeps DispId 13,
@@ -528,7 +528,7 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("5736F6D0-B71A-49C1-B806-297C3AB50969")]
     public interface IPeak3 : mdroapi.IPeak2
@@ -549,7 +549,7 @@ namespace mdroapi
     /// <summary>
     /// Derives from IEnumerable so a foreach loop can run over the collection directly.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("54F5C859-411C-4FA3-8340-AF19EF70837E")]
     public interface IPeakCollection : System.Collections.IEnumerable
@@ -595,7 +595,7 @@ namespace mdroapi
         void Add([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] mdroapi.IPeak pIPeak);
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("646E5781-0654-4F89-BB26-E011E0DA48F6")]
     public interface IPeakList4 : mdroapi.IPeakList3
@@ -613,7 +613,7 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("9CD560CE-00E9-4307-BB4C-9CBD722DB20E")]
     public interface IPrecursor
@@ -648,7 +648,7 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("FD8C03DA-B449-4400-B91F-6389CAE627B1")]
     public interface IPeakListCollection2 : mdroapi.IPeakListCollection
@@ -687,10 +687,10 @@ namespace mdroapi
         }
     }
 
-    [System.Runtime.InteropServices.TypeIdentifier()]
+    [TypeIdentifier()]
     [System.Runtime.InteropServices.ComImport()]
     [System.Runtime.InteropServices.Guid("B377FD40-16BB-4B36-9C1F-D4C8BE4A2A2F")]
-    public interface IProcessingOptions
+    public partial interface IProcessingOptions
     {
         /// <summary>
         /// Each sub-options property returns a live interface, not a snapshot. Settings changed

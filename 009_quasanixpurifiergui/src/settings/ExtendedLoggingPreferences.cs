@@ -16,6 +16,11 @@ namespace quasanix.purifier.gui.settings
             RSTFile = rstFile;
         }
 
+        /// <summary>
+        /// The results file the settings belong to.
+        /// </summary>
+        public DistillerData2 RSTFile { get; private set; }
+
         public string RSTFileName
         {
             get { return Path.GetFileName(RSTFile.RSTFilePath); }

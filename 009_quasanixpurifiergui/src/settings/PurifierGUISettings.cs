@@ -7,7 +7,6 @@ using System.Windows.Threading;
 
 using Alphaleonis.Win32.Filesystem;
 
-using quasanix.purifier.gui.interfaces;
 using quasanix.purifier.gui.ScanView;
 using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api.internalclasses;
@@ -170,6 +169,12 @@ namespace quasanix.purifier.gui.settings
                 return (RegistryHelper.ReadInt("Settings", "DontDisplayUseConfigFromFile", 0) == 0);
             }
         }
+
+        // Whether the user ticked "don't show again" on these warnings; each name is also the
+        // registry key (under Settings) that its DismissableDlg keeps.
+        internal static bool DontDisplayChargeStateWarning { get { return RegistryHelper.ReadInt("Settings", nameof(DontDisplayChargeStateWarning), 0) != 0; } }
+        internal static bool DontDisplayIMServerPklWarning { get { return RegistryHelper.ReadInt("Settings", nameof(DontDisplayIMServerPklWarning), 0) != 0; } }
+        internal static bool DontDisplayIMServerVersionWarning { get { return RegistryHelper.ReadInt("Settings", nameof(DontDisplayIMServerVersionWarning), 0) != 0; } }
 
         /// <summary>
         /// Private member variable to hold the last selected file paths based on the 
@@ -348,7 +353,7 @@ namespace quasanix.purifier.gui.settings
 
             // A null version from RoverLibVersion is passed straight to CheckLibraryVersion, which
             // has to handle it.
-            return Versions.CheckLibraryVersion("RoverLib", RoverLibVersion, minimum, optimum, ref errorMessage);
+            return Versions.CheckLibraryVersion("RoverLib", RoverLibVersion, minimum, optimum, out errorMessage);
         }
 
         internal static bool CheckScanViewVersion(out string errorMessage)
@@ -358,7 +363,7 @@ namespace quasanix.purifier.gui.settings
 
             errorMessage = string.Empty;
 
-            return Versions.CheckLibraryVersion("ScanView", ScanViewVersion, minimum, optimum, ref errorMessage);
+            return Versions.CheckLibraryVersion("ScanView", ScanViewVersion, minimum, optimum, out errorMessage);
         }
 
         /// <summary>
@@ -377,7 +382,7 @@ namespace quasanix.purifier.gui.settings
             Version minimum = new Version(2, 8, 3, 242);
             Version optimum = new Version(2, 8, 99);
 
-            return Versions.CheckLibraryVersion("PurifierAPI", Versions.PurifierApiVersion, minimum, optimum, ref errorMessage);
+            return Versions.CheckLibraryVersion("PurifierAPI", Versions.PurifierApiVersion, minimum, optimum, out errorMessage);
         }
 
         private void raisePropertyChanged(string p)

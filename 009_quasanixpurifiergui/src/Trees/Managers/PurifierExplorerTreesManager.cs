@@ -28,6 +28,8 @@ namespace quasanix.purifier.gui.Trees.Managers
 {
     public partial class PurifierExplorerTreesManager : System.ComponentModel.INotifyPropertyChanged
     {
+        private ISource currentSource_;
+        private Scan currentScan_;
         private TreeSearchManager findManager_ = null;
 
         private System.Windows.UIElement sourceTreePaneContents_ = null;
@@ -1697,7 +1699,7 @@ namespace quasanix.purifier.gui.Trees.Managers
                         {
                             if ((args.SourceNode as PrecursorTreeProjectManagerNode).ProjectManager.IsIndependentMultifile) // since we stop expanding these nodes at the first step, we want to expand it automatically if its a new format from a user
                             {
-                                SourceTreeProjectNode project = (args.SourceNode as PrecursorTreeProjectManagerNode).Project;
+                                IProject project = (args.SourceNode as PrecursorTreeProjectManagerNode).Project;
                                 if (project != null && !project.Sources.First().IsLoaded)
                                 {
                                     // help the MDRO PO out by running this in a spearate thread whilst waiting for the raw file to load up
