@@ -415,7 +415,7 @@ namespace quasanix.purifier.gui {
 					// typed name for a missing file is ignored without a message.
 					if (dlg.BusyShowDialog(null) != System.Windows.Forms.DialogResult.Cancel && Alphaleonis.Win32.Filesystem.File.Exists(dlg.FileName)) {
 						bool can_continue = true;
-						mdroapi.ProcessingOptions pnew = (mdroapi.ProcessingOptions)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("821D18A3-0CE2-4D43-91F7-A7CABB4AB193")));
+						mdroapi.ProcessingOptions pnew = new mdroapi.ProcessingOptions();
 						var new_opts = dlg.FileName;
 						var new_opts_dir = Alphaleonis.Win32.Filesystem.Directory.GetParent(new_opts).FullName;
 						// The chosen folder is remembered on the document even if the load is
@@ -444,7 +444,7 @@ namespace quasanix.purifier.gui {
 							pnew.EnsureIonMobilityGroupingTol(0.026);
 						}
 
-						mdroprops.ProcOptsSheet new_rov_proc_opts_gui = (mdroprops.ProcOptsSheet)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("2579175C-129A-4F3E-A1AC-466B8C71674E")));
+						mdroprops.ProcOptsSheet new_rov_proc_opts_gui = new mdroprops.ProcOptsSheetClass();
 						var old_opts_path = this.ActiveProjectDocument.ProcessingOptionsPath;
 						// The document path is switched to the new file before the sheet is shown,
 						// so the old path is kept here and written back below if the user cancels

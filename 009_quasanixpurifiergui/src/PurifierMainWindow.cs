@@ -336,7 +336,7 @@ namespace quasanix.purifier.gui
                                                 if (Settings.IsShowUseCachedConfigFilesAgain)
                                                 {
                                                     whichFilesDontShowAgain = "DontDisplayUseConfigFromCache";
-                                                    displayMessage = string.Format(ErrorMessagesGUI.ERR_USE_LOCAL_CACHED_CONFIG, manager.MascotServer.ServerWithoutCGI());
+                                                    displayMessage = string.Format(ErrorMessagesGUI.ERR_USE_LOCAL_CACHED_CONFIG, manager.MascotServer.ServerWithoutCGI(), manager.MascotConfigFiles.getLastErrorString());
                                                     displayMessageBox = true;
                                                 }
                                             }
@@ -345,7 +345,7 @@ namespace quasanix.purifier.gui
                                                 if (Settings.IsShowUseFileConfigFilesAgain)
                                                 {
                                                     whichFilesDontShowAgain = "DontDisplayUseConfigFromFile";
-                                                    displayMessage = string.Format(ErrorMessagesGUI.ERR_WILL_USE_CACHED_CONFIG, manager.MascotServer.ServerWithoutCGI());
+                                                    displayMessage = string.Format(ErrorMessagesGUI.ERR_WILL_USE_CACHED_CONFIG, manager.MascotServer.ServerWithoutCGI(), manager.MascotConfigFiles.getLastErrorString());
                                                     displayMessageBox = true;
                                                 }
                                             }

@@ -938,5 +938,6 @@ namespace ScanViewLib {
         // Features the callers name that have no value above; they lie past feaMax.
         F_CALIBRATION = 6, F_FINXCURRUN = 7, F_DEISOTOPED = 8, F_MOBILOGRAM = 9,
         FEATURE_POINTSELECTION = 10, FEATURE_REGIONSELECTION = 11, FEATURE_REGIONZOOM = 12, FEATURE_CONTINUOUSZOOM = 13,
+        ZoomFeature = 14, SpectrumZoomFeature = 15, VariableTickerFeature = 16, GroupZoomFeature = 17,
     }
 }

@@ -87,6 +87,8 @@ namespace CommonTools
 		public int ImageId { get; set; } = -1;
 		public object Tag { get; set; }
 		public int Level { get { int level = 0; for (Node p = Parent; p != null; p = p.Parent) level++; return level; } }
+		/// <summary>The node's place in the tree: its index under each ancestor from the root down, joined by ':'.</summary>
+		public string GetId() { return Parent != null ? Parent.GetId() + ":" + Index : Index.ToString(); }
 		public TreeListView OwnerView
 		{
 			get

@@ -2,6 +2,7 @@
 // DevExpress.Xpf.Controls (wizard). Each derives from the WPF control it stands for, so its value,
 // items and events behave as WPF's do.
 using System;
+using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -46,9 +47,13 @@ namespace DevExpress.Xpf.Editors
 		public string DisplayMember { get { return DisplayMemberPath; } set { DisplayMemberPath = value; } }
 		public event RoutedEventHandler SelectedIndexChanged;
 		public void UnSelectAll() { UnselectAll(); }
+		/// <summary>The selected items, kept in step with the list box's selection.</summary>
+		public new ObservableCollection<object> SelectedItems { get; } = new ObservableCollection<object>();
 		protected override void OnSelectionChanged(SelectionChangedEventArgs e)
 		{
 			base.OnSelectionChanged(e);
+			foreach (object item in e.RemovedItems) SelectedItems.Remove(item);
+			foreach (object item in e.AddedItems) SelectedItems.Add(item);
 			EditValue = SelectedItem;
 			SelectedIndexChanged?.Invoke(this, new RoutedEventArgs());
 		}

@@ -24,11 +24,11 @@ namespace DevExpress.Xpf.Grid
 		public static readonly DependencyProperty FieldNameProperty = DependencyProperty.Register("FieldName", typeof(string), typeof(ColumnBase));
 		public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(ColumnBase));
 		public static readonly DependencyProperty VisibleProperty = DependencyProperty.Register("Visible", typeof(bool), typeof(ColumnBase), new PropertyMetadata(true));
-		public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(double), typeof(ColumnBase), new PropertyMetadata(double.NaN));
+		public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(GridColumnWidth), typeof(ColumnBase), new PropertyMetadata(new GridColumnWidth(double.NaN)));
 		public string FieldName { get { return (string)GetValue(FieldNameProperty); } set { SetValue(FieldNameProperty, value); } }
 		public object Header { get { return GetValue(HeaderProperty); } set { SetValue(HeaderProperty, value); } }
 		public bool Visible { get { return (bool)GetValue(VisibleProperty); } set { SetValue(VisibleProperty, value); } }
-		public double Width { get { return (double)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
+		public GridColumnWidth Width { get { return (GridColumnWidth)GetValue(WidthProperty); } set { SetValue(WidthProperty, value); } }
 		public bool ReadOnly { get; set; }
 		public DefaultBoolean AllowSorting { get; set; } = DefaultBoolean.Default;
 		public DefaultBoolean AllowMoving { get; set; } = DefaultBoolean.Default;
@@ -42,8 +42,28 @@ namespace DevExpress.Xpf.Grid
 		public object EditSettings { get; set; }
 		public System.Windows.Data.BindingBase Binding { get; set; }
 		public double MinWidth { get; set; }
-		public double ActualWidth { get { return Width; } }
+		public double ActualWidth { get { return Width.Value; } }
 		public DataControlBase OwnerControl { get; internal set; }
+	}
+
+	/// <summary>A column's width in pixels; a plain number converts to it, in code and in XAML.</summary>
+	[TypeConverter(typeof(GridColumnWidthConverter))]
+	public struct GridColumnWidth
+	{
+		public GridColumnWidth(double value) { Value = value; }
+		public double Value { get; }
+		public static implicit operator GridColumnWidth(double value) { return new GridColumnWidth(value); }
+		public override string ToString() { return Value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+	}
+	public class GridColumnWidthConverter : TypeConverter
+	{
+		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string) || sourceType == typeof(double) || base.CanConvertFrom(context, sourceType); }
+		public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+		{
+			if (value is double) return new GridColumnWidth((double)value);
+			if (value is string) return new GridColumnWidth(double.Parse((string)value, System.Globalization.CultureInfo.InvariantCulture));
+			return base.ConvertFrom(context, culture, value);
+		}
 	}
 
 	public class GridColumn : ColumnBase

@@ -473,7 +473,7 @@ namespace quasanix.purifier.gui.Lib
                     if (modification.getModificationType() == (int)MOD_TYPES.MOD_TYPE_RESIDUE &&
                         modification.getNeutralLoss(MASS_TYPE.MASS_TYPE_MONO).Count == 0)
                     {
-                        res.AddVariableMod(modification.Residues(), modification.GetCleanTitle(), modification.getDelta(MASS_TYPE.MASS_TYPE_MONO));
+                        res.AddVariableMod(modification.Residues(), modification.GetCleanTitle(), modification.getDelta(MASS_TYPE.MASS_TYPE_MONO), 0, 0.0);
                     }
                 }
 
@@ -642,7 +642,7 @@ namespace quasanix.purifier.gui.Lib
                 }
                 else
                 {
-                    residues.AddVariableMod(new string(modifiedResidues), modification.GetCleanTitle(), modification.getDelta(MASS_TYPE.MASS_TYPE_MONO));
+                    residues.AddVariableMod(new string(modifiedResidues), modification.GetCleanTitle(), modification.getDelta(MASS_TYPE.MASS_TYPE_MONO), 0, 0.0);
                 }
             }
 
@@ -660,7 +660,7 @@ namespace quasanix.purifier.gui.Lib
             for (int i = 1; i <= srchParams.GetNUMVARMODS(); ++i)
                 varMods.Add(srchParams.GetVarModsName(i));
 
-            return moddedResidues.MakeModdedResidues(fixedMods, varMods);
+            return RoverLibHelper.MakeModdedResidues(moddedResidues, fixedMods, varMods);
         }
 
         public static void UpdateSequenceTag(this RoverLibLib.IRoverSequenceTags roverTags, ISequenceTagProvider provider)
@@ -886,7 +886,7 @@ namespace quasanix.purifier.gui.Lib
             return roverAA;
         }
 
-        public static RoverLibLib.IRoverMassMarks ToRoverLib<T>(this List<T> mm) where T : MassMark
+        public static RoverLibLib.RoverMassMarks ToRoverLib<T>(this List<T> mm) where T : MassMark
         {
             var marks = new RoverLibLib.RoverMassMarks();
             if (mm != null)

@@ -11,7 +11,7 @@ namespace quasanix.purifier.gui.ScanView
 
         public DigestManagerWrapper()
         {
-            RoverDigestManager = (RoverDigestMgr)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AA0A08AC-4337-41AA-A1C7-C926875C4501")));
+            RoverDigestManager = new RoverDigestMgr();
             digestCount_ = 0;
         }
 

@@ -16,7 +16,7 @@ namespace quasanix.purifier.gui.ScanView
 
         public MassMarkerManagerWrapper()
         {
-            RoverMassMarkMgr = (RoverMassMarkMgr)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("D998D035-E18D-481B-95A9-A1886F399063")));
+            RoverMassMarkMgr = new RoverMassMarkMgr();
         }
 
         public void Add(RoverMassMarks marks)

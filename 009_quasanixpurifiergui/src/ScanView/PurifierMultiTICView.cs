@@ -318,10 +318,10 @@ namespace quasanix.purifier.gui.ScanView
                 }
             }
 
-            ScanViewerTic.EnableFeature(Features.ZoomFeature, true);
-            ScanViewerTic.EnableFeature(Features.SpectrumZoomFeature, false);
-            ScanViewerTic.EnableFeature(Features.VariableTickerFeature, false);
-            ScanViewerTic.EnableFeature(Features.GroupZoomFeature, true);
+            ScanViewerTic.set_EnableFeature(Features.ZoomFeature, true);
+            ScanViewerTic.set_EnableFeature(Features.SpectrumZoomFeature, false);
+            ScanViewerTic.set_EnableFeature(Features.VariableTickerFeature, false);
+            ScanViewerTic.set_EnableFeature(Features.GroupZoomFeature, true);
             ScanViewerTic.OverLay = IsOverlayed;
             // This gives -1 if the source is not listed. In single-source mode it is the list
             // position, not the pane number.

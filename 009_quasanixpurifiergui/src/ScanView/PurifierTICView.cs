@@ -478,7 +478,7 @@ namespace quasanix.purifier.gui.ScanView
 
                     // When the TIC is hidden, an empty RoverRanges COM object is created from the
                     // CLSID, so no TIC range highlighting is passed along with the XIC.
-                    RoverLibLib.RoverRanges rRanges = (ShowTIC ? null : (RoverLibLib.RoverRanges)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("6E622E04-673A-40A0-9BE7-372660FC9079"))));
+                    RoverLibLib.RoverRanges rRanges = (ShowTIC ? null : new RoverLibLib.RoverRanges());
 
                     RoverLibLib.IRoverXIC roverXIC = xic.ToRoverLib();
 

@@ -349,7 +349,7 @@ namespace quasanix.purifier.gui.ScanView
                 {
                     // COM object created from its class ID; as with the mass mark manager, it is
                     // bound to this pane's viewer on first access.
-                    fragmentMgr_ = (RoverFragmentMgr)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("8B136902-9E93-4E79-9EB0-6DC013F32408")));
+                    fragmentMgr_ = new RoverFragmentMgr();
                     if (ScanView.ScanViewer.ActivePane != Pane)
                     {
                         ScanView.ScanViewer.ActivePane = Pane;
@@ -918,7 +918,7 @@ namespace quasanix.purifier.gui.ScanView
 
                 // A fresh COM glue object is made for each display; ClearDenovo dropped the
                 // previous one.
-                denovoGlue_ = (RoverDenovoGlue)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("42F37795-48D9-4269-A1DA-E2CE184AE940")));
+                denovoGlue_ = new RoverDenovoGlue();
 
                 // Setting the provider also subscribes to its search and moves PeakList onto the
                 // solution's peak list.
@@ -1001,7 +1001,7 @@ namespace quasanix.purifier.gui.ScanView
         {
             if (seqTagGlue_ == null)
             {
-                seqTagGlue_ = (RoverSequenceTagGlue)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("C3D7AC1E-6D1B-4CF8-A0C9-9121C34CC922")));
+                seqTagGlue_ = new RoverSequenceTagGlue();
             }
 
             this.SequenceTagProvider = seqTagProvider;

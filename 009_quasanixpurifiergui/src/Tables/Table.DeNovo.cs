@@ -21,6 +21,9 @@ using quasanix.purifier_api.denovo;
 
 namespace quasanix.purifier.gui.Tables
 {
+    // Inside the namespace, so that it is found before the namespace quasanix.denovo.
+    using denovo = quasanix.denovo.denovo;
+
     /// <summary>
     /// Interaction logic for DeNovoTable.xaml
     /// </summary>

@@ -162,6 +162,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDH_QUANTITATION => ResourceManager.GetString("IDH_QUANTITATION", resourceCulture);
         public static string IDH_QUANTITATION_METHOD => ResourceManager.GetString("IDH_QUANTITATION_METHOD", resourceCulture);
         public static string IDH_QUANT_METHODS => ResourceManager.GetString("IDH_QUANT_METHODS", resourceCulture);
+        public static string IDH_QUANT_TABLE => ResourceManager.GetString("IDH_QUANT_TABLE", resourceCulture);
         public static string IDH_QUANT_TABLE_OPTIONAL => ResourceManager.GetString("IDH_QUANT_TABLE_OPTIONAL", resourceCulture);
         public static string IDH_RANGE => ResourceManager.GetString("IDH_RANGE", resourceCulture);
         public static string IDH_RATIOS => ResourceManager.GetString("IDH_RATIOS", resourceCulture);
@@ -173,6 +174,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDH_REFERENCE_DATABASE => ResourceManager.GetString("IDH_REFERENCE_DATABASE", resourceCulture);
         public static string IDH_REGISTER_ONLINE => ResourceManager.GetString("IDH_REGISTER_ONLINE", resourceCulture);
         public static string IDH_REMINDLATER => ResourceManager.GetString("IDH_REMINDLATER", resourceCulture);
+        public static string IDH_REPLICATE => ResourceManager.GetString("IDH_REPLICATE", resourceCulture);
         public static string IDH_REPORTER_TOL => ResourceManager.GetString("IDH_REPORTER_TOL", resourceCulture);
         public static string IDH_REPORTER_TOL_UNIT => ResourceManager.GetString("IDH_REPORTER_TOL_UNIT", resourceCulture);
         public static string IDH_REPORT_EXECUTABLES_DLG => ResourceManager.GetString("IDH_REPORT_EXECUTABLES_DLG", resourceCulture);
@@ -216,6 +218,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDH_SRC_MSQUANTLIB => ResourceManager.GetString("IDH_SRC_MSQUANTLIB", resourceCulture);
         public static string IDH_STANDARD_GROUPING => ResourceManager.GetString("IDH_STANDARD_GROUPING", resourceCulture);
         public static string IDH_STD_ERR_THRESHOLD => ResourceManager.GetString("IDH_STD_ERR_THRESHOLD", resourceCulture);
+        public static string IDH_TAGDENOVO => ResourceManager.GetString("IDH_TAGDENOVO", resourceCulture);
         public static string IDH_TAKE_FROM_METHOD => ResourceManager.GetString("IDH_TAKE_FROM_METHOD", resourceCulture);
         public static string IDH_TAKE_SETTINGS_FROM => ResourceManager.GetString("IDH_TAKE_SETTINGS_FROM", resourceCulture);
         public static string IDH_TIC_RANGE => ResourceManager.GetString("IDH_TIC_RANGE", resourceCulture);
@@ -437,6 +440,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDS_DEFAULT_EMBEDDED => ResourceManager.GetString("IDS_DEFAULT_EMBEDDED", resourceCulture);
         public static string IDS_DEFAULT_EXTERNAL_SERVERS => ResourceManager.GetString("IDS_DEFAULT_EXTERNAL_SERVERS", resourceCulture);
         public static string IDS_DEFAULT_NEW_RATIO_NAME => ResourceManager.GetString("IDS_DEFAULT_NEW_RATIO_NAME", resourceCulture);
+        public static string IDS_DEFAULT_PREFERENCES_HEADER => ResourceManager.GetString("IDS_DEFAULT_PREFERENCES_HEADER", resourceCulture);
         public static string IDS_DELETEURL => ResourceManager.GetString("IDS_DELETEURL", resourceCulture);
         public static string IDS_DELETE_LOGFILE_STARTUP => ResourceManager.GetString("IDS_DELETE_LOGFILE_STARTUP", resourceCulture);
         public static string IDS_DELTA => ResourceManager.GetString("IDS_DELTA", resourceCulture);
@@ -499,6 +503,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDS_FRAG_Z_PLUS_1 => ResourceManager.GetString("IDS_FRAG_Z_PLUS_1", resourceCulture);
         public static string IDS_FRAG_Z_PLUS_2 => ResourceManager.GetString("IDS_FRAG_Z_PLUS_2", resourceCulture);
         public static string IDS_FRAG_Z_SERIES => ResourceManager.GetString("IDS_FRAG_Z_SERIES", resourceCulture);
+        public static string IDS_GENERAL_PREFS_TAB => ResourceManager.GetString("IDS_GENERAL_PREFS_TAB", resourceCulture);
         public static string IDS_HIDDEN_MODIFICATION => ResourceManager.GetString("IDS_HIDDEN_MODIFICATION", resourceCulture);
         public static string IDS_HIGH => ResourceManager.GetString("IDS_HIGH", resourceCulture);
         public static string IDS_HIT => ResourceManager.GetString("IDS_HIT", resourceCulture);
@@ -529,6 +534,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDS_MASCOT_SEARCH => ResourceManager.GetString("IDS_MASCOT_SEARCH", resourceCulture);
         public static string IDS_MASCOT_SERVER_UNAVAILABLE => ResourceManager.GetString("IDS_MASCOT_SERVER_UNAVAILABLE", resourceCulture);
         public static string IDS_MASS_DA => ResourceManager.GetString("IDS_MASS_DA", resourceCulture);
+        public static string IDS_MASS_DELTA_TAB => ResourceManager.GetString("IDS_MASS_DELTA_TAB", resourceCulture);
         public static string IDS_MASS_MARK_LAYOUT => ResourceManager.GetString("IDS_MASS_MARK_LAYOUT", resourceCulture);
         public static string IDS_MATCHESTABLE_TITLE => ResourceManager.GetString("IDS_MATCHESTABLE_TITLE", resourceCulture);
         public static string IDS_MATCHTABLE_CORRELATION => ResourceManager.GetString("IDS_MATCHTABLE_CORRELATION", resourceCulture);
@@ -581,6 +587,7 @@ namespace quasanix.purifier.gui.resources {
         public static string IDS_PATH => ResourceManager.GetString("IDS_PATH", resourceCulture);
         public static string IDS_PEAK => ResourceManager.GetString("IDS_PEAK", resourceCulture);
         public static string IDS_PEAKLIST => ResourceManager.GetString("IDS_PEAKLIST", resourceCulture);
+        public static string IDS_PEAKLISTFORMAT => ResourceManager.GetString("IDS_PEAKLISTFORMAT", resourceCulture);
         public static string IDS_PEAKVIEW => ResourceManager.GetString("IDS_PEAKVIEW", resourceCulture);
         public static string IDS_PEAK_DECIMAL_PLACES => ResourceManager.GetString("IDS_PEAK_DECIMAL_PLACES", resourceCulture);
         public static string IDS_PEAK_HEADER_CHARGE => ResourceManager.GetString("IDS_PEAK_HEADER_CHARGE", resourceCulture);
@@ -611,7 +618,9 @@ namespace quasanix.purifier.gui.resources {
         public static string IDS_POLARITY_NEG => ResourceManager.GetString("IDS_POLARITY_NEG", resourceCulture);
         public static string IDS_POLARITY_POS => ResourceManager.GetString("IDS_POLARITY_POS", resourceCulture);
         public static string IDS_POLARITY_UNKNOWN => ResourceManager.GetString("IDS_POLARITY_UNKNOWN", resourceCulture);
+        public static string IDS_POPULATING_QUANT_TABLE => ResourceManager.GetString("IDS_POPULATING_QUANT_TABLE", resourceCulture);
         public static string IDS_POSSIBLE_ASSIGNMENTS => ResourceManager.GetString("IDS_POSSIBLE_ASSIGNMENTS", resourceCulture);
+        public static string IDS_PREFERENCES_HEADER => ResourceManager.GetString("IDS_PREFERENCES_HEADER", resourceCulture);
         public static string IDS_PROCESSED => ResourceManager.GetString("IDS_PROCESSED", resourceCulture);
         public static string IDS_PROFILE_FILTER => ResourceManager.GetString("IDS_PROFILE_FILTER", resourceCulture);
         public static string IDS_PROTEIN => ResourceManager.GetString("IDS_PROTEIN", resourceCulture);
@@ -789,6 +798,7 @@ namespace quasanix.purifier.gui.resources {
         public static string TXT_AVERAGE_OVER => ResourceManager.GetString("TXT_AVERAGE_OVER", resourceCulture);
         public static string TXT_AXIS => ResourceManager.GetString("TXT_AXIS", resourceCulture);
         public static string TXT_BACKGROUND => ResourceManager.GetString("TXT_BACKGROUND", resourceCulture);
+        public static string TXT_BLUE_FORMAT_HEADER => ResourceManager.GetString("TXT_BLUE_FORMAT_HEADER", resourceCulture);
         public static string TXT_BOX => ResourceManager.GetString("TXT_BOX", resourceCulture);
         public static string TXT_CALIBRATE => ResourceManager.GetString("TXT_CALIBRATE", resourceCulture);
         public static string TXT_CALIBRATION_SCANS => ResourceManager.GetString("TXT_CALIBRATION_SCANS", resourceCulture);
@@ -985,6 +995,7 @@ namespace quasanix.purifier.gui.resources {
         public static string TXT_WELCOME => ResourceManager.GetString("TXT_WELCOME", resourceCulture);
         public static string TXT_WINDOWS => ResourceManager.GetString("TXT_WINDOWS", resourceCulture);
         public static string TXT_WISH_TO_CONTINUE => ResourceManager.GetString("TXT_WISH_TO_CONTINUE", resourceCulture);
+        public static string TXT_YELLOW_FORMAT_HEADER => ResourceManager.GetString("TXT_YELLOW_FORMAT_HEADER", resourceCulture);
         public static string TXT_YES => ResourceManager.GetString("TXT_YES", resourceCulture);
         public static string TXT_ZOOM => ResourceManager.GetString("TXT_ZOOM", resourceCulture);
     }
