@@ -3,42 +3,6 @@
 // is added to it; reading a file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
-    public enum DATABASE_TYPE
-    {
-        DBTYPE_5FRAMETRANS_FASTA = 0,
-        DBTYPE_FASTA = 1,
-        DBTYPE_SPECTRAL_LIBRARY = 2,
-        DBTYPE_DNA = 3,
-        DBTYPE_SP_LIB = 4,
-        DBTYPE_PROT = 5,
-        _GENOME = 6,
-        SpectraDB = 7,
-        ProtDB = 8,
-        FastaDB = 9,
-        SEQ_FILE_SPECLIB = 10,
-    }
-
-    public enum MASS_TYPE
-    {
-        MASS_TYPE_MONO = 0,
-        MASS_TYPE_AVE = 1,
-        MONOISOTOPIC = 2,
-        AVERAGE = 3,
-    }
-
-    public enum MOD_TYPES
-    {
-        MOD_TYPE_C_PROTEIN = 0,
-        MOD_TYPE_N_PROTEIN = 1,
-        MOD_TYPE_C_TERM_RESIDUE = 2,
-        MOD_TYPE_C_PROTEIN_RESIDUE = 3,
-        MOD_TYPE_N_PROTEIN_RESIDUE = 4,
-        MOD_TYPE_N_TERM = 5,
-        MOD_TYPE_N_TERM_RESIDUE = 6,
-        MOD_TYPE_C_TERM = 7,
-        MOD_TYPE_RESIDUE = 8,
-    }
-
     public partial class ms_composition : ms_errors
     {
         public ms_composition() { }
@@ -71,7 +35,34 @@ namespace quasanix.msparser
             Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.crosslinkingSchemaFile", crosslinkingSchemaFile);
             Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
+        }
+
+        public ms_crosslinking_method getMethodByNumber(int number)
+        {
+            return Bag.Get<ms_crosslinking_method>("method", number);
+        }
+
+        public int getNumberOfMethods()
+        {
+            return (int)Bag.Count("method");
+        }
+
+        public void read_buffer(string xml)
+        {
+            CannotRead("the given text");
+        }
+
+        public string save_buffer()
+        {
+            CannotWrite("the given text");
+            return "";
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
         }
 
         public void setFileName(string absoluteName)
@@ -79,25 +70,19 @@ namespace quasanix.msparser
             Bag.Set("filename", absoluteName);
         }
 
-        public void save_file()
+        public void setSchemaFileName(string text)
         {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
+            Bag.Set("schemafilename", text);
         }
+    }
 
-        public void setSchemaFileName(string arg0)
-        {
-            Bag.Set("schemafilename", arg0);
-        }
+    public partial class ms_crosslinking_linker : ms_errors
+    {
+        public ms_crosslinking_linker() { }
 
-        public void read_buffer(string xml)
+        public string getModFileName()
         {
-            CannotRead(xml);
-        }
-
-        public bool save_buffer()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-            return default(bool);
+            return Bag.Get<string>("modfilename") ?? "";
         }
     }
 
@@ -105,14 +90,14 @@ namespace quasanix.msparser
     {
         public ms_crosslinking_linkers() { }
 
+        public ms_crosslinking_linker getLinkerByNumber(int number)
+        {
+            return Bag.Get<ms_crosslinking_linker>("linker", number);
+        }
+
         public int getNumberOfLinkers()
         {
             return (int)Bag.Count("linker");
-        }
-
-        public int getLinkerByNumber(int arg0)
-        {
-            return Bag.Get<int>("linker", arg0);
         }
     }
 
@@ -120,9 +105,24 @@ namespace quasanix.msparser
     {
         public ms_crosslinking_method() { }
 
-        public bool haveScope()
+        public string getDescription()
         {
-            return Bag.Has("scope");
+            return Bag.Get<string>("description") ?? "";
+        }
+
+        public ms_crosslinking_linkers getLinkers()
+        {
+            return Bag.GetOrNew<ms_crosslinking_linkers>("linker");
+        }
+
+        public string getName()
+        {
+            return Bag.Get<string>("name") ?? "";
+        }
+
+        public ms_crosslinking_parameter getParameterByName(string parameterName)
+        {
+            return Bag.Get<ms_crosslinking_parameter>("parameterbyname", parameterName);
         }
 
         public ms_crosslinking_method getScope()
@@ -135,9 +135,29 @@ namespace quasanix.msparser
             return Bag.Has("description");
         }
 
-        public string getDescription()
+        public bool haveScope()
         {
-            return Bag.Get<string>("description") ?? "";
+            return Bag.Has("scope");
+        }
+    }
+
+    public partial class ms_crosslinking_parameter : ms_errors
+    {
+        public ms_crosslinking_parameter() { }
+
+        public string getValue()
+        {
+            return Bag.Get<string>("value") ?? "";
+        }
+    }
+
+    public partial class ms_databaseoptions : ms_errors
+    {
+        public ms_databaseoptions() { }
+
+        public DATABASE_TYPE getDBType()
+        {
+            return Bag.Get<DATABASE_TYPE>("dbtype");
         }
 
         public string getName()
@@ -145,25 +165,15 @@ namespace quasanix.msparser
             return Bag.Get<string>("name") ?? "";
         }
 
-        public ms_crosslinking_linkers getLinkers()
+        public bool isActive()
         {
-            return Bag.GetOrNew<ms_crosslinking_linkers>("linker");
-        }
-
-        public string getParameterByName(string parameterName)
-        {
-            return Bag.Get<string>("parameterbyname", parameterName) ?? "";
+            return Bag.Get<bool>("active");
         }
     }
 
     public partial class ms_datfile : ms_errors
     {
         public ms_datfile() { }
-
-        public ms_mascotoptions getMascotOptions()
-        {
-            return Bag.GetOrNew<ms_mascotoptions>("mascotoption");
-        }
 
         public ms_datfile(ms_datfile datFile)
         {
@@ -173,32 +183,49 @@ namespace quasanix.msparser
             }
         }
 
-        public void setFileName(string filePath)
-        {
-            Bag.Set("filename", filePath);
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public ms_datfile(string configFile, int arg1, ms_connection_settings settings)
+        public ms_datfile(string configFile, int number, ms_connection_settings settings)
         {
             Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.arg1", arg1);
+            Bag.Set("ctor.number", number);
             Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
+        }
+
+        public ms_databases getDatabases()
+        {
+            return Bag.GetOrNew<ms_databases>("database");
         }
 
         public string getFileName()
         {
             return Bag.Get<string>("filename") ?? "";
         }
+
+        public ms_mascotoptions getMascotOptions()
+        {
+            return Bag.GetOrNew<ms_mascotoptions>("mascotoption");
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void setFileName(string filePath)
+        {
+            Bag.Set("filename", filePath);
+        }
     }
 
     public partial class ms_enzyme : ms_errors
     {
+        public enum cuttertype
+        {
+            NTERM_CUTTER = 0,
+            CTERM_CUTTER = 1,
+        }
+
         public ms_enzyme() { }
 
         public ms_enzyme(ms_enzyme enzyme)
@@ -209,19 +236,39 @@ namespace quasanix.msparser
             }
         }
 
+        public string getCleave(int cutter)
+        {
+            return Bag.Get<string>("cleave", cutter) ?? "";
+        }
+
+        public ms_enzyme.cuttertype getCutterType(int cutter)
+        {
+            return Bag.Get<ms_enzyme.cuttertype>("cuttertype", cutter);
+        }
+
         public int getNumberOfCutters()
         {
             return (int)Bag.Count("cutter");
         }
 
-        public string getRestrict(int arg0)
+        public string getRestrict(int number)
         {
-            return Bag.Get<string>("restrict", arg0) ?? "";
+            return Bag.Get<string>("restrict", number) ?? "";
         }
 
         public string getTitle()
         {
             return Bag.Get<string>("title") ?? "";
+        }
+
+        public bool isIndependent()
+        {
+            return Bag.Get<bool>("independent");
+        }
+
+        public bool isSemiSpecific()
+        {
+            return Bag.Get<bool>("semispecific");
         }
     }
 
@@ -241,27 +288,8 @@ namespace quasanix.msparser
         {
             Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
-        }
-
-        public int getNumberOfEnzymes()
-        {
-            return (int)Bag.Count("enzyme");
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public ms_enzyme getEnzymeByName(string enzyme)
-        {
-            return Bag.Get<ms_enzyme>("enzymebyname", enzyme);
         }
 
         public void appendEnzyme(ms_enzyme enzyme)
@@ -269,9 +297,24 @@ namespace quasanix.msparser
             Bag.Add("enzyme", enzyme);
         }
 
-        public void read_buffer(string xml)
+        public ms_enzyme getEnzymeByName(string enzyme)
         {
-            CannotRead(xml);
+            return Bag.Get<ms_enzyme>("enzymebyname", enzyme);
+        }
+
+        public ms_enzyme getEnzymeByNumber(int number)
+        {
+            return Bag.Get<ms_enzyme>("enzyme", number);
+        }
+
+        public string getFileName()
+        {
+            return Bag.Get<string>("filename") ?? "";
+        }
+
+        public int getNumberOfEnzymes()
+        {
+            return (int)Bag.Count("enzyme");
         }
 
         public bool isNoneFound()
@@ -279,14 +322,19 @@ namespace quasanix.msparser
             return Bag.Get<bool>("nonefound");
         }
 
-        public ms_enzyme getEnzymeByNumber(int arg0)
+        public void read_buffer(string xml)
         {
-            return Bag.Get<ms_enzyme>("enzyme", arg0);
+            CannotRead("the given text");
         }
 
-        public string getFileName()
+        public void save_file()
         {
-            return Bag.Get<string>("filename") ?? "";
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void setFileName(string absoluteName)
+        {
+            Bag.Set("filename", absoluteName);
         }
     }
 
@@ -294,9 +342,9 @@ namespace quasanix.msparser
     {
         public ms_fragment() { }
 
-        public double getMass()
+        public int getCharge()
         {
-            return Bag.Get<double>("mass");
+            return Bag.Get<int>("charge");
         }
 
         public int getColumn()
@@ -304,19 +352,19 @@ namespace quasanix.msparser
             return Bag.Get<int>("column");
         }
 
-        public int getCharge()
+        public int getEnd()
         {
-            return Bag.Get<int>("charge");
+            return Bag.Get<int>("end");
         }
 
-        public bool isRegular()
+        public string getLabel()
         {
-            return Bag.Get<bool>("regular");
+            return Bag.Get<string>("label") ?? "";
         }
 
-        public bool isInternal()
+        public double getMass()
         {
-            return Bag.Get<bool>("internal");
+            return Bag.Get<double>("mass");
         }
 
         public int getStart()
@@ -324,19 +372,19 @@ namespace quasanix.msparser
             return Bag.Get<int>("start");
         }
 
-        public int getEnd()
-        {
-            return Bag.Get<int>("end");
-        }
-
         public bool isImmonium()
         {
             return Bag.Get<bool>("immonium");
         }
 
-        public string getLabel()
+        public bool isInternal()
         {
-            return Bag.Get<string>("label") ?? "";
+            return Bag.Get<bool>("internal");
+        }
+
+        public bool isRegular()
+        {
+            return Bag.Get<bool>("regular");
         }
     }
 
@@ -344,58 +392,69 @@ namespace quasanix.msparser
     {
         public enum FRAG_SERIES_TYPE
         {
-            FRAG_A_ION = 0,
-            FRAG_AMINUSH2O_ION = 1,
-            FRAG_AMINUSNH3_ION = 2,
-            FRAG_B_ION = 3,
-            FRAG_BMINUSH2O_ION = 4,
-            FRAG_BMINUSNH3_ION = 5,
-            FRAG_C_ION = 6,
-            FRAG_Y_ION = 7,
-            FRAG_YMINUSH2O_ION = 8,
-            FRAG_YMINUSNH3_ION = 9,
-            FRAG_X_ION = 10,
-            FRAG_Z_ION = 11,
-            FRAG_Z1_ION = 12,
-            FRAG_Z2_ION = 13,
-            FRAG_IMMONIUM = 14,
-            FRAG_A_SERIES = 15,
-            FRAG_A_MINUS_NH3 = 16,
-            FRAG_A_MINUS_H2O = 17,
-            FRAG_B_SERIES = 18,
-            FRAG_B_MINUS_NH3 = 19,
-            FRAG_B_MINUS_H2O = 20,
-            FRAG_C_SERIES = 21,
-            FRAG_X_SERIES = 22,
-            FRAG_Y_SERIES = 23,
-            FRAG_Y_MINUS_NH3 = 24,
-            FRAG_Y_MINUS_H2O = 25,
-            FRAG_Z_SERIES = 26,
-            FRAG_INTERNAL_YB = 27,
-            FRAG_INTERNAL_YA = 28,
-            FRAG_Z_PLUS_1 = 29,
-            FRAG_D_SERIES = 30,
-            FRAG_V_SERIES = 31,
-            FRAG_W_SERIES = 32,
-            FRAG_Z_PLUS_2 = 33,
+            FRAG_IMMONIUM = 1,
+            FRAG_A_SERIES = 2,
+            FRAG_A_MINUS_NH3 = 3,
+            FRAG_A_MINUS_H2O = 4,
+            FRAG_B_SERIES = 5,
+            FRAG_B_MINUS_NH3 = 6,
+            FRAG_B_MINUS_H2O = 7,
+            FRAG_C_SERIES = 8,
+            FRAG_X_SERIES = 9,
+            FRAG_Y_SERIES = 10,
+            FRAG_Y_MINUS_NH3 = 11,
+            FRAG_Y_MINUS_H2O = 12,
+            FRAG_Z_SERIES = 13,
+            FRAG_INTERNAL_YB = 14,
+            FRAG_INTERNAL_YA = 15,
+            FRAG_Z_PLUS_1 = 16,
+            FRAG_D_SERIES = 17,
+            FRAG_V_SERIES = 18,
+            FRAG_W_SERIES = 19,
+            FRAG_Z_PLUS_2 = 20,
+            PRECURSOR = 21,
+            FRAG_SERIES_eno_prot = 22,
+            FRAG_SERIES_e_prot = 23,
+            FRAG_SERIES_INTERNAL_IMMON = 24,
+            FRAG_SIDE = 25,
+            FRAG_UINT32 = 26,
+            FRAG_A_ION = FRAG_A_SERIES,
+            FRAG_AMINUSH2O_ION = FRAG_A_MINUS_H2O,
+            FRAG_AMINUSNH3_ION = FRAG_A_MINUS_NH3,
+            FRAG_B_ION = FRAG_B_SERIES,
+            FRAG_BMINUSH2O_ION = FRAG_B_MINUS_H2O,
+            FRAG_BMINUSNH3_ION = FRAG_B_MINUS_NH3,
+            FRAG_C_ION = FRAG_C_SERIES,
+            FRAG_Y_ION = FRAG_Y_SERIES,
+            FRAG_YMINUSH2O_ION = FRAG_Y_MINUS_H2O,
+            FRAG_YMINUSNH3_ION = FRAG_Y_MINUS_NH3,
+            FRAG_X_ION = FRAG_X_SERIES,
+            FRAG_Z_ION = FRAG_Z_SERIES,
+            FRAG_Z1_ION = FRAG_Z_PLUS_1,
+            FRAG_Z2_ION = FRAG_Z_PLUS_2,
+            a_ms_h2o = FRAG_A_MINUS_H2O,
+            a_ms_nh3 = FRAG_A_MINUS_NH3,
+            a_series_ion = FRAG_A_SERIES,
+            b_ms_h2o = FRAG_B_MINUS_H2O,
+            b_ms_nh3 = FRAG_B_MINUS_NH3,
+            b_series_ion = FRAG_B_SERIES,
+            c_series_ion = FRAG_C_SERIES,
+            d_series_ion = FRAG_D_SERIES,
+            immonium = FRAG_IMMONIUM,
+            internal_ya_series = FRAG_INTERNAL_YA,
+            internal_yb_series = FRAG_INTERNAL_YB,
+            v_series_ion = FRAG_V_SERIES,
+            w_series_ion = FRAG_W_SERIES,
+            x_series_ion = FRAG_X_SERIES,
+            y_ms_h2o = FRAG_Y_MINUS_H2O,
+            y_ms_nh3 = FRAG_Y_MINUS_NH3,
+            y_series_ion = FRAG_Y_SERIES,
+            z_ms_1_series_ion = FRAG_Z_PLUS_1,
+            z_ms_2_series_ion = FRAG_Z_PLUS_2,
+            z_series_ion = FRAG_Z_SERIES,
         }
 
         public ms_fragmentationrules() { }
-
-        public static int getFirstSeries()
-        {
-            return ms_errors.StaticBag(typeof(ms_fragmentationrules)).Get<int>("firstsery");
-        }
-
-        public static int getLastSeries()
-        {
-            return ms_errors.StaticBag(typeof(ms_fragmentationrules)).Get<int>("lastsery");
-        }
-
-        public bool isSeriesUsed(int arg0)
-        {
-            return Bag.Get<bool>("seriesused", arg0);
-        }
 
         public ms_fragmentationrules(ms_fragmentationrules rule)
         {
@@ -405,9 +464,31 @@ namespace quasanix.msparser
             }
         }
 
-        public static string getSeriesDescription(int arg0)
+        public static int getFirstSeries()
         {
-            return ms_errors.StaticBag(typeof(ms_fragmentationrules)).Get<string>("seriesdescription", arg0) ?? "";
+            return (int)FRAG_SERIES_TYPE.FRAG_IMMONIUM;
+        }
+
+        public static int getLastSeries()
+        {
+            return (int)FRAG_SERIES_TYPE.FRAG_UINT32;
+        }
+
+        public static string getSeriesDescription(int number)
+        {
+            // the series names by number (the enum has several names for most numbers)
+            string[] names = { "FRAG_IMMONIUM", "FRAG_A_SERIES", "FRAG_A_MINUS_NH3", "FRAG_A_MINUS_H2O", "FRAG_B_SERIES", "FRAG_B_MINUS_NH3", "FRAG_B_MINUS_H2O", "FRAG_C_SERIES", "FRAG_X_SERIES", "FRAG_Y_SERIES", "FRAG_Y_MINUS_NH3", "FRAG_Y_MINUS_H2O", "FRAG_Z_SERIES", "FRAG_INTERNAL_YB", "FRAG_INTERNAL_YA", "FRAG_Z_PLUS_1", "FRAG_D_SERIES", "FRAG_V_SERIES", "FRAG_W_SERIES", "FRAG_Z_PLUS_2", "PRECURSOR", "FRAG_SERIES_eno_prot", "FRAG_SERIES_e_prot", "FRAG_SERIES_INTERNAL_IMMON", "FRAG_SIDE", "FRAG_UINT32" };
+            return number >= 1 && number <= names.Length ? names[number - 1] : "";
+        }
+
+        public string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
+        }
+
+        public bool isSeriesUsed(int number)
+        {
+            return Bag.Get<bool>("seriesused", number);
         }
     }
 
@@ -415,14 +496,14 @@ namespace quasanix.msparser
     {
         public ms_fragmentvector() { }
 
+        public ms_fragment getFragmentByNumber(uint number)
+        {
+            return Bag.Get<ms_fragment>("fragment", number);
+        }
+
         public int getNumberOfFragments()
         {
             return (int)Bag.Count("fragment");
-        }
-
-        public ms_fragment getFragmentByNumber(uint arg0)
-        {
-            return Bag.Get<ms_fragment>("fragment", arg0);
         }
     }
 
@@ -442,22 +523,8 @@ namespace quasanix.msparser
         {
             Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public ms_fragmentationrules getInstrumentByName(string instrument)
-        {
-            return Bag.Get<ms_fragmentationrules>("instrumentbyname", instrument);
         }
 
         public void appendInstrument(ms_fragmentationrules instrument)
@@ -465,9 +532,24 @@ namespace quasanix.msparser
             Bag.Add("instrument", instrument);
         }
 
-        public void read_buffer(string xml)
+        public string getFileName()
         {
-            CannotRead(xml);
+            return Bag.Get<string>("filename") ?? "";
+        }
+
+        public ms_fragmentationrules getInstrumentByName(string instrument)
+        {
+            return Bag.Get<ms_fragmentationrules>("instrumentbyname", instrument);
+        }
+
+        public ms_fragmentationrules getInstrumentByNumber(int number)
+        {
+            return Bag.Get<ms_fragmentationrules>("instrument", number);
+        }
+
+        public string getInstrumentName(int number)
+        {
+            return Bag.Get<string>("instrumentname", number) ?? "";
         }
 
         public int getNumberOfInstruments()
@@ -475,20 +557,35 @@ namespace quasanix.msparser
             return (int)Bag.Count("instrument");
         }
 
-        public string getFileName()
+        public void read_buffer(string xml)
         {
-            return Bag.Get<string>("filename") ?? "";
+            CannotRead("the given text");
         }
 
-        public string getInstrumentName(int arg0)
+        public void save_file()
         {
-            return Bag.Get<string>("instrumentname", arg0) ?? "";
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void setFileName(string absoluteName)
+        {
+            Bag.Set("filename", absoluteName);
         }
     }
 
     public partial class ms_linker_site : ms_errors
     {
         public ms_linker_site() { }
+
+        public ms_peptide.PSM getLinkFrom()
+        {
+            return Bag.Get<ms_peptide.PSM>("linkfrom");
+        }
+
+        public ms_peptide.PSM getLinkTo()
+        {
+            return Bag.Get<ms_peptide.PSM>("linkto");
+        }
 
         public int getSiteFrom()
         {
@@ -500,14 +597,9 @@ namespace quasanix.msparser
             return Bag.Get<int>("siteto");
         }
 
-        public ms_peptide.PSM getLinkFrom()
+        public int getVarModIdxFrom()
         {
-            return Bag.Get<ms_peptide.PSM>("linkfrom");
-        }
-
-        public ms_peptide.PSM getLinkTo()
-        {
-            return Bag.Get<ms_peptide.PSM>("linkto");
+            return Bag.Get<int>("varmodidxfrom");
         }
     }
 
@@ -515,19 +607,19 @@ namespace quasanix.msparser
     {
         public ms_linker_site_vector() { }
 
-        public int getVarModIdxOfLinkedSite(object pSM_COMPLETE, int residue)
+        public ms_linker_site get(int number)
         {
-            return Bag.Get<int>("varmodidxoflinkedsite", pSM_COMPLETE, residue);
+            return default(ms_linker_site);
+        }
+
+        public int getVarModIdxOfLinkedSite(ms_peptide.PSM psm, int residue)
+        {
+            return Bag.Get<int>("varmodidxoflinkedsite", psm, residue);
         }
 
         public int size()
         {
             return (int)Bag.Count("item");
-        }
-
-        public ms_linker_site get(int arg0)
-        {
-            return default(ms_linker_site);
         }
     }
 
@@ -535,66 +627,9 @@ namespace quasanix.msparser
     {
         public ms_masses() { }
 
-        public bool isSame(ms_masses masses2, object arg1)
-        {
-            return Bag.Get<bool>("same", masses2, arg1);
-        }
-
-        public void copyFrom(ms_umod_configfile umodConfigFile)
-        {
-            Bag.CopyFrom(umodConfigFile.Bag);
-        }
-
-        public ms_masses(string configFile, ms_connection_settings settings)
-        {
-            Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.settings", settings);
-            CannotRead(configFile);
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
         public ms_masses(ms_umod_configfile umodFile)
         {
             Bag.Set("ctor.umodFile", umodFile);
-        }
-
-        public double getResidueMass(object mASS_TYPE_MONO, char aa)
-        {
-            return Bag.Get<double>("residuemass", mASS_TYPE_MONO, aa);
-        }
-
-        public double getHydrogenMass(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("hydrogenmass", mASS_TYPE_MONO);
-        }
-
-        public double getCarbonMass(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("carbonmass", mASS_TYPE_MONO);
-        }
-
-        public double getNitrogenMass(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("nitrogenmass", mASS_TYPE_MONO);
-        }
-
-        public double getOxygenMass(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("oxygenmass", mASS_TYPE_MONO);
-        }
-
-        public double getElectronMass()
-        {
-            return Bag.Get<double>("electronmass");
         }
 
         public ms_masses(ms_masses masses)
@@ -605,55 +640,80 @@ namespace quasanix.msparser
             }
         }
 
-        public ms_masses(ms_umod_configfile umodFile, bool arg1)
-        {
-            Bag.Set("ctor.umodFile", umodFile);
-            Bag.Set("ctor.arg1", arg1);
-        }
-
-        public void setResidueMasses(char arg0, double arg1, double arg2)
-        {
-            Bag.Set("residuemasse", arg0, arg1, arg2);
-        }
-
         public ms_masses(string filename)
         {
             Bag.Set("ctor.filename", filename);
+            Bag.Set("filename", filename);
             CannotRead(filename);
         }
 
-        public void read_file()
+        public ms_masses(string configFile, ms_connection_settings settings)
         {
-            CannotRead(Bag.Get<string>("ctor.filename"));
+            Bag.Set("ctor.configFile", configFile);
+            Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
+            CannotRead(configFile);
+        }
+
+        public ms_masses(ms_umod_configfile umodFile, bool flag)
+        {
+            Bag.Set("ctor.umodFile", umodFile);
+            Bag.Set("ctor.flag", flag);
+        }
+
+        public void copyFrom(ms_umod_configfile umodConfigFile)
+        {
+            Bag.CopyFrom(umodConfigFile.Bag);
+        }
+
+        public double getCarbonMass(MASS_TYPE massType)
+        {
+            return Bag.Get<double>("carbonmass", massType);
+        }
+
+        public double getElectronMass()
+        {
+            return Bag.Get<double>("electronmass");
         }
 
         public string getFileName()
         {
             return Bag.Get<string>("filename") ?? "";
         }
-    }
 
-    public partial class ms_modfile : ms_errors
-    {
-        public ms_modfile() { }
-
-        public int getNumberOfModifications()
+        public double getHydrogenMass(MASS_TYPE massType)
         {
-            return (int)Bag.Count("modification");
+            return Bag.Get<double>("hydrogenmass", massType);
         }
 
-        public ms_modification getModificationByNumber(int arg0)
+        public double getNitrogenMass(MASS_TYPE massType)
         {
-            return Bag.Get<ms_modification>("modification", arg0);
+            return Bag.Get<double>("nitrogenmass", massType);
         }
 
-        public ms_modfile(string configFile, ms_masses masses, bool arg2, ms_connection_settings settings)
+        public double getOxygenMass(MASS_TYPE massType)
         {
-            Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.masses", masses);
-            Bag.Set("ctor.arg2", arg2);
-            Bag.Set("ctor.settings", settings);
-            CannotRead(configFile);
+            return Bag.Get<double>("oxygenmass", massType);
+        }
+
+        public double getResidueMass(MASS_TYPE massType, char aa)
+        {
+            return Bag.Get<double>("residuemass", massType, aa);
+        }
+
+        public bool isSame(ms_masses masses2, MASS_TYPE massType)
+        {
+            return Bag.Get<bool>("same", masses2, massType);
+        }
+
+        public void read_file()
+        {
+            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
         }
 
         public void setFileName(string absoluteName)
@@ -661,41 +721,27 @@ namespace quasanix.msparser
             Bag.Set("filename", absoluteName);
         }
 
-        public void save_file()
+        public void setResidueMasses(char character, double value, double value2)
         {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
+            Bag.Set("residuemasse", character, value, value2);
         }
+    }
+
+    public partial class ms_modfile : ms_errors
+    {
+        public ms_modfile() { }
 
         public ms_modfile(ms_umod_configfile umodFile)
         {
             Bag.Set("ctor.umodFile", umodFile);
         }
 
-        public ms_modification getModificationByName(string varModification)
-        {
-            return Bag.Get<ms_modification>("modificationbyname", varModification);
-        }
-
-        public void appendModification(ms_modification mod)
-        {
-            Bag.Add("modification", mod);
-        }
-
-        public void setMassFile(ms_masses masses)
-        {
-            Bag.Set("massfile", masses);
-        }
-
         public ms_modfile(string filename, ms_masses masses)
         {
             Bag.Set("ctor.filename", filename);
             Bag.Set("ctor.masses", masses);
+            Bag.Set("filename", filename);
             CannotRead(filename);
-        }
-
-        public void read_file()
-        {
-            CannotRead(Bag.Get<string>("ctor.filename"));
         }
 
         public ms_modfile(ms_umod_configfile umodfile, int maxValue)
@@ -704,15 +750,113 @@ namespace quasanix.msparser
             Bag.Set("ctor.maxValue", maxValue);
         }
 
+        public ms_modfile(string configFile, ms_masses masses, bool flag, ms_connection_settings settings)
+        {
+            Bag.Set("ctor.configFile", configFile);
+            Bag.Set("ctor.masses", masses);
+            Bag.Set("ctor.flag", flag);
+            Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
+            CannotRead(configFile);
+        }
+
+        public void appendModification(ms_modification mod)
+        {
+            Bag.Add("modification", mod);
+        }
+
         public string getFileName()
         {
             return Bag.Get<string>("filename") ?? "";
+        }
+
+        public ms_modification getModificationByName(string varModification)
+        {
+            return Bag.Get<ms_modification>("modificationbyname", varModification);
+        }
+
+        public ms_modification getModificationByNumber(int number)
+        {
+            return Bag.Get<ms_modification>("modification", number);
+        }
+
+        public int getNumberOfModifications()
+        {
+            return (int)Bag.Count("modification");
+        }
+
+        public void read_file()
+        {
+            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void setFileName(string absoluteName)
+        {
+            Bag.Set("filename", absoluteName);
+        }
+
+        public void setMassFile(ms_masses masses)
+        {
+            Bag.Set("massfile", masses);
         }
     }
 
     public partial class ms_modification : ms_errors
     {
         public ms_modification() { }
+
+        public ms_modification(ms_modification mod)
+        {
+            if (mod != null)
+            {
+                Bag.CopyFrom(mod.Bag);
+            }
+        }
+
+        public double getCTerminusMass(MASS_TYPE massType)
+        {
+            return Bag.Get<double>("cterminusmass", massType);
+        }
+
+        public double getDelta(MASS_TYPE massType)
+        {
+            return Bag.Get<double>("delta", massType);
+        }
+
+        public MOD_TYPES getModificationType()
+        {
+            return Bag.Get<MOD_TYPES>("modificationtype");
+        }
+
+        public char getModifiedResidue(int number)
+        {
+            return Bag.Get<char>("modifiedresidue", number);
+        }
+
+        public double getNTerminusMass(MASS_TYPE massType)
+        {
+            return Bag.Get<double>("nterminusmass", massType);
+        }
+
+        public vectord getNeutralLoss(MASS_TYPE massType)
+        {
+            return Bag.Get<vectord>("neutralloss", massType) ?? new vectord();
+        }
+
+        public global::System.Collections.Generic.List<bool> getNeutralLossRequired()
+        {
+            return Bag.Get<global::System.Collections.Generic.List<bool>>("neutrallossrequired");
+        }
+
+        public int getNumberOfModifiedResidues()
+        {
+            return (int)Bag.Count("modifiedresidue");
+        }
 
         public string getTitle()
         {
@@ -724,78 +868,15 @@ namespace quasanix.msparser
             return Bag.Get<bool>("hidden");
         }
 
-        public int getNumberOfModifiedResidues()
-        {
-            return (int)Bag.Count("modifiedresidue");
-        }
-
-        public char getModifiedResidue(int arg0)
-        {
-            return Bag.Get<char>("modifiedresidue", arg0);
-        }
-
-        public vectord getNeutralLoss(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<vectord>("neutralloss", mASS_TYPE_MONO);
-        }
-
-        public MOD_TYPES getModificationType()
-        {
-            return Bag.Get<MOD_TYPES>("modificationtype");
-        }
-
-        public global::System.Collections.Generic.List<bool> getNeutralLossRequired()
-        {
-            return Bag.Get<global::System.Collections.Generic.List<bool>>("neutrallossrequired");
-        }
-
-        public ms_modification(ms_modification mod)
-        {
-            if (mod != null)
-            {
-                Bag.CopyFrom(mod.Bag);
-            }
-        }
-
-        public double getDelta(MASS_TYPE mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("delta", mASS_TYPE_MONO);
-        }
-
         public bool isResidueModified(char residue)
         {
             return Bag.Get<bool>("residuemodified", residue);
-        }
-
-        public double getNTerminusMass(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("nterminusmass", mASS_TYPE_MONO);
-        }
-
-        public double getCTerminusMass(object mASS_TYPE_MONO)
-        {
-            return Bag.Get<double>("cterminusmass", mASS_TYPE_MONO);
         }
     }
 
     public partial class ms_modvector : ms_errors
     {
         public ms_modvector() { }
-
-        public void copyFrom(ms_umod_modification modification, ms_umod_configfile umod)
-        {
-            Bag.CopyFrom(modification.Bag);
-        }
-
-        public int getNumberOfModifications()
-        {
-            return (int)Bag.Count("modification");
-        }
-
-        public ms_modification getModificationByNumber(int arg0)
-        {
-            return Bag.Get<ms_modification>("modification", arg0);
-        }
 
         public void appendModification(ms_modification value)
         {
@@ -807,9 +888,34 @@ namespace quasanix.msparser
             Bag.Clear("modification");
         }
 
+        public void copyFrom(ms_umod_modification modification, ms_umod_configfile umod)
+        {
+            Bag.CopyFrom(modification.Bag);
+        }
+
         public string getModificationByName(string mod)
         {
-            return Bag.Get<string>("modificationbyname", mod) ?? "";
+            return Bag.Get<string>("modificationbyname", mod);
+        }
+
+        public ms_modification getModificationByNumber(int number)
+        {
+            return Bag.Get<ms_modification>("modification", number);
+        }
+
+        public int getNumberOfModifications()
+        {
+            return (int)Bag.Count("modification");
+        }
+    }
+
+    public partial class ms_taxonomy_entry : ms_errors
+    {
+        public ms_taxonomy_entry() { }
+
+        public string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
         }
     }
 
@@ -829,27 +935,38 @@ namespace quasanix.msparser
         {
             Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
         }
 
-        public void setFileName(string absoluteName)
+        public ms_taxonomy_entry getEntryByNumber(int number)
         {
-            Bag.Set("filename", absoluteName);
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void read_buffer(string value)
-        {
-            CannotRead(value);
+            return Bag.Get<ms_taxonomy_entry>("entry", number);
         }
 
         public string getFileName()
         {
             return Bag.Get<string>("filename") ?? "";
+        }
+
+        public int getNumberOfEntries()
+        {
+            return (int)Bag.Count("entry");
+        }
+
+        public void read_buffer(string value)
+        {
+            CannotRead("the given text");
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void setFileName(string absoluteName)
+        {
+            Bag.Set("filename", absoluteName);
         }
     }
 
@@ -857,34 +974,9 @@ namespace quasanix.msparser
     {
         public ms_umod_aminoacid() { }
 
-        public double getMonoMass()
-        {
-            return Bag.Get<double>("monomass");
-        }
-
-        public int getNumberOfElemRefs()
-        {
-            return (int)Bag.Count("elemref");
-        }
-
-        public ms_umod_elemref getElemRef(int arg0)
-        {
-            return Bag.Get<ms_umod_elemref>("elemref", arg0);
-        }
-
         public void copyFrom(ms_umod_aminoacid aa)
         {
             Bag.CopyFrom(aa.Bag);
-        }
-
-        public void setMonoMass(double aamass)
-        {
-            Bag.Set("monomass", aamass);
-        }
-
-        public string getTitle()
-        {
-            return Bag.Get<string>("title") ?? "";
         }
 
         public double getAvgeMass()
@@ -892,34 +984,14 @@ namespace quasanix.msparser
             return Bag.Get<double>("avgemass");
         }
 
+        public ms_umod_elemref getElemRef(int number)
+        {
+            return Bag.Get<ms_umod_elemref>("elemref", number);
+        }
+
         public string getFullName()
         {
             return Bag.Get<string>("fullname") ?? "";
-        }
-    }
-
-    public partial class ms_umod_composition : ms_composition
-    {
-        public ms_umod_composition() { }
-
-        public string getCompositionString()
-        {
-            return Bag.Get<string>("compositionstring") ?? "";
-        }
-
-        public int getNumberOfElemRefs()
-        {
-            return (int)Bag.Count("elemref");
-        }
-
-        public ms_umod_elemref getElemRef(int arg0)
-        {
-            return Bag.Get<ms_umod_elemref>("elemref", arg0);
-        }
-
-        public void copyFrom(ms_umod_composition delta)
-        {
-            Bag.CopyFrom(delta.Bag);
         }
 
         public double getMonoMass()
@@ -927,35 +999,50 @@ namespace quasanix.msparser
             return Bag.Get<double>("monomass");
         }
 
-        public void setMonoMass(object arg0)
+        public int getNumberOfElemRefs()
         {
-            Bag.Set("monomass", arg0);
+            return (int)Bag.Count("elemref");
+        }
+
+        public string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
+        }
+
+        public void setMonoMass(double aamass)
+        {
+            Bag.Set("monomass", aamass);
+        }
+    }
+
+    public partial class ms_umod_composition : ms_composition
+    {
+        public ms_umod_composition() { }
+
+        public void copyFrom(ms_umod_composition delta)
+        {
+            Bag.CopyFrom(delta.Bag);
+        }
+
+        public ms_umod_elemref getElemRef(int number)
+        {
+            return Bag.Get<ms_umod_elemref>("elemref", number);
+        }
+
+        public int getNumberOfElemRefs()
+        {
+            return (int)Bag.Count("elemref");
+        }
+
+        public void setMonoMass(double value)
+        {
+            Bag.Set("monomass", value);
         }
     }
 
     public partial class ms_umod_configfile : ms_errors
     {
         public ms_umod_configfile() { }
-
-        public int getNumberOfModifications()
-        {
-            return (int)Bag.Count("modification");
-        }
-
-        public ms_umod_modification getModificationByNumber(int number)
-        {
-            return Bag.Get<ms_umod_modification>("modification", number);
-        }
-
-        public void setSchemaFileName(string schemaFilePathname)
-        {
-            Bag.Set("schemafilename", schemaFilePathname);
-        }
-
-        public void appendModification(ms_umod_modification umod)
-        {
-            Bag.Add("modification", umod);
-        }
 
         public ms_umod_configfile(ms_umod_configfile umodFile)
         {
@@ -969,32 +1056,18 @@ namespace quasanix.msparser
         {
             Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.unimodSchemaFile", unimodSchemaFile);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
         }
 
-        public void read_buffer(string output)
+        public void appendModification(ms_umod_modification umod)
         {
-            CannotRead(output);
+            Bag.Add("modification", umod);
         }
 
-        public void setFileName(string configFile)
+        public int findModFileName(string fn)
         {
-            Bag.Set("filename", configFile);
-        }
-
-        public void read_file()
-        {
-            CannotRead(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public int getNumberOfAminoAcids()
-        {
-            return (int)Bag.Count("aminoacid");
+            return default(int);
         }
 
         public ms_umod_aminoacid getAminoAcidByNumber(int aa)
@@ -1002,66 +1075,106 @@ namespace quasanix.msparser
             return Bag.Get<ms_umod_aminoacid>("aminoacid", aa);
         }
 
-        public int getNumberOfElements()
+        public ms_umod_element getElementByName(string text)
         {
-            return (int)Bag.Count("element");
+            return Bag.Get<ms_umod_element>("elementbyname", text);
         }
 
-        public ms_umod_element getElementByNumber(int arg0)
+        public ms_umod_element getElementByNumber(int number)
         {
-            return Bag.Get<ms_umod_element>("element", arg0);
+            return Bag.Get<ms_umod_element>("element", number);
         }
 
-        public bool save_buffer()
+        public string getModBrickByName(string modName)
         {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-            return default(bool);
+            return Bag.Get<string>("modbrickbyname", modName);
         }
-
-        public ms_umod_element getElementByName(object arg0)
-        {
-            return Bag.Get<ms_umod_element>("elementbyname", arg0);
-        }
-
-        public void updateElementByNumber(int arg0, ms_umod_element newelement) { }
-
-        public void updateAminoAcidByNumber(int arg0, ms_umod_aminoacid newaa) { }
-
-        public int findModFileName(string fn)
-        {
-            return default(int);
-        }
-
-        public void updateModificationByName(string fn, ms_umod_modification umod2) { }
 
         public ms_umod_modification getModificationByName(string libraryModName)
         {
             return Bag.Get<ms_umod_modification>("modificationbyname", libraryModName);
         }
 
-        public string getModBrickByName(string modName)
+        public ms_umod_modification getModificationByNumber(int number)
         {
-            return Bag.Get<string>("modbrickbyname", modName) ?? "";
+            return Bag.Get<ms_umod_modification>("modification", number);
+        }
+
+        public int getNumberOfAminoAcids()
+        {
+            return (int)Bag.Count("aminoacid");
+        }
+
+        public int getNumberOfElements()
+        {
+            return (int)Bag.Count("element");
+        }
+
+        public int getNumberOfModifications()
+        {
+            return (int)Bag.Count("modification");
+        }
+
+        public void read_buffer(string output)
+        {
+            CannotRead("the given text");
+        }
+
+        public void read_file()
+        {
+            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public string save_buffer()
+        {
+            CannotWrite("the given text");
+            return "";
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
         }
 
         public void setConnectionSettings(ms_connection_settings connection)
         {
             Bag.Set("connectionsetting", connection);
         }
+
+        public void setFileName(string configFile)
+        {
+            Bag.Set("filename", configFile);
+        }
+
+        public void setSchemaFileName(string schemaFilePathname)
+        {
+            Bag.Set("schemafilename", schemaFilePathname);
+        }
+
+        public void updateAminoAcidByNumber(int number, ms_umod_aminoacid newaa) { }
+
+        public void updateElementByNumber(int number, ms_umod_element newelement) { }
+
+        public void updateModificationByName(string fn, ms_umod_modification umod2) { }
     }
 
     public partial class ms_umod_element : ms_errors
     {
         public ms_umod_element() { }
 
+        public void copyFrom(ms_umod_element element)
+        {
+            Bag.CopyFrom(element.Bag);
+        }
+
+        public string getAvgeMass()
+        {
+            return Bag.Get<string>("avgemass") ?? "";
+        }
+
         public string getFullName()
         {
             return Bag.Get<string>("fullname") ?? "";
-        }
-
-        public string getTitle()
-        {
-            return Bag.Get<string>("title") ?? "";
         }
 
         public string getMonoMass()
@@ -1069,24 +1182,19 @@ namespace quasanix.msparser
             return Bag.Get<string>("monomass") ?? "";
         }
 
-        public double getAvgeMass()
-        {
-            return Bag.Get<double>("avgemass");
-        }
-
         public int getMonoMassAsNumber()
         {
             return Bag.Get<int>("monomassasnumber");
         }
 
-        public void copyFrom(ms_umod_element element)
+        public string getTitle()
         {
-            Bag.CopyFrom(element.Bag);
+            return Bag.Get<string>("title") ?? "";
         }
 
-        public void setMonoMass(string arg0)
+        public void setMonoMass(string text)
         {
-            Bag.Set("monomass", arg0);
+            Bag.Set("monomass", text);
         }
     }
 
@@ -1094,24 +1202,24 @@ namespace quasanix.msparser
     {
         public ms_umod_elemref() { }
 
-        public char getSymbol()
-        {
-            return Bag.Get<char>("symbol");
-        }
-
         public int getNumber()
         {
             return Bag.Get<int>("ber");
         }
 
-        public bool haveSymbol()
+        public string getSymbol()
         {
-            return Bag.Has("symbol");
+            return Bag.Get<string>("symbol") ?? "";
         }
 
         public bool haveNumber()
         {
             return Bag.Has("ber");
+        }
+
+        public bool haveSymbol()
+        {
+            return Bag.Has("symbol");
         }
     }
 
@@ -1119,14 +1227,9 @@ namespace quasanix.msparser
     {
         public ms_umod_modification() { }
 
-        public ms_umod_composition getDelta()
+        public ms_umod_modification(ms_quant_localdef localDefinition, ms_umod_configfile umodConfigFile)
         {
-            return Bag.GetOrNew<ms_umod_composition>("delta");
-        }
-
-        public ms_umod_modification(object arg0, ms_umod_configfile umodConfigFile)
-        {
-            Bag.Set("ctor.arg0", arg0);
+            Bag.Set("ctor.localDefinition", localDefinition);
             Bag.Set("ctor.umodConfigFile", umodConfigFile);
         }
 
@@ -1135,19 +1238,29 @@ namespace quasanix.msparser
             Bag.CopyFrom(umod1.Bag);
         }
 
-        public string getTitle()
+        public ms_umod_composition getDelta()
         {
-            return Bag.Get<string>("title") ?? "";
-        }
-
-        public void setDelta(ms_umod_composition composition)
-        {
-            Bag.Set("delta", composition);
+            return Bag.GetOrNew<ms_umod_composition>("delta");
         }
 
         public VectorString getModFileList()
         {
             return Bag.GetOrNew<VectorString>("modfilelist");
+        }
+
+        public string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
+        }
+
+        public bool haveDelta()
+        {
+            return Bag.Has("delta");
+        }
+
+        public void setDelta(ms_umod_composition composition)
+        {
+            Bag.Set("delta", composition);
         }
     }
 }

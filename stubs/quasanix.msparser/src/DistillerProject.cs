@@ -7,33 +7,10 @@ namespace quasanix.msparser
     {
         public ms_distiller_data() { }
 
-        public static long getDistillerResfileTimestamp()
-        {
-            return ms_errors.StaticBag(typeof(ms_distiller_data)).Get<long>("distillerresfiletimestamp");
-        }
-
         public virtual int addQuant(string taskId)
         {
             Bag.Add("quant", taskId);
             return (int)(Bag.Count("quant") - 1);
-        }
-
-        public virtual bool loadXml(string xmlSchemaPath, string xmlText)
-        {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
-        }
-
-        public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
-        {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
-        }
-
-        public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
-        {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
         }
 
         public virtual ms_datfile getDatfile()
@@ -41,9 +18,15 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_datfile>("datfile");
         }
 
-        public virtual int getLoadedSearchIndex()
+        public static long getDistillerResfileTimestamp()
         {
-            return Bag.Get<int>("loadedsearchindex");
+            // The one fixed time (seconds since 1970) given to every extracted results file.
+            return 0;
+        }
+
+        public string getDistillerVersion()
+        {
+            return Bag.Get<string>("distillerversion") ?? "";
         }
 
         public virtual ms_fragrulesfile getFragRulesFile()
@@ -51,9 +34,44 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_fragrulesfile>("fragrulesfile");
         }
 
+        public virtual int getLoadedSearchIndex()
+        {
+            return Bag.Get<int>("loadedsearchindex");
+        }
+
+        public ms_distiller_data_quant getQuantForSearch(string taskId)
+        {
+            return Bag.Get<ms_distiller_data_quant>("quantforsearch", taskId);
+        }
+
         public virtual ms_quant_method getQuantMethod()
         {
             return Bag.GetOrNew<ms_quant_method>("quantmethod");
+        }
+
+        public ms_distiller_data_search getSearch(int number)
+        {
+            return Bag.Get<ms_distiller_data_search>("search", number);
+        }
+
+        public int getSearchCount()
+        {
+            return (int)Bag.Count("search");
+        }
+
+        public virtual bool loadXml(string xmlSchemaPath, string xmlText)
+        {
+            return ReadXml(xmlText, false);
+        }
+
+        public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
+        {
+            return ReadXml(xmlFilename, true);
+        }
+
+        public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
+        {
+            return ReadXml(ReadAll(xmlStream), false);
         }
 
         public virtual bool saveXmlFile(string xmlSchemaPath, string xmlFilename)
@@ -110,19 +128,38 @@ namespace quasanix.msparser
 
         public ms_distiller_data_search() { }
 
-        public ms_distiller_data_search.eGrouping getProteinGrouping()
+        public ms_distiller_data_search(string taskid, bool loaded, string cacheFileName, string quantMethodXML, string url, string version, uint flags, uint flags2, bool isRequireBoldRed, bool isShowSamesets, double showSubsets, bool isLoadUnassigned, double significanceThreshold, ms_distiller_data_search.eScoring scoring, int reportNumberHits, bool isDisplayErrorTolPeptides, ms_distiller_data_search.eGrouping grouping, bool isPercolator, double ignoreIonsBelow, bool isFamilyShowSamesets, bool isFamilyShowSubsets, ms_distiller_data_search.eSpectralLibrary spectralLibrary, bool recalcPercolator, bool recalcRT, int minPeptideLenInPeptideSummary)
         {
-            return Bag.Get<ms_distiller_data_search.eGrouping>("proteingrouping");
+            Bag.Set("ctor.taskid", taskid);
+            Bag.Set("ctor.loaded", loaded);
+            Bag.Set("ctor.cacheFileName", cacheFileName);
+            Bag.Set("ctor.quantMethodXML", quantMethodXML);
+            Bag.Set("ctor.url", url);
+            Bag.Set("ctor.version", version);
+            Bag.Set("ctor.flags", flags);
+            Bag.Set("ctor.flags2", flags2);
+            Bag.Set("ctor.isRequireBoldRed", isRequireBoldRed);
+            Bag.Set("ctor.isShowSamesets", isShowSamesets);
+            Bag.Set("ctor.showSubsets", showSubsets);
+            Bag.Set("ctor.isLoadUnassigned", isLoadUnassigned);
+            Bag.Set("ctor.significanceThreshold", significanceThreshold);
+            Bag.Set("ctor.scoring", scoring);
+            Bag.Set("ctor.reportNumberHits", reportNumberHits);
+            Bag.Set("ctor.isDisplayErrorTolPeptides", isDisplayErrorTolPeptides);
+            Bag.Set("ctor.grouping", grouping);
+            Bag.Set("ctor.isPercolator", isPercolator);
+            Bag.Set("ctor.ignoreIonsBelow", ignoreIonsBelow);
+            Bag.Set("ctor.isFamilyShowSamesets", isFamilyShowSamesets);
+            Bag.Set("ctor.isFamilyShowSubsets", isFamilyShowSubsets);
+            Bag.Set("ctor.spectralLibrary", spectralLibrary);
+            Bag.Set("ctor.recalcPercolator", recalcPercolator);
+            Bag.Set("ctor.recalcRT", recalcRT);
+            Bag.Set("ctor.minPeptideLenInPeptideSummary", minPeptideLenInPeptideSummary);
         }
 
-        public ms_distiller_data_search.eScoring getScoring()
+        public string getCacheFileName()
         {
-            return Bag.Get<ms_distiller_data_search.eScoring>("scoring");
-        }
-
-        public double getScoreExpectCutOff()
-        {
-            return Bag.Get<double>("scoreexpectcutoff");
+            return Bag.Get<string>("cachefilename") ?? "";
         }
 
         public bool getErrTolPeptide()
@@ -130,14 +167,34 @@ namespace quasanix.msparser
             return Bag.Get<bool>("errtolpeptide");
         }
 
-        public double getShowSubset()
+        public bool getLoadUnassigned()
         {
-            return Bag.Get<double>("showsubset");
+            return Bag.Get<bool>("loadunassigned");
         }
 
-        public bool getShowSubsetFamily()
+        public string getMascotSearchURL(string serverDatfile)
         {
-            return Bag.Get<bool>("showsubsetfamily");
+            return Bag.Get<string>("mascotsearchurl", serverDatfile) ?? "";
+        }
+
+        public string getMascotServerURL()
+        {
+            return Bag.Get<string>("mascotserverurl") ?? "";
+        }
+
+        public int getMinPepLenInPepSummary()
+        {
+            return Bag.Get<int>("minpepleninpepsummary");
+        }
+
+        public uint getPeptideSummaryFlags()
+        {
+            return Bag.Get<uint>("peptidesummaryflag");
+        }
+
+        public uint getPeptideSummaryFlags2()
+        {
+            return Bag.Get<uint>("peptidesummaryflags2");
         }
 
         public bool getPercolator()
@@ -145,9 +202,24 @@ namespace quasanix.msparser
             return Bag.Get<bool>("percolator");
         }
 
-        public bool getRequireBoldRed()
+        public bool getPercolatorUseProteins()
         {
-            return Bag.Get<bool>("requireboldred");
+            return Bag.Get<bool>("percolatoruseprotein");
+        }
+
+        public bool getPercolatorUseRT()
+        {
+            return Bag.Get<bool>("percolatorusert");
+        }
+
+        public ms_distiller_data_search.eGrouping getProteinGrouping()
+        {
+            return Bag.Get<ms_distiller_data_search.eGrouping>("proteingrouping");
+        }
+
+        public string getQuantMethodXml()
+        {
+            return Bag.Get<string>("quantmethodxml") ?? "";
         }
 
         public int getReporttop()
@@ -155,14 +227,19 @@ namespace quasanix.msparser
             return Bag.Get<int>("reporttop");
         }
 
-        public double getSignificanceThreshold()
+        public bool getRequireBoldRed()
         {
-            return Bag.Get<double>("significancethreshold");
+            return Bag.Get<bool>("requireboldred");
         }
 
-        public bool getLoadUnassigned()
+        public double getScoreExpectCutOff()
         {
-            return Bag.Get<bool>("loadunassigned");
+            return Bag.Get<double>("scoreexpectcutoff");
+        }
+
+        public ms_distiller_data_search.eScoring getScoring()
+        {
+            return Bag.Get<ms_distiller_data_search.eScoring>("scoring");
         }
 
         public bool getShowSamesets()
@@ -175,88 +252,29 @@ namespace quasanix.msparser
             return Bag.Get<bool>("showsamesetsfamily");
         }
 
+        public double getShowSubset()
+        {
+            return Bag.Get<double>("showsubset");
+        }
+
+        public bool getShowSubsetFamily()
+        {
+            return Bag.Get<bool>("showsubsetfamily");
+        }
+
+        public double getSignificanceThreshold()
+        {
+            return Bag.Get<double>("significancethreshold");
+        }
+
         public ms_distiller_data_search.eSpectralLibrary getSpectralLibraryDisplayOption()
         {
             return Bag.Get<ms_distiller_data_search.eSpectralLibrary>("spectrallibrarydisplayoption");
         }
 
-        public uint getPeptideSummaryFlags2()
-        {
-            return Bag.Get<uint>("peptidesummaryflags2");
-        }
-
-        public int getMinPepLenInPepSummary()
-        {
-            return Bag.Get<int>("minpepleninpepsummary");
-        }
-
-        public ms_distiller_data_search(string taskid, bool loaded, string cacheFileName, string quantMethodXML, string uRL, string version, uint arg6, uint arg7, bool isRequireBoldRed, bool isShowSamesets, double showSubsets, bool isLoadUnassigned, double significanceThreshold, object arg13, int reportNumberHits, bool isDisplayErrorTolPeptides, object arg16, bool isPercolator, double ignoreIonsBelow, bool isFamilyShowSamesets, bool isFamilyShowSubsets, object arg21, bool recalcPercolator, bool recalcRT, int minPeptideLenInPeptideSummary)
-        {
-            Bag.Set("ctor.taskid", taskid);
-            Bag.Set("ctor.loaded", loaded);
-            Bag.Set("ctor.cacheFileName", cacheFileName);
-            Bag.Set("ctor.quantMethodXML", quantMethodXML);
-            Bag.Set("ctor.uRL", uRL);
-            Bag.Set("ctor.version", version);
-            Bag.Set("ctor.arg6", arg6);
-            Bag.Set("ctor.arg7", arg7);
-            Bag.Set("ctor.isRequireBoldRed", isRequireBoldRed);
-            Bag.Set("ctor.isShowSamesets", isShowSamesets);
-            Bag.Set("ctor.showSubsets", showSubsets);
-            Bag.Set("ctor.isLoadUnassigned", isLoadUnassigned);
-            Bag.Set("ctor.significanceThreshold", significanceThreshold);
-            Bag.Set("ctor.arg13", arg13);
-            Bag.Set("ctor.reportNumberHits", reportNumberHits);
-            Bag.Set("ctor.isDisplayErrorTolPeptides", isDisplayErrorTolPeptides);
-            Bag.Set("ctor.arg16", arg16);
-            Bag.Set("ctor.isPercolator", isPercolator);
-            Bag.Set("ctor.ignoreIonsBelow", ignoreIonsBelow);
-            Bag.Set("ctor.isFamilyShowSamesets", isFamilyShowSamesets);
-            Bag.Set("ctor.isFamilyShowSubsets", isFamilyShowSubsets);
-            Bag.Set("ctor.arg21", arg21);
-            Bag.Set("ctor.recalcPercolator", recalcPercolator);
-            Bag.Set("ctor.recalcRT", recalcRT);
-            Bag.Set("ctor.minPeptideLenInPeptideSummary", minPeptideLenInPeptideSummary);
-        }
-
-        public string getQuantMethodXml()
-        {
-            return Bag.Get<string>("quantmethodxml") ?? "";
-        }
-
         public string getTaskId()
         {
             return Bag.Get<string>("taskid") ?? "";
-        }
-
-        public string getCacheFileName()
-        {
-            return Bag.Get<string>("cachefilename") ?? "";
-        }
-
-        public uint getPeptideSummaryFlags()
-        {
-            return Bag.Get<uint>("peptidesummaryflag");
-        }
-
-        public bool getPercolatorUseProteins()
-        {
-            return Bag.Get<bool>("percolatoruseprotein");
-        }
-
-        public double getPercolatorUseRT()
-        {
-            return Bag.Get<double>("percolatorusert");
-        }
-
-        public string getMascotServerURL()
-        {
-            return Bag.Get<string>("mascotserverurl") ?? "";
-        }
-
-        public string getMascotSearchURL(string serverDatfile)
-        {
-            return Bag.Get<string>("mascotsearchurl", serverDatfile) ?? "";
         }
     }
 
@@ -269,20 +287,9 @@ namespace quasanix.msparser
             return (int)Bag.Count("searche");
         }
 
-        public virtual ms_distiller_sub_project getSubproject(int index)
-        {
-            return Bag.Get<ms_distiller_sub_project>("subproject", index);
-        }
-
         public virtual int getNumSubprojects()
         {
             return (int)Bag.Count("subproject");
-        }
-
-        public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
-        {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
         }
 
         public virtual ms_distiller_master_search getSearch(int index)
@@ -290,22 +297,40 @@ namespace quasanix.msparser
             return Bag.Get<ms_distiller_master_search>("search", index);
         }
 
+        public virtual ms_distiller_sub_project getSubproject(int index)
+        {
+            return Bag.Get<ms_distiller_sub_project>("subproject", index);
+        }
+
         public virtual bool loadXml(string xmlSchemaPath, string xmlText)
         {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
+            return ReadXml(xmlText, false);
         }
 
         public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
         {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
+            return ReadXml(xmlFilename, true);
+        }
+
+        public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
+        {
+            return ReadXml(ReadAll(xmlStream), false);
         }
     }
 
     public partial class ms_distiller_master_search : ms_errors
     {
         public ms_distiller_master_search() { }
+
+        public virtual string getCacheFilename()
+        {
+            return Bag.Get<string>("cachefilename") ?? "";
+        }
+
+        public virtual string getCombinedPeptideSummaryCacheStreamName()
+        {
+            return Bag.Get<string>("combinedpeptidesummarycachestreamname") ?? "";
+        }
 
         public virtual int getId()
         {
@@ -321,25 +346,40 @@ namespace quasanix.msparser
         {
             return Bag.Get<ms_distiller_subsearch>("subsearch", index);
         }
-
-        public virtual string getCacheFilename()
-        {
-            return Bag.Get<string>("cachefilename") ?? "";
-        }
-
-        public virtual string getCombinedPeptideSummaryCacheStreamName()
-        {
-            return Bag.Get<string>("combinedpeptidesummarycachestreamname") ?? "";
-        }
     }
 
     public partial class ms_distiller_search_status : ms_errors
     {
         public ms_distiller_search_status() { }
 
+        public int getError()
+        {
+            return Bag.Get<int>("error");
+        }
+
         public int getId()
         {
             return Bag.Get<int>("id");
+        }
+
+        public string getResultsFile()
+        {
+            return Bag.Get<string>("resultsfile") ?? "";
+        }
+
+        public string getServer()
+        {
+            return Bag.Get<string>("server") ?? "";
+        }
+
+        public string getStatusMsg()
+        {
+            return Bag.Get<string>("statusmsg") ?? "";
+        }
+
+        public string getSubmitTime()
+        {
+            return Bag.Get<string>("submittime") ?? "";
         }
 
         public string getTaskId()
@@ -351,51 +391,25 @@ namespace quasanix.msparser
         {
             return Bag.Get<string>("title") ?? "";
         }
-
-        public string getServer()
-        {
-            return Bag.Get<string>("server") ?? "";
-        }
-
-        public string getSubmitTime()
-        {
-            return Bag.Get<string>("submittime") ?? "";
-        }
-
-        public string getResultsFile()
-        {
-            return Bag.Get<string>("resultsfile") ?? "";
-        }
-
-        public string getStatusMsg()
-        {
-            return Bag.Get<string>("statusmsg") ?? "";
-        }
-
-        public int getError()
-        {
-            return Bag.Get<int>("error");
-        }
     }
 
     public partial class ms_distiller_search_status_list : ms_errors
     {
         public ms_distiller_search_status_list() { }
 
-        public bool loadXmlFile(string xmlSchemaPath, string srchStatusFile)
-        {
-            CannotRead(xmlSchemaPath);
-            return default(bool);
-        }
-
         public int getNumSearches()
         {
             return (int)Bag.Count("searche");
         }
 
-        public ms_distiller_search_status getSearch(int arg0)
+        public ms_distiller_search_status getSearch(int number)
         {
-            return Bag.Get<ms_distiller_search_status>("search", arg0);
+            return Bag.Get<ms_distiller_search_status>("search", number);
+        }
+
+        public bool loadXmlFile(string xmlSchemaPath, string srchStatusFile)
+        {
+            return ReadXml(srchStatusFile, true);
         }
     }
 
@@ -473,22 +487,44 @@ namespace quasanix.msparser
     {
         public ms_fileutilities() { }
 
-        public static void setLastModificationTime(string path, object arg1, ms_errs err)
-        {
-            ms_errors.StaticBag(typeof(ms_fileutilities)).Set("lastmodificationtime", path, arg1, err);
-        }
-
-        public static void setLastModificationTime(string resultFile, long dataTimestamp)
-        {
-            ms_errors.StaticBag(typeof(ms_fileutilities)).Set("lastmodificationtime", resultFile, dataTimestamp);
-        }
-
-        public static bool compareXmlFiles(string filePath, string filePath2, object xmlSchemaLocation, int arg3, VectorString arg4, VectorString arg5, ms_errs errors, out string outPath1, out string outPath2, out string outPath3)
+        public static bool compareXmlFiles(string filePath, string filePath2, string xmlSchemaLocation, int number, VectorString vectorstring, VectorString vectorstring2, ms_errs errors, out string outPath1, out string outPath2, out string outPath3)
         {
             outPath1 = "";
             outPath2 = "";
             outPath3 = "";
-            return default(bool);
+            errors.addError(ms_errs.ERR_MSP_FAILED_TO_OPEN_FILE, "Cannot compare '" + filePath + "' and '" + filePath2 + "': this build has no XML comparer");
+            return false;
+        }
+
+        public static bool isDirectory(string preferencesFile)
+        {
+            return System.IO.Directory.Exists(preferencesFile);
+        }
+
+        public static void setLastModificationTime(string resultFile, long dataTimestamp)
+        {
+            SetModificationTime(resultFile, dataTimestamp, null);
+        }
+
+        public static void setLastModificationTime(string path, long number, ms_errs err)
+        {
+            SetModificationTime(path, number, err);
+        }
+
+        /// <summary>Sets a file's modification time to the given seconds since 1970 (UTC); a failure goes to errs.</summary>
+        private static void SetModificationTime(string path, long secondsSince1970, ms_errs errs)
+        {
+            try
+            {
+                System.IO.File.SetLastWriteTimeUtc(path, new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(secondsSince1970));
+            }
+            catch (System.Exception e)
+            {
+                if (errs != null)
+                {
+                    errs.addError(ms_errs.ERR_MSP_FAILED_TO_OPEN_FILE, "Cannot set the time of '" + path + "': " + e.Message);
+                }
+            }
         }
     }
 
@@ -498,11 +534,11 @@ namespace quasanix.msparser
 
         public virtual void beginRead() { }
 
+        public virtual void endRead() { }
+
         public virtual string read(uint maxToRead)
         {
             return "";
         }
-
-        public virtual void endRead() { }
     }
 }

@@ -14,6 +14,9 @@ namespace quasanix.msparser
 
     public partial class ms_errs : System.IDisposable
     {
+        /// <summary>Number of the error recorded when a server cannot be reached.</summary>
+        internal const int ERR_MSP_HTTP_CONNECT_FAILED = 100;
+
         private readonly List<ErrorEntry> errors_ = new List<ErrorEntry>();
 
         public ms_errs()
@@ -184,6 +187,21 @@ namespace quasanix.msparser
             errs_.clearAllErrors();
         }
 
+        public int getNumberOfErrors()
+        {
+            return errs_.getNumberOfErrors();
+        }
+
+        public int getErrorNumber(int num = -1)
+        {
+            return errs_.getErrorNumber(num);
+        }
+
+        public string getErrorString(int num = -1)
+        {
+            return errs_.getErrorString(num);
+        }
+
         /// <summary>Records an error on this object.</summary>
         internal void addError(int number, string text)
         {
@@ -202,6 +220,50 @@ namespace quasanix.msparser
         {
             addError(ms_errs.ERR_MSP_FAILED_TO_OPEN_FILE, "Cannot write '" + (what ?? "") + "': this build has no parser for it");
             return false;
+        }
+
+        /// <summary>
+        /// Checks that project XML (text, or a file when isFile) is well formed; records the failure and
+        /// returns false when it is not. No schema check is made.
+        /// </summary>
+        internal bool ReadXml(string textOrFile, bool isFile)
+        {
+            try
+            {
+                var doc = new System.Xml.XmlDocument();
+                if (isFile)
+                {
+                    doc.Load(textOrFile);
+                }
+                else
+                {
+                    doc.LoadXml(textOrFile ?? "");
+                }
+                return true;
+            }
+            catch (System.Exception e)
+            {
+                addError(ms_errs.ERR_MSP_FAILED_TO_OPEN_FILE, (isFile ? "Cannot read '" + textOrFile + "': " : "Cannot read XML: ") + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>Reads a string stream to its end.</summary>
+        internal static string ReadAll(ms_input_string_stream stream)
+        {
+            var sb = new System.Text.StringBuilder();
+            if (stream == null)
+            {
+                return "";
+            }
+            stream.beginRead();
+            string chunk;
+            while (!string.IsNullOrEmpty(chunk = stream.read(1024)))
+            {
+                sb.Append(chunk);
+            }
+            stream.endRead();
+            return sb.ToString();
         }
 
         /// <summary>Records that the server could not be reached (this stand-in talks to no server) and returns false.</summary>

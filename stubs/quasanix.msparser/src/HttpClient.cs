@@ -7,17 +7,23 @@ namespace quasanix.msparser
     {
         public enum HTTP_PROTOCOL
         {
-            msHTTP_1_1 = 0,
+            msHTTP_AUTO = 0,
             msHTTP_1_0 = 1,
-            msHTTP_AUTO = 2,
+            msHTTP_1_1 = 2,
+            HTTP_DEFAULT = msHTTP_AUTO,
+            HTTP_1_0 = msHTTP_1_0,
+            HTTP_1_1 = msHTTP_1_1,
         }
 
         public enum PROXY_TYPE
         {
-            Use_Proxy_Manual = 0,
-            msPROXY_MANUAL = 1,
-            msPROXY_NOPROXY = 2,
-            msPROXY_DEFAULT = 3,
+            msPROXY_DEFAULT = 0,
+            msPROXY_NOPROXY = 1,
+            msPROXY_MANUAL = 2,
+            Use_Proxy_Manual = msPROXY_MANUAL,
+            PROXY_DEFAULT = msPROXY_DEFAULT,
+            PROXY_NOPROXY = msPROXY_NOPROXY,
+            PROXY_NAMED = msPROXY_MANUAL,
         }
 
         public enum REDIRECT_POLICY
@@ -32,34 +38,9 @@ namespace quasanix.msparser
             return Bag.Get<string>("sessionid") ?? "";
         }
 
-        public void setSessionID(string sessionId)
+        public void setConnectionTimeout(int timeout)
         {
-            Bag.Set("sessionid", sessionId);
-        }
-
-        public void setProxyServerType(object proxyType)
-        {
-            Bag.Set("proxyservertype", proxyType);
-        }
-
-        public void setProxyServer(string proxy_url)
-        {
-            Bag.Set("proxyserver", proxy_url);
-        }
-
-        public void setProxyUsername(string proxy_username)
-        {
-            Bag.Set("proxyusername", proxy_username);
-        }
-
-        public void setProxyPassword(string proxy_password)
-        {
-            Bag.Set("proxypassword", proxy_password);
-        }
-
-        public void setHttpUsername(string username)
-        {
-            Bag.Set("httpusername", username);
+            Bag.Set("connectiontimeout", timeout);
         }
 
         public void setHttpPassword(string password)
@@ -67,24 +48,49 @@ namespace quasanix.msparser
             Bag.Set("httppassword", password);
         }
 
-        public void setUserAgent(string arg0)
+        public void setHttpProtocol(ms_connection_settings.HTTP_PROTOCOL httpProtocol)
         {
-            Bag.Set("useragent", arg0);
+            Bag.Set("httpprotocol", httpProtocol);
         }
 
-        public void setRedirectPolicy(object msHTTP_NO_REDIRECT)
+        public void setHttpUsername(string username)
+        {
+            Bag.Set("httpusername", username);
+        }
+
+        public void setProxyPassword(string proxy_password)
+        {
+            Bag.Set("proxypassword", proxy_password);
+        }
+
+        public void setProxyServer(string proxy_url)
+        {
+            Bag.Set("proxyserver", proxy_url);
+        }
+
+        public void setProxyServerType(ms_connection_settings.PROXY_TYPE proxyType)
+        {
+            Bag.Set("proxyservertype", proxyType);
+        }
+
+        public void setProxyUsername(string proxy_username)
+        {
+            Bag.Set("proxyusername", proxy_username);
+        }
+
+        public void setRedirectPolicy(ms_connection_settings.REDIRECT_POLICY msHTTP_NO_REDIRECT)
         {
             Bag.Set("redirectpolicy", msHTTP_NO_REDIRECT);
         }
 
-        public void setHttpProtocol(object hTTPProtocol)
+        public void setSessionID(string sessionId)
         {
-            Bag.Set("httpprotocol", hTTPProtocol);
+            Bag.Set("sessionid", sessionId);
         }
 
-        public void setConnectionTimeout(int timeout)
+        public void setUserAgent(string text)
         {
-            Bag.Set("connectiontimeout", timeout);
+            Bag.Set("useragent", text);
         }
     }
 
@@ -93,27 +99,36 @@ namespace quasanix.msparser
         public enum LoginResultCode
         {
             LOGIN_OK = 0,
-            SSL_LOGIN_FAILED = 1,
-            LOGIN_FAIL = 2,
-            LOGIN_WARNING = 3,
-            loginCONNECT_FAILURE = 4,
-            loginDENIED = 5,
-            loginOK = 6,
-            loginONLY_SEARCHES = 7,
+            LOGIN_FAIL = 1,
+            loginCONNECT_FAILURE = 2,
+            SSL_LOGIN_FAILED = 3,
+            LOGIN_WARNING = 4,
+            loginONLY_SEARCHES = 5,
+            myrilaccAUTHREQUIRED = 6,
+            LoginResultUnknown = 7,
+            loginDENIED = LOGIN_FAIL,
+            loginOK = LOGIN_OK,
+            Success = LOGIN_OK,
+            E_MHORC__OK = LOGIN_OK,
+            LoggedInOk = LOGIN_OK,
+            myrilaccPASSWORD = myrilaccAUTHREQUIRED,
+            myrilaccOK = LOGIN_OK,
+            myrilrespOK = LOGIN_OK,
+            QR_OK = LOGIN_OK,
         }
 
         public ms_http_client() { }
 
-        public ms_http_client(string uRL, ms_connection_settings connectionSettings)
+        public ms_http_client(string url, ms_connection_settings connectionSettings)
         {
-            Bag.Set("ctor.uRL", uRL);
+            Bag.Set("ctor.url", url);
             Bag.Set("ctor.connectionSettings", connectionSettings);
         }
 
         public LoginResultCode userLogin(string username, string password, ms_http_client_session session)
         {
-            CannotConnect(username);
-            return default(LoginResultCode);
+            CannotConnect(Bag.Get<string>("ctor.url"));
+            return LoginResultCode.loginCONNECT_FAILURE;
         }
     }
 
@@ -132,40 +147,38 @@ namespace quasanix.msparser
 
         public ms_http_client_search() { }
 
-        public string getSearchTaskID()
-        {
-            return Bag.Get<string>("searchtaskid") ?? "";
-        }
-
-        public bool getResultsFileName(out string resultsFile)
-        {
-            resultsFile = "";
-            return Bag.Get<bool>("resultsfilename");
-        }
-
         public ms_http_client_search(ms_http_client_session session, string taskId)
         {
             Bag.Set("ctor.session", session);
             Bag.Set("ctor.taskId", taskId);
         }
 
-        public bool getStatus(out int status, out int errNum)
+        public bool downloadPercolatorFile(string filename, ms_http_helper_progress oProgress)
         {
-            status = default(int);
-            errNum = default(int);
-            return Bag.Get<bool>("statu");
+            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
         }
 
         public bool downloadResultsFile(string filename, ms_http_helper_progress oProgress)
         {
-            CannotConnect(filename);
-            return default(bool);
+            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
         }
 
-        public bool downloadPercolatorFile(string filename, ms_http_helper_progress oProgress)
+        public bool getResultsFileName(out string resultsFile)
         {
-            CannotConnect(filename);
-            return default(bool);
+            resultsFile = "";
+            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
+        }
+
+        public string getSearchTaskID()
+        {
+            return Bag.Get<string>("searchtaskid") ?? "";
+        }
+
+        public bool getStatus(out int status, out int errNum)
+        {
+            status = default(int);
+            errNum = default(int);
+            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
         }
     }
 
@@ -173,37 +186,36 @@ namespace quasanix.msparser
     {
         public ms_http_client_session() { }
 
+        public ms_http_client_session(ms_http_helper httpHelper, string sessionId)
+        {
+            Bag.Set("ctor.httpHelper", httpHelper);
+            Bag.Set("ctor.sessionId", sessionId);
+        }
+
+        public bool getIsPermitted(ms_security_tasks.TASKID task, out bool permitted)
+        {
+            permitted = default(bool);
+            return CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
+        }
+
+        public bool getSequenceFile(string database, VectorString accessions, vectori frames, string localFileName)
+        {
+            return CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
+        }
+
         public string getSessionID()
         {
             return Bag.Get<string>("sessionid") ?? "";
         }
 
-        public ms_http_client_session(ms_http_helper arg0, string sessionId)
-        {
-            Bag.Set("ctor.arg0", arg0);
-            Bag.Set("ctor.sessionId", sessionId);
-        }
-
         public void logout()
         {
-            CannotConnect(Bag.Get<string>("ctor.configFile"));
+            CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
         }
 
-        public bool submitSearch(ms_http_client_search search, string httpHeader, string prologue, string peaklistFilename, string epilogue, ms_http_helper_progress progress, bool arg6)
+        public bool submitSearch(ms_http_client_search search, string httpHeader, string prologue, string peaklistFilename, string epilogue, ms_http_helper_progress progress, bool flag)
         {
-            CannotConnect(httpHeader);
-            return default(bool);
-        }
-
-        public bool getSequenceFile(string database, VectorString accessions, vectori frames, string localFileName)
-        {
-            return Bag.Get<bool>("sequencefile", database, accessions, frames, localFileName);
-        }
-
-        public bool getIsPermitted(object task, out bool permitted)
-        {
-            permitted = default(bool);
-            return Bag.Get<bool>("ispermitted", task);
+            return CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
         }
     }
 
@@ -217,16 +229,19 @@ namespace quasanix.msparser
             Bag.Set("ctor.connectionSettings", connectionSettings);
         }
 
+        public bool getProxyConfig(VectorString vProxies, VectorString vUsernames, VectorString vPasswords)
+        {
+            return CannotConnect(Bag.Get<string>("ctor.sUri"));
+        }
+
         public ms_http_helper_return httpGetString(string action, out string sResponse)
         {
             sResponse = "";
-            CannotConnect(action);
-            return default(ms_http_helper_return);
-        }
-
-        public bool getProxyConfig(VectorString vProxies, VectorString vUsernames, VectorString vPasswords)
-        {
-            return Bag.Get<bool>("proxyconfig", vProxies, vUsernames, vPasswords);
+            sResponse = "";
+            CannotConnect(Bag.Get<string>("ctor.sUri"));
+            var ret = new ms_http_helper_return();
+            ret.Bag.Set("errortext", getLastErrorString());
+            return ret;
         }
     }
 
@@ -234,11 +249,14 @@ namespace quasanix.msparser
     {
         public ms_http_helper_progress() { }
 
-        public void setAbort() { }
-
         public double getProportion()
         {
             return Bag.Get<double>("proportion");
+        }
+
+        public bool isAbortSet()
+        {
+            return Bag.Get<bool>("abortset");
         }
 
         public bool isComplete()
@@ -251,10 +269,7 @@ namespace quasanix.msparser
             return Bag.Get<bool>("started");
         }
 
-        public bool isAbortSet()
-        {
-            return Bag.Get<bool>("abortset");
-        }
+        public void setAbort() { }
     }
 
     public partial class ms_http_helper_return : ms_errors
@@ -266,24 +281,9 @@ namespace quasanix.msparser
 
         public ms_http_helper_return() { }
 
-        public bool isOk()
-        {
-            return Bag.Get<bool>("ok");
-        }
-
         public string getErrorText()
         {
             return Bag.Get<string>("errortext") ?? "";
-        }
-
-        public int getSystemError()
-        {
-            return Bag.Get<int>("systemerror");
-        }
-
-        public int getHttpStatusCode()
-        {
-            return Bag.Get<int>("httpstatuscode");
         }
 
         public ms_http_helper_return.ErrorTypeCode getErrorType()
@@ -291,9 +291,24 @@ namespace quasanix.msparser
             return Bag.Get<ms_http_helper_return.ErrorTypeCode>("errortype");
         }
 
+        public int getHttpStatusCode()
+        {
+            return Bag.Get<int>("httpstatuscode");
+        }
+
+        public int getSystemError()
+        {
+            return Bag.Get<int>("systemerror");
+        }
+
         public int httpStatusCode()
         {
             return default(int);
+        }
+
+        public bool isOk()
+        {
+            return Bag.Get<bool>("ok");
         }
     }
 
@@ -306,59 +321,63 @@ namespace quasanix.msparser
     {
         public ms_mascotsearch() { }
 
-        public const int STATUS_ERROR = 1;
+        public const int OK = 4;
 
         public const int STATUS_CANCELED = 2;
 
-        public const int STATUS_NOT_FOUND = 3;
-
-        public const int OK = 4;
-
         public const int STATUS_COMPLETE = 5;
+
+        public const int STATUS_ERROR = 1;
+
+        public const int STATUS_NOT_FOUND = 3;
     }
 
     public partial class ms_progress_info : ms_errors
     {
         public enum STATUS
         {
-            ok = 0,
-            CANCELLED = 1,
-            PIS_WORKING = 2,
-            PIS_INDETERMINATE = 3,
+            STATUS_UNSPECIFIED = 0,
+            STATUS_RUNNING = 1,
+            PIS_INDETERMINATE = 2,
+            STATUS_FINISHED = 3,
+            STATUS_CANCELLED = 4,
+            ok = STATUS_FINISHED,
+            CANCELLED = STATUS_CANCELLED,
+            PIS_WORKING = STATUS_RUNNING,
         }
 
         public ms_progress_info() { }
 
-        public double getProgress()
-        {
-            return Bag.Get<double>("progress");
-        }
-
-        public double getTotal()
-        {
-            return Bag.Get<double>("total");
-        }
+        public void clear() { }
 
         public string getDescription()
         {
             return Bag.Get<string>("description") ?? "";
         }
 
-        public void clear() { }
-
         public int getNumberOfSubtasks()
         {
             return (int)Bag.Count("subtask");
         }
 
-        public ms_progress_info getSubtaskProgress(int arg0)
+        public double getProgress()
         {
-            return Bag.Get<ms_progress_info>("subtaskprogress", arg0);
+            return Bag.Get<double>("progress");
         }
 
         public ms_progress_info.STATUS getStatus()
         {
             return Bag.Get<ms_progress_info.STATUS>("statu");
+        }
+
+        public ms_progress_info getSubtaskProgress(int number)
+        {
+            return Bag.Get<ms_progress_info>("subtaskprogress", number);
+        }
+
+        public double getTotal()
+        {
+            return Bag.Get<double>("total");
         }
 
         public void setBreak() { }
@@ -368,6 +387,7 @@ namespace quasanix.msparser
     {
         public enum TASKID
         {
+            DISTILLER_SUBMIT = 0,
         }
 
         public ms_security_tasks() { }

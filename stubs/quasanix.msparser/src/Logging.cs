@@ -12,14 +12,15 @@ namespace quasanix.msparser
         private static readonly ms_loggingmonitor defaultMonitor_ = new ms_loggingmonitor();
 
         /// <summary>Mask of levels that every source starts with.</summary>
-        private const uint InitialMask = (uint)(Level_e.LOGERROR | Level_e.LOGWARN | Level_e.LOGINFO);
+        private const int InitialMask = (int)(Level_e.LOGERROR | Level_e.LOGWARN | Level_e.LOGINFO);
 
-        private readonly Dictionary<uint, uint> masks_ = new Dictionary<uint, uint>();
-        private uint allMask_ = InitialMask;
+        private readonly Dictionary<uint, int> masks_ = new Dictionary<uint, int>();
+        private int allMask_ = InitialMask;
         private readonly List<ms_logger> handlers_ = new List<ms_logger>();
 
         public ms_loggingmonitor()
         {
+            masks_[(uint)Source_e.SILENT] = 0;
         }
 
         public static ms_loggingmonitor getDefaultMonitor()
@@ -28,7 +29,7 @@ namespace quasanix.msparser
         }
 
         /// <summary>Sets the level mask of one source, or of every source when source is LOGSRC_ALL.</summary>
-        public void setLogMask(uint mask, uint source = (uint)Source_e.LOGSRC_ALL)
+        public void setLogMask(int mask, uint source = (uint)Source_e.LOGSRC_ALL)
         {
             lock (masks_)
             {
@@ -36,6 +37,8 @@ namespace quasanix.msparser
                 {
                     allMask_ = mask;
                     masks_.Clear();
+                    // messages from the silent source stay unlogged until its own mask is set
+                    masks_[(uint)Source_e.SILENT] = 0;
                 }
                 else
                 {
@@ -45,11 +48,11 @@ namespace quasanix.msparser
         }
 
         /// <summary>The level mask of one source; for LOGSRC_ALL the mask that was set for every source.</summary>
-        public uint getLogMask(uint source = (uint)Source_e.LOGSRC_ALL)
+        public int getLogMask(uint source = (uint)Source_e.LOGSRC_ALL)
         {
             lock (masks_)
             {
-                uint m;
+                int m;
                 return source != (uint)Source_e.LOGSRC_ALL && masks_.TryGetValue(source, out m) ? m : allMask_;
             }
         }
@@ -57,7 +60,7 @@ namespace quasanix.msparser
         /// <summary>True when any of the given levels is in the mask of the source (of any source for LOGSRC_ALL).</summary>
         public bool IsLogLevelSet(Level_e level, Source_e source = Source_e.LOGSRC_ALL)
         {
-            uint m;
+            int m;
             if (source == Source_e.LOGSRC_ALL)
             {
                 lock (masks_)
@@ -73,7 +76,7 @@ namespace quasanix.msparser
             {
                 m = getLogMask((uint)source);
             }
-            return (m & (uint)level) != 0;
+            return (m & (int)level) != 0;
         }
 
         /// <summary>Registers a handler; returns its index.</summary>
@@ -116,6 +119,12 @@ namespace quasanix.msparser
         /// <summary>Hands the message to every registered handler when its level is set for its source.</summary>
         public void logMessage(Level_e level, Source_e source, int msgId, string text, int contextId = 0, [CallerFilePath] string srcFileName = "", [CallerLineNumber] int srcFileLineNum = 0)
         {
+            logMessage(level, source, msgId, text, srcFileName, srcFileLineNum, contextId);
+        }
+
+        /// <summary>Hands the message to every registered handler when its level is set for its source.</summary>
+        public void logMessage(Level_e level, Source_e source, int msgId, string text, string srcFileName, int srcFileLineNum, int contextId = 0)
+        {
             if (!IsLogLevelSet(level, source))
             {
                 return;
@@ -133,30 +142,10 @@ namespace quasanix.msparser
                 }
             }
         }
-
-        public void logMessage(Level_e level, Source_e source, int msgId, string text, string srcFileName, int srcFileLineNum, int contextId = 0)
-        {
-            logMessage(level, source, msgId, text, contextId, srcFileName, srcFileLineNum);
-        }
-
-        /// <summary>Logs an exception at error level, with its stack trace when asked.</summary>
-        public void LogException(Exception ex, Source_e source, bool includeStackTrace = false, [CallerFilePath] string srcFileName = "", [CallerLineNumber] int srcFileLineNum = 0)
-        {
-            if (ex == null)
-            {
-                return;
-            }
-            var text = ex.GetType().Name + ": " + ex.Message;
-            if (includeStackTrace && ex.StackTrace != null)
-            {
-                text += Environment.NewLine + ex.StackTrace;
-            }
-            logMessage(Level_e.LOGERROR, source, ex.HResult, text, 0, srcFileName, srcFileLineNum);
-        }
     }
 
     /// <summary>Handler of log messages; subclasses override onLogMessage.</summary>
-    public partial class ms_logger
+    public partial class ms_logger : IDisposable
     {
         private uint colsToOutput_;
 
@@ -173,6 +162,10 @@ namespace quasanix.msparser
         {
         }
 
+        public virtual void Dispose()
+        {
+        }
+
         public void setColsToOutput(uint cols)
         {
             colsToOutput_ = cols;
@@ -183,10 +176,42 @@ namespace quasanix.msparser
             return colsToOutput_;
         }
 
+        /// <summary>The name of a level (the enum has several names for each value).</summary>
+        internal static string LevelName(ms_loggingmonitor.Level_e level)
+        {
+            switch (level)
+            {
+                case ms_loggingmonitor.Level_e.LOGERROR: return "Error";
+                case ms_loggingmonitor.Level_e.LOGWARN: return "Warning";
+                case ms_loggingmonitor.Level_e.LOGINFO: return "Info";
+                case ms_loggingmonitor.Level_e.LOGDEBUG1: return "Debug1";
+                case ms_loggingmonitor.Level_e.LOGDEBUG2: return "Debug2";
+                case ms_loggingmonitor.Level_e.LOGDEBUG3: return "Debug3";
+                default: return ((int)level).ToString();
+            }
+        }
+
+        /// <summary>The name of a source (the enum has several names for each value).</summary>
+        internal static string SourceName(ms_loggingmonitor.Source_e source)
+        {
+            switch (source)
+            {
+                case ms_loggingmonitor.Source_e.LOGGING_SOURCE_MSPARSER: return "Parser";
+                case ms_loggingmonitor.Source_e.LOGGING_SOURCE_MSQUANTLIB: return "QuantLib";
+                case ms_loggingmonitor.Source_e.LOGGING_SOURCE_MDRO: return "RawData";
+                case ms_loggingmonitor.Source_e.LOGGING_SOURCE_DISTILLER: return "Application";
+                case ms_loggingmonitor.Source_e.MASCOT_SERVER: return "Server";
+                case ms_loggingmonitor.Source_e.PURIFIER_API: return "API";
+                case ms_loggingmonitor.Source_e.LOGGING_SOURCE_DISTILLER_GUI: return "GUI";
+                case ms_loggingmonitor.Source_e.SILENT: return "Silent";
+                default: return "Unknown";
+            }
+        }
+
         /// <summary>One line: time, level, source, message id, text, and the source file when known.</summary>
         public virtual string formatMessage(ms_loggingmonitor.Level_e eSeverity, ms_loggingmonitor.Source_e eSource, int lMsgId, string text, string srcFileName, int srcFileLineNum, int lContextId)
         {
-            var line = string.Format("{0:yyyy-MM-dd HH:mm:ss}\t{1}\t{2}\t{3}\t{4}", DateTime.Now, eSeverity, eSource, lMsgId, text);
+            var line = string.Format("{0:yyyy-MM-dd HH:mm:ss}\t{1}\t{2}\t{3}\t{4}", DateTime.Now, LevelName(eSeverity), SourceName(eSource), lMsgId, text);
             if (!string.IsNullOrEmpty(srcFileName))
             {
                 line += string.Format("\t{0}({1})", srcFileName, srcFileLineNum);

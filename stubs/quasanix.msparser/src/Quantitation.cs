@@ -3,19 +3,13 @@
 // is added to it; reading a file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
-    [System.Flags]
-    public enum StatusType_s
-    {
-        PEAK_USED_IN_MULTIPLE_MATCHES = 0x1,
-    }
-
     public partial class ms_matrix : ms_errors
     {
         public ms_matrix() { }
 
-        public uint sizej()
+        public double getCR(uint column, uint row)
         {
-            return default(uint);
+            return Bag.Get<double>("cr", column, row);
         }
 
         public uint sizei()
@@ -23,9 +17,9 @@ namespace quasanix.msparser
             return default(uint);
         }
 
-        public double getCR(uint column, uint row)
+        public uint sizej()
         {
-            return Bag.Get<double>("cr", column, row);
+            return default(uint);
         }
     }
 
@@ -33,33 +27,48 @@ namespace quasanix.msparser
     {
         public ms_ms1quant_charge_state() { }
 
-        public double getCalcMz()
-        {
-            return Bag.Get<double>("calcmz");
-        }
-
-        public int getNumberOfBuckets(int value)
-        {
-            return Bag.Get<int>("bucket", value);
-        }
-
-        public int getNumberOfBuckets()
-        {
-            return (int)Bag.Count("bucket");
-        }
-
-        public bool getBucket(int value, int arg1, out uint scanId, out double area)
+        public bool getBucket(int number, out uint scanId, out double area)
         {
             scanId = default(uint);
             area = default(double);
-            return Bag.Get<bool>("bucket", value, arg1);
+            return Bag.Get<bool>("bucket", number);
         }
 
-        public bool getBucket(int arg0, out uint scanId, out double area)
+        public bool getBucket(int value, int number, out uint scanId, out double area)
         {
             scanId = default(uint);
             area = default(double);
-            return Bag.Get<bool>("bucket", arg0);
+            return Bag.Get<bool>("bucket", value, number);
+        }
+
+        public double getBucketWidth()
+        {
+            return Bag.Get<double>("bucketwidth");
+        }
+
+        public vectord getCalcMz()
+        {
+            return Bag.GetOrNew<vectord>("calcmz");
+        }
+
+        public double getCorrectedMaxSPPwidth()
+        {
+            return Bag.Get<double>("correctedmaxsppwidth");
+        }
+
+        public double getCorrectedMinSPPwidth()
+        {
+            return Bag.Get<double>("correctedminsppwidth");
+        }
+
+        public double getCorrectedSPPwidth()
+        {
+            return Bag.Get<double>("correctedsppwidth");
+        }
+
+        public vectori getIdx2Comp()
+        {
+            return Bag.GetOrNew<vectori>("idx2comp");
         }
 
         public double getMatchedFraction()
@@ -72,6 +81,21 @@ namespace quasanix.msparser
             return Bag.Get<double>("matchedrho");
         }
 
+        public double getMaxAlignment()
+        {
+            return Bag.Get<double>("maxalignment");
+        }
+
+        public int getNumberOfBuckets()
+        {
+            return (int)Bag.Count("bucket");
+        }
+
+        public int getNumberOfBuckets(int value)
+        {
+            return Bag.Get<int>("bucket", value);
+        }
+
         public double getTotalIntensity()
         {
             return Bag.Get<double>("totalintensity");
@@ -82,29 +106,11 @@ namespace quasanix.msparser
     {
         public ms_ms1quant_match() { }
 
-        public ms_peptide_quant_key getKey()
-        {
-            return Bag.GetOrNew<ms_peptide_quant_key>("key");
-        }
+        public void clearHitRatioExcluded(string text, int value, int value2) { }
 
         public int getChargeState()
         {
             return Bag.Get<int>("chargestate");
-        }
-
-        public int getDataSourceId()
-        {
-            return Bag.Get<int>("datasourceid");
-        }
-
-        public int getNumComponents()
-        {
-            return (int)Bag.Count("component");
-        }
-
-        public string getPeptideString()
-        {
-            return Bag.Get<string>("peptidestring") ?? "";
         }
 
         public ms_ms1quant_charge_state getChargeStateData()
@@ -112,26 +118,9 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_ms1quant_charge_state>("chargestatedata");
         }
 
-        public double getPeptideRatio(int arg0)
+        public ms_ms1quant_match_component getComponent(int ic)
         {
-            return Bag.Get<double>("peptideratio", arg0);
-        }
-
-        public string getConciseLabelFreeVarMods()
-        {
-            return Bag.Get<string>("conciselabelfreevarmod") ?? "";
-        }
-
-        public ms_ms1quant_match_component getComponent(int iC)
-        {
-            return Bag.Get<ms_ms1quant_match_component>("component", iC);
-        }
-
-        public void clearHitRatioExcluded(string arg0, int value, int value2) { }
-
-        public void setHitRatioExcluded(string arg0, int value, int value2)
-        {
-            Bag.Set("hitratioexcluded", arg0, value, value2);
+            return Bag.Get<ms_ms1quant_match_component>("component", ic);
         }
 
         public ms_ms1quant_match_component getComponent(string componentName)
@@ -139,14 +128,69 @@ namespace quasanix.msparser
             return Bag.Get<ms_ms1quant_match_component>("component", componentName);
         }
 
-        public double getPeptideRatio(string ratio)
+        public string getConciseLabelFreeVarMods()
         {
-            return Bag.Get<double>("peptideratio", ratio);
+            return Bag.Get<string>("conciselabelfreevarmod") ?? "";
         }
 
-        public bool isHitRatioExcluded(string ratioName, int arg1, int arg2)
+        public ms_matrix getCorrectionMatrix()
         {
-            return Bag.Get<bool>("hitratioexcluded", ratioName, arg1, arg2);
+            return Bag.GetOrNew<ms_matrix>("correctionmatrix");
+        }
+
+        public int getDataSourceId()
+        {
+            return Bag.Get<int>("datasourceid");
+        }
+
+        public ms_peptide_quant_key getKey()
+        {
+            return Bag.GetOrNew<ms_peptide_quant_key>("key");
+        }
+
+        public string getLabelFreeVarMods()
+        {
+            return Bag.Get<string>("labelfreevarmod") ?? "";
+        }
+
+        public int getNumComponents()
+        {
+            return (int)Bag.Count("component");
+        }
+
+        public ms_ms1quant_match_ratio getPeptideRatio(int number)
+        {
+            return Bag.Get<ms_ms1quant_match_ratio>("peptideratio", number);
+        }
+
+        public ms_ms1quant_match_ratio getPeptideRatio(string ratio)
+        {
+            return Bag.Get<ms_ms1quant_match_ratio>("peptideratio", ratio);
+        }
+
+        public string getPeptideString()
+        {
+            return Bag.Get<string>("peptidestring") ?? "";
+        }
+
+        public ms_matrix getPerfectObservedMatrix()
+        {
+            return Bag.GetOrNew<ms_matrix>("perfectobservedmatrix");
+        }
+
+        public bool isHitRatioExcluded(string ratioName, int number, int number2)
+        {
+            return Bag.Get<bool>("hitratioexcluded", ratioName, number, number2);
+        }
+
+        public bool isHitRatioOutlier(string ratioName, int number, int number2)
+        {
+            return Bag.Get<bool>("hitratiooutlier", ratioName, number, number2);
+        }
+
+        public void setHitRatioExcluded(string text, int value, int value2)
+        {
+            Bag.Set("hitratioexcluded", text, value, value2);
         }
     }
 
@@ -154,14 +198,19 @@ namespace quasanix.msparser
     {
         public ms_ms1quant_match_component() { }
 
-        public double getRelativeMass()
-        {
-            return Bag.Get<double>("relativemass");
-        }
-
         public string getComponent()
         {
             return Bag.Get<string>("component") ?? "";
+        }
+
+        public int getFileIndex(int number)
+        {
+            return Bag.Get<int>("fileindex", number);
+        }
+
+        public double getMoverz()
+        {
+            return Bag.Get<double>("moverz");
         }
 
         public int getNumFileIndexesMatched()
@@ -169,14 +218,9 @@ namespace quasanix.msparser
             return (int)Bag.Count("fileindexesmatched");
         }
 
-        public int getFileIndex(int arg0)
+        public int getNumPeptides()
         {
-            return Bag.Get<int>("fileindex", arg0);
-        }
-
-        public ms_xic getXic(int fileIndex)
-        {
-            return Bag.Get<ms_xic>("xic", fileIndex);
+            return (int)Bag.Count("peptide");
         }
 
         public int getNumPeptides(int fileIndex)
@@ -184,28 +228,23 @@ namespace quasanix.msparser
             return Bag.Get<int>("peptide", fileIndex);
         }
 
-        public void getPeptideKey(int fileIndex, int iPep, ref int query, ref int rank) { }
-
-        public int getNumPeptides()
-        {
-            return (int)Bag.Count("peptide");
-        }
-
-        public void getPeptideKey(int iPep, ref int query, ref int rank) { }
-
         public int getNumRanges(int fileIndex)
         {
             return Bag.Get<int>("range", fileIndex);
         }
 
-        public bool isComponentIdentified(int fileIndex)
+        public void getPeptideKey(int iPep, ref int query, ref int rank) { }
+
+        public void getPeptideKey(int fileIndex, int iPep, ref int query, ref int rank) { }
+
+        public ms_xic getRange(int fileIndex, int number)
         {
-            return Bag.Get<bool>("componentidentified", fileIndex);
+            return Bag.Get<ms_xic>("range", fileIndex, number);
         }
 
-        public ms_xic getRange(int fileIndex, int arg1)
+        public double getRelativeMass()
         {
-            return Bag.Get<ms_xic>("range", fileIndex, arg1);
+            return Bag.Get<double>("relativemass");
         }
 
         public ms_xic getXic()
@@ -213,9 +252,63 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_xic>("xic");
         }
 
+        public ms_xic getXic(int fileIndex)
+        {
+            return Bag.Get<ms_xic>("xic", fileIndex);
+        }
+
         public bool isComponentIdentified()
         {
             return Bag.Get<bool>("componentidentified");
+        }
+
+        public bool isComponentIdentified(int fileIndex)
+        {
+            return Bag.Get<bool>("componentidentified", fileIndex);
+        }
+    }
+
+    public partial class ms_ms1quant_match_ratio : ms_errors
+    {
+        public enum ratioStatusCode
+        {
+            UNKNOWN = 0,
+            SUCCESS = 1,
+            TOTAL_INTENSITY_TOO_LOW = 2,
+            SIGMA = 3,
+            INFINITE_RATIO = 4,
+            UNMATCHED_PEAKS = 5,
+            ISOLATED_PRECURSOR = 6,
+            NEGATIVE_RATIO = 7,
+            NODATA = 8,
+            ZERO_RATIO = 9,
+        }
+
+        public ms_ms1quant_match_ratio() { }
+
+        public double getQuality()
+        {
+            return Bag.Get<double>("quality");
+        }
+
+        public string getRatioName()
+        {
+            return Bag.Get<string>("rationame") ?? "";
+        }
+
+        public int getStatus()
+        {
+            return Bag.Get<int>("statu");
+        }
+
+        public int getValue()
+        {
+            return Bag.Get<int>("value");
+        }
+
+        public bool isSet()
+        {
+            return Bag.Get<bool>("set");
         }
     }
 
@@ -223,6 +316,19 @@ namespace quasanix.msparser
     {
         public enum peptideStatus
         {
+            PS_OK,
+            PS_NOTUNIQUE,
+            PS_DUPLICATESAMEQUERY,
+            PS_EXCLUDE_LOCALDEF,
+            PS_EXCLUDE_MODFILE,
+            PS_EXCLUDE_UNMODIFIED,
+            PS_EXPECTGREATERTHAN,
+            PS_LESSTHANIDENTITY,
+            PS_MINCHARGE,
+            PS_NOTPARTOFQUANTITATION,
+            PS_SCORELESSHOMOLOGY,
+            PS_SCORELESSIDENTITY_NOHOMO,
+            PS_SCORELESSTHRESHOLD
         }
 
         public ms_ms1quant_peptide_status() { }
@@ -230,6 +336,11 @@ namespace quasanix.msparser
         public string getComponent()
         {
             return Bag.Get<string>("component") ?? "";
+        }
+
+        public ms_ms1quant_peptide_status.peptideStatus getStatus()
+        {
+            return Bag.Get<ms_ms1quant_peptide_status.peptideStatus>("statu");
         }
     }
 
@@ -245,25 +356,10 @@ namespace quasanix.msparser
         {
             MS1QUANT_BUGFIX_REPLICATE_HIGH_MS1_ERRORS = 0,
             BUGFIX_12409 = 1,
-            BUGFIX_MSQUANT_12409 = 2,
+            BUGFIX_MSQUANT_12409 = BUGFIX_12409,
         }
 
         public ms_ms1quantitation() { }
-
-        public int getNumHits()
-        {
-            return (int)Bag.Count("hit");
-        }
-
-        public ms_protein getHit(int arg0)
-        {
-            return Bag.Get<ms_protein>("hit", arg0);
-        }
-
-        public ms_quant_average getAverageResults()
-        {
-            return Bag.GetOrNew<ms_quant_average>("averageresult");
-        }
 
         public ms_ms1quantitation(ms_peptidesummary peptideSummary, ms_quant_method qm)
         {
@@ -275,116 +371,9 @@ namespace quasanix.msparser
             }
         }
 
-        public static ms_quantitation openQuantitationXmlResults(ms_peptidesummary peptideSummary, object arg1, object arg2, string xmlSchemaPath)
+        public int countDistinctPeptides(ms_peptide_quant_key_vector peptideQuantKeyVector)
         {
-            return default(ms_quantitation);
-        }
-
-        public bool saveCdbFile(string mergedCDB, string mergedCache)
-        {
-            CannotWrite(mergedCDB);
-            return default(bool);
-        }
-
-        public ms_ms1quant_match getMatch(ms_peptide_quant_key key)
-        {
-            return Bag.Get<ms_ms1quant_match>("match", key);
-        }
-
-        public void setAverageReferenceProtein(string accession, int arg1, bool selectedByUser)
-        {
-            Bag.Set("averagereferenceprotein", accession, arg1, selectedByUser);
-        }
-
-        public bool saveXmlFile(string xmlFilename, bool completeReport)
-        {
-            CannotWrite(xmlFilename);
-            return default(bool);
-        }
-
-        public void mergeQuantitationResults(VectorString ms1QuantResultFiles, VectorString ms1QuantCacheFiles, object kEEP_NOTHING)
-        {
-            CannotRead(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void mergeQuantitationResults(VectorString ms1QuantResultFiles, object kEEP_NOTHING)
-        {
-            CannotRead(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public static ms_ms1quantitation openQuantitationCdbResults(ms_peptidesummary peptideSummary, ms_quant_method quantitationMethod, object arg2, object arg3)
-        {
-            return default(ms_ms1quantitation);
-        }
-
-        public static ms_ms1quantitation openQuantitationXmlResults(ms_peptidesummary peptideSummary, ms_quant_method quantitationMethod, object arg2)
-        {
-            return default(ms_ms1quantitation);
-        }
-
-        public bool loadXmlFile(string xmlFilename, string xmlSchemaPath)
-        {
-            CannotRead(xmlFilename);
-            return default(bool);
-        }
-
-        public ms_progress_info getProgressInfo()
-        {
-            return Bag.GetOrNew<ms_progress_info>("progressinfo");
-        }
-
-        public static bool readResultCounters(object arg0, out int version, out int numProtsInFile, out int min, out int max)
-        {
-            version = default(int);
-            numProtsInFile = default(int);
-            min = default(int);
-            max = default(int);
-            return default(bool);
-        }
-
-        public int getNumMatches()
-        {
-            return (int)Bag.Count("matche");
-        }
-
-        public bool isDataCached(object mS1QUANT_BUGFIX_REPLICATE_HIGH_MS1_ERRORS)
-        {
-            return Bag.Get<bool>("datacached", mS1QUANT_BUGFIX_REPLICATE_HIGH_MS1_ERRORS);
-        }
-
-        public ms_quant_method getQuantitationMethod()
-        {
-            return Bag.GetOrNew<ms_quant_method>("quantitationmethod");
-        }
-
-        public string getPeptideRatioNormalisationBase(string ratiosName)
-        {
-            return Bag.Get<string>("peptiderationormalisationbase", ratiosName) ?? "";
-        }
-
-        public bool getAveragePeptideIntensity(string accession, int dB, ref double avgIntsity, ref int numUsed, ms_peptide_quant_key_vector activeKeys, ms_peptide_quant_key_vector inactiveKeys)
-        {
-            return Bag.Get<bool>("averagepeptideintensity", accession, dB, activeKeys, inactiveKeys);
-        }
-
-        public ms_protein_quant_ratio getProteinRatio(string accession, int dB, string arg2)
-        {
-            return Bag.Get<ms_protein_quant_ratio>("proteinratio", accession, dB, arg2);
-        }
-
-        public int getNumMatchesForHit(int query, int memberNumber)
-        {
-            return Bag.Get<int>("matchesforhit", query, memberNumber);
-        }
-
-        public ms_ms1quant_match getMatchForHit(int arg0, int query, int memberNumber)
-        {
-            return Bag.Get<ms_ms1quant_match>("matchforhit", arg0, query, memberNumber);
-        }
-
-        public int? countDistinctPeptides(object arg0)
-        {
-            return default(int?);
+            return default(int);
         }
 
         public bool findPeptideStatus(int query, int rank, ms_ms1quant_peptide_status peptideStatus)
@@ -392,9 +381,59 @@ namespace quasanix.msparser
             return default(bool);
         }
 
-        public ms_ms1quant_match getMatch(int arg0)
+        public bool getAveragePeptideIntensity(string accession, int db, ref double avgIntsity, ref int numUsed, ms_peptide_quant_key_vector activeKeys, ms_peptide_quant_key_vector inactiveKeys)
         {
-            return Bag.Get<ms_ms1quant_match>("match", arg0);
+            return Bag.Get<bool>("averagepeptideintensity", accession, db, activeKeys, inactiveKeys);
+        }
+
+        public ms_quant_average getAverageResults()
+        {
+            return Bag.GetOrNew<ms_quant_average>("averageresult");
+        }
+
+        public ms_protein getHit(int number)
+        {
+            return Bag.Get<ms_protein>("hit", number);
+        }
+
+        public ms_ms1quant_match getMatch(ms_peptide_quant_key key)
+        {
+            return Bag.Get<ms_ms1quant_match>("match", key);
+        }
+
+        public ms_ms1quant_match getMatch(int number)
+        {
+            return Bag.Get<ms_ms1quant_match>("match", number);
+        }
+
+        public ms_ms1quant_match getMatchForHit(int number, int query, int memberNumber)
+        {
+            return Bag.Get<ms_ms1quant_match>("matchforhit", number, query, memberNumber);
+        }
+
+        public int getNumHits()
+        {
+            return (int)Bag.Count("hit");
+        }
+
+        public int getNumMatches()
+        {
+            return (int)Bag.Count("matche");
+        }
+
+        public int getNumMatchesForHit(int query, int memberNumber)
+        {
+            return Bag.Get<int>("matchesforhit", query, memberNumber);
+        }
+
+        public bool isDataCached(ms_ms1quantitation.MS1QUANT_BUGFIX_NUM ms1quantBugfixNum)
+        {
+            return Bag.Get<bool>("datacached", ms1quantBugfixNum);
+        }
+
+        public void loadCdbFile(string filePath, string filePath2)
+        {
+            CannotRead(filePath);
         }
 
         public bool loadCdbFile(string cdbFilename, string cacheFilename, bool revalidateQualityThresholds)
@@ -403,47 +442,56 @@ namespace quasanix.msparser
             return default(bool);
         }
 
-        public bool mergeQuantitationResults(VectorString cdbFilenames, VectorString cacheFilenames, object mS1_QUANT_IGNORE_FILE_SEGMENTATION, ms_quant_method originalMethod)
+        public bool loadXmlFile(string xmlFilename, string xmlSchemaPath)
         {
-            CannotRead(Bag.Get<string>("ctor.configFile"));
+            CannotRead(xmlFilename);
             return default(bool);
         }
 
-        public void loadCdbFile(string filePath, string filePath2)
+        public void mergeQuantitationResults(VectorString ms1QuantResultFiles, ms_ms1quantitation.MERGE_QUANT_RESULTS_FLAGS mergeQuantResultsFlags)
         {
-            CannotRead(filePath);
-        }
-    }
-
-    public partial class ms_ms2quantitation : ms_quantitation
-    {
-        public ms_ms2quantitation() { }
-
-        public VectorString getReportRatioNamesInFile(uint arg0)
-        {
-            return Bag.Get<VectorString>("reportrationamesinfile", arg0);
+            CannotRead(string.Join(", ", ms1QuantResultFiles));
         }
 
-        public void removeReportRatioInFile(uint arg0, object arg1) { }
-
-        public void setReportRatioInFile(uint arg0, object arg1, object arg2)
+        public void mergeQuantitationResults(VectorString ms1QuantResultFiles, VectorString ms1QuantCacheFiles, ms_ms1quantitation.MERGE_QUANT_RESULTS_FLAGS mergeQuantResultsFlags)
         {
-            Bag.Set("reportratioinfile", arg0, arg1, arg2);
+            CannotRead(string.Join(", ", ms1QuantResultFiles));
         }
 
-        public void normaliseIntensities() { }
-
-        public void normalisePeptideRatios() { }
-
-        public bool saveCdbFile(string ms2QuantCDBFile)
+        public bool mergeQuantitationResults(VectorString cdbFilenames, VectorString cacheFilenames, ms_ms1quantitation.MERGE_QUANT_RESULTS_FLAGS mergeQuantResultsFlags, ms_quant_method originalMethod)
         {
-            CannotWrite(ms2QuantCDBFile);
+            CannotRead(string.Join(", ", cdbFilenames));
             return default(bool);
         }
 
-        public bool isPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
+        public static ms_ms1quantitation openQuantitationCdbResults(ms_peptidesummary peptideSummary, ms_quant_method quantitationMethod, string text, string text2)
         {
-            return Bag.Get<bool>("peptideratioexcluded", key, ratioName);
+            return default(ms_ms1quantitation);
+        }
+
+        public static ms_ms1quantitation openQuantitationXmlResults(ms_peptidesummary peptideSummary, ms_quant_method quantitationMethod, string text)
+        {
+            return default(ms_ms1quantitation);
+        }
+
+        public static ms_quantitation openQuantitationXmlResults(ms_peptidesummary peptideSummary, ms_quant_method quantMethod, string text, string xmlSchemaPath)
+        {
+            return default(ms_quantitation);
+        }
+
+        public static bool readResultCounters(string text, out int version, out int numProtsInFile, out int min, out int max)
+        {
+            version = default(int);
+            numProtsInFile = default(int);
+            min = default(int);
+            max = default(int);
+            return default(bool);
+        }
+
+        public bool saveCdbFile(string mergedCDB, string mergedCache)
+        {
+            CannotWrite(mergedCDB);
+            return default(bool);
         }
 
         public bool saveXmlFile(string xmlFilename, bool completeReport)
@@ -451,6 +499,16 @@ namespace quasanix.msparser
             CannotWrite(xmlFilename);
             return default(bool);
         }
+
+        public void setAverageReferenceProtein(string accession, int number, bool selectedByUser)
+        {
+            Bag.Set("averagereferenceprotein", accession, number, selectedByUser);
+        }
+    }
+
+    public partial class ms_ms2quantitation : ms_quantitation
+    {
+        public ms_ms2quantitation() { }
 
         public ms_ms2quantitation(ms_peptidesummary peptideSummary, ms_quant_method qm)
         {
@@ -462,23 +520,46 @@ namespace quasanix.msparser
             }
         }
 
-        public void loadCdbFiles(VectorString cdbFiles)
+        public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
+
+        public VectorString getReportRatioNamesInFile(uint number)
         {
-            CannotRead(Bag.Get<string>("ctor.configFile"));
+            return Bag.Get<VectorString>("reportrationamesinfile", number) ?? new VectorString();
         }
+
+        public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
 
         public void loadCdbFile(string cacheFile)
         {
             CannotRead(cacheFile);
         }
 
-        public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector arg3) { }
-
-        public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector arg3) { }
-
-        public ms_peptide_quant_key_vector getPeptideQuantKeys(string accession, int dB)
+        public void loadCdbFiles(VectorString cdbFiles)
         {
-            return Bag.Get<ms_peptide_quant_key_vector>("peptidequantkey", accession, dB);
+            CannotRead(string.Join(", ", cdbFiles));
+        }
+
+        public void normaliseIntensities() { }
+
+        public void normalisePeptideRatios() { }
+
+        public void removeReportRatioInFile(uint number, string text) { }
+
+        public bool saveCdbFile(string ms2QuantCDBFile)
+        {
+            CannotWrite(ms2QuantCDBFile);
+            return default(bool);
+        }
+
+        public bool saveXmlFile(string xmlFilename, bool completeReport)
+        {
+            CannotWrite(xmlFilename);
+            return default(bool);
+        }
+
+        public void setReportRatioInFile(uint number, string text, ms_quant_ratio quantRatio)
+        {
+            Bag.Set("reportratioinfile", number, text, quantRatio);
         }
     }
 
@@ -486,10 +567,33 @@ namespace quasanix.msparser
     {
         public ms_peptide_quant_key() { }
 
+        public ms_peptide_quant_key(int number)
+        {
+            Bag.Set("ctor.number", number);
+        }
+
         public ms_peptide_quant_key(int query, int rank)
         {
             Bag.Set("ctor.query", query);
             Bag.Set("ctor.rank", rank);
+        }
+
+        public bool getCharge(out int charge)
+        {
+            charge = default(int);
+            return Bag.Get<bool>("charge");
+        }
+
+        public bool getID(out int id)
+        {
+            id = default(int);
+            return Bag.Get<bool>("id");
+        }
+
+        public bool getOpaqueString(out string opaqueString)
+        {
+            opaqueString = "";
+            return Bag.Get<bool>("opaquestring");
         }
 
         public bool getOpaqueStringAndID(out string opaqueString, out int id)
@@ -499,40 +603,17 @@ namespace quasanix.msparser
             return Bag.Get<bool>("opaquestringandid");
         }
 
-        public bool getOpaqueString(out string opaqueString)
-        {
-            opaqueString = "";
-            return Bag.Get<bool>("opaquestring");
-        }
-
-        public bool getID(out int id)
-        {
-            id = default(int);
-            return Bag.Get<bool>("id");
-        }
-
         public bool getQueryAndRank(out int query, out int rank)
         {
             query = default(int);
             rank = default(int);
             return Bag.Get<bool>("queryandrank");
         }
-
-        public bool getCharge(out int charge)
-        {
-            charge = default(int);
-            return Bag.Get<bool>("charge");
-        }
     }
 
     public partial class ms_peptide_quant_key_vector : ms_errors
     {
         public ms_peptide_quant_key_vector() { }
-
-        public int size()
-        {
-            return (int)Bag.Count("item");
-        }
 
         public ms_peptide_quant_key get(int idx)
         {
@@ -542,6 +623,11 @@ namespace quasanix.msparser
         public void push(ms_peptide_quant_key peptideKey)
         {
             Bag.Add("item", peptideKey);
+        }
+
+        public int size()
+        {
+            return (int)Bag.Count("item");
         }
 
         public void swap(ms_peptide_quant_key_vector newVec)
@@ -564,6 +650,16 @@ namespace quasanix.msparser
     {
         public ms_peptide_quant_ratio() { }
 
+        public ms_peptide_quant_key getKey()
+        {
+            return Bag.GetOrNew<ms_peptide_quant_key>("key");
+        }
+
+        public double getValue()
+        {
+            return Bag.Get<double>("value");
+        }
+
         public bool isInfinite()
         {
             return Bag.Get<bool>("infinite");
@@ -573,31 +669,11 @@ namespace quasanix.msparser
         {
             return Bag.Get<bool>("missing");
         }
-
-        public char getValue()
-        {
-            return Bag.Get<char>("value");
-        }
-
-        public ms_peptide_quant_key getKey()
-        {
-            return Bag.GetOrNew<ms_peptide_quant_key>("key");
-        }
     }
 
     public partial class ms_protein_quant_ratio : ms_errors
     {
         public ms_protein_quant_ratio() { }
-
-        public ms_peptide_quant_key_vector getExcludedKeys()
-        {
-            return Bag.GetOrNew<ms_peptide_quant_key_vector>("excludedkey");
-        }
-
-        public ms_peptide_quant_key_vector getActiveKeys()
-        {
-            return Bag.GetOrNew<ms_peptide_quant_key_vector>("activekey");
-        }
 
         public ms_protein_quant_ratio(string accession, int dbIdx, string ratioName)
         {
@@ -606,19 +682,35 @@ namespace quasanix.msparser
             Bag.Set("ctor.ratioName", ratioName);
         }
 
+        public ms_peptide_quant_key_vector getActiveKeys()
+        {
+            return Bag.GetOrNew<ms_peptide_quant_key_vector>("activekey");
+        }
+
+        public ms_peptide_quant_key_vector getExcludedKeys()
+        {
+            return Bag.GetOrNew<ms_peptide_quant_key_vector>("excludedkey");
+        }
+
+        public double getHypothesisPvalue()
+        {
+            return Bag.Get<double>("hypothesispvalue");
+        }
+
+        public double getHypothesisPvalue(out string p_err)
+        {
+            p_err = "";
+            return Bag.Get<double>("hypothesispvalue");
+        }
+
         public ms_peptide_quant_key_vector getOutlierKeys()
         {
             return Bag.GetOrNew<ms_peptide_quant_key_vector>("outlierkey");
         }
 
-        public ms_peptide_quant_key_vector getSkippedKeys()
+        public string getRatioName()
         {
-            return Bag.GetOrNew<ms_peptide_quant_key_vector>("skippedkey");
-        }
-
-        public int getValue()
-        {
-            return Bag.Get<int>("value");
+            return Bag.Get<string>("rationame") ?? "";
         }
 
         public int getSampleSize()
@@ -626,14 +718,19 @@ namespace quasanix.msparser
             return Bag.Get<int>("samplesize");
         }
 
-        public bool isMissing()
+        public ms_peptide_quant_key_vector getSkippedKeys()
         {
-            return Bag.Get<bool>("missing");
+            return Bag.GetOrNew<ms_peptide_quant_key_vector>("skippedkey");
         }
 
-        public double? getStandardDeviation()
+        public double getStandardDeviation()
         {
-            return Bag.Get<double?>("standarddeviation");
+            return Bag.Get<double>("standarddeviation");
+        }
+
+        public int getValue()
+        {
+            return Bag.Get<int>("value");
         }
 
         public bool isLogNormal()
@@ -641,14 +738,14 @@ namespace quasanix.msparser
             return Bag.Get<bool>("lognormal");
         }
 
+        public bool isMissing()
+        {
+            return Bag.Get<bool>("missing");
+        }
+
         public bool isSignificant()
         {
             return Bag.Get<bool>("significant");
-        }
-
-        public double getHypothesisPvalue()
-        {
-            return Bag.Get<double>("hypothesispvalue");
         }
     }
 
@@ -656,14 +753,24 @@ namespace quasanix.msparser
     {
         public ms_quant_average() { }
 
-        public string getSelection()
+        public string getNumPeptides()
         {
-            return Bag.Get<string>("selection") ?? "";
+            return Bag.Get<string>("peptide") ?? "";
         }
 
-        public void setSelection(string arg0)
+        public string getReferenceAccession()
         {
-            Bag.Set("selection", arg0);
+            return Bag.Get<string>("referenceaccession") ?? "";
+        }
+
+        public string getReferenceAmount()
+        {
+            return Bag.Get<string>("referenceamount") ?? "";
+        }
+
+        public string getReferenceDatabase()
+        {
+            return Bag.Get<string>("referencedatabase") ?? "";
         }
 
         public int getReferenceHitId()
@@ -676,19 +783,14 @@ namespace quasanix.msparser
             return Bag.Get<int>("referencemembernumber");
         }
 
+        public string getSelection()
+        {
+            return Bag.Get<string>("selection") ?? "";
+        }
+
         public int isReferenceUserSelected()
         {
             return Bag.Get<int>("referenceuserselected");
-        }
-
-        public string getReferenceAccession()
-        {
-            return Bag.Get<string>("referenceaccession") ?? "";
-        }
-
-        public string getReferenceDatabase()
-        {
-            return Bag.Get<string>("referencedatabase") ?? "";
         }
 
         public void setReferenceAccession(string accession)
@@ -696,19 +798,19 @@ namespace quasanix.msparser
             Bag.Set("referenceaccession", accession);
         }
 
-        public void setReferenceAmount(string arg0)
+        public void setReferenceAmount(string text)
         {
-            Bag.Set("referenceamount", arg0);
+            Bag.Set("referenceamount", text);
         }
 
-        public void setReferenceDatabase(string arg0)
+        public void setReferenceDatabase(string text)
         {
-            Bag.Set("referencedatabase", arg0);
+            Bag.Set("referencedatabase", text);
         }
 
-        public object getReferenceAmount()
+        public void setSelection(string text)
         {
-            return Bag.Get<object>("referenceamount");
+            Bag.Set("selection", text);
         }
     }
 
@@ -716,24 +818,22 @@ namespace quasanix.msparser
     {
         public ms_quant_component() { }
 
-        public int getNumberOfFileIndexes()
+        public ms_quant_component(ms_quant_component quantComponent)
         {
-            return (int)Bag.Count("fileindexe");
+            if (quantComponent != null)
+            {
+                Bag.CopyFrom(quantComponent.Bag);
+            }
         }
 
-        public int getNumberOfModificationGroups()
+        public void appendFileIndex(ms_quant_file_index fileIndex)
         {
-            return (int)Bag.Count("modificationgroup");
+            Bag.Add("fileindex", fileIndex);
         }
 
-        public ms_quant_modgroup getModificationGroupByNumber(int arg0)
+        public ms_quant_correction getCorrection(int number)
         {
-            return Bag.Get<ms_quant_modgroup>("modificationgroup", arg0);
-        }
-
-        public bool haveFileIndex()
-        {
-            return Bag.Has("fileindex");
+            return Bag.Get<ms_quant_correction>("correction", number);
         }
 
         public int getFileIndex()
@@ -741,34 +841,19 @@ namespace quasanix.msparser
             return Bag.Get<int>("fileindex");
         }
 
-        public string getName()
-        {
-            return Bag.Get<string>("name") ?? "";
-        }
-
-        public int getNumberOfIsotopes()
-        {
-            return (int)Bag.Count("isotope");
-        }
-
-        public ms_quant_isotope getIsotope(int arg0)
-        {
-            return Bag.Get<ms_quant_isotope>("isotope", arg0);
-        }
-
-        public void setFileIndex(int arg0)
-        {
-            Bag.Set("fileindex", arg0);
-        }
-
-        public void setName(string arg0)
-        {
-            Bag.Set("name", arg0);
-        }
-
         public ms_quant_component_file_index getFileIndex(int value)
         {
             return Bag.Get<ms_quant_component_file_index>("fileindex", value);
+        }
+
+        public ms_quant_isotope getIsotope(int number)
+        {
+            return Bag.Get<ms_quant_isotope>("isotope", number);
+        }
+
+        public ms_quant_modgroup getModificationGroupByNumber(int number)
+        {
+            return Bag.Get<ms_quant_modgroup>("modificationgroup", number);
         }
 
         public ms_quant_moverz getMoverz()
@@ -776,66 +861,80 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_quant_moverz>("moverz");
         }
 
+        public string getName()
+        {
+            return Bag.Get<string>("name") ?? "";
+        }
+
         public int getNumberOfCorrections()
         {
             return (int)Bag.Count("correction");
         }
 
-        public ms_quant_correction getCorrection(int arg0)
+        public int getNumberOfFileIndexes()
         {
-            return Bag.Get<ms_quant_correction>("correction", arg0);
+            return (int)Bag.Count("fileindexe");
+        }
+
+        public int getNumberOfIsotopes()
+        {
+            return (int)Bag.Count("isotope");
+        }
+
+        public int getNumberOfModificationGroups()
+        {
+            return (int)Bag.Count("modificationgroup");
+        }
+
+        public ms_quant_satellite getSatellite()
+        {
+            return Bag.GetOrNew<ms_quant_satellite>("satellite");
+        }
+
+        public bool haveFileIndex()
+        {
+            return Bag.Has("fileindex");
         }
 
         public bool haveSatellite()
         {
             return Bag.Has("satellite");
         }
+
+        public void setFileIndex(int number)
+        {
+            Bag.Set("fileindex", number);
+        }
+
+        public void setName(string text)
+        {
+            Bag.Set("name", text);
+        }
     }
 
     public partial class ms_quant_component_file_index : ms_quant_file_index
     {
         public ms_quant_component_file_index() { }
+    }
 
-        public bool haveFraction()
+    public partial class ms_quant_composition : ms_errors
+    {
+        public ms_quant_composition() { }
+
+        public ms_quant_element getElement(int iElem)
         {
-            return Bag.Has("fraction");
+            return Bag.Get<ms_quant_element>("element", iElem);
         }
 
-        public int? getFraction()
+        public int getNumberOfElements()
         {
-            return Bag.Get<int?>("fraction");
-        }
-
-        public int getContent()
-        {
-            return Bag.Get<int>("content");
+            return (int)Bag.Count("element");
         }
     }
 
     public partial class ms_quant_configfile : ms_errors
     {
         public ms_quant_configfile() { }
-
-        public ms_quant_method getMethodByNumber(int arg0)
-        {
-            return Bag.Get<ms_quant_method>("method", arg0);
-        }
-
-        public void setSchemaDirectory(string xmlSchemaPath)
-        {
-            Bag.Set("schemadirectory", xmlSchemaPath);
-        }
-
-        public void appendMethod(ms_quant_method searchMethod)
-        {
-            Bag.Add("method", searchMethod);
-        }
-
-        public string save_buffer()
-        {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-            return "";
-        }
 
         public ms_quant_configfile(ms_quant_configfile quantConfigFile)
         {
@@ -850,7 +949,44 @@ namespace quasanix.msparser
             Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.quantitationSchemaFile", quantitationSchemaFile);
             Bag.Set("ctor.settings", settings);
+            Bag.Set("filename", configFile);
             CannotRead(configFile);
+        }
+
+        public void appendMethod(ms_quant_method searchMethod)
+        {
+            Bag.Add("method", searchMethod);
+        }
+
+        public ms_quant_method getMethodByName(string quantMethod)
+        {
+            return Bag.Get<ms_quant_method>("methodbyname", quantMethod);
+        }
+
+        public ms_quant_method getMethodByNumber(int number)
+        {
+            return Bag.Get<ms_quant_method>("method", number);
+        }
+
+        public int getNumberOfMethods()
+        {
+            return (int)Bag.Count("method");
+        }
+
+        public void read_buffer(string xml)
+        {
+            CannotRead("the given text");
+        }
+
+        public string save_buffer()
+        {
+            CannotWrite("the given text");
+            return "";
+        }
+
+        public void save_file()
+        {
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
         }
 
         public void setFileName(string absoluteName)
@@ -858,24 +994,14 @@ namespace quasanix.msparser
             Bag.Set("filename", absoluteName);
         }
 
-        public void save_file()
+        public void setSchemaDirectory(string xmlSchemaPath)
         {
-            CannotWrite(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void read_buffer(string xml)
-        {
-            CannotRead(xml);
+            Bag.Set("schemadirectory", xmlSchemaPath);
         }
 
         public void setSchemaFileName(string quantitationSchemaFile)
         {
             Bag.Set("schemafilename", quantitationSchemaFile);
-        }
-
-        public int getNumberOfMethods()
-        {
-            return (int)Bag.Count("method");
         }
     }
 
@@ -883,9 +1009,9 @@ namespace quasanix.msparser
     {
         public ms_quant_correction() { }
 
-        public bool haveElement()
+        public string getContent()
         {
-            return Bag.Has("element");
+            return Bag.Get<string>("content") ?? "";
         }
 
         public string getElement()
@@ -893,9 +1019,44 @@ namespace quasanix.msparser
             return Bag.Get<string>("element") ?? "";
         }
 
-        public object getContent()
+        public double getShift()
         {
-            return Bag.Get<object>("content");
+            return Bag.Get<double>("shift");
+        }
+
+        public string getType()
+        {
+            return Bag.Get<string>("type") ?? "";
+        }
+
+        public bool haveElement()
+        {
+            return Bag.Has("element");
+        }
+
+        public bool haveShift()
+        {
+            return Bag.Has("shift");
+        }
+
+        public bool haveType()
+        {
+            return Bag.Has("type");
+        }
+    }
+
+    public partial class ms_quant_element : ms_errors
+    {
+        public ms_quant_element() { }
+
+        public int getNumber()
+        {
+            return Bag.Get<int>("ber");
+        }
+
+        public string getSymbol()
+        {
+            return Bag.Get<string>("symbol") ?? "";
         }
     }
 
@@ -903,25 +1064,60 @@ namespace quasanix.msparser
     {
         public ms_quant_file_index() { }
 
-        public bool haveFraction()
-        {
-            return Bag.Has("fraction");
-        }
-
         public int getContent()
         {
             return Bag.Get<int>("content");
         }
 
-        public int? getFraction()
+        public int getFraction()
         {
-            return Bag.Get<int?>("fraction");
+            return Bag.Get<int>("fraction");
+        }
+
+        public bool haveFraction()
+        {
+            return Bag.Has("fraction");
+        }
+
+        public void setContent(int number)
+        {
+            Bag.Set("content", number);
+        }
+
+        public void setFraction(int number)
+        {
+            Bag.Set("fraction", number);
         }
     }
 
     public partial class ms_quant_integration : ms_errors
     {
         public ms_quant_integration() { }
+
+        public string getAllChargeStatesThreshold()
+        {
+            return Bag.Get<string>("allchargestatesthreshold") ?? "";
+        }
+
+        public string getElutionProfileCorrelationThreshold()
+        {
+            return Bag.Get<string>("elutionprofilecorrelationthreshold") ?? "";
+        }
+
+        public string getElutionTimeDelta()
+        {
+            return Bag.Get<string>("elutiontimedelta") ?? "";
+        }
+
+        public bool getElutionTimeDeltaUnit()
+        {
+            return Bag.Get<bool>("elutiontimedeltaunit");
+        }
+
+        public string getMatchedRho()
+        {
+            return Bag.Get<string>("matchedrho") ?? "";
+        }
 
         public string getMethod()
         {
@@ -933,24 +1129,14 @@ namespace quasanix.msparser
             return Bag.Get<string>("source") ?? "";
         }
 
-        public void setMethod(string arg0)
+        public int getXicMaxWidth()
         {
-            Bag.Set("method", arg0);
+            return Bag.Get<int>("xicmaxwidth");
         }
 
-        public void setSource(string arg0)
+        public int getXicSmoothing()
         {
-            Bag.Set("source", arg0);
-        }
-
-        public string getMatchedRho()
-        {
-            return Bag.Get<string>("matchedrho") ?? "";
-        }
-
-        public string getAllChargeStatesThreshold()
-        {
-            return Bag.Get<string>("allchargestatesthreshold") ?? "";
+            return Bag.Get<int>("xicsmoothing");
         }
 
         public string getXicThreshold()
@@ -958,19 +1144,29 @@ namespace quasanix.msparser
             return Bag.Get<string>("xicthreshold") ?? "";
         }
 
-        public object getXicMaxWidth()
+        public bool haveAllowElutionShift()
         {
-            return Bag.Get<object>("xicmaxwidth");
+            return Bag.Has("allowelutionshift");
         }
 
-        public object getXicSmoothing()
+        public bool haveElutionProfileCorrelationThreshold()
         {
-            return Bag.Get<object>("xicsmoothing");
+            return Bag.Has("elutionprofilecorrelationthreshold");
         }
 
-        public bool isSimpleRatio()
+        public bool haveMatchedRho()
         {
-            return Bag.Get<bool>("simpleratio");
+            return Bag.Has("matchedrho");
+        }
+
+        public bool haveXicMaxWidth()
+        {
+            return Bag.Has("xicmaxwidth");
+        }
+
+        public bool haveXicSmoothing()
+        {
+            return Bag.Has("xicsmoothing");
         }
 
         public bool isAllChargeStates()
@@ -983,45 +1179,45 @@ namespace quasanix.msparser
             return Bag.Get<bool>("allowelutionshift");
         }
 
-        public object getElutionTimeDelta()
+        public bool isSimpleRatio()
         {
-            return Bag.Get<object>("elutiontimedelta");
+            return Bag.Get<bool>("simpleratio");
         }
 
-        public object getElutionTimeDeltaUnit()
+        public void setElutionProfileCorrelationThreshold(string text)
         {
-            return Bag.Get<object>("elutiontimedeltaunit");
+            Bag.Set("elutionprofilecorrelationthreshold", text);
         }
 
-        public bool haveXicSmoothing()
+        public void setMatchedRho(string text)
         {
-            return Bag.Has("xicsmoothing");
+            Bag.Set("matchedrho", text);
         }
 
-        public bool haveXicMaxWidth()
+        public void setMethod(string text)
         {
-            return Bag.Has("xicmaxwidth");
+            Bag.Set("method", text);
         }
 
-        public bool haveMatchedRho()
+        public void setSource(string text)
         {
-            return Bag.Has("matchedrho");
-        }
-
-        public bool haveElutionProfileCorrelationThreshold()
-        {
-            return Bag.Has("elutionprofilecorrelationthreshold");
-        }
-
-        public object getElutionProfileCorrelationThreshold()
-        {
-            return Bag.Get<object>("elutionprofilecorrelationthreshold");
+            Bag.Set("source", text);
         }
     }
 
     public partial class ms_quant_isotope : ms_errors
     {
         public ms_quant_isotope() { }
+
+        public string getNew()
+        {
+            return Bag.Get<string>("new") ?? "";
+        }
+
+        public string getOld()
+        {
+            return Bag.Get<string>("old") ?? "";
+        }
 
         public bool haveNew()
         {
@@ -1032,21 +1228,41 @@ namespace quasanix.msparser
         {
             return Bag.Has("old");
         }
-
-        public string getOld()
-        {
-            return Bag.Get<string>("old") ?? "";
-        }
-
-        public string getNew()
-        {
-            return Bag.Get<string>("new") ?? "";
-        }
     }
 
     public partial class ms_quant_localdef : ms_errors
     {
         public ms_quant_localdef() { }
+
+        public ms_quant_localdef getDelta()
+        {
+            return Bag.GetOrNew<ms_quant_localdef>("delta");
+        }
+
+        public ms_quant_localdef getIgnore(int iIgnore)
+        {
+            return Bag.Get<ms_quant_localdef>("ignore", iIgnore);
+        }
+
+        public int getNumberOfIgnores()
+        {
+            return (int)Bag.Count("ignore");
+        }
+
+        public int getNumberOfSpecificities()
+        {
+            return (int)Bag.Count("specificity");
+        }
+
+        public ms_quant_specificity getSpecificity(int iSpec)
+        {
+            return Bag.Get<ms_quant_specificity>("specificity", iSpec);
+        }
+
+        public string getTitle()
+        {
+            return Bag.Get<string>("title") ?? "";
+        }
     }
 
     public partial class ms_quant_method : ms_errors
@@ -1063,130 +1279,17 @@ namespace quasanix.msparser
 
         public ms_quant_method() { }
 
-        public ms_quant_protocol getProtocol()
+        public ms_quant_method(ms_quant_method method)
         {
-            return Bag.GetOrNew<ms_quant_protocol>("protocol");
+            if (method != null)
+            {
+                Bag.CopyFrom(method.Bag);
+            }
         }
 
-        public ms_quant_integration getIntegration()
+        public bool IsCompatibleWithIonMobilityFiltering()
         {
-            return Bag.GetOrNew<ms_quant_integration>("integration");
-        }
-
-        public int getNumberOfReportRatios()
-        {
-            return (int)Bag.Count("reportratio");
-        }
-
-        public ms_quant_ratio getReportRatioByNumber(int jdx)
-        {
-            return Bag.Get<ms_quant_ratio>("reportratio", jdx);
-        }
-
-        public void setProteinRatioType(string valueStr)
-        {
-            Bag.Set("proteinratiotype", valueStr);
-        }
-
-        public bool haveProtScoreType()
-        {
-            return Bag.Has("protscoretype");
-        }
-
-        public string getProtScoreType()
-        {
-            return Bag.Get<string>("protscoretype") ?? "";
-        }
-
-        public bool haveShowSubSets()
-        {
-            return Bag.Has("showsubset");
-        }
-
-        public string getShowSubSets()
-        {
-            return Bag.Get<string>("showsubset") ?? "";
-        }
-
-        public bool haveRequireBoldRed()
-        {
-            return Bag.Has("requireboldred");
-        }
-
-        public bool isRequireBoldRed()
-        {
-            return Bag.Get<bool>("requireboldred");
-        }
-
-        public bool haveSigThresholdValue()
-        {
-            return Bag.Has("sigthresholdvalue");
-        }
-
-        public string getSigThresholdValue()
-        {
-            return Bag.Get<string>("sigthresholdvalue") ?? "";
-        }
-
-        public bool haveName()
-        {
-            return Bag.Has("name");
-        }
-
-        public int getNumberOfComponents()
-        {
-            return (int)Bag.Count("component");
-        }
-
-        public ms_quant_method.QuantitationProtocolCompatibility isMethodCompatible(ms_quant_method quantitationMethod, out string localizedString)
-        {
-            localizedString = "";
-            return Bag.Get<ms_quant_method.QuantitationProtocolCompatibility>("methodcompatible", quantitationMethod);
-        }
-
-        public void copyFrom(ms_quant_method arg0)
-        {
-            Bag.CopyFrom(arg0.Bag);
-        }
-
-        public ms_quant_component getComponentByNumber(int arg0)
-        {
-            return Bag.Get<ms_quant_component>("component", arg0);
-        }
-
-        public string getProteinRatioType()
-        {
-            return Bag.Get<string>("proteinratiotype") ?? "";
-        }
-
-        public ms_quant_component getComponentByName(string component)
-        {
-            return Bag.Get<ms_quant_component>("componentbyname", component);
-        }
-
-        public bool haveIntegration()
-        {
-            return Bag.Has("integration");
-        }
-
-        public bool haveQuality()
-        {
-            return Bag.Has("quality");
-        }
-
-        public ms_quant_quality getQuality()
-        {
-            return Bag.GetOrNew<ms_quant_quality>("quality");
-        }
-
-        public void clearComponents()
-        {
-            Bag.Clear("component");
-        }
-
-        public void clearReportRatios()
-        {
-            Bag.Clear("reportratio");
+            return default(bool);
         }
 
         public void appendComponent(ms_quant_component component)
@@ -1199,52 +1302,44 @@ namespace quasanix.msparser
             Bag.Add("reportratio", ratio);
         }
 
-        public ms_quant_method(ms_quant_method method)
+        public void clearComponents()
         {
-            if (method != null)
-            {
-                Bag.CopyFrom(method.Bag);
-            }
+            Bag.Clear("component");
         }
 
-        public void setProtScoreType(string newScoreType)
+        public void clearReportRatios()
         {
-            Bag.Set("protscoretype", newScoreType);
+            Bag.Clear("reportratio");
         }
 
-        public bool haveNormalisation()
+        public void copyFrom(ms_quant_method quantMethod)
         {
-            return Bag.Has("normalisation");
+            Bag.CopyFrom(quantMethod.Bag);
         }
 
-        public ms_quant_normalisation getNormalisation()
+        public void deleteReportRatioByName(string name)
         {
-            return Bag.GetOrNew<ms_quant_normalisation>("normalisation");
+            bool removed = Bag.Remove("reportratiobyname", name);
         }
 
-        public void setNormalisation(ms_quant_normalisation arg0)
+        public void deleteReportRatioByNumber(int number)
         {
-            Bag.Set("normalisation", arg0);
+            bool removed = Bag.Remove("reportratio", number);
         }
 
-        public ms_quant_outliers getOutliers()
+        public string getComp()
         {
-            return Bag.GetOrNew<ms_quant_outliers>("outlier");
+            return Bag.Get<string>("comp") ?? "";
         }
 
-        public void setOutliers(ms_quant_outliers arg0)
+        public ms_quant_component getComponentByName(string component)
         {
-            Bag.Set("outlier", arg0);
+            return Bag.Get<ms_quant_component>("componentbyname", component);
         }
 
-        public bool haveProtocol()
+        public ms_quant_component getComponentByNumber(int number)
         {
-            return Bag.Has("protocol");
-        }
-
-        public bool isConstrainSearch()
-        {
-            return Bag.Get<bool>("constrainsearch");
+            return Bag.Get<ms_quant_component>("component", number);
         }
 
         public string getDescription()
@@ -1252,14 +1347,180 @@ namespace quasanix.msparser
             return Bag.Get<string>("description") ?? "";
         }
 
+        public string getExclusion(int number)
+        {
+            return Bag.Get<string>("exclusion", number) ?? "";
+        }
+
+        public ms_quant_integration getIntegration()
+        {
+            return Bag.GetOrNew<ms_quant_integration>("integration");
+        }
+
         public int getMinNumPeptides()
         {
             return Bag.Get<int>("minnumpeptide");
         }
 
+        public ms_quant_modgroup getModificationGroupByNumber(int iModGroup)
+        {
+            return Bag.Get<ms_quant_modgroup>("modificationgroup", iModGroup);
+        }
+
         public string getName()
         {
             return Bag.Get<string>("name") ?? "";
+        }
+
+        public ms_quant_normalisation getNormalisation()
+        {
+            return Bag.GetOrNew<ms_quant_normalisation>("normalisation");
+        }
+
+        public int getNumberOfComponents()
+        {
+            return (int)Bag.Count("component");
+        }
+
+        public int getNumberOfExclusions()
+        {
+            return (int)Bag.Count("exclusion");
+        }
+
+        public int getNumberOfModificationGroups()
+        {
+            return (int)Bag.Count("modificationgroup");
+        }
+
+        public int getNumberOfReportRatios()
+        {
+            return (int)Bag.Count("reportratio");
+        }
+
+        public int getNumberOfSeqs()
+        {
+            return (int)Bag.Count("seq");
+        }
+
+        public ms_quant_outliers getOutliers()
+        {
+            return Bag.GetOrNew<ms_quant_outliers>("outlier");
+        }
+
+        public string getProtScoreType()
+        {
+            return Bag.Get<string>("protscoretype") ?? "";
+        }
+
+        public string getProteinRatioType()
+        {
+            return Bag.Get<string>("proteinratiotype") ?? "";
+        }
+
+        public ms_quant_protocol getProtocol()
+        {
+            return Bag.GetOrNew<ms_quant_protocol>("protocol");
+        }
+
+        public ms_quant_quality getQuality()
+        {
+            return Bag.GetOrNew<ms_quant_quality>("quality");
+        }
+
+        public ms_quant_ratio getReportRatioByName(string ratioName)
+        {
+            return Bag.Get<ms_quant_ratio>("reportratiobyname", ratioName);
+        }
+
+        public ms_quant_ratio getReportRatioByNumber(int jdx)
+        {
+            return Bag.Get<ms_quant_ratio>("reportratio", jdx);
+        }
+
+        public string getSeq(int iqual)
+        {
+            return Bag.Get<string>("seq", iqual) ?? "";
+        }
+
+        public string getShowSubSets()
+        {
+            return Bag.Get<string>("showsubset") ?? "";
+        }
+
+        public string getSigThresholdValue()
+        {
+            return Bag.Get<string>("sigthresholdvalue") ?? "";
+        }
+
+        public bool haveDescription()
+        {
+            return Bag.Has("description");
+        }
+
+        public bool haveIntegration()
+        {
+            return Bag.Has("integration");
+        }
+
+        public bool haveName()
+        {
+            return Bag.Has("name");
+        }
+
+        public bool haveNormalisation()
+        {
+            return Bag.Has("normalisation");
+        }
+
+        public bool haveProtScoreType()
+        {
+            return Bag.Has("protscoretype");
+        }
+
+        public bool haveProtocol()
+        {
+            return Bag.Has("protocol");
+        }
+
+        public bool haveQuality()
+        {
+            return Bag.Has("quality");
+        }
+
+        public bool haveRequireBoldRed()
+        {
+            return Bag.Has("requireboldred");
+        }
+
+        public bool haveShowSubSets()
+        {
+            return Bag.Has("showsubset");
+        }
+
+        public bool haveSigThresholdValue()
+        {
+            return Bag.Has("sigthresholdvalue");
+        }
+
+        public bool isAllowElutionShift()
+        {
+            return Bag.Get<bool>("allowelutionshift");
+        }
+
+        public bool isAllowMassTimeMatch()
+        {
+            return Bag.Get<bool>("allowmasstimematch");
+        }
+
+        public bool isConstrainSearch()
+        {
+            return Bag.Get<bool>("constrainsearch");
+        }
+
+        public ms_quant_method.QuantitationProtocolCompatibility isMethodCompatible(ms_quant_method quantitationMethod, out string localizedString)
+        {
+            localizedString = "";
+            return Bag.Get<ms_quant_method.QuantitationProtocolCompatibility>("methodcompatible", quantitationMethod);
         }
 
         public bool isReportDetail()
@@ -1267,9 +1528,29 @@ namespace quasanix.msparser
             return Bag.Get<bool>("reportdetail");
         }
 
-        public bool haveDescription()
+        public bool isRequireBoldRed()
         {
-            return Bag.Has("description");
+            return Bag.Get<bool>("requireboldred");
+        }
+
+        public void setNormalisation(ms_quant_normalisation quantNormalisation)
+        {
+            Bag.Set("normalisation", quantNormalisation);
+        }
+
+        public void setOutliers(ms_quant_outliers quantOutliers)
+        {
+            Bag.Set("outlier", quantOutliers);
+        }
+
+        public void setProtScoreType(string newScoreType)
+        {
+            Bag.Set("protscoretype", newScoreType);
+        }
+
+        public void setProteinRatioType(string valueStr)
+        {
+            Bag.Set("proteinratiotype", valueStr);
         }
     }
 
@@ -1277,24 +1558,19 @@ namespace quasanix.msparser
     {
         public ms_quant_modgroup() { }
 
-        public int getNumberOfLocalDefinitions()
+        public ms_quant_localdef getLocalDefinition(int number)
         {
-            return (int)Bag.Count("localdefinition");
+            return Bag.Get<ms_quant_localdef>("localdefinition", number);
         }
 
-        public ms_quant_localdef getLocalDefinition(int arg0)
+        public string getModFile(int number)
         {
-            return Bag.Get<ms_quant_localdef>("localdefinition", arg0);
+            return Bag.Get<string>("modfile", number) ?? "";
         }
 
-        public int getNumberOfModFiles()
+        public string getMode()
         {
-            return (int)Bag.Count("modfile");
-        }
-
-        public string getModFile(int arg0)
-        {
-            return Bag.Get<string>("modfile", arg0) ?? "";
+            return Bag.Get<string>("mode") ?? "";
         }
 
         public string getName()
@@ -1302,9 +1578,24 @@ namespace quasanix.msparser
             return Bag.Get<string>("name") ?? "";
         }
 
-        public string getMode()
+        public int getNumberOfLocalDefinitions()
         {
-            return Bag.Get<string>("mode") ?? "";
+            return (int)Bag.Count("localdefinition");
+        }
+
+        public int getNumberOfModFiles()
+        {
+            return (int)Bag.Count("modfile");
+        }
+
+        public int getNumberOfUnmodified()
+        {
+            return (int)Bag.Count("unmodified");
+        }
+
+        public ms_quant_unmodified getUnmodified(int iUnmod)
+        {
+            return Bag.Get<ms_quant_unmodified>("unmodified", iUnmod);
         }
 
         public bool isRequired()
@@ -1317,9 +1608,49 @@ namespace quasanix.msparser
     {
         public ms_quant_moverz() { }
 
-        public object getMonoisotopic()
+        public string getAverage()
         {
-            return Bag.Get<object>("monoisotopic");
+            return Bag.Get<string>("average") ?? "";
+        }
+
+        public string getMonoisotopic()
+        {
+            return Bag.Get<string>("monoisotopic") ?? "";
+        }
+    }
+
+    public partial class ms_quant_multiplex : ms_errors
+    {
+        public ms_quant_multiplex() { }
+
+        public string getIonIntensityThreshold()
+        {
+            return Bag.Get<string>("ionintensitythreshold") ?? "";
+        }
+
+        public string getIonSeries(int number)
+        {
+            return Bag.Get<string>("ionsery", number) ?? "";
+        }
+
+        public string getMinIonPairs()
+        {
+            return Bag.Get<string>("minionpair") ?? "";
+        }
+
+        public int getNumberOfIonSeries()
+        {
+            return (int)Bag.Count("ionsery");
+        }
+
+        public bool isExcludeInternalLabel()
+        {
+            return Bag.Get<bool>("excludeinternallabel");
+        }
+
+        public bool isExcludeIsobaricFragments()
+        {
+            return Bag.Get<bool>("excludeisobaricfragment");
         }
     }
 
@@ -1327,24 +1658,13 @@ namespace quasanix.msparser
     {
         public ms_quant_normalisation() { }
 
+        public void dropPeptides() { }
+
+        public void dropProteins() { }
+
         public string getMethod()
         {
             return Bag.Get<string>("method") ?? "";
-        }
-
-        public void setMethod(string arg0)
-        {
-            Bag.Set("method", arg0);
-        }
-
-        public object getProteins()
-        {
-            return Bag.Get<object>("protein");
-        }
-
-        public object getPeptides()
-        {
-            return Bag.Get<object>("peptide");
         }
 
         public int getNumberOfParameters()
@@ -1352,14 +1672,119 @@ namespace quasanix.msparser
             return (int)Bag.Count("parameter");
         }
 
-        public int getParameterByNumber(int arg0)
+        public ms_quant_parameter getParameterByNumber(int number)
         {
-            return Bag.Get<int>("parameter", arg0);
+            return Bag.Get<ms_quant_parameter>("parameter", number);
+        }
+
+        public ms_quant_normalisation_peptides getPeptides()
+        {
+            return Bag.GetOrNew<ms_quant_normalisation_peptides>("peptide");
+        }
+
+        public ms_quant_normalisation_proteins getProteins()
+        {
+            return Bag.GetOrNew<ms_quant_normalisation_proteins>("protein");
         }
 
         public bool haveMethod()
         {
             return Bag.Has("method");
+        }
+
+        public bool havePeptides()
+        {
+            return Bag.Has("peptide");
+        }
+
+        public bool haveProteins()
+        {
+            return Bag.Has("protein");
+        }
+
+        public void setMethod(string text)
+        {
+            Bag.Set("method", text);
+        }
+
+        public void setPeptides(ms_quant_normalisation_peptides quantNormalisationPeptides)
+        {
+            Bag.Set("peptide", quantNormalisationPeptides);
+        }
+
+        public void setProteins(ms_quant_normalisation_proteins quantNormalisationProteins)
+        {
+            Bag.Set("protein", quantNormalisationProteins);
+        }
+    }
+
+    public partial class ms_quant_normalisation_peptide : ms_errors
+    {
+        public ms_quant_normalisation_peptide() { }
+
+        public string getSequence()
+        {
+            return Bag.Get<string>("sequence") ?? "";
+        }
+    }
+
+    public partial class ms_quant_normalisation_peptides : ms_errors
+    {
+        public ms_quant_normalisation_peptides() { }
+
+        public void appendPeptide(ms_quant_normalisation_peptide quantNormalisationPeptide)
+        {
+            Bag.Add("peptide", quantNormalisationPeptide);
+        }
+
+        public void deletePeptide(int peptidenumber)
+        {
+            bool removed = Bag.Remove("peptide", peptidenumber);
+        }
+
+        public int getNumberOfPeptides()
+        {
+            return (int)Bag.Count("peptide");
+        }
+
+        public ms_quant_normalisation_peptide getPeptide(int number)
+        {
+            return Bag.Get<ms_quant_normalisation_peptide>("peptide", number);
+        }
+    }
+
+    public partial class ms_quant_normalisation_protein : ms_errors
+    {
+        public ms_quant_normalisation_protein() { }
+
+        public string getAccession()
+        {
+            return Bag.Get<string>("accession") ?? "";
+        }
+    }
+
+    public partial class ms_quant_normalisation_proteins : ms_errors
+    {
+        public ms_quant_normalisation_proteins() { }
+
+        public void appendProtein(ms_quant_normalisation_protein quantNormalisationProtein)
+        {
+            Bag.Add("protein", quantNormalisationProtein);
+        }
+
+        public void deleteProtein(int protnumber)
+        {
+            bool removed = Bag.Remove("protein", protnumber);
+        }
+
+        public int getNumberOfProteins()
+        {
+            return (int)Bag.Count("protein");
+        }
+
+        public ms_quant_normalisation_protein getProtein(int number)
+        {
+            return Bag.Get<ms_quant_normalisation_protein>("protein", number);
         }
     }
 
@@ -1367,14 +1792,9 @@ namespace quasanix.msparser
     {
         public ms_quant_numerator() { }
 
-        public void setCoefficient(string arg0)
+        public string getCoefficient()
         {
-            Bag.Set("coefficient", arg0);
-        }
-
-        public void setName(object arg0)
-        {
-            Bag.Set("name", arg0);
+            return Bag.Get<string>("coefficient") ?? "";
         }
 
         public string getName()
@@ -1382,9 +1802,14 @@ namespace quasanix.msparser
             return Bag.Get<string>("name") ?? "";
         }
 
-        public string getCoefficient()
+        public void setCoefficient(string text)
         {
-            return Bag.Get<string>("coefficient") ?? "";
+            Bag.Set("coefficient", text);
+        }
+
+        public void setName(string text)
+        {
+            Bag.Set("name", text);
         }
     }
 
@@ -1403,6 +1828,31 @@ namespace quasanix.msparser
         }
     }
 
+    public partial class ms_quant_parameter : ms_errors
+    {
+        public ms_quant_parameter() { }
+
+        public string getName()
+        {
+            return Bag.Get<string>("name") ?? "";
+        }
+
+        public double getValue()
+        {
+            return Bag.Get<double>("value");
+        }
+    }
+
+    public partial class ms_quant_precursor : ms_errors
+    {
+        public ms_quant_precursor() { }
+
+        public bool isAllowMassTimeMatch()
+        {
+            return Bag.Get<bool>("allowmasstimematch");
+        }
+    }
+
     public partial class ms_quant_protocol : ms_errors
     {
         public ms_quant_protocol() { }
@@ -1412,29 +1862,29 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_quant_average>("average");
         }
 
-        public object getReplicate()
+        public ms_quant_method getMultiplex()
         {
-            return Bag.Get<object>("replicate");
+            return Bag.GetOrNew<ms_quant_method>("multiplex");
         }
 
-        public object getPrecursor()
+        public ms_quant_method getPrecursor()
         {
-            return Bag.Get<object>("precursor");
+            return Bag.GetOrNew<ms_quant_method>("precursor");
         }
 
-        public object getMultiplex()
+        public ms_quant_replicate getReplicate()
         {
-            return Bag.Get<object>("multiplex");
+            return Bag.GetOrNew<ms_quant_replicate>("replicate");
         }
 
-        public object getType()
+        public ms_quant_method getReporter()
         {
-            return Bag.Get<object>("type");
+            return Bag.GetOrNew<ms_quant_method>("reporter");
         }
 
-        public object getReporter()
+        public string getType()
         {
-            return Bag.Get<object>("reporter");
+            return Bag.Get<string>("type") ?? "";
         }
     }
 
@@ -1447,24 +1897,34 @@ namespace quasanix.msparser
             return Bag.Get<string>("isolatedprecursorthreshold") ?? "";
         }
 
+        public int getMinPrecursorCharge()
+        {
+            return Bag.Get<int>("minprecursorcharge");
+        }
+
+        public string getMinimumA1()
+        {
+            return Bag.Get<string>("minimuma1") ?? "";
+        }
+
         public string getPepThresholdType()
         {
             return Bag.Get<string>("pepthresholdtype") ?? "";
         }
 
-        public double getPepThresholdValue()
+        public string getPepThresholdValue()
         {
-            return Bag.Get<double>("pepthresholdvalue");
+            return Bag.Get<string>("pepthresholdvalue") ?? "";
         }
 
-        public void setPepThresholdType(string arg0)
+        public string getTotalIntensityThreshold()
         {
-            Bag.Set("pepthresholdtype", arg0);
+            return Bag.Get<string>("totalintensitythreshold") ?? "";
         }
 
-        public void setPepThresholdValue(string arg0)
+        public bool haveIsolatedPrecursor()
         {
-            Bag.Set("pepthresholdvalue", arg0);
+            return Bag.Has("isolatedprecursor");
         }
 
         public bool havePepThresholdType()
@@ -1472,19 +1932,9 @@ namespace quasanix.msparser
             return Bag.Has("pepthresholdtype");
         }
 
-        public bool isUniquePepseq()
+        public bool haveTotalIntensity()
         {
-            return Bag.Get<bool>("uniquepepseq");
-        }
-
-        public object getMinPrecursorCharge()
-        {
-            return Bag.Get<object>("minprecursorcharge");
-        }
-
-        public object haveIsolatedPrecursor()
-        {
-            return default(object);
+            return Bag.Has("totalintensity");
         }
 
         public bool isIsolatedPrecursor()
@@ -1492,19 +1942,44 @@ namespace quasanix.msparser
             return Bag.Get<bool>("isolatedprecursor");
         }
 
-        public object haveTotalIntensity()
-        {
-            return default(object);
-        }
-
         public bool isTotalIntensity()
         {
             return Bag.Get<bool>("totalintensity");
         }
 
-        public object getTotalIntensityThreshold()
+        public bool isUniquePepseq()
         {
-            return Bag.Get<object>("totalintensitythreshold");
+            return Bag.Get<bool>("uniquepepseq");
+        }
+
+        public void setIsolatedPrecursor(bool isFractionThreshold)
+        {
+            Bag.Set("isolatedprecursor", isFractionThreshold);
+        }
+
+        public void setIsolatedPrecursorThreshold(string text)
+        {
+            Bag.Set("isolatedprecursorthreshold", text);
+        }
+
+        public void setPepThresholdType(string text)
+        {
+            Bag.Set("pepthresholdtype", text);
+        }
+
+        public void setPepThresholdValue(string text)
+        {
+            Bag.Set("pepthresholdvalue", text);
+        }
+
+        public void setTotalIntensity(bool isIntensityThreshold)
+        {
+            Bag.Set("totalintensity", isIntensityThreshold);
+        }
+
+        public void setTotalIntensityThreshold(string text)
+        {
+            Bag.Set("totalintensitythreshold", text);
         }
     }
 
@@ -1512,14 +1987,12 @@ namespace quasanix.msparser
     {
         public ms_quant_ratio() { }
 
-        public string getName()
+        public ms_quant_ratio(ms_quant_ratio quantRatio)
         {
-            return Bag.Get<string>("name") ?? "";
-        }
-
-        public void appendNumerator(ms_quant_numerator numerator)
-        {
-            Bag.Add("erator", numerator);
+            if (quantRatio != null)
+            {
+                Bag.CopyFrom(quantRatio.Bag);
+            }
         }
 
         public void appendDenominator(ms_quant_numerator denominator)
@@ -1527,19 +2000,29 @@ namespace quasanix.msparser
             Bag.Add("denominator", denominator);
         }
 
-        public void setName(object arg0)
+        public void appendNumerator(ms_quant_numerator numerator)
         {
-            Bag.Set("name", arg0);
+            Bag.Add("erator", numerator);
         }
 
-        public int getNumberOfNumerators()
+        public void deleteDenominatorByNumber(int index)
         {
-            return (int)Bag.Count("numerator");
+            bool removed = Bag.Remove("denominator", index);
         }
 
-        public ms_quant_numerator getNumeratorByNumber(int arg0)
+        public void deleteNumeratorByNumber(int index)
         {
-            return Bag.Get<ms_quant_numerator>("erator", arg0);
+            bool removed = Bag.Remove("erator", index);
+        }
+
+        public ms_quant_numerator getDenominatorByNumber(int number)
+        {
+            return Bag.Get<ms_quant_numerator>("denominator", number);
+        }
+
+        public string getName()
+        {
+            return Bag.Get<string>("name") ?? "";
         }
 
         public int getNumberOfDenominators()
@@ -1547,9 +2030,94 @@ namespace quasanix.msparser
             return (int)Bag.Count("denominator");
         }
 
-        public ms_quant_numerator getDenominatorByNumber(int arg0)
+        public int getNumberOfNumerators()
         {
-            return Bag.Get<ms_quant_numerator>("denominator", arg0);
+            return (int)Bag.Count("numerator");
+        }
+
+        public ms_quant_numerator getNumeratorByNumber(int number)
+        {
+            return Bag.Get<ms_quant_numerator>("erator", number);
+        }
+
+        public void setName(string text)
+        {
+            Bag.Set("name", text);
+        }
+    }
+
+    public partial class ms_quant_replicate : ms_errors
+    {
+        public ms_quant_replicate() { }
+    }
+
+    public partial class ms_quant_reporter : ms_errors
+    {
+        public ms_quant_reporter() { }
+
+        public string getReporterTol()
+        {
+            return Bag.Get<string>("reportertol") ?? "";
+        }
+
+        public bool getReporterTolUnit()
+        {
+            return Bag.Get<bool>("reportertolunit");
+        }
+
+        public bool haveReporterTol()
+        {
+            return Bag.Has("reportertol");
+        }
+
+        public bool haveReporterTolUnit()
+        {
+            return Bag.Has("reportertolunit");
+        }
+    }
+
+    public partial class ms_quant_satellite : ms_errors
+    {
+        public ms_quant_satellite() { }
+
+        public ms_quant_method getModifications()
+        {
+            return Bag.GetOrNew<ms_quant_method>("modification");
+        }
+    }
+
+    public partial class ms_quant_specificity : ms_errors
+    {
+        public ms_quant_specificity() { }
+
+        public ms_quant_composition getNeutralLoss(int iLoss)
+        {
+            return Bag.Get<ms_quant_composition>("neutralloss", iLoss);
+        }
+
+        public int getNumberOfNeutralLosses()
+        {
+            return (int)Bag.Count("neutrallosse");
+        }
+
+        public int getNumberOfPepNeutralLosses()
+        {
+            return (int)Bag.Count("pepneutrallosse");
+        }
+
+        public ms_quant_composition getPepNeutralLoss(int iLoss)
+        {
+            return Bag.Get<ms_quant_composition>("pepneutralloss", iLoss);
+        }
+
+        public string getPosition()
+        {
+            return Bag.Get<string>("position") ?? "";
+        }
+
+        public string getSite()
+        {
+            return Bag.Get<string>("site") ?? "";
         }
     }
 
@@ -1557,10 +2125,25 @@ namespace quasanix.msparser
     {
         public ms_quant_stats() { }
 
-        public static void detectOutliers(vectord vecVals, string arg1, out uint low, out uint high)
+        public static void detectOutliers(vectord vecVals, string text, out uint low, out uint high)
         {
             low = default(uint);
             high = default(uint);
+        }
+    }
+
+    public partial class ms_quant_unmodified : ms_errors
+    {
+        public ms_quant_unmodified() { }
+
+        public string getPosition()
+        {
+            return Bag.Get<string>("position") ?? "";
+        }
+
+        public string getSite()
+        {
+            return Bag.Get<string>("site") ?? "";
         }
     }
 
@@ -1568,69 +2151,14 @@ namespace quasanix.msparser
     {
         public ms_quantitation() { }
 
-        public ms_protein_quant_ratio getProteinRatio(string accession, int dB, string ratioName)
+        public void addHeaderField(string key, string value)
         {
-            return Bag.Get<ms_protein_quant_ratio>("proteinratio", accession, dB, ratioName);
+            Bag.Add("headerfield", new object[] { key, value });
         }
 
-        public bool isPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
+        public void addRawFileField(uint ff, string text, string text2)
         {
-            return Bag.Get<bool>("peptideratioexcluded", key, ratioName);
-        }
-
-        public ms_protein_quant_ratio getProteinRatio(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector included, ms_peptide_quant_key_vector excluded)
-        {
-            return Bag.Get<ms_protein_quant_ratio>("proteinratio", accession, dbIdx, ratioName, included, excluded);
-        }
-
-        public void setPeptideRatioIncluded(ms_peptide_quant_key key, string ratioName)
-        {
-            Bag.Set("peptideratioincluded", key, ratioName);
-        }
-
-        public void setPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
-        {
-            Bag.Set("peptideratioexcluded", key, ratioName);
-        }
-
-        public ms_peptide_quant_key_vector getPeptideQuantKeys(string accession, int dbIdx)
-        {
-            return Bag.Get<ms_peptide_quant_key_vector>("peptidequantkey", accession, dbIdx);
-        }
-
-        public ms_peptide_quant_ratio getPeptideRatio(ms_peptide_quant_key key, string ratioName)
-        {
-            return Bag.Get<ms_peptide_quant_ratio>("peptideratio", key, ratioName);
-        }
-
-        public double getPeptideRatioNormalisationBase(string ratioName)
-        {
-            return Bag.Get<double>("peptiderationormalisationbase", ratioName);
-        }
-
-        public ms_quant_method getQuantitationMethod()
-        {
-            return Bag.GetOrNew<ms_quant_method>("quantitationmethod");
-        }
-
-        public bool hasPeptideRatio(ms_peptide_quant_key key, string ratioName)
-        {
-            return Bag.Get<bool>("peptideratio", key, ratioName);
-        }
-
-        public void setMinNumPeptides(int value)
-        {
-            Bag.Set("minnumpeptide", value);
-        }
-
-        public void setPeptideRatioNormalisationBase(string ratioName, double arg1)
-        {
-            Bag.Set("peptiderationormalisationbase", ratioName, arg1);
-        }
-
-        public void setQuantOutliers(ms_quant_outliers qo)
-        {
-            Bag.Set("quantoutlier", qo);
+            Bag.Add("rawfilefield", new object[] { ff, text, text2 });
         }
 
         public void clearHeaderFields()
@@ -1643,14 +2171,74 @@ namespace quasanix.msparser
             Bag.Clear("rawfilefield");
         }
 
-        public void addRawFileField(uint ff, string arg1, string arg2)
+        public ms_peptide_quant_key_vector getPeptideQuantKeys(string accession, int dbIdx)
         {
-            Bag.Add("rawfilefield", new object[] { ff, arg1, arg2 });
+            return Bag.Get<ms_peptide_quant_key_vector>("peptidequantkey", accession, dbIdx) ?? new ms_peptide_quant_key_vector();
         }
 
-        public void addHeaderField(string key, string value)
+        public ms_peptide_quant_ratio getPeptideRatio(ms_peptide_quant_key key, string ratioName)
         {
-            Bag.Add("headerfield", new object[] { key, value });
+            return Bag.Get<ms_peptide_quant_ratio>("peptideratio", key, ratioName);
+        }
+
+        public double getPeptideRatioNormalisationBase(string ratioName)
+        {
+            return Bag.Get<double>("peptiderationormalisationbase", ratioName);
+        }
+
+        public ms_progress_info getProgressInfo()
+        {
+            return Bag.GetOrNew<ms_progress_info>("progressinfo");
+        }
+
+        public ms_protein_quant_ratio getProteinRatio(string accession, int db, string ratioName)
+        {
+            return Bag.Get<ms_protein_quant_ratio>("proteinratio", accession, db, ratioName);
+        }
+
+        public ms_protein_quant_ratio getProteinRatio(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector included, ms_peptide_quant_key_vector excluded)
+        {
+            return Bag.Get<ms_protein_quant_ratio>("proteinratio", accession, dbIdx, ratioName, included, excluded);
+        }
+
+        public ms_quant_method getQuantitationMethod()
+        {
+            return Bag.GetOrNew<ms_quant_method>("quantitationmethod");
+        }
+
+        public bool hasPeptideRatio(ms_peptide_quant_key key, string ratioName)
+        {
+            return Bag.Get<bool>("peptideratio", key, ratioName);
+        }
+
+        public bool isPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
+        {
+            return Bag.Get<bool>("peptideratioexcluded", key, ratioName);
+        }
+
+        public void setMinNumPeptides(int value)
+        {
+            Bag.Set("minnumpeptide", value);
+        }
+
+        public void setPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
+        {
+            Bag.Set("peptideratioexcluded", key, ratioName);
+        }
+
+        public void setPeptideRatioIncluded(ms_peptide_quant_key key, string ratioName)
+        {
+            Bag.Set("peptideratioincluded", key, ratioName);
+        }
+
+        public void setPeptideRatioNormalisationBase(string ratioName, double value)
+        {
+            Bag.Set("peptiderationormalisationbase", ratioName, value);
+        }
+
+        public void setQuantOutliers(ms_quant_outliers qo)
+        {
+            Bag.Set("quantoutlier", qo);
         }
     }
 
@@ -1664,59 +2252,9 @@ namespace quasanix.msparser
 
         public ms_xic() { }
 
-        public global::quasanix.msparser.ms_xic.peakState? getPeakState()
-        {
-            return Bag.Get<global::quasanix.msparser.ms_xic.peakState?>("peakstate");
-        }
-
-        public int getPeakStartIndex()
-        {
-            return Bag.Get<int>("peakstartindex");
-        }
-
-        public int? getPeakStartScanId()
-        {
-            return Bag.Get<int?>("peakstartscanid");
-        }
-
-        public int getPeakEndIndex()
-        {
-            return Bag.Get<int>("peakendindex");
-        }
-
-        public int? getPeakEndScanId()
-        {
-            return Bag.Get<int?>("peakendscanid");
-        }
-
-        public int getRegionStartIndex()
-        {
-            return Bag.Get<int>("regionstartindex");
-        }
-
-        public int? getRegionStartScanId()
-        {
-            return Bag.Get<int?>("regionstartscanid");
-        }
-
-        public int getRegionEndIndex()
-        {
-            return Bag.Get<int>("regionendindex");
-        }
-
-        public int? getRegionEndScanId()
-        {
-            return Bag.Get<int?>("regionendscanid");
-        }
-
         public double getElutionTimeShift()
         {
             return Bag.Get<double>("elutiontimeshift");
-        }
-
-        public int getStartScanId()
-        {
-            return Bag.Get<int>("startscanid");
         }
 
         public int getEndScanId()
@@ -1729,16 +2267,58 @@ namespace quasanix.msparser
             return (int)Bag.Count("point");
         }
 
-        public void getPoint(int scan, ref double rt, ref int id, ref double ic) { }
-
-        public int getStartIndex()
+        public int getPeakEndIndex()
         {
-            return Bag.Get<int>("startindex");
+            return Bag.Get<int>("peakendindex");
         }
 
-        public bool getUseTimeShift()
+        public int getPeakEndScanId()
         {
-            return Bag.Get<bool>("usetimeshift");
+            return Bag.Get<int>("peakendscanid");
+        }
+
+        public int getPeakStartIndex()
+        {
+            return Bag.Get<int>("peakstartindex");
+        }
+
+        public int getPeakStartScanId()
+        {
+            return Bag.Get<int>("peakstartscanid");
+        }
+
+        public global::quasanix.msparser.ms_xic.peakState? getPeakState()
+        {
+            return Bag.Get<global::quasanix.msparser.ms_xic.peakState?>("peakstate");
+        }
+
+        public void getPoint(int scan, ref double rt, ref int id, ref double ic) { }
+
+        public int getRegionEndIndex()
+        {
+            return Bag.Get<int>("regionendindex");
+        }
+
+        public int getRegionEndScanId()
+        {
+            return Bag.Get<int>("regionendscanid");
+        }
+
+        public int getRegionStartIndex()
+        {
+            return Bag.Get<int>("regionstartindex");
+        }
+
+        public int getRegionStartScanId()
+        {
+            return Bag.Get<int>("regionstartscanid");
+        }
+
+        public void getRt(ref double rangeStartRT, ref double rangeEndRT) { }
+
+        public double getRtPeakEnd()
+        {
+            return Bag.Get<double>("rtpeakend");
         }
 
         public double getRtPeakStart()
@@ -1746,16 +2326,24 @@ namespace quasanix.msparser
             return Bag.Get<double>("rtpeakstart");
         }
 
-        public double getRtPeakEnd()
-        {
-            return Bag.Get<double>("rtpeakend");
-        }
-
         public double getRtRegionEnd()
         {
             return Bag.Get<double>("rtregionend");
         }
 
-        public void getRt(ref double rangeStartRT, ref double rangeEndRT) { }
+        public int getStartIndex()
+        {
+            return Bag.Get<int>("startindex");
+        }
+
+        public int getStartScanId()
+        {
+            return Bag.Get<int>("startscanid");
+        }
+
+        public bool getUseTimeShift()
+        {
+            return Bag.Get<bool>("usetimeshift");
+        }
     }
 }

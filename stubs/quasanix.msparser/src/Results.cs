@@ -7,55 +7,43 @@ namespace quasanix.msparser
     {
         public ms_aahelper() { }
 
-        public ms_aahelper(ms_peptidesummary peptideSummary, string filePath, string quantitationSchemaFile, string arg3)
+        public ms_aahelper(ms_peptidesummary peptideSummary, string filePath, string quantitationSchemaFile, string text)
         {
             Bag.Set("ctor.peptideSummary", peptideSummary);
             Bag.Set("ctor.filePath", filePath);
             Bag.Set("ctor.quantitationSchemaFile", quantitationSchemaFile);
-            Bag.Set("ctor.arg3", arg3);
+            Bag.Set("ctor.text", text);
             if (peptideSummary == null || !peptideSummary.isValid())
             {
                 addError(peptideSummary == null ? ms_errs.ERR_MSP_FAILED_TO_OPEN_FILE : peptideSummary.getLastError(), peptideSummary == null ? "No results file" : peptideSummary.getLastErrorString());
             }
         }
 
-        public void calcFragmentsEx(ms_peptide peptide, int sID, int charge, int arg3, double arg4, object mASS_TYPE_MONO, ms_fragmentvector fv, ms_errs mserrs) { }
+        public void calcFragmentsEx(ms_peptide peptide, int sid, int charge, int number, double value, MASS_TYPE massType, ms_fragmentvector fv, ms_errs mserrs) { }
 
-        public void setMasses(ms_masses masses)
+        public double calcPeptideMZ(string sequence, int sequenceLength, int start, int end, vectori numThatmustbeModded, int chargeState, MASS_TYPE massType, ms_errs errors)
         {
-            Bag.Set("masse", masses);
+            return default(double);
         }
 
-        public void setAvailableModifications(ms_modvector nTermModVec, ms_modvector cTermModVec)
-        {
-            Bag.Set("availablemodification", nTermModVec, cTermModVec);
-        }
-
-        public ms_peptide createPeptide(string sequenceStr, int sLen, int arg2, int sLen2, vectori peptideModVec, vectori modpos, vectori peptideSummedVec, vectori summpos, int arg8, MASS_TYPE mASS_TYPE_MONO, ms_errs mserrs)
+        public ms_peptide createPeptide(string sequence, int peptideLen, int start, int peptideLen2, vectori peptideModVec, vectori summedPos, int chargeState, MASS_TYPE massType, ms_errs mserrs)
         {
             return default(ms_peptide);
         }
 
-        public ms_peptide createPeptide(string sequence, int peptideLen, int start, int peptideLen2, vectori peptideModVec, vectori summedPos, int chargeState, MASS_TYPE mASS_TYPE_MONO, ms_errs mserrs)
+        public ms_peptide createPeptide(string sequenceStr, int sLen, int number, int sLen2, vectori peptideModVec, vectori modpos, vectori peptideSummedVec, vectori summpos, int number2, MASS_TYPE massType, ms_errs mserrs)
         {
             return default(ms_peptide);
         }
 
-        public void setEnzyme(object arg0)
+        public int getMissed()
         {
-            Bag.Set("enzyme", arg0);
+            return Bag.Get<int>("missed");
         }
-
-        public void startIteratePeptides(string sequence, int sequenceLength, int missed) { }
 
         public bool getNextPeptide()
         {
             return Bag.Get<bool>("nextpeptide");
-        }
-
-        public int getPepStart()
-        {
-            return Bag.Get<int>("pepstart");
         }
 
         public int getPepEnd()
@@ -63,19 +51,46 @@ namespace quasanix.msparser
             return Bag.Get<int>("pepend");
         }
 
+        public int getPepStart()
+        {
+            return Bag.Get<int>("pepstart");
+        }
+
         public ms_modvector getVarMods()
         {
             return Bag.GetOrNew<ms_modvector>("varmod");
         }
 
-        public double calcPeptideMZ(string sequence, int sequenceLength, int start, int end, vectori numThatmustbeModded, int chargeState, MASS_TYPE mASS_TYPE_MONO, ms_errs errors)
+        public void setAvailableModifications(ms_modvector nTermModVec, ms_modvector cTermModVec)
         {
-            return default(double);
+            Bag.Set("availablemodification", nTermModVec, cTermModVec);
         }
 
-        public int getMissed()
+        public void setEnzyme(ms_enzyme enzyme)
         {
-            return Bag.Get<int>("missed");
+            Bag.Set("enzyme", enzyme);
+        }
+
+        public void setMasses(ms_masses masses)
+        {
+            Bag.Set("masse", masses);
+        }
+
+        public void startIteratePeptides(string sequence, int sequenceLength, int missed) { }
+    }
+
+    public partial class ms_databases : ms_errors
+    {
+        public ms_databases() { }
+
+        public ms_databaseoptions getDatabase(int number)
+        {
+            return Bag.Get<ms_databaseoptions>("database", number);
+        }
+
+        public int getNumberOfDatabases()
+        {
+            return (int)Bag.Count("database");
         }
     }
 
@@ -93,32 +108,122 @@ namespace quasanix.msparser
             }
         }
 
-        public double getIonMobility()
-        {
-            return Bag.Get<double>("ionmobility");
-        }
-
-        public char getIndex()
-        {
-            return Bag.Get<char>("index");
-        }
-
         public string getCharge()
         {
             return Bag.Get<string>("charge") ?? "";
         }
 
-        public string getStringTitle(bool arg0)
+        public string getINSTRUMENT(bool flag)
         {
-            return Bag.Get<string>("stringtitle", arg0) ?? "";
+            return Bag.Get<string>("instrument", flag) ?? "";
+        }
+
+        public string getIT_MODS(bool flag)
+        {
+            return Bag.Get<string>("it_mods", flag) ?? "";
+        }
+
+        public int getIndex()
+        {
+            return Bag.Get<int>("index");
+        }
+
+        public double getIonMobility()
+        {
+            return Bag.Get<double>("ionmobility");
+        }
+
+        public string getPepTolString()
+        {
+            return Bag.Get<string>("peptolstring") ?? "";
         }
 
         public void getRetentionTimes(vectori filenumbers, VectorString retentiontimes) { }
+
+        public string getStringTitle(bool flag)
+        {
+            return Bag.Get<string>("stringtitle", flag) ?? "";
+        }
+    }
+
+    public partial class ms_inputquery_modification : ms_errors
+    {
+        public ms_inputquery_modification() { }
+
+        public bool isHidden()
+        {
+            return Bag.Get<bool>("hidden");
+        }
     }
 
     public partial class ms_mascotoptions : ms_errors
     {
         public ms_mascotoptions() { }
+
+        public double getIgnoreIonsScoreBelow()
+        {
+            return Bag.Get<double>("ignoreionsscorebelow");
+        }
+
+        public int getIntensitySigFigs()
+        {
+            return Bag.Get<int>("intensitysigfig");
+        }
+
+        public int getMaxVarMods()
+        {
+            return Bag.Get<int>("maxvarmod");
+        }
+
+        public int getMinPepLenInPepSummary()
+        {
+            return Bag.Get<int>("minpepleninpepsummary");
+        }
+
+        public double getMudpitSwitch()
+        {
+            return Bag.Get<double>("mudpitswitch");
+        }
+
+        public int getNumberOfTargetFDRPercentages()
+        {
+            return (int)Bag.Count("targetfdrpercentage");
+        }
+
+        public int getPercolatorFeatures()
+        {
+            return Bag.Get<int>("percolatorfeature");
+        }
+
+        public int getProteinFamilySwitch()
+        {
+            return Bag.Get<int>("proteinfamilyswitch");
+        }
+
+        public int getSelectSwitch()
+        {
+            return Bag.Get<int>("selectswitch");
+        }
+
+        public double getShowSubsets()
+        {
+            return Bag.Get<double>("showsubset");
+        }
+
+        public double getSigThreshold()
+        {
+            return Bag.Get<double>("sigthreshold");
+        }
+
+        public double getTargetFDRPercentage(int number)
+        {
+            return Bag.Get<double>("targetfdrpercentage", number);
+        }
+
+        public bool isDefaultTargetFDRPercentage(int number)
+        {
+            return Bag.Get<bool>("defaulttargetfdrpercentage", number);
+        }
 
         public bool isPercolatorUseProteins()
         {
@@ -130,54 +235,9 @@ namespace quasanix.msparser
             return Bag.Get<bool>("percolatorusert");
         }
 
-        public double getMudpitSwitch()
-        {
-            return Bag.Get<double>("mudpitswitch");
-        }
-
-        public int getMinPepLenInPepSummary()
-        {
-            return Bag.Get<int>("minpepleninpepsummary");
-        }
-
-        public int getProteinFamilySwitch()
-        {
-            return Bag.Get<int>("proteinfamilyswitch");
-        }
-
-        public double getIgnoreIonsScoreBelow()
-        {
-            return Bag.Get<double>("ignoreionsscorebelow");
-        }
-
-        public int getSelectSwitch()
-        {
-            return Bag.Get<int>("selectswitch");
-        }
-
-        public double getSigThreshold()
-        {
-            return Bag.Get<double>("sigthreshold");
-        }
-
         public bool isRequireBoldRed()
         {
             return Bag.Get<bool>("requireboldred");
-        }
-
-        public double getShowSubsets()
-        {
-            return Bag.Get<double>("showsubset");
-        }
-
-        public int getIntensitySigFigs()
-        {
-            return Bag.Get<int>("intensitysigfig");
-        }
-
-        public int getPercolatorFeatures()
-        {
-            return Bag.Get<int>("percolatorfeature");
         }
     }
 
@@ -211,72 +271,59 @@ namespace quasanix.msparser
 
         public ms_mascotresfile() { }
 
-        public int getNumberOfResfiles()
+        public ms_mascotresfile(string dat)
         {
-            return (int)Bag.Count("resfile");
+            Bag.Set("ctor.dat", dat);
+            Bag.Set("filename", dat);
+            CannotRead(dat);
         }
 
-        public string getResfile(int arg0)
+        public ms_mascotresfile(string text, int number, string text2, int number2, string projectCachePath, string xmlSchemaPath)
         {
-            return Bag.Get<string>("resfile", arg0) ?? "";
+            Bag.Set("ctor.text", text);
+            Bag.Set("ctor.number", number);
+            Bag.Set("ctor.text2", text2);
+            Bag.Set("ctor.number2", number2);
+            Bag.Set("ctor.projectCachePath", projectCachePath);
+            Bag.Set("ctor.xmlSchemaPath", xmlSchemaPath);
+            Bag.Set("filename", text);
+            CannotRead(text);
         }
 
-        public int getNumQueries()
+        public ms_mascotresfile(string path, int number, string text, uint number2, string projectCachePath, string xmlSchemaPath, ms_progress_info resfileProgress)
         {
-            return (int)Bag.Count("query");
+            Bag.Set("ctor.path", path);
+            Bag.Set("ctor.number", number);
+            Bag.Set("ctor.text", text);
+            Bag.Set("ctor.number2", number2);
+            Bag.Set("ctor.projectCachePath", projectCachePath);
+            Bag.Set("ctor.xmlSchemaPath", xmlSchemaPath);
+            Bag.Set("ctor.resfileProgress", resfileProgress);
+            Bag.Set("filename", path);
+            CannotRead(path);
         }
 
-        public double getNumSeqsAfterTax()
+        public ms_searchparams _params()
         {
-            return Bag.Get<double>("seqsaftertax");
+            return default(ms_searchparams);
         }
 
-        public bool isErrorTolerant()
-        {
-            return Bag.Get<bool>("errortolerant");
-        }
-
-        public string getMascotVer()
-        {
-            return Bag.Get<string>("mascotver") ?? "";
-        }
-
-        public bool getQuantitationMethod(ms_quant_method quantmethod)
-        {
-            return Bag.Get<bool>("quantitationmethod", quantmethod);
-        }
-
-        public bool anyPeptideSummaryMatches(object sEC_LIBRARYSUMMARY)
+        public bool anyMSMS()
         {
             return default(bool);
         }
 
-        public bool isDatabaseTypeAvailable()
+        public bool anyPMF()
         {
-            return Bag.Get<bool>("databasetypeavailable");
+            return default(bool);
         }
 
-        public DATABASE_TYPE getDatabaseType(int db)
+        public bool anyPeptideSummaryMatches()
         {
-            return Bag.Get<DATABASE_TYPE>("databasetype", db);
+            return default(bool);
         }
 
-        public bool isPMF()
-        {
-            return Bag.Get<bool>("pmf");
-        }
-
-        public bool isMSMS()
-        {
-            return Bag.Get<bool>("msms");
-        }
-
-        public bool isSQ()
-        {
-            return Bag.Get<bool>("sq");
-        }
-
-        public bool anyMSMS()
+        public bool anyPeptideSummaryMatches(ms_mascotresfile.section section)
         {
             return default(bool);
         }
@@ -291,19 +338,57 @@ namespace quasanix.msparser
             return default(bool);
         }
 
-        public bool anyPMF()
+        public int appendResfile(string path)
+        {
+            Bag.Add("resfile", path);
+            return (int)(Bag.Count("resfile") - 1);
+        }
+
+        public bool doesSectionExist(ms_mascotresfile.section section)
         {
             return default(bool);
         }
 
-        public bool? anyPeptideSummaryMatches()
+        public string getCacheFileName()
         {
-            return default(bool?);
+            return Bag.Get<string>("cachefilename") ?? "";
         }
 
-        public ms_searchparams _params()
+        public bool getCrosslinkingMethod(ms_crosslinking_method crossLinkingMethod)
         {
-            return default(ms_searchparams);
+            return Bag.Get<bool>("crosslinkingmethod", crossLinkingMethod);
+        }
+
+        public DATABASE_TYPE getDatabaseType(int db)
+        {
+            return Bag.Get<DATABASE_TYPE>("databasetype", db);
+        }
+
+        public long getDate()
+        {
+            return Bag.Get<long>("date");
+        }
+
+        public void getEnzyme(ms_enzymefile enzymeFile) { }
+
+        public string getFastaVer(int number)
+        {
+            return Bag.Get<string>("fastaver", number) ?? "";
+        }
+
+        public string getFileName(int resfile)
+        {
+            return Bag.Get<string>("filename", resfile) ?? "";
+        }
+
+        public int getJobNumber(int subsearchIndex)
+        {
+            return Bag.Get<int>("jobnumber", subsearchIndex);
+        }
+
+        public string getMascotVer()
+        {
+            return Bag.Get<string>("mascotver") ?? "";
         }
 
         public bool getMasses(ms_masses masses2)
@@ -311,43 +396,44 @@ namespace quasanix.msparser
             return Bag.Get<bool>("masse", masses2);
         }
 
-        public static bool willCreateCache(string resfilePathname, int arg1, string projectCachePath, ref string cache)
+        public ms_modification getMonoLinkModification(int number, int number2)
         {
-            return default(bool);
+            return Bag.Get<ms_modification>("monolinkmodification", number, number2);
         }
 
-        public bool getUnimod(ms_umod_configfile umodConfigFile, bool arg1)
+        public int getNumLibraryEntries(int number)
         {
-            return Bag.Get<bool>("unimod", umodConfigFile, arg1);
+            return Bag.Get<int>("libraryentry", number);
         }
 
-        public void setXMLschemaFilePath(object sCHEMA_UNIMOD, string schemaFilePathname)
+        public int getNumQueries()
         {
-            Bag.Set("xmlschemafilepath", sCHEMA_UNIMOD, schemaFilePathname);
+            return (int)Bag.Count("query");
         }
 
-        public void getEnzyme(ms_enzymefile enzymeFile) { }
-
-        public void getTaxonomy(ms_taxonomyfile taxonomyFile) { }
-
-        public bool getCrosslinkingMethod(ms_crosslinking_method crossLinkingMethod)
+        public int getNumResidues(int number)
         {
-            return Bag.Get<bool>("crosslinkingmethod", crossLinkingMethod);
+            return Bag.Get<int>("residue", number);
         }
 
-        public string getSectionValueStr(object sECTION_MASSES, string sIndex)
+        public int getNumSeqs(int number)
         {
-            return Bag.Get<string>("sectionvaluestr", sECTION_MASSES, sIndex) ?? "";
+            return Bag.Get<int>("seq", number);
         }
 
-        public string getQuerySectionValueStr(int query, string seqKey)
+        public double getNumSeqsAfterTax()
         {
-            return Bag.Get<string>("querysectionvaluestr", query, seqKey) ?? "";
+            return Bag.Get<double>("seqsaftertax");
         }
 
-        public string getCacheFileName()
+        public int getNumSeqsAfterTax(int number)
         {
-            return Bag.Get<string>("cachefilename") ?? "";
+            return Bag.Get<int>("seqsaftertax", number);
+        }
+
+        public int getNumberOfResfiles()
+        {
+            return (int)Bag.Count("resfile");
         }
 
         public int getObservedCharge(int query)
@@ -365,9 +451,34 @@ namespace quasanix.msparser
             return Bag.Get<double>("observedmrvalue", query);
         }
 
-        public int getQuerySectionValueInt(int query, string arg1)
+        public VectorString getPercolatorFileNames()
         {
-            return Bag.Get<int>("querysectionvalueint", query, arg1);
+            return Bag.GetOrNew<VectorString>("percolatorfilename");
+        }
+
+        public bool getQuantitationMethod(ms_quant_method quantmethod)
+        {
+            return Bag.Get<bool>("quantitationmethod", quantmethod);
+        }
+
+        public int getQuerySectionValueInt(int query, string text)
+        {
+            return Bag.Get<int>("querysectionvalueint", query, text);
+        }
+
+        public string getQuerySectionValueStr(int query, string seqKey)
+        {
+            return Bag.Get<string>("querysectionvaluestr", query, seqKey) ?? "";
+        }
+
+        public ms_mascotresfile getResfile(int number)
+        {
+            return Bag.Get<ms_mascotresfile>("resfile", number);
+        }
+
+        public string getSectionValueStr(ms_mascotresfile.section section, string sIndex)
+        {
+            return Bag.Get<string>("sectionvaluestr", section, sIndex) ?? "";
         }
 
         public bool getSrcQueryAndFileIdForMultiFile(int query, out int srcQuery, out int srcFileId)
@@ -377,114 +488,61 @@ namespace quasanix.msparser
             return Bag.Get<bool>("srcqueryandfileidformultifile", query);
         }
 
-        public int getNumberOfErrors()
-        {
-            return (int)Bag.Count("error");
-        }
+        public void getTaxonomy(ms_taxonomyfile taxonomyFile) { }
 
-        public int getErrorNumber(int arg0)
+        public bool getUnimod(ms_umod_configfile umodConfigFile, bool flag)
         {
-            return Bag.Get<int>("errornumber", arg0);
-        }
-
-        public string getErrorString(int arg0)
-        {
-            return Bag.Get<string>("errorstring", arg0) ?? "";
-        }
-
-        public void setPercolatorFeatures(object arg0, string arg1, object arg2)
-        {
-            Bag.Set("percolatorfeature", arg0, arg1, arg2);
-        }
-
-        public VectorString getPercolatorFileNames()
-        {
-            return Bag.GetOrNew<VectorString>("percolatorfilename");
-        }
-
-        public ms_mascotresfile(string path, int arg1, string arg2, uint arg3, string projectCachePath, string xmlSchemaPath, ms_progress_info resfileProgress)
-        {
-            Bag.Set("ctor.path", path);
-            Bag.Set("ctor.arg1", arg1);
-            Bag.Set("ctor.arg2", arg2);
-            Bag.Set("ctor.arg3", arg3);
-            Bag.Set("ctor.projectCachePath", projectCachePath);
-            Bag.Set("ctor.xmlSchemaPath", xmlSchemaPath);
-            Bag.Set("ctor.resfileProgress", resfileProgress);
-            CannotRead(path);
-        }
-
-        public int appendResfile(string path)
-        {
-            Bag.Add("resfile", path);
-            return (int)(Bag.Count("resfile") - 1);
-        }
-
-        public ms_mascotresfile(string arg0, int arg1, string arg2, int arg3, string projectCachePath, string xmlSchemaPath)
-        {
-            Bag.Set("ctor.arg0", arg0);
-            Bag.Set("ctor.arg1", arg1);
-            Bag.Set("ctor.arg2", arg2);
-            Bag.Set("ctor.arg3", arg3);
-            Bag.Set("ctor.projectCachePath", projectCachePath);
-            Bag.Set("ctor.xmlSchemaPath", xmlSchemaPath);
-            CannotRead(arg0);
-        }
-
-        public ms_modification getMonoLinkModification(int arg0, int arg1)
-        {
-            return Bag.Get<ms_modification>("monolinkmodification", arg0, arg1);
-        }
-
-        public int getJobNumber(int subsearchIndex)
-        {
-            return Bag.Get<int>("jobnumber", subsearchIndex);
-        }
-
-        public long getDate()
-        {
-            return Bag.Get<long>("date");
-        }
-
-        public string getFastaVer(int arg0)
-        {
-            return Bag.Get<string>("fastaver", arg0) ?? "";
-        }
-
-        public int getNumLibraryEntries(int arg0)
-        {
-            return Bag.Get<int>("libraryentry", arg0);
-        }
-
-        public int getNumSeqs(int arg0)
-        {
-            return Bag.Get<int>("seq", arg0);
-        }
-
-        public int getNumResidues(int arg0)
-        {
-            return Bag.Get<int>("residue", arg0);
-        }
-
-        public int getNumSeqsAfterTax(int arg0)
-        {
-            return Bag.Get<int>("seqsaftertax", arg0);
-        }
-
-        public bool doesSectionExist(object sEC_ERRTOLPEPTIDES)
-        {
-            return default(bool);
-        }
-
-        public ms_mascotresfile(string dat)
-        {
-            Bag.Set("ctor.dat", dat);
-            CannotRead(dat);
+            return Bag.Get<bool>("unimod", umodConfigFile, flag);
         }
 
         public bool getUnimodXL(ms_umod_configfile umodConfig)
         {
             return Bag.Get<bool>("unimodxl", umodConfig);
+        }
+
+        public string getUniqueTaskID()
+        {
+            return Bag.Get<string>("uniquetaskid") ?? "";
+        }
+
+        public bool isDatabaseTypeAvailable()
+        {
+            return Bag.Get<bool>("databasetypeavailable");
+        }
+
+        public bool isErrorTolerant()
+        {
+            return Bag.Get<bool>("errortolerant");
+        }
+
+        public bool isMSMS()
+        {
+            return Bag.Get<bool>("msms");
+        }
+
+        public bool isPMF()
+        {
+            return Bag.Get<bool>("pmf");
+        }
+
+        public bool isSQ()
+        {
+            return Bag.Get<bool>("sq");
+        }
+
+        public void setPercolatorFeatures(int number, string text, bool flag)
+        {
+            Bag.Set("percolatorfeature", number, text, flag);
+        }
+
+        public void setXMLschemaFilePath(ms_mascotresfile.XML_SCHEMA xmlSchema, string schemaFilePathname)
+        {
+            Bag.Set("xmlschemafilepath", xmlSchema, schemaFilePathname);
+        }
+
+        public static bool willCreateCache(string resfilePathname, int number, string projectCachePath, ref string cache)
+        {
+            return default(bool);
         }
     }
 
@@ -495,14 +553,18 @@ namespace quasanix.msparser
             incFASTA = 0,
             incSL = 1,
             incSLFASTA = 2,
+            DB_MATCH_TYPE_PRIMARY = 3,
+            DB_MATCH_TYPE_SPECIAL = 4,
         }
 
         public enum DECOY_STATS_COUNT_TYPE
         {
             PSMS = 0,
-            PROTEIN_SEQUENCES = 1,
-            eDistinctSequence = 2,
-            eDistinctMatch = 3,
+            SEQUENCES = 1,
+            PROTEIN_SEQUENCES = SEQUENCES,
+            eDistinctSequence = SEQUENCES,
+            eDistinctMatch = PSMS,
+            PSM = PSMS,
         }
 
         public enum FIND_COMPARE_FLAGS
@@ -536,53 +598,42 @@ namespace quasanix.msparser
         public enum THRESHOLD_TYPE
         {
             REPORT = 0,
+            THRESHOLD_TYPE_STANDARD = 1,
         }
 
         public enum sortBy
         {
             sortByQueryAsc = 0,
+            IDS_SORTBYPEAK_ASCEND = 1,
+            IDS_SORTBYPEAKS_2ND_ASCEND = 2,
+            IDS_SORTBYPEAK_INCREASING = IDS_SORTBYPEAK_ASCEND,
         }
 
         public ms_mascotresults() { }
 
-        public int getNumberOfHits()
+        public int findPeptides(int index, string queryString, ms_mascotresults.FIND_FLAGS find, ms_mascotresults.FIND_COMPARE_FLAGS compare, vectori firstMatchArray, vectori lastMatchArray)
         {
-            return (int)Bag.Count("hit");
+            return default(int);
         }
 
-        public string getReadableVarMods(int query, int rank)
+        public VectorString getAllProteinsWithThisPepMatch(int query, int rank, vectori arraySearchIndex, vectori header_index, VectorString proteinAccessions, VectorString proteinDescriptions, vectori noOfMemberProts, vectori noOfMembers, vectori noPeptideHits)
         {
-            return Bag.Get<string>("readablevarmod", query, rank) ?? "";
+            return Bag.Get<VectorString>("allproteinswiththispepmatch", query, rank, arraySearchIndex, header_index, proteinAccessions, proteinDescriptions, noOfMemberProts, noOfMembers, noPeptideHits) ?? new VectorString();
         }
 
-        public ms_protein getProtein(string accession, int db)
+        public int getAvePeptideIdentityThreshold(double value)
         {
-            return Bag.Get<ms_protein>("protein", accession, db);
+            return Bag.Get<int>("avepeptideidentitythreshold", value);
         }
 
-        public ms_protein getNextSimilarProteinOf(object arg0, object arg1, int id)
+        public double getErrTolModDelta(int query, int rank)
         {
-            return Bag.Get<ms_protein>("nextsimilarproteinof", arg0, arg1, id);
+            return Bag.Get<double>("errtolmoddelta", query, rank);
         }
 
-        public ms_protein getNextSubsetProteinOf(object arg0, object arg1, int id)
+        public string getErrTolModName(int query, int rank)
         {
-            return Bag.Get<ms_protein>("nextsubsetproteinof", arg0, arg1, id);
-        }
-
-        public double getProteinMass(string accession, object arg1)
-        {
-            return Bag.Get<double>("proteinmass", accession, arg1);
-        }
-
-        public string getProteinDescription(string accession, object arg1)
-        {
-            return Bag.Get<string>("proteindescription", accession, arg1) ?? "";
-        }
-
-        public double getSequenceMass(string sequence)
-        {
-            return Bag.Get<double>("sequencemass", sequence);
+            return Bag.Get<string>("errtolmodname", query, rank) ?? "";
         }
 
         public ms_protein getHit(int index)
@@ -590,24 +641,39 @@ namespace quasanix.msparser
             return Bag.Get<ms_protein>("hit", index);
         }
 
+        public int getHomologyThreshold(int number, double value)
+        {
+            return Bag.Get<int>("homologythreshold", number, value);
+        }
+
+        public int getHomologyThreshold(int query, double value, int rank)
+        {
+            return Bag.Get<int>("homologythreshold", query, value, rank);
+        }
+
         public ms_protein getNextFamilyProtein(int index, int familyMember)
         {
             return Bag.Get<ms_protein>("nextfamilyprotein", index, familyMember);
         }
 
-        public VectorString getAllProteinsWithThisPepMatch(int query, int rank, vectori arraySearchIndex, vectori header_index, VectorString proteinAccessions, VectorString proteinDescriptions, vectori noOfMemberProts, vectori noOfMembers, vectori noPeptideHits)
+        public ms_protein getNextSimilarProteinOf(string text, int number, int id)
         {
-            return Bag.Get<VectorString>("allproteinswiththispepmatch", query, rank, arraySearchIndex, header_index, proteinAccessions, proteinDescriptions, noOfMemberProts, noOfMembers, noPeptideHits);
+            return Bag.Get<ms_protein>("nextsimilarproteinof", text, number, id);
         }
 
-        public char getErrTolModName(int query, int rank)
+        public ms_protein getNextSubsetProteinOf(string text, int number, int id)
         {
-            return Bag.Get<char>("errtolmodname", query, rank);
+            return Bag.Get<ms_protein>("nextsubsetproteinof", text, number, id);
         }
 
-        public int getHomologyThreshold(object arg0, double arg1)
+        public int getNumberOfHits()
         {
-            return Bag.Get<int>("homologythreshold", arg0, arg1);
+            return (int)Bag.Count("hit");
+        }
+
+        public double getPeptideExpectationValue(double value, int query, int rank)
+        {
+            return Bag.Get<double>("peptideexpectationvalue", value, query, rank);
         }
 
         public int getPeptideIdentityThreshold(int query, double sigSetting)
@@ -615,29 +681,44 @@ namespace quasanix.msparser
             return Bag.Get<int>("peptideidentitythreshold", query, sigSetting);
         }
 
-        public int findPeptides(int index, string queryString, ms_mascotresults.FIND_FLAGS find, ms_mascotresults.FIND_COMPARE_FLAGS compare, vectori firstMatchArray, vectori lastMatchArray)
+        public int getPeptideIdentityThreshold(int query, double value, ms_mascotresults.DB_MATCH_TYPE dbMatchType)
         {
-            return default(int);
+            return Bag.Get<int>("peptideidentitythreshold", query, value, dbMatchType);
         }
 
-        public int getAvePeptideIdentityThreshold(double arg0)
+        public double getPeptideThreshold(int query, double sigSetting, int rank, ms_mascotresults.THRESHOLD_TYPE thresholdType)
         {
-            return Bag.Get<int>("avepeptideidentitythreshold", arg0);
+            return Bag.Get<double>("peptidethreshold", query, sigSetting, rank, thresholdType);
         }
 
-        public double getPeptideExpectationValue(object arg0, int query, int rank)
+        public ms_protein getProtein(string accession, int db)
         {
-            return Bag.Get<double>("peptideexpectationvalue", arg0, query, rank);
+            return Bag.Get<ms_protein>("protein", accession, db);
         }
 
-        public double? getPeptideThreshold(int query, double sigSetting, int rank, object thresholdType)
+        public string getProteinDescription(string accession, int number)
         {
-            return Bag.Get<double?>("peptidethreshold", query, sigSetting, rank, thresholdType);
+            return Bag.Get<string>("proteindescription", accession, number) ?? "";
         }
 
-        public double? getProteinExpectationValue(object arg0)
+        public double getProteinExpectationValue(double value)
         {
-            return Bag.Get<double?>("proteinexpectationvalue", arg0);
+            return Bag.Get<double>("proteinexpectationvalue", value);
+        }
+
+        public double getProteinMass(string accession, int number)
+        {
+            return Bag.Get<double>("proteinmass", accession, number);
+        }
+
+        public string getReadableVarMods(int query, int rank)
+        {
+            return Bag.Get<string>("readablevarmod", query, rank) ?? "";
+        }
+
+        public double getSequenceMass(string sequence)
+        {
+            return Bag.Get<double>("sequencemass", sequence);
         }
     }
 
@@ -645,14 +726,44 @@ namespace quasanix.msparser
     {
         public ms_mascotresults_params() { }
 
-        public void setFlags(uint arg0)
+        public uint getFlags()
         {
-            Bag.Set("flag", arg0);
+            return Bag.Get<uint>("flag");
         }
 
-        public void setFlags2(uint arg0)
+        public int getFlags2()
         {
-            Bag.Set("flags2", arg0);
+            return Bag.Get<int>("flags2");
+        }
+
+        public double getIgnoreIonsScoreBelow()
+        {
+            return Bag.Get<double>("ignoreionsscorebelow");
+        }
+
+        public int getMaxHitsToReport()
+        {
+            return Bag.Get<int>("maxhitstoreport");
+        }
+
+        public int getMinPepLenInPeptideSummary()
+        {
+            return Bag.Get<int>("minpepleninpeptidesummary");
+        }
+
+        public double getMinProbability()
+        {
+            return Bag.Get<double>("minprobability");
+        }
+
+        public void setFlags(uint number)
+        {
+            Bag.Set("flag", number);
+        }
+
+        public void setFlags2(uint number)
+        {
+            Bag.Set("flags2", number);
         }
 
         public void setIgnoreIonsScoreBelow(double ignoreIonsBelow)
@@ -675,44 +786,14 @@ namespace quasanix.msparser
             Bag.Set("minprobability", significanceThreshold);
         }
 
-        public void setSingleHit(string arg0)
+        public void setSingleHit(string text)
         {
-            Bag.Set("singlehit", arg0);
+            Bag.Set("singlehit", text);
         }
 
-        public void setUnigeneIndexFile(string arg0)
+        public void setUnigeneIndexFile(string text)
         {
-            Bag.Set("unigeneindexfile", arg0);
-        }
-
-        public uint getFlags()
-        {
-            return Bag.Get<uint>("flag");
-        }
-
-        public double getIgnoreIonsScoreBelow()
-        {
-            return Bag.Get<double>("ignoreionsscorebelow");
-        }
-
-        public int getFlags2()
-        {
-            return Bag.Get<int>("flags2");
-        }
-
-        public int getMinPepLenInPeptideSummary()
-        {
-            return Bag.Get<int>("minpepleninpeptidesummary");
-        }
-
-        public int getMaxHitsToReport()
-        {
-            return Bag.Get<int>("maxhitstoreport");
-        }
-
-        public double getMinProbability()
-        {
-            return Bag.Get<double>("minprobability");
+            Bag.Set("unigeneindexfile", text);
         }
     }
 
@@ -725,66 +806,6 @@ namespace quasanix.msparser
 
         public ms_peptide() { }
 
-        public int getQuery()
-        {
-            return Bag.Get<int>("query");
-        }
-
-        public int getMissedCleavages()
-        {
-            return Bag.Get<int>("missedcleavage");
-        }
-
-        public string getVarModsStr()
-        {
-            return Bag.Get<string>("varmodsstr") ?? "";
-        }
-
-        public string getSummedModsStr()
-        {
-            return Bag.Get<string>("summedmodsstr") ?? "";
-        }
-
-        public bool getIsFromErrorTolerant()
-        {
-            return Bag.Get<bool>("isfromerrortolerant");
-        }
-
-        public string getPeptideStr()
-        {
-            return Bag.Get<string>("peptidestr") ?? "";
-        }
-
-        public string getComponentStr()
-        {
-            return Bag.Get<string>("componentstr") ?? "";
-        }
-
-        public int getRank()
-        {
-            return Bag.Get<int>("rank");
-        }
-
-        public bool getAnyMatch()
-        {
-            return Bag.Get<bool>("anymatch");
-        }
-
-        public string getLocalModsStr()
-        {
-            return Bag.Get<string>("localmodsstr") ?? "";
-        }
-
-        public double getDelta()
-        {
-            return Bag.Get<double>("delta");
-        }
-
-        public double getMrCalc()
-        {
-            return Bag.Get<double>("mrcalc");
-        }
-
         public ms_peptide(ms_peptide mascotPeptide)
         {
             if (mascotPeptide != null)
@@ -793,19 +814,24 @@ namespace quasanix.msparser
             }
         }
 
-        public int getNumberOfLinkedPeptides()
+        public bool getAnyMatch()
         {
-            return (int)Bag.Count("linkedpeptide");
+            return Bag.Get<bool>("anymatch");
         }
 
-        public ms_linker_site_vector getLoopLinks(object pSM_COMPLETE)
+        public int getCharge()
         {
-            return Bag.Get<ms_linker_site_vector>("looplink", pSM_COMPLETE);
+            return Bag.Get<int>("charge");
         }
 
-        public string getMonoLinkStr()
+        public string getComponentStr()
         {
-            return Bag.Get<string>("monolinkstr") ?? "";
+            return Bag.Get<string>("componentstr") ?? "";
+        }
+
+        public double getDelta()
+        {
+            return Bag.Get<double>("delta");
         }
 
         public ms_linker_site_vector getIntactLinks()
@@ -813,34 +839,14 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_linker_site_vector>("intactlink");
         }
 
-        public string getPeptideStr(bool arg0, object arg1)
-        {
-            return Bag.Get<string>("peptidestr", arg0, arg1) ?? "";
-        }
-
-        public double getMrExperimental()
-        {
-            return Bag.Get<double>("mrexperimental");
-        }
-
-        public double getObserved()
-        {
-            return Bag.Get<double>("observed");
-        }
-
         public double getIonsScore()
         {
             return Bag.Get<double>("ionsscore");
         }
 
-        public int? getCharge()
+        public bool getIsFromErrorTolerant()
         {
-            return Bag.Get<int?>("charge");
-        }
-
-        public string getPrimaryNlStr()
-        {
-            return Bag.Get<string>("primarynlstr") ?? "";
+            return Bag.Get<bool>("isfromerrortolerant");
         }
 
         public bool getIsFromLibrary()
@@ -848,57 +854,115 @@ namespace quasanix.msparser
             return Bag.Get<bool>("isfromlibrary");
         }
 
-        public int? getPrettyRank()
+        public string getLocalModsStr()
         {
-            return Bag.Get<int?>("prettyrank");
+            return Bag.Get<string>("localmodsstr") ?? "";
         }
+
+        public ms_linker_site_vector getLoopLinks(ms_peptide.PSM psm)
+        {
+            return Bag.Get<ms_linker_site_vector>("looplink", psm) ?? new ms_linker_site_vector();
+        }
+
+        public int getMissedCleavages()
+        {
+            return Bag.Get<int>("missedcleavage");
+        }
+
+        public string getMonoLinkStr()
+        {
+            return Bag.Get<string>("monolinkstr") ?? "";
+        }
+
+        public double getMrCalc()
+        {
+            return Bag.Get<double>("mrcalc");
+        }
+
+        public double getMrExperimental()
+        {
+            return Bag.Get<double>("mrexperimental");
+        }
+
+        public int getNumProteins()
+        {
+            return (int)Bag.Count("protein");
+        }
+
+        public int getNumberOfLinkedPeptides()
+        {
+            return (int)Bag.Count("linkedpeptide");
+        }
+
+        public double getObserved()
+        {
+            return Bag.Get<double>("observed");
+        }
+
+        public string getPeptideStr()
+        {
+            return Bag.Get<string>("peptidestr") ?? "";
+        }
+
+        public string getPeptideStr(bool substituteAmbiguous)
+        {
+            return Bag.Get<string>("peptidestr", substituteAmbiguous) ?? "";
+        }
+
+        public string getPeptideStr(bool flag, ms_peptide.PSM psm)
+        {
+            return Bag.Get<string>("peptidestr", flag, psm) ?? "";
+        }
+
+        public int getPrettyRank()
+        {
+            return Bag.Get<int>("prettyrank");
+        }
+
+        public string getPrimaryNlStr()
+        {
+            return Bag.Get<string>("primarynlstr") ?? "";
+        }
+
+        public ms_protein getProtein(int number)
+        {
+            return Bag.Get<ms_protein>("protein", number);
+        }
+
+        public int getQuery()
+        {
+            return Bag.Get<int>("query");
+        }
+
+        public int getRank()
+        {
+            return Bag.Get<int>("rank");
+        }
+
+        public string getSummedModsStr()
+        {
+            return Bag.Get<string>("summedmodsstr") ?? "";
+        }
+
+        public string getVarModsStr()
+        {
+            return Bag.Get<string>("varmodsstr") ?? "";
+        }
+    }
+
+    public partial class ms_peptidesdata : ms_errors
+    {
+        public enum changes
+        {
+            NOCHANGE = 0,
+        }
+
+        public ms_peptidesdata() { }
     }
 
     public partial class ms_peptidesummary : ms_proteinsummary
     {
         public ms_peptidesummary() { }
-
-        public uint getNumberOfFamilyMembers()
-        {
-            return (uint)Bag.Count("familymember");
-        }
-
-        public uint getNumberOfHits()
-        {
-            return (uint)Bag.Count("hit");
-        }
-
-        public string getCacheFileName()
-        {
-            return Bag.Get<string>("cachefilename") ?? "";
-        }
-
-        public bool createUnassignedList(object sortUnassigned)
-        {
-            return default(bool);
-        }
-
-        public void createUnassignedList() { }
-
-        public string getResfile()
-        {
-            return Bag.Get<string>("resfile") ?? "";
-        }
-
-        public static bool willCreateCache(ms_mascotresfile mascotresfile, uint arg1, double significanceThreshold, int reportTop, string useGrouping, double ignoreIonScore, int minPepLenInPepSummary, string showPepTitle, uint flags2)
-        {
-            return default(bool);
-        }
-
-        public static string getCacheFilename(ms_mascotresfile mascotresfile, uint arg1, double significanceThreshold, int reportTop, string useGrouping, double ignoreIonScore, int minPepLenInPepSummary, string showPepTitle, uint flags2)
-        {
-            return ms_errors.StaticBag(typeof(ms_peptidesummary)).Get<string>("cachefilename", mascotresfile, arg1, significanceThreshold, reportTop, useGrouping, ignoreIonScore, minPepLenInPepSummary, showPepTitle, flags2) ?? "";
-        }
-
-        public static string getCacheFilename(ms_mascotresfile mascotresfile, ms_mascotresults_params parameters)
-        {
-            return ms_errors.StaticBag(typeof(ms_peptidesummary)).Get<string>("cachefilename", mascotresfile, parameters) ?? "";
-        }
 
         public ms_peptidesummary(ms_mascotresfile mascotresfile, ms_mascotresults_params prms)
         {
@@ -910,45 +974,118 @@ namespace quasanix.msparser
             }
         }
 
-        public void createSummary()
+        public bool anyEmPAI()
         {
-            CannotRead(Bag.Get<string>("ctor.configFile"));
-        }
-
-        public bool getThresholdForFDRAboveHomology(double fDRTarget, object fDRType, object arg2, out double fdr, out double threshold, out int matches, out int decoyMatches)
-        {
-            fdr = default(double);
-            threshold = default(double);
-            matches = default(int);
-            decoyMatches = default(int);
-            return Bag.Get<bool>("thresholdforfdrabovehomology", fDRTarget, fDRType, arg2);
+            return default(bool);
         }
 
         public void cancelCreateSummary() { }
+
+        public void createSummary()
+        {
+            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+        }
+
+        public void createUnassignedList() { }
+
+        public bool createUnassignedList(ms_mascotresults.sortBy sortUnassigned)
+        {
+            return default(bool);
+        }
+
+        public string getCacheFileName()
+        {
+            return Bag.Get<string>("cachefilename") ?? "";
+        }
+
+        public static string getCacheFilename(ms_mascotresfile mascotresfile, ms_mascotresults_params parameters)
+        {
+            return ms_errors.StaticBag(typeof(ms_peptidesummary)).Get<string>("cachefilename", mascotresfile, parameters) ?? "";
+        }
+
+        public static string getCacheFilename(ms_mascotresfile mascotresfile, uint number, double significanceThreshold, int reportTop, string useGrouping, double ignoreIonScore, int minPepLenInPepSummary, string showPepTitle, uint flags2)
+        {
+            return ms_errors.StaticBag(typeof(ms_peptidesummary)).Get<string>("cachefilename", mascotresfile, number, significanceThreshold, reportTop, useGrouping, ignoreIonScore, minPepLenInPepSummary, showPepTitle, flags2) ?? "";
+        }
 
         public bool getCreateSummaryProgress(ref int progressPercent, ref uint task, ref int id, ref string obj, ref int cancel, ref int param1, ref string param2)
         {
             return Bag.Get<bool>("createsummaryprogress");
         }
 
-        public int? getNumberOfUnassigned()
+        public string getLibraryModString(int query, int rank)
         {
-            return Bag.Get<int?>("unassigned");
+            return Bag.Get<string>("librarymodstring", query, rank) ?? "";
         }
 
-        public string getErrTolModName(int query, int rank)
+        public int getMaxRankValue()
         {
-            return Bag.Get<string>("errtolmodname", query, rank) ?? "";
+            return Bag.Get<int>("maxrankvalue");
         }
 
-        public double getErrTolModDelta(int query, int rank)
+        public int getNumDecoyHitsAboveHomology(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE fdrType)
         {
-            return Bag.Get<double>("errtolmoddelta", query, rank);
+            return Bag.Get<int>("decoyhitsabovehomology", value, fdrType);
         }
 
-        public ms_peptide getPeptide(int query, int rank)
+        public int getNumDecoyHitsAboveIdentity(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE fdrType)
         {
-            return Bag.Get<ms_peptide>("peptide", query, rank);
+            return Bag.Get<int>("decoyhitsaboveidentity", value, fdrType);
+        }
+
+        public int getNumHitsAboveHomology(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE fdrType)
+        {
+            return Bag.Get<int>("hitsabovehomology", value, fdrType);
+        }
+
+        public int getNumHitsAboveHomology(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE eDistinctSequence, ms_mascotresults.DB_MATCH_TYPE incFASTA)
+        {
+            return Bag.Get<int>("hitsabovehomology", value, eDistinctSequence, incFASTA);
+        }
+
+        public int getNumHitsAboveIdentity(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE fdrType)
+        {
+            return Bag.Get<int>("hitsaboveidentity", value, fdrType);
+        }
+
+        public int getNumHitsAboveIdentity(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE eDistinctSequence, ms_mascotresults.DB_MATCH_TYPE incFASTA)
+        {
+            return Bag.Get<int>("hitsaboveidentity", value, eDistinctSequence, incFASTA);
+        }
+
+        public vectori getNumberOfAccessionDBTypes(int number, int number2)
+        {
+            return Bag.Get<vectori>("accessiondbtype", number, number2) ?? new vectori();
+        }
+
+        public vectori getNumberOfFamilyAccessionDBTypes(int number, int number2, int number3)
+        {
+            return Bag.Get<vectori>("familyaccessiondbtype", number, number2, number3) ?? new vectori();
+        }
+
+        public int getNumberOfFamilyMembers()
+        {
+            return (int)Bag.Count("familymember");
+        }
+
+        public int getNumberOfUnassigned()
+        {
+            return (int)Bag.Count("unassigned");
+        }
+
+        public double getProbabilityThreshold()
+        {
+            return Bag.Get<double>("probabilitythreshold");
+        }
+
+        public double getProteinEmPAI(string accession, int db)
+        {
+            return Bag.Get<double>("proteinempai", accession, db);
+        }
+
+        public double getProteinEmPAI(string accession, int db, int length)
+        {
+            return Bag.Get<double>("proteinempai", accession, db, length);
         }
 
         public ms_mascotresults.QUANT_COMPONENT_STATUS getQuantitationComponentForPeptide(ms_peptide peptide, ms_quant_component comp, ms_quant_method quantitationMethod)
@@ -956,19 +1093,9 @@ namespace quasanix.msparser
             return Bag.Get<ms_mascotresults.QUANT_COMPONENT_STATUS>("quantitationcomponentforpeptide", peptide, comp, quantitationMethod);
         }
 
-        public ms_peptide getUnassigned(int num)
+        public ms_mascotresfile getResfile()
         {
-            return Bag.Get<ms_peptide>("unassigned", num);
-        }
-
-        public bool? getUnassignedIsBold(int num)
-        {
-            return Bag.Get<bool?>("unassignedisbold", num);
-        }
-
-        public int findPeptides(int arg0, string peptideSequence, ms_mascotresults.FIND_FLAGS fIND_SEQUENCE, ms_mascotresults.FIND_COMPARE_FLAGS arg3, vectori firstMatchArray, vectori lastMatchArray)
-        {
-            return default(int);
+            return Bag.GetOrNew<ms_mascotresfile>("resfile");
         }
 
         public int getSrcRank(int query, int rank)
@@ -981,64 +1108,33 @@ namespace quasanix.msparser
             return Bag.Get<int>("srcsection", query, rank);
         }
 
-        public int getAvePeptideIdentityThreshold(double arg0)
+        public string getTerminalResiduesString(int query, int rank)
         {
-            return Bag.Get<int>("avepeptideidentitythreshold", arg0);
+            return Bag.Get<string>("terminalresiduesstring", query, rank) ?? "";
         }
 
-        public string getLibraryModString(int query, int rank)
+        public bool getThresholdForFDRAboveHomology(double value, ms_mascotresults.DECOY_STATS_COUNT_TYPE decoyStatsCountType, ms_mascotresults.DB_MATCH_TYPE dbMatchType, out double fdr, out double threshold, out int matches, out int decoyMatches)
         {
-            return Bag.Get<string>("librarymodstring", query, rank) ?? "";
+            fdr = default(double);
+            threshold = default(double);
+            matches = default(int);
+            decoyMatches = default(int);
+            return Bag.Get<bool>("thresholdforfdrabovehomology", value, decoyStatsCountType, dbMatchType);
         }
 
-        public double getProbabilityThreshold()
+        public ms_peptide getUnassigned(int num)
         {
-            return Bag.Get<double>("probabilitythreshold");
+            return Bag.Get<ms_peptide>("unassigned", num);
         }
 
-        public int getNumHitsAboveHomology(double arg0, object eDistinctSequence, object incFASTA)
+        public bool getUnassignedIsBold(int num)
         {
-            return Bag.Get<int>("hitsabovehomology", arg0, eDistinctSequence, incFASTA);
+            return Bag.Get<bool>("unassignedisbold", num);
         }
 
-        public int getNumHitsAboveIdentity(double arg0, object eDistinctSequence, object incFASTA)
-        {
-            return Bag.Get<int>("hitsaboveidentity", arg0, eDistinctSequence, incFASTA);
-        }
-
-        public int getNumHitsAboveIdentity(double arg0, object fdrType)
-        {
-            return Bag.Get<int>("hitsaboveidentity", arg0, fdrType);
-        }
-
-        public int getNumDecoyHitsAboveIdentity(double arg0, object fdrType)
-        {
-            return Bag.Get<int>("decoyhitsaboveidentity", arg0, fdrType);
-        }
-
-        public int getNumHitsAboveHomology(double arg0, object fdrType)
-        {
-            return Bag.Get<int>("hitsabovehomology", arg0, fdrType);
-        }
-
-        public int getNumDecoyHitsAboveHomology(double arg0, object fdrType)
-        {
-            return Bag.Get<int>("decoyhitsabovehomology", arg0, fdrType);
-        }
-
-        public bool anyEmPAI()
+        public static bool willCreateCache(ms_mascotresfile mascotresfile, uint number, double significanceThreshold, int reportTop, string useGrouping, double ignoreIonScore, int minPepLenInPepSummary, string showPepTitle, uint flags2)
         {
             return default(bool);
-        }
-
-        public double? getProteinEmPAI(string accession, int dB, int length)
-        {
-            return Bag.Get<double?>("proteinempai", accession, dB, length);
-        }
-
-        public double? getProteinEmPAI(string accession, int dB)
-        {
-            return Bag.Get<double?>("proteinempai", accession, dB);
         }
     }
 
@@ -1053,28 +1149,21 @@ namespace quasanix.msparser
         public enum DUPLICATE
         {
             DUPLICATE_IGNORE = 0,
+            SUBSET_DUPLICATE = 1,
+            DUPE_Duplicate = 2,
+            DUPE_DuplicateSameQuery = 3,
         }
 
         public ms_protein() { }
 
-        public int getHitNumber()
-        {
-            return Bag.Get<int>("hitnumber");
-        }
-
-        public int getMemberNumber()
-        {
-            return Bag.Get<int>("membernumber");
-        }
-
-        public double getScore()
-        {
-            return Bag.Get<double>("score");
-        }
-
         public string getAccession()
         {
             return Bag.Get<string>("accession") ?? "";
+        }
+
+        public ms_protein getComponent(int componentIndex)
+        {
+            return Bag.Get<ms_protein>("component", componentIndex);
         }
 
         public int getDB()
@@ -1087,9 +1176,44 @@ namespace quasanix.msparser
             return Bag.Get<int>("frame");
         }
 
-        public int getPeptideFrame(int arg0)
+        public int getHitNumber()
         {
-            return Bag.Get<int>("peptideframe", arg0);
+            return Bag.Get<int>("hitnumber");
+        }
+
+        public int getMemberNumber()
+        {
+            return Bag.Get<int>("membernumber");
+        }
+
+        public int getNumComponents()
+        {
+            return (int)Bag.Count("component");
+        }
+
+        public int getNumDisplayPeptides()
+        {
+            return (int)Bag.Count("displaypeptide");
+        }
+
+        public int getNumDisplayPeptides(bool flag)
+        {
+            return Bag.Get<int>("displaypeptide", flag);
+        }
+
+        public int getNumDistinctPeptides(bool flag)
+        {
+            return Bag.Get<int>("distinctpeptide", flag);
+        }
+
+        public int getNumDistinctPeptides(bool flag, ms_protein.DISTINCT_PEPTIDE_FLAGS distinctPeptideFlags)
+        {
+            return Bag.Get<int>("distinctpeptide", flag, distinctPeptideFlags);
+        }
+
+        public int getNumPeptides()
+        {
+            return (int)Bag.Count("peptide");
         }
 
         public int getPepNumber(int query, int rank)
@@ -1102,9 +1226,19 @@ namespace quasanix.msparser
             return Bag.Get<ms_protein.DUPLICATE>("peptideduplicate", pepNum);
         }
 
-        public int getPeptideQuery(int pepNum)
+        public int getPeptideEnd(int number)
         {
-            return Bag.Get<int>("peptidequery", pepNum);
+            return Bag.Get<int>("peptideend", number);
+        }
+
+        public int getPeptideFrame(int number)
+        {
+            return Bag.Get<int>("peptideframe", number);
+        }
+
+        public bool getPeptideIsBold(int value)
+        {
+            return Bag.Get<bool>("peptideisbold", value);
         }
 
         public int getPeptideP(int pepNum)
@@ -1112,49 +1246,24 @@ namespace quasanix.msparser
             return Bag.Get<int>("peptidep", pepNum);
         }
 
-        public int? getNumPeptides()
+        public int getPeptideQuery(int pepNum)
         {
-            return Bag.Get<int?>("peptide");
+            return Bag.Get<int>("peptidequery", pepNum);
         }
 
-        public int? getNumDisplayPeptides(bool arg0)
+        public int getPeptideStart(int number)
         {
-            return Bag.Get<int?>("displaypeptide", arg0);
+            return Bag.Get<int>("peptidestart", number);
         }
 
-        public int? getNumDistinctPeptides(bool arg0)
+        public double getScore()
         {
-            return Bag.Get<int?>("distinctpeptide", arg0);
-        }
-
-        public int? getNumDistinctPeptides(bool arg0, object arg1)
-        {
-            return Bag.Get<int?>("distinctpeptide", arg0, arg1);
-        }
-
-        public int getNumComponents()
-        {
-            return (int)Bag.Count("component");
-        }
-
-        public int getComponent(int componentIndex)
-        {
-            return Bag.Get<int>("component", componentIndex);
+            return Bag.Get<double>("score");
         }
 
         public bool isPMFMixture()
         {
             return Bag.Get<bool>("pmfmixture");
-        }
-
-        public int getPeptideStart(int arg0)
-        {
-            return Bag.Get<int>("peptidestart", arg0);
-        }
-
-        public int getPeptideEnd(int arg0)
-        {
-            return Bag.Get<int>("peptideend", arg0);
         }
     }
 
@@ -1172,14 +1281,14 @@ namespace quasanix.msparser
             }
         }
 
+        public int findProteins(int index, string searchString, int number, ms_mascotresults.FIND_FLAGS findFlag, ms_mascotresults.FIND_COMPARE_FLAGS compareFlags, VectorString accessions, vectori dbIndexes)
+        {
+            return default(int);
+        }
+
         public ms_peptide getPeptide(int query, int rank)
         {
             return Bag.Get<ms_peptide>("peptide", query, rank);
-        }
-
-        public int findProteins(int index, string searchString, int arg2, ms_mascotresults.FIND_FLAGS findFlag, ms_mascotresults.FIND_COMPARE_FLAGS compareFlags, VectorString accessions, vectori dbIndexes)
-        {
-            return default(int);
         }
     }
 
@@ -1196,14 +1305,64 @@ namespace quasanix.msparser
             }
         }
 
-        public int getNumberOfDatabases()
+        public string getACCESSION()
         {
-            return (int)Bag.Count("database");
+            return Bag.Get<string>("accession") ?? "";
+        }
+
+        public string getCHARGE()
+        {
+            return Bag.Get<string>("charge") ?? "";
+        }
+
+        public string getCLE()
+        {
+            return Bag.Get<string>("cle") ?? "";
+        }
+
+        public string getCOM()
+        {
+            return Bag.Get<string>("com") ?? "";
+        }
+
+        public string getCROSSLINKING()
+        {
+            return Bag.Get<string>("crosslinking") ?? "";
+        }
+
+        public string getDB()
+        {
+            return Bag.Get<string>("db") ?? "";
         }
 
         public string getDB(int db)
         {
             return Bag.Get<string>("db", db) ?? "";
+        }
+
+        public int getDECOY()
+        {
+            return Bag.Get<int>("decoy");
+        }
+
+        public bool getERRORTOLERANT()
+        {
+            return Bag.Get<bool>("errortolerant");
+        }
+
+        public string getFixedModsName(int modIndex)
+        {
+            return Bag.Get<string>("fixedmodsname", modIndex) ?? "";
+        }
+
+        public bool getICAT()
+        {
+            return Bag.Get<bool>("icat");
+        }
+
+        public string getINSTRUMENT()
+        {
+            return Bag.Get<string>("instrument") ?? "";
         }
 
         public double getITOL()
@@ -1216,14 +1375,19 @@ namespace quasanix.msparser
             return Bag.Get<string>("itolu") ?? "";
         }
 
-        public string getCLE()
+        public string getIT_MODS()
         {
-            return Bag.Get<string>("cle") ?? "";
+            return Bag.Get<string>("it_mods") ?? "";
         }
 
-        public int getPFA()
+        public string getLIBRARY_SEARCH()
         {
-            return Bag.Get<int>("pfa");
+            return Bag.Get<string>("library_search") ?? "";
+        }
+
+        public string getLibraryModName(int libraryModIndex)
+        {
+            return Bag.Get<string>("librarymodname", libraryModIndex) ?? "";
         }
 
         public double getMASS()
@@ -1236,19 +1400,14 @@ namespace quasanix.msparser
             return Bag.Get<string>("mods") ?? "";
         }
 
-        public int getDECOY()
+        public MASS_TYPE getMassType()
         {
-            return Bag.Get<int>("decoy");
+            return Bag.Get<MASS_TYPE>("masstype");
         }
 
-        public string getLIBRARY_SEARCH()
+        public int getNumberOfDatabases()
         {
-            return Bag.Get<string>("library_search") ?? "";
-        }
-
-        public string getTAXONOMY()
-        {
-            return Bag.Get<string>("taxonomy") ?? "";
+            return (int)Bag.Count("database");
         }
 
         public int getPEP_ISOTOPE_ERROR()
@@ -1256,49 +1415,9 @@ namespace quasanix.msparser
             return Bag.Get<int>("pep_isotope_error");
         }
 
-        public string getVarModsName(int index)
+        public int getPFA()
         {
-            return Bag.Get<string>("varmodsname", index) ?? "";
-        }
-
-        public MASS_TYPE getMassType()
-        {
-            return Bag.Get<MASS_TYPE>("masstype");
-        }
-
-        public string getRULES()
-        {
-            return Bag.Get<string>("rules") ?? "";
-        }
-
-        public string getFixedModsName(int modIndex)
-        {
-            return Bag.Get<string>("fixedmodsname", modIndex) ?? "";
-        }
-
-        public string getTOLU()
-        {
-            return Bag.Get<string>("tolu") ?? "";
-        }
-
-        public string getDB()
-        {
-            return Bag.Get<string>("db") ?? "";
-        }
-
-        public double getTOL()
-        {
-            return Bag.Get<double>("tol");
-        }
-
-        public double getSEG()
-        {
-            return Bag.Get<double>("seg");
-        }
-
-        public string getINSTRUMENT()
-        {
-            return Bag.Get<string>("instrument") ?? "";
+            return Bag.Get<int>("pfa");
         }
 
         public string getQUANTITATION()
@@ -1306,29 +1425,34 @@ namespace quasanix.msparser
             return Bag.Get<string>("quantitation") ?? "";
         }
 
-        public bool getERRORTOLERANT()
+        public int getREPORT()
         {
-            return Bag.Get<bool>("errortolerant");
+            return Bag.Get<int>("report");
         }
 
-        public bool getICAT()
+        public string getRULES()
         {
-            return Bag.Get<bool>("icat");
+            return Bag.Get<string>("rules") ?? "";
         }
 
-        public string getCROSSLINKING()
+        public double getSEG()
         {
-            return Bag.Get<string>("crosslinking") ?? "";
+            return Bag.Get<double>("seg");
         }
 
-        public string getLibraryModName(int libraryModIndex)
+        public string getTAXONOMY()
         {
-            return Bag.Get<string>("librarymodname", libraryModIndex) ?? "";
+            return Bag.Get<string>("taxonomy") ?? "";
         }
 
-        public string getUSERNAME()
+        public double getTOL()
         {
-            return Bag.Get<string>("username") ?? "";
+            return Bag.Get<double>("tol");
+        }
+
+        public string getTOLU()
+        {
+            return Bag.Get<string>("tolu") ?? "";
         }
 
         public string getUSEREMAIL()
@@ -1336,29 +1460,14 @@ namespace quasanix.msparser
             return Bag.Get<string>("useremail") ?? "";
         }
 
-        public string getCOM()
+        public string getUSERNAME()
         {
-            return Bag.Get<string>("com") ?? "";
+            return Bag.Get<string>("username") ?? "";
         }
 
-        public string getACCESSION()
+        public string getVarModsName(int index)
         {
-            return Bag.Get<string>("accession") ?? "";
-        }
-
-        public string getIT_MODS()
-        {
-            return Bag.Get<string>("it_mods") ?? "";
-        }
-
-        public string getCHARGE()
-        {
-            return Bag.Get<string>("charge") ?? "";
-        }
-
-        public int getREPORT()
-        {
-            return Bag.Get<int>("report");
+            return Bag.Get<string>("varmodsname", index) ?? "";
         }
     }
 
@@ -1366,53 +1475,54 @@ namespace quasanix.msparser
     {
         public ms_tinycdb() { }
 
-        public ms_tinycdb(string filePath, string arg1, string empty)
+        public ms_tinycdb(string filePath, string text, string empty)
         {
             Bag.Set("ctor.filePath", filePath);
-            Bag.Set("ctor.arg1", arg1);
+            Bag.Set("ctor.text", text);
             Bag.Set("ctor.empty", empty);
+            Bag.Set("filename", filePath);
             CannotRead(filePath);
         }
 
-        public bool openIndexFile(bool arg0)
+        public void closeIndexFile() { }
+
+        public bool finishCreate()
         {
-            CannotRead(Bag.Get<string>("ctor.filePath"));
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.filePath"));
             return default(bool);
         }
 
-        public int getIntFromKey(string arg0)
+        public int getIntFromKey(string text)
         {
-            return Bag.Get<int>("intfromkey", arg0);
+            return Bag.Get<int>("intfromkey", text);
         }
 
-        public string getValueFromKey(string arg0)
+        public string getValueFromKey(string text)
         {
-            return Bag.Get<string>("valuefromkey", arg0) ?? "";
+            return Bag.Get<string>("valuefromkey", text) ?? "";
+        }
+
+        public bool openIndexFile(bool flag)
+        {
+            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.filePath"));
+            return default(bool);
         }
 
         public bool prepareToCreate()
         {
-            CannotWrite(Bag.Get<string>("ctor.filePath"));
+            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.filePath"));
             return default(bool);
         }
 
-        public void saveIntForKey(string arg0, int arg1)
+        public void saveIntForKey(string text, int number)
         {
-            CannotWrite(arg0);
+            CannotWrite(text);
         }
 
-        public bool saveValueForKey(string streamName, string arg1)
+        public bool saveValueForKey(string streamName, string text)
         {
             CannotWrite(streamName);
             return default(bool);
         }
-
-        public bool finishCreate()
-        {
-            CannotWrite(Bag.Get<string>("ctor.filePath"));
-            return default(bool);
-        }
-
-        public void closeIndexFile() { }
     }
 }
