@@ -18,6 +18,7 @@ using Alphaleonis.Win32.Security;
 
 using quasanix.msparser;
 using quasanix.purifier_api.internalclasses;
+using quasanix.purifier_api.errors;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier_api
@@ -366,7 +367,8 @@ namespace quasanix.purifier_api
 
 		public static void SetPermissionsOnFilesInDirectory(string path)
 		{
-			if (HaveWriteAccessToFolder(path))
+			// Windows access rules; other systems (Mono) have no Windows identity to own the folder.
+			if (HaveWriteAccessToFolder(path) && Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
 				using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
 				{

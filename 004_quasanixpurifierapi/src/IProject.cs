@@ -6,6 +6,7 @@ using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.tasks;
 using quasanix.msquantlib;
 using mdroapi;
+using ProcessingOptions = mdroapi.ProcessingOptions;
 
 namespace quasanix.purifier_api
 {

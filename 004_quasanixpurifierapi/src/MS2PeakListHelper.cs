@@ -15,6 +15,7 @@ using quasanix.purifier_api.progress;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.resources;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 #endregion
 
 namespace quasanix.purifier_api
@@ -236,7 +237,7 @@ namespace quasanix.purifier_api
                                         if (!line.Substring("Ions1=".Length).IsNullOrWhiteSpace())
                                         {
                                             hasAlreadyBeenProcessed = true;
-                                            PurifierApiExtensionMethods.MsParserExtensionMethods.LogMessage(ms_loggingmonitor.getDefaultMonitor(), "Result file has already been proccessed for MS2 quantitation", ms_loggingmonitor.Source_e.SOURCE_PARSER, ms_loggingmonitor.Level_e.LEVEL_INFO, LOG_MESSAGE_CODE);
+                                            MsParserExtensionMethods.LogMessage(ms_loggingmonitor.getDefaultMonitor(), "Result file has already been proccessed for MS2 quantitation", ms_loggingmonitor.Source_e.SOURCE_PARSER, ms_loggingmonitor.Level_e.LEVEL_INFO, LOG_MESSAGE_CODE);
                                         }
 
                                         // Peaks are appended only when a valid index is pending;
@@ -277,7 +278,7 @@ namespace quasanix.purifier_api
                             }
                             catch (Exception ex)
                             {
-                                PurifierApiExtensionMethods.MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), ex, ms_loggingmonitor.Source_e.SOURCE_PARSER, PurifierApiEnvironment.IsLogExceptionStackTrace);
+                                MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), ex, ms_loggingmonitor.Source_e.SOURCE_PARSER, PurifierApiEnvironment.IsLogExceptionStackTrace);
                                 // On error, the line is still written so the output keeps every
                                 // input line.
                                 file.WriteLine("{0}\n", line);

@@ -22,6 +22,7 @@ using Worker = quasanix.purifier_api.tasks.Worker;
 using File = Alphaleonis.Win32.Filesystem.File;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 using Resources = quasanix.purifier_api.resources.PurifierRes;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api
 {

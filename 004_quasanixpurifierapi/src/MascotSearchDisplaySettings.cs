@@ -5,13 +5,7 @@ namespace quasanix.purifier_api
     using System.Windows.Forms;
     using quasanix.msparser;
     using quasanix.purifier_api.distillerdata;
-    using quasanix.purifier_api.distillerdata.parameters;
-    using quasanix.purifier_api.distillerdata.parameters.fragmentions;
-    using quasanix.purifier_api.distillerdata.parameters.misc;
-    using quasanix.purifier_api.distillerdata.parameters.modifications;
     using quasanix.purifier_api.errors;
-    using quasanix.purifier_api.log;
-    using quasanix.purifier_api.search_api;
     using PurifierApiExtensionMethods;
 
     public class MascotSearchDisplaySettings
@@ -20,21 +14,39 @@ namespace quasanix.purifier_api
         {
             Auto,
             Standard,
-            Family
+            Family,
+            /// <summary>No protein grouping.</summary>
+            None,
+            /// <summary>No grouping chosen: the grouping of the result file is kept.</summary>
+            NoSelection
         }
 
         public enum ProteinScoring_e
         {
             Auto,
             MudPIT,
-            Standard
+            Standard,
+            /// <summary>A protein scores as its best scoring peptide.</summary>
+            BestScoringPeptide
         }
 
         public enum SpectralLibrary_e
         {
             FASTA_ONLY,
             SL_ONLY,
-            INTEGRATED
+            INTEGRATED,
+            /// <summary>No spectral library option.</summary>
+            NONE
+        }
+
+        /// <summary>
+        /// Bits of the peptide summary flags2 value (see GetPeptideSummaryFlags2).
+        /// </summary>
+        [Flags]
+        public enum PeptideSummaryFlags2_e : uint
+        {
+            /// <summary>The bit GetPeptideSummaryFlags2 always sets; a report works its value out itself.</summary>
+            IsErrorMsg1opt1 = 0x0002u
         }
 
         /// <summary>
@@ -766,6 +778,12 @@ namespace quasanix.purifier_api
             sb.AppendFormat(",{0}", GetPeptideSummaryFlags2(true));
             sb.AppendFormat(",{0}", GetProteinSummaryFlags());
             return sb.ToString();
+        }
+
+        /// <summary>The search entry for a search that is not loaded.</summary>
+        public ms_distiller_data_search ToDistillerDataSearch(MascotServer server, string taskid)
+        {
+            return ToDistillerDataSearch(server, taskid, false);
         }
 
         public ms_distiller_data_search ToDistillerDataSearch(MascotServer server, string taskid, bool loaded, string cacheFileName = "", string quantMethodXML = "")

@@ -14,6 +14,7 @@ using quasanix.purifier_api.settings;
 using quasanix.purifier_api.tasks;
 using mdroapi;
 using PurifierApiExtensionMethods;
+using ProcessingOptions = mdroapi.ProcessingOptions;
 
 namespace quasanix.purifier_api
 {
@@ -1086,6 +1087,14 @@ namespace quasanix.purifier_api
         /// </summary>
         /// <param name="project"></param>
         /// <param name="rawFile"></param>
+        /// <summary>
+        /// Add a new project made from a raw data file.
+        /// </summary>
+        internal void AddNewProject(IProject project)
+        {
+            AddNewProject(project, true);
+        }
+
         internal void AddNewProject(IProject project, bool rawFile)
         {
             (DistillerMasterProject as PurifierMasterProject).AddSubproject(project, rawFile);

@@ -166,7 +166,7 @@ namespace quasanix.purifier_api
 
                         if (internalclasses.PurifierApiEnvironment.LoggingMonitor.IsLogLevelSet(ms_loggingmonitor.Level_e.LEVEL_DETAIL, ms_loggingmonitor.Source_e.SOURCE_PARSER))
                         {
-                            PurifierApiExtensionMethods.MsParserExtensionMethods.LogMessage(internalclasses.PurifierApiEnvironment.LoggingMonitor, String.Format(quasanix.purifier_api.resources.ErrorMessages.DB1_DECOMPRESSING_FILE, path, resultFile), 
+                            MsParserExtensionMethods.LogMessage(internalclasses.PurifierApiEnvironment.LoggingMonitor, String.Format(quasanix.purifier_api.resources.ErrorMessages.DB1_DECOMPRESSING_FILE, path, resultFile), 
                                 ms_loggingmonitor.Source_e.SOURCE_PARSER, ms_loggingmonitor.Level_e.LEVEL_DETAIL, LOG_MESSAGE_CODE);
                         }
 
@@ -228,7 +228,7 @@ namespace quasanix.purifier_api
                     decompressedFiles_.Clear();
                 }
                 ((errors.ErrorHandler)ProjectManager).addError(exception.ErrorCode, exception.Message);
-                PurifierApiExtensionMethods.MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), exception, ms_loggingmonitor.Source_e.SOURCE_PARSER, internalclasses.PurifierApiEnvironment.IsLogExceptionStackTrace);
+                MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), exception, ms_loggingmonitor.Source_e.SOURCE_PARSER, internalclasses.PurifierApiEnvironment.IsLogExceptionStackTrace);
             }
             catch (Exception exception)
             {
@@ -240,7 +240,7 @@ namespace quasanix.purifier_api
                 }
                 PurifierApiInternalException exAsPurifierException = new PurifierApiInternalException(exception);
                 ((errors.ErrorHandler)ProjectManager).addError(exAsPurifierException.ErrorCode, exAsPurifierException.Message);
-                PurifierApiExtensionMethods.MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), exAsPurifierException, ms_loggingmonitor.Source_e.SOURCE_PARSER, internalclasses.PurifierApiEnvironment.IsLogExceptionStackTrace);
+                MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), exAsPurifierException, ms_loggingmonitor.Source_e.SOURCE_PARSER, internalclasses.PurifierApiEnvironment.IsLogExceptionStackTrace);
             }
         }
 

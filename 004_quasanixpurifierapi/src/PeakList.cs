@@ -312,6 +312,25 @@ namespace quasanix.purifier_api
     }
     
     /// <summary>
+    /// The possible charge states of the precursor as text, e.g. "2+,3+".
+    /// </summary>
+    public string PrecursorChargeStr
+    {
+      get
+      {
+        return string.Join(",", PrecursorChargeList.Select(c => string.Format("{0}{1}", Math.Abs(c), c < 0 ? "-" : "+")));
+      }
+    }
+
+    /// <summary>
+    /// The raw-data scans the peak list was made from.
+    /// </summary>
+    public IScanCollection MDROScans
+    {
+      get { return MdroPeakList == null ? null : MdroPeakList.Scans; }
+    }
+
+    /// <summary>
     /// Returns an array with all the possible charge states that the Precursor can have
     /// </summary>
     public int[] PrecursorChargeList

@@ -1,7 +1,6 @@
 using System;
 using quasanix.msparser;
 using mdroapi;
-using mdroapi.enums;
 using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier_api

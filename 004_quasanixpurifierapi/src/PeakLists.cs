@@ -4,17 +4,17 @@ using System.Collections;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.resources;
 using quasanix.msparser;
-using quasanix.msparser.internalclasses;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.distillerdata;
 using System.Linq;
 using System.Collections.Generic;
 using Alphaleonis.Win32.Filesystem;
-using quasanix.purifier_api.delegates;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.progress;
 using System.Collections.Concurrent;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier_api
 {
@@ -315,6 +315,22 @@ namespace quasanix.purifier_api
                 fromProjectFile_ = this.HasPeaklists;
 
             cache_ = new Dictionary<StructPair<int, int>, WeakReference<PeakList>>();
+        }
+
+        /// <summary>
+        /// The scan range the peak lists were made from; null when they cover every scan.
+        /// </summary>
+        public ProcessedScanRange? ProcessedScanRange { get; private set; }
+
+        /// <summary>
+        /// Records the scan range the peak lists were made from; -1 for both means every scan.
+        /// </summary>
+        internal void SetProcessedScanRange(int minScanNumber, int maxScanNumber)
+        {
+            if (minScanNumber < 0 && maxScanNumber < 0)
+                ProcessedScanRange = null;
+            else
+                ProcessedScanRange = new ProcessedScanRange(minScanNumber, maxScanNumber);
         }
 
         public IEnumerator GetEnumerator()

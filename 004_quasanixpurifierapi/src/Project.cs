@@ -4,7 +4,6 @@ using quasanix.purifier_api.Events;
 using quasanix.purifier_api.resources;
 using quasanix.purifier_api.settings;
 using quasanix.purifier_api.tasks;
-using quasanix.purifier_api.framework;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.progress;
 using Alphaleonis.Win32.Filesystem;
@@ -18,6 +17,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using quasanix.purifier_api.IndependentMultifile;
 using quasanix.purifier_api.Utils;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api
 {
@@ -1965,7 +1965,7 @@ namespace quasanix.purifier_api
                                         srch.getTitle(),
                                         srch.getServer(),
                                         DateTime.Parse(srch.getSubmitTime()),
-                                        (uint)0);
+                                        0);
 
                                     if (srchStatusList.getSearch(srch.getTaskId()) != null)
                                     {
@@ -2039,7 +2039,7 @@ namespace quasanix.purifier_api
                                          srch.getTitle(),
                                          srch.getServer(),
                                          DateTime.Parse(srch.getSubmitTime()),
-                                        (uint)0))
+                                        0))
                                     {
                                         PurifierSearchStatus status =
                                             crashedSubProjectSrchStatus.getSearch(srch.getTaskId());

@@ -26,6 +26,9 @@ using quasanix.purifier_api.IndependentMultifile;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.Digest;
 using quasanix.purifier_api.Fragment;
+using Monitor = mdroapi.Monitor;
+using ProcessingOptions = mdroapi.ProcessingOptions;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api
 {
@@ -674,7 +677,7 @@ namespace quasanix.purifier_api
         {
           // The preference configuration files are reused only when the preference server matches
           // the current server, ignoring the CGI part, and is set to use a server.
-          if (MascotServer != null && PurifierApiEnvironment.RSTPreferences != null && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer != null && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ServerWithoutCGI().EqualsIgnoreCase(MascotServer.ServerWithoutCGI()) && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ConfigFiles != null && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ConfigFiles.ConfigFileSource != ConfigFileSource_e.ServerNotUsed)
+          if (MascotServer != null && PurifierApiEnvironment.RSTPreferences != null && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer != null && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ServerWithoutCGI().EqualsIgnoreCase(MascotServer.ServerWithoutCGI()) && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ConfigFiles != null && PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ConfigFiles.ConfigFileSource != MascotConfigFiles.ConfigFileSources_e.ServerNotUsed)
           {
             mascotConfigurationFiles_ = new MascotConfigFiles(DistillerData, PurifierApiEnvironment.RSTPreferences.DefaultMascotServer.ConfigFiles);
             mascotConfigurationFiles_.ProjectManager = this;

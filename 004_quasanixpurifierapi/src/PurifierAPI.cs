@@ -13,10 +13,7 @@ using System.Web;
 using quasanix.msparser;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.legacy;
-using MSQuantLib;
-using ProteoStorm;
 using System.Resources;
-using quasanix.http;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.xml;
 using static quasanix.purifier_api.errors.MDROExceptionErrorCodes;
@@ -25,10 +22,7 @@ using AlphaFS = Alphaleonis.Win32.Filesystem;
 using System.ComponentModel.Design;
 using mdroapi;
 using quasanix.purifier_api.sequencetags;
-using quasanix.purifier_api.peaklist.processing;
-using quasanix.purifier_api.options;
 using sdb = quasanix.msquantlib;
-using QuantFileFormat = MSPurifier.QuantFileFormat;
 using Microsoft.Win32;
 
 namespace quasanix.purifier_api
@@ -288,6 +282,110 @@ namespace quasanix.purifier_api
             DB3_REPORT_OPTS = 0x41304,
 
             /*********************************** mascotutil.cpp *****************************************/
+
+            /*********************************** Codes named by the callers ***************************/
+            /// <summary>
+            /// Other names the callers give to "no error".
+            /// </summary>
+            ERR_NONE = ERR_NO_ERROR,
+            NO_ERROR = ERR_NO_ERROR,
+            NO_ERROR_CODE = ERR_NO_ERROR,
+            SUCCESS = ERR_NO_ERROR,
+            noError = ERR_NO_ERROR,
+            ADD_NEW_PROJECT_FROM_EXTERNAL = 0x41400,
+            APPLICATION_ERROR = 0x41401,
+            APPLICATION_MISC_MESSAGES = 0x41402,
+            CONSOLE_INITIALISE_SETTING = 0x41403,
+            CONSOLE_XSDFILE_MISSING = 0x41404,
+            DB1_CREATING_RESFILE_CACHE = 0x41405,
+            DB1_EXTRACT_RESFILE_CACHE = 0x41406,
+            DB1_STREAM_ALREADY_EXISTS = 0x41407,
+            DB3_LOG_PROJECT_STREAM_LOAD = 0x41408,
+            DENOVO_TOOLBOX_ONLY = 0x41409,
+            DSTILL_FORMATOPTIONS_DISPLAY_CHANGED = 0x4140A,
+            ERROR_DENOVO_UNASSIGNEDRANGE_FAILURE = 0x4140B,
+            ERROR_M_FORMATOPT_CANCELLED = 0x4140C,
+            ERROR_M_SETTINGS_CHANGE_QUANT_NEEDS_RELOAD = 0x4140D,
+            ERROR_RESULTFILE_EXPORT = 0x4140E,
+            ERRS_FRACTION_VALUES_MUST_BE_NUMERIC = 0x4140F,
+            ERR_CANNOT_RECONNECT_TASKID = 0x41410,
+            ERR_CORRUPT_QUANT_RESULT_FILE = 0x41411,
+            ERR_DATAFILE_PARSE_FAILED = 0x41412,
+            ERR_DENOVO_ENZYME_NOT_FOUND = 0x41413,
+            ERR_DENOVO_MISSING_CHARGES = 0x41414,
+            ERR_DENOVO_NO_INSTRUMENT = 0x41415,
+            ERR_FAILED_LOGIN_TO_MASCOT = 0x41416,
+            ERR_INVALID_QUANT_COMPONENT_SETTINGS = 0x41417,
+            ERR_LOGGING_TO_FILE = 0x41418,
+            ERR_MDRO_OPENING_PROJECT_FILE = 0x41419,
+            ERR_MDRO_OPEN_PROJECT = 0x4141A,
+            ERR_MDRO_PROJECT_LOST_MUTEX = 0x4141B,
+            ERR_MSPARSER_ERROR = 0x4141C,
+            ERR_NO_LOGGING = 0x4141D,
+            ERR_NO_RADAR_DATA = 0x4141E,
+            ERR_OPENING_DATAFILE = 0x4141F,
+            ERR_OPENING_FILE = 0x41420,
+            ERR_OPERATION_NOT_SUPPORTED = 0x41421,
+            ERR_PROJECT_INVALID = 0x41422,
+            ERR_REMOVE_LOGGER_FAILED = 0x41423,
+            ERR_UNKNOWN = 0x41424,
+            ERR_WFH_TREE = 0x41425,
+            E_INVALID_VALUE_FOR_MODIFICATION = 0x41426,
+            E_PRODUCT_NOT_REGISTERED_ERROR = 0x41427,
+            FOUND_REGISTRY_SETTING = 0x41428,
+            Failure = 0x41429,
+            GENERAL_APP_STARTUP = 0x4142A,
+            GENERAL_KEY_VALUE = 0x4142B,
+            GUI_SEARCH_TREE = 0x4142C,
+            IDS_ERROR_DISTILLERAPI_TABLES_POPULATETABLEDATA = 0x4142D,
+            IDS_ERR_PURIFIERTABLE_BADCOLUMNNAME = 0x4142E,
+            IDS_HARVESTEREXPORTPEAKLISTS = 0x4142F,
+            IDS_PEAKS_LACK_1OVERK0_NEW_MASCOT = 0x41430,
+            IDS_SETSEARCHPRIORITYNOTONSERVER = 0x41431,
+            INITIALISATION_SUCCEEDED = 0x41432,
+            INVALID_DATA_SOURCE = 0x41433,
+            JerichoFilenameNotPresent = 0x41434,
+            LOG_INTERNAL_MESSAGE = 0x41435,
+            MASCOT_APPLICATION = 0x41436,
+            MASCOT_CONFIG_MISSING = 0x41437,
+            MASCOT_SERVER_CONFIG_FILES_UNAVAILABLE = 0x41438,
+            MASPURIFIER_UNCLASSIFIED_ERROR = 0x41439,
+            MDROVERIFICATIONFAILED_SKIP = 0x4143A,
+            MISSING_REGISTRY_SETTING = 0x4143B,
+            MSMS_QUANT_DEBUG = 0x4143C,
+            MSMS_QUANT_FAILURE = 0x4143D,
+            MSMS_QUANT_PROGRESS = 0x4143E,
+            MSPURIFIER_OPERATION_ABORTED_BY_USER = 0x4143F,
+            NODE_REQUIRED_ATTRIBUTE_MISSING = 0x41440,
+            NO_WRITE_PERMISSION = 0x41441,
+            OPERATION_QUEUED = 0x41442,
+            PEPTIDE_SELECT = 0x41443,
+            PF_GENERIC_APP_CLOSE = 0x41444,
+            PROFILING_TIME = 0x41445,
+            PROFILING_WAIT_TIME = 0x41446,
+            PROG_EXPLORERTREESEARCH = 0x41447,
+            PURIFIERERROR_XIC_CALC = 0x41448,
+            PURIFIERMANAGER_GENERAL_FAILURE = 0x41449,
+            PURIFIERMANAGER_TASK_NOT_FOUND = 0x4144A,
+            PURIFIER_CHILD_NODE_SORT_IGNORED = 0x4144B,
+            PeakDetectionCheckingpeaklists = 0x4144C,
+            PeakDetectionMgfIonMobilityExportUnavailable = 0x4144D,
+            PrintingPage = 0x4144E,
+            Purifier_UTRACE_MODULE_AUTO = 0x4144F,
+            QUANTITATION_TOOLBOX_ONLY = 0x41450,
+            QUAN_NORESULTS = 0x41451,
+            QUAN_REPORT_XLW_SCRIPT_MISSING = 0x41452,
+            QUAN_XML_TYPE_NOT_SUPPORTED = 0x41453,
+            RawFilenameNotPresent = 0x41454,
+            TREE_SEARCH = 0x41455,
+            UNABLE_TO_OPEN_PROJECT_FILE = 0x41456,
+            UNSUPPORTED_QUANTITATION_PROTOCOL = 0x41457,
+            USER_NO_PREFERENCES = 0x41458,
+            USER_SYSTEM_CONFIGURATION_WIN7COMPAT = 0x41459,
+            WRAPPER_MS_2arg_RES_QUANT_READ = 0x4145A,
+            WRN_CANT_READ = 0x4145B,
+            badParameterPair = 0x4145C,
+            invalidParameter = 0x4145D,
 
             ERR_MSP_LASTONE = 0x7FFFffff,
         }
@@ -551,6 +649,105 @@ namespace quasanix.purifier_api
             ERR_DEBUG1 = 8,
             ERR_DEBUG2 = 16,
             ERR_DEBUG3 = 32,
+            ADD_NEW_PROJECT_FROM_EXTERNAL = 4,
+            APPLICATION_ERROR = 1,
+            APPLICATION_MISC_MESSAGES = 4,
+            CONSOLE_INITIALISE_SETTING = 4,
+            CONSOLE_XSDFILE_MISSING = 1,
+            DB1_CREATING_RESFILE_CACHE = 8,
+            DB1_EXTRACT_RESFILE_CACHE = 8,
+            DB1_STREAM_ALREADY_EXISTS = 8,
+            DB3_LOG_PROJECT_STREAM_LOAD = 32,
+            DENOVO_TOOLBOX_ONLY = 2,
+            DSTILL_FORMATOPTIONS_DISPLAY_CHANGED = 4,
+            ERROR_DENOVO_UNASSIGNEDRANGE_FAILURE = 1,
+            ERROR_M_FORMATOPT_CANCELLED = 2,
+            ERROR_M_SETTINGS_CHANGE_QUANT_NEEDS_RELOAD = 2,
+            ERROR_RESULTFILE_EXPORT = 1,
+            ERRS_FRACTION_VALUES_MUST_BE_NUMERIC = 1,
+            ERR_CANNOT_RECONNECT_TASKID = 1,
+            ERR_CORRUPT_QUANT_RESULT_FILE = 1,
+            ERR_DATAFILE_PARSE_FAILED = 1,
+            ERR_DENOVO_ENZYME_NOT_FOUND = 1,
+            ERR_DENOVO_MISSING_CHARGES = 1,
+            ERR_DENOVO_NO_INSTRUMENT = 1,
+            ERR_FAILED_LOGIN_TO_MASCOT = 1,
+            ERR_INVALID_QUANT_COMPONENT_SETTINGS = 1,
+            ERR_LOGGING_TO_FILE = 1,
+            ERR_MDRO_OPENING_PROJECT_FILE = 1,
+            ERR_MDRO_OPEN_PROJECT = 1,
+            ERR_MDRO_PROJECT_LOST_MUTEX = 1,
+            ERR_MSPARSER_ERROR = 1,
+            ERR_NO_LOGGING = 2,
+            ERR_NO_RADAR_DATA = 2,
+            ERR_OPENING_DATAFILE = 1,
+            ERR_OPENING_FILE = 1,
+            ERR_OPERATION_NOT_SUPPORTED = 1,
+            ERR_PROJECT_INVALID = 1,
+            ERR_REMOVE_LOGGER_FAILED = 1,
+            ERR_UNKNOWN = 1,
+            ERR_WFH_TREE = 1,
+            E_INVALID_VALUE_FOR_MODIFICATION = 1,
+            E_PRODUCT_NOT_REGISTERED_ERROR = 1,
+            FOUND_REGISTRY_SETTING = 4,
+            Failure = 1,
+            GENERAL_APP_STARTUP = 4,
+            GENERAL_KEY_VALUE = 4,
+            GUI_SEARCH_TREE = 4,
+            IDS_ERROR_DISTILLERAPI_TABLES_POPULATETABLEDATA = 1,
+            IDS_ERR_PURIFIERTABLE_BADCOLUMNNAME = 1,
+            IDS_HARVESTEREXPORTPEAKLISTS = 4,
+            IDS_PEAKS_LACK_1OVERK0_NEW_MASCOT = 2,
+            IDS_SETSEARCHPRIORITYNOTONSERVER = 2,
+            INITIALISATION_SUCCEEDED = 4,
+            INVALID_DATA_SOURCE = 1,
+            JerichoFilenameNotPresent = 1,
+            LOG_INTERNAL_MESSAGE = 4,
+            MASCOT_APPLICATION = 4,
+            MASCOT_CONFIG_MISSING = 1,
+            MASCOT_SERVER_CONFIG_FILES_UNAVAILABLE = 1,
+            MASPURIFIER_UNCLASSIFIED_ERROR = 1,
+            MDROVERIFICATIONFAILED_SKIP = 2,
+            MISSING_REGISTRY_SETTING = 2,
+            MSMS_QUANT_DEBUG = 8,
+            MSMS_QUANT_FAILURE = 1,
+            MSMS_QUANT_PROGRESS = 4,
+            MSPURIFIER_OPERATION_ABORTED_BY_USER = 4,
+            NODE_REQUIRED_ATTRIBUTE_MISSING = 1,
+            NO_WRITE_PERMISSION = 1,
+            OPERATION_QUEUED = 4,
+            PEPTIDE_SELECT = 4,
+            PF_GENERIC_APP_CLOSE = 4,
+            PROFILING_TIME = 4,
+            PROFILING_WAIT_TIME = 4,
+            PROG_EXPLORERTREESEARCH = 4,
+            PURIFIERERROR_XIC_CALC = 1,
+            PURIFIERMANAGER_GENERAL_FAILURE = 1,
+            PURIFIERMANAGER_TASK_NOT_FOUND = 1,
+            PURIFIER_CHILD_NODE_SORT_IGNORED = 4,
+            PeakDetectionCheckingpeaklists = 4,
+            PeakDetectionMgfIonMobilityExportUnavailable = 2,
+            PrintingPage = 4,
+            Purifier_UTRACE_MODULE_AUTO = 4,
+            QUANTITATION_TOOLBOX_ONLY = 2,
+            QUAN_NORESULTS = 1,
+            QUAN_REPORT_XLW_SCRIPT_MISSING = 1,
+            QUAN_XML_TYPE_NOT_SUPPORTED = 1,
+            RawFilenameNotPresent = 1,
+            TREE_SEARCH = 4,
+            UNABLE_TO_OPEN_PROJECT_FILE = 1,
+            UNSUPPORTED_QUANTITATION_PROTOCOL = 1,
+            USER_NO_PREFERENCES = 2,
+            USER_SYSTEM_CONFIGURATION_WIN7COMPAT = 2,
+            WRAPPER_MS_2arg_RES_QUANT_READ = 1,
+            WRN_CANT_READ = 2,
+            badParameterPair = 1,
+            invalidParameter = 1,
+            ERR_NONE = 0,
+            NO_ERROR = 0,
+            NO_ERROR_CODE = 0,
+            SUCCESS = 0,
+            noError = 0,
             /// <summary>
             /// The end marker has a fatal severity.
             /// </summary>
@@ -633,7 +830,9 @@ namespace quasanix.purifier_api
             /// <summary>The work is not running (yet) </summary>
             Waiting,
             /// <summary>The work is running - without "cancel" button </summary>
-            RunningHideCancel
+            RunningHideCancel,
+            /// <summary>The usual state of running work, with cancel: the same as Running</summary>
+            Default = Running
         }
 
         /// <summary>
@@ -663,6 +862,8 @@ namespace quasanix.purifier_api
         /// </summary>
         public enum PasswordType_e
         {
+            /// <summary>Not a stored password of any kind; it is not saved.</summary>
+            Undefined = -1,
             MASCOT_SECURITY,
             PROXY_SERVER,
             HTTP_AUTHENTICATION

@@ -26,6 +26,8 @@ using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.xic;
 using PurifierApiExtensionMethods;
 using PurifierApiUtils = PurifierApiExtensionMethods.PurifierApiExtensionMethods;
+using VectorString = quasanix.msparser.VectorString;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api
 {
@@ -1192,7 +1194,7 @@ namespace quasanix.purifier_api
                 // parser state needs resetting.
                 if(IsMS1Quantitation == false)
                 {
-                    ((MsParserQuantitationResults as ms_ms2quantitation).excludeProteinPeptideRatioKeys(accession, dbIdx, ratioName, new ms_peptide_quant_key_vector()));
+                    (MsParserQuantitationResults as ms_ms2quantitation).excludeProteinPeptideRatioKeys(accession, dbIdx, ratioName, new ms_peptide_quant_key_vector());
                 }
             }
             if (IsMS1Quantitation == true && ms1QuantResultFiles_ != null && ms1QuantResultFiles_.Count > 0)
@@ -1270,7 +1272,7 @@ namespace quasanix.purifier_api
                 mUserIncludedPeptideRatios_.Remove(key);
                 if (IsMS1Quantitation == false)
                 {
-                    ((MsParserQuantitationResults as ms_ms2quantitation).includeProteinPeptideRatioKeys(accession, dbIdx, ratioName, new ms_peptide_quant_key_vector()));
+                    (MsParserQuantitationResults as ms_ms2quantitation).includeProteinPeptideRatioKeys(accession, dbIdx, ratioName, new ms_peptide_quant_key_vector());
                 }
             }
             if (IsMS1Quantitation == true && ms1QuantResultFiles_ != null && ms1QuantResultFiles_.Count > 0)

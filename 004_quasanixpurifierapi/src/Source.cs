@@ -11,7 +11,7 @@ using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Utils;
 
-using quasanix.purifier_api.PurifierApiExtensionMethods;
+using PurifierApiExtensionMethods;
 
 
 namespace quasanix.purifier_api

@@ -15,6 +15,7 @@ using quasanix.purifier_api.settings;
 using quasanix.purifier_api.resources;
 using PurifierApiExtensionMethods;
 using System.IO;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using mdroapi;
 using quasanix.msparser;
-using quasanix.purifier_api.Annotation.Calc;
 using quasanix.purifier_api.Protein;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.errors;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using quasanix.purifier_api.Rover;
 using quasanix.msparser;
-using quasanix.purifier_api.portability;
 using PurifierApiExtensionMethods;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Fragment;

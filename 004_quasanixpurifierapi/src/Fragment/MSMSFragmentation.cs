@@ -534,7 +534,7 @@ namespace quasanix.purifier_api.Fragment {
         }
         private void setupInternalPeptide() {
             ms_modvector NTermModVec;
-            ReadOnlyCollection<string> mods = searchOptions_.Modifications;
+            var mods = searchOptions_.Modifications;
 
             sequence_ = internalPeptide_.GetPurifierSequence(preferences_.ProjectManager.MascotConfigFiles);
             sequenceString_ = (this.Peptide as PurifierPeptideInternal).Sequence;

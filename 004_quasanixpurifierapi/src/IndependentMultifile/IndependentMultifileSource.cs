@@ -1,19 +1,12 @@
 using System;
 using System.Linq;
 using quasanix.msparser;
-using quasanix.purifier_api.system;
 using quasanix.purifier_api.Sequence;
-using StatisticFunctions;
 using quasanix.purifier_api.Peptide;
-using quasanix.purifier_api.PeakCentroiding;
 using PurifierApiExtensionMethods;
-using quasanix.purifier_api.filehandling;
-using quasanix.purifier_api.portability;
-using quasanix.purifier_api.Analysis;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
 using quasanix.denovo;
-using quasanix.purifier_api.Iso;
 using quasanix.purifier_api;
 
 namespace quasanix.purifier_api.IndependentMultifile

@@ -844,8 +844,8 @@ namespace quasanix.purifier_api.Peptide
             }
 
             // Cached modification names are used without regenerating them.
-            var fixedMods = SearchResult.FixedModifications.GetModificationNames(regenerateNames: false);//cached is OK
-            var varMods = SearchResult.VariableModifications.GetModificationNames(regenerateNames: false);
+            var fixedMods = SearchResult.FixedModifications.GetModificationNames();//cached is OK
+            var varMods = SearchResult.VariableModifications.GetModificationNames();
 
             return GetPurifierSequence(fixedMods, varMods, msctConfig);
         }

@@ -10,26 +10,19 @@ using quasanix.msquantlib;
 using quasanix.purifier_api;
 using quasanix.purifier_api.denovo;
 using quasanix.purifier_api.distillerdata;
-using quasanix.purifier_api.distillerdata.SearchGraphical;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.java;
-using quasanix.purifier_api.MascotServer;
 using quasanix.purifier_api.Rover;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.resources;
-using quasanix.purifier_api.services;
 using SearchOptions = quasanix.purifier_api.distillerdata.SearchOptions;
-using quasanix.purifier_api.fileio;
 using Alphaleonis.Win32.Filesystem;
-using quasanix.purifier_api.fileio.MergeFile;
 
 using MakeableList = System.Collections.Generic.List<quasanix.msparser.ms_identtaskparams>;
-using ProcessableList = System.Collections.Generic.List<quasanix.purifier_api.ProjectElement>;
-using QuantParams = System.Collections.Generic.List<quasanix.msquantlib.QuantParam>;
 using System.Text;
-using quasanix.purifier_api.Exceptions;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
+using vectori = quasanix.msquantlib.vectori;
 
 namespace PurifierApiExtensionMethods
 {
@@ -320,7 +313,6 @@ namespace PurifierApiExtensionMethods
                                 finished = true;
                                 subProjectMonitoringCompleted.Value = true;
                                 break;
-                            case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCEL:
                             case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCELLED:
                             case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_DONE:
                                 finished = true;
@@ -430,7 +422,6 @@ namespace PurifierApiExtensionMethods
                                         }
                                         break;
                                     case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCELLING:
-                                    case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCEL:
                                     case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCELLED:
                                         finishedOrCancelled = true;
                                         subProjectCancelled = true;

@@ -20,6 +20,8 @@ using quasanix.purifier_api.config;
 using quasanix.purifier_api.resources;
 using quasanix.purifier_api.Utils;
 using Path = Alphaleonis.Win32.Filesystem.Path;
+using VectorString = quasanix.msparser.VectorString;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace PurifierApiExtensionMethods
 {
@@ -2661,7 +2663,7 @@ namespace PurifierApiExtensionMethods
                             string tmp;
                             // Unlike the requant check, this treats any threshold change in either
                             // direction as a change.
-                            if (method.isMethodCompatible(updatedMethod, out tmp) != ms_quant_method.incompatibleMethodInfo.METHODS_INFO_COMPATIBLE)
+                            if (method.isMethodCompatible(updatedMethod, out tmp) != ms_quant_method.QuantitationProtocolCompatibility.MP_ERROR_NO_ERROR)
                             {
                                 result = true;
                             }
@@ -3072,7 +3074,7 @@ namespace PurifierApiExtensionMethods
         /// <param name="schemaFile">The schema file.</param>
         /// <param name="connection">The connection.</param>
         /// <returns>True if the umod config file could be read, false otherwise</returns>
-        public static bool ReadFile(this ms_umod_configfile umod, string fileLocation, string schemaFile, ms_connection_settings connection)
+        public static bool ReadFile(this ms_umod_configfile umod, string fileLocation, string schemaFile, ms_connection_settings connection = null)
         {
             if (umod != null)
             {

@@ -42,7 +42,7 @@ using quasanix.purifier_api.Sequence;
 using quasanix.purifier_api.Results;
 using quasanix.purifier_api.tasks;
 using quasanix.purifier_api.legacy;
-using quasanix.purifier_api.Rover.Tolerance;
+using static quasanix.purifier_api.Rover.Tolerance;
 using quasanix.purifier_api.sequencetags;
 using quasanix.purifier_api.denovo;
 
@@ -51,6 +51,9 @@ using Path = Alphaleonis.Win32.Filesystem.Path;
 using Scan = quasanix.purifier_api.Scan;
 using ProcessingOptions = mdroapi.ProcessingOptions;
 using VectorString = quasanix.msparser.VectorString;
+using vectori = quasanix.msparser.vectori;
+using PeakList = quasanix.purifier_api.PeakList;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 
 namespace PurifierApiExtensionMethods
@@ -2706,7 +2709,7 @@ namespace PurifierApiExtensionMethods
                         {
                             Scan scan = source.Scan(index);
                             scan.CacheType2Values();
-                            int precursorIndex = scan.PrecursorId;
+                            int? precursorIndex = scan.PrecursorId;
                             po.CancellationToken.ThrowIfCancellationRequested();
 
                             completedIndexes.Add(index);
@@ -2761,7 +2764,7 @@ namespace PurifierApiExtensionMethods
                                 }
 
                                 Scan scan = source.Scan(index);
-                                int precursorIndex = scan.PrecursorId;
+                                int? precursorIndex = scan.PrecursorId;
 
                                 scan.CacheType2Values();
 
@@ -5254,7 +5257,7 @@ namespace PurifierApiExtensionMethods
         /// <param name="spectrum">spectrum containing data to bin</param>
         /// <param name="binSize">the size of the bins</param>
         /// <returns>pseudo-histogram - list of values with ordinates going up in binSize</returns>
-        public static List<double> BinMoverZ(this Spectrum spectrum, double binSize)
+        public static List<double> BinMoverZ(this quasanix.purifier_api.Spectrum spectrum, double binSize)
         {
             List<double> results = new List<double>();
 

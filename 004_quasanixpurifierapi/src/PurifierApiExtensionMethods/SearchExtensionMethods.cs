@@ -20,6 +20,7 @@ namespace PurifierApiExtensionMethods
     using quasanix.purifier_api.Utils;
 
     using mdroapi;
+    using PeakList = quasanix.purifier_api.PeakList;
 
     using quasanix.purifier_api.resources;
 

@@ -2,8 +2,6 @@ using quasanix.msparser;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Peptide;
 using quasanix.purifier_api.Protein;
-using quasanix.purifier_api.Report;
-using quasanix.purifier_api.tools;
 using PurifierApiExtensionMethods;
 using System.Collections.Generic;
 using System.ComponentModel;

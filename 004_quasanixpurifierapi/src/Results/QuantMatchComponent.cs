@@ -1,7 +1,6 @@
 using quasanix.msparser;
 using quasanix.msquantlib;
 using quasanix.purifier_api.Peptide;
-using quasanix.purifier_api.Proteins;
 using quasanix.purifier_api.Utils;
 using quasanix.purifier_api.xic;
 using PurifierApiExtensionMethods;

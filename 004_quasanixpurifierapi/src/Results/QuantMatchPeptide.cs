@@ -1,6 +1,5 @@
 using quasanix.msquantlib;
 using quasanix.purifier_api.Peptide;
-using quasanix.purifier_api.Proteins;
 using quasanix.purifier_api.xic;
 using PurifierApiExtensionMethods;
 

@@ -2,7 +2,6 @@ using Alphaleonis.Win32.Filesystem;
 using quasanix.msparser;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.Properties;
 using quasanix.purifier_api.resources;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.Utils;

@@ -15,6 +15,7 @@ using quasanix.purifier_api.resources;
 using quasanix.purifier_api.Sequence;
 using quasanix.purifier_api.tasks;
 using PurifierApiExtensionMethods;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api.Results
 {
@@ -211,6 +212,18 @@ namespace quasanix.purifier_api.Results
         /// <param name="accession">Protein accession.</param>
         /// <param name="db">Database number (1-based).</param>
         /// <returns>IPurifierProtein object.</returns>
+        /// <summary>
+        /// The proteins reported as hits of the search (the anchor protein of each hit), only those
+        /// of the named database unless the name is empty.
+        /// </summary>
+        public List<IPurifierProtein> GetReportedProteins(string database)
+        {
+            return Search.AnchorProteins()
+                .Where(p => string.IsNullOrEmpty(database) || p.Database == database)
+                .Cast<IPurifierProtein>()
+                .ToList();
+        }
+
         public IPurifierProtein GetProtein(string accession, int db = 1)
         {
             ms_protein protein = null;

@@ -1,7 +1,7 @@
 namespace quasanix.purifier_api.Rover
 {
    using System;
-   using quasanix.purifier_api.PurifierApiExtensionMethods;
+   using PurifierApiExtensionMethods;
 
    /// <summary>
    /// Implements a tolerance class.

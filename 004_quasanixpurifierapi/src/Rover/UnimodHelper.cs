@@ -3,7 +3,7 @@ namespace quasanix.purifier_api.Rover
    using System;
    using System.Collections.Generic;
    using quasanix.msparser;
-   using quasanix.purifier_api.PurifierApiExtensionMethods;
+   using PurifierApiExtensionMethods;
 
    /// <summary>
    /// Unimod helper

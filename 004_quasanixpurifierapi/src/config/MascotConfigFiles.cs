@@ -35,7 +35,10 @@ namespace quasanix.purifier_api.config {
       Unavailable = 0,
       MascotServer = 1,
       CacheDirectory = 2,
-      RovFile = 4
+      RovFile = 4,
+      // No files were loaded: the server is not used for them.
+      NONE = Unavailable,
+      ServerNotUsed = Unavailable
     };
 
     /// <summary>

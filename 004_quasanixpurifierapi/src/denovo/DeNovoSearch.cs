@@ -10,7 +10,6 @@ using mdroapi;
 using quasanix.msparser;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.io;
 using quasanix.purifier_api.legacy;
 using quasanix.purifier_api.progress;
 using quasanix.purifier_api.sequencetags;

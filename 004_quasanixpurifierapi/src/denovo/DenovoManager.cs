@@ -20,6 +20,7 @@ using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Utils;
 
 using PurifierApiExtensionMethods;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api.denovo
 {
@@ -135,7 +136,7 @@ namespace quasanix.purifier_api.denovo
         allFinishedHandler(owner_.PeakLists, ok);
       // A sub-project of a multi-project is auto-saved only after a run that completed without
       // cancellation or error.
-      if (ok == true && project != null && project.ProjectType == QuantlibProject.PRJ_TYPE.PRJ_MULTI)
+      if (ok == true && project != null && project.ProjectType == quasanix.msquantlib.QuantlibProject.PRJ_TYPE.PRJ_MULTI)
       {
           int sp_index = project.ProjectManager.Projects.IndexOf(project) + 1;
           project.ProjectManager.Multiproject.AutoSaveSubProject(sp_index, false);

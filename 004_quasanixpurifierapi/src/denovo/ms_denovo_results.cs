@@ -7,7 +7,6 @@ using Alphaleonis.Win32.Filesystem;
 using PurifierApiExtensionMethods;
 using quasanix.denovo;
 using quasanix.msparser;
-using quasanix.purifier_api.configModel;
 using quasanix.purifier_api.config;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.legacy;

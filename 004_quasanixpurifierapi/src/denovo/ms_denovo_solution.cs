@@ -16,6 +16,13 @@ namespace quasanix.purifier_api.denovo
     /// </summary>
     public class ms_denovo_solution
     {
+        /// <summary>Whether a solution came from the search with the enzyme rule (GetEnzyme).</summary>
+        public enum Enzyme
+        {
+            NON_ENZYME = (int)ENZYME_APPLY_TYPE.CLE_IGNORE,
+            ENZYME = (int)ENZYME_APPLY_TYPE.CLE_APPLY_CLE
+        }
+
         private int peakListId_;
         private int charge_;
         private ms_denovo_tags allTags_;

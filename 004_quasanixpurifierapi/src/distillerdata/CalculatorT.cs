@@ -1,4 +1,4 @@
-using purifier_api.PurifierApiExtensionMethods;
+using PurifierApiExtensionMethods;
 using System.IO;
 using System.Xml;
 

@@ -1,6 +1,6 @@
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.Protein;
-using purifier_api.PurifierApiExtensionMethods;
+using PurifierApiExtensionMethods;
 using System.IO;
 using System.Xml;
 

@@ -1,5 +1,5 @@
 using quasanix.purifier_api.Protein;
-using purifier_api.PurifierApiExtensionMethods;
+using PurifierApiExtensionMethods;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,23 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using quasanix.purifier_api.debug;
 using quasanix.purifier_api.denovo;
-using quasanix.purifier_api.distillercode;
 using quasanix.purifier_api.errors;
-using quasanix.purifier_api.fileclasses;
-using quasanix.purifier_api.fragmentation;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.processing;
-using quasanix.purifier_api.report;
-using quasanix.purifier_api.reporting;
 using quasanix.msparser;
 using quasanix.msquantlib;
-using quasanix.purifier_protocol_api;
 using PurifierApiExtensionMethods;
 using DataTable = System.Data.DataTable;
-using FileTuple = System.Tuple<int, string, string, System.Collections.Generic.List<quasanix.purifier_api.fileclasses.DistillerFileInfo>>;
-using ms_result_param_list = quasanix.purifier_api.distillercode.ms_result_param_list;
 
 
 namespace quasanix.purifier_api.distillerdata
@@ -175,7 +165,7 @@ namespace quasanix.purifier_api.distillerdata
         internal void ToXML(XmlDocument doc, XmlElement preferences = null)
         {
             // denovotag parent node
-            XmlElement denovo_node = doc.CreateElement("denovotagTab", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            XmlElement denovo_node = doc.CreateElement("denovotagTab", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
             denovo_node.SetAttribute("MissOnePeak", Parameters.GetMISSONEPEAK().ToOneOrZero());
             denovo_node.SetAttribute("DenovoSolutions", Parameters.GetMAXSOLUTIONS() + "");
             denovo_node.SetAttribute("ShowComplement", Parameters.GetSHOWCOMPLEMENT().ToOneOrZero());
@@ -193,7 +183,7 @@ namespace quasanix.purifier_api.distillerdata
             else
                 doc.AppendChild(denovo_node);
 
-            XmlElement rover_so_node = doc.CreateElement("SearchOptions", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            XmlElement rover_so_node = doc.CreateElement("SearchOptions", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
             rover_so_node.SetAttribute("PepUnit", Parameters.GetTOLU());
             // The fixed values here fill the shared search options layout; de novo has no
             // database, decoy or quantitation settings of its own.
@@ -213,7 +203,7 @@ namespace quasanix.purifier_api.distillerdata
 
             denovo_node.AppendChild(rover_so_node);
 
-            XmlElement dtag_mods = doc.CreateElement("Modifications", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            XmlElement dtag_mods = doc.CreateElement("Modifications", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
             dtag_mods.SetAttribute("ICAT", "0");
             rover_so_node.AppendChild(dtag_mods);
 
@@ -223,7 +213,7 @@ namespace quasanix.purifier_api.distillerdata
                 // a count of 3 it asks for names 1, 2 and 3.
                 for (int index = Parameters.GetNUMFIXEDMODS(), i = 1; i <= index; i++)
                 {
-                    XmlElement dtagmod = doc.CreateElement("Mod", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+                    XmlElement dtagmod = doc.CreateElement("Mod", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
                     dtagmod.SetAttribute("Name", Parameters.GetFixedModsName(i));
                     dtagmod.SetAttribute("type", "fix");
                     dtag_mods.AppendChild(dtagmod);
@@ -233,7 +223,7 @@ namespace quasanix.purifier_api.distillerdata
             {
                 for (int index = Parameters.GetNUMVARMODS(), i = 1; i <= index; i++)
                 {
-                    XmlElement dtagmod = doc.CreateElement("Mod", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+                    XmlElement dtagmod = doc.CreateElement("Mod", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
                     dtagmod.SetAttribute("Name", Parameters.GetVarModsName(i));
                     dtagmod.SetAttribute("type", "var");
                     dtag_mods.AppendChild(dtagmod);
@@ -436,7 +426,7 @@ namespace quasanix.purifier_api.distillerdata
         /// this object into it.  That is the values are not saved as a new node.</param>
         internal void ToXML(XmlDocument doc, XmlElement preferences = null)
         {
-            XmlElement fragment_node = doc.CreateElement("fragmentTab", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            XmlElement fragment_node = doc.CreateElement("fragmentTab", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
 
             // Tooltip and Label are escaped on write and unescaped on read so that any character
             // survives as an attribute value.
@@ -450,8 +440,8 @@ namespace quasanix.purifier_api.distillerdata
             else
                 doc.AppendChild(fragment_node);
 
-            FragmentationOptions.ToXML(doc, fragment_node, "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
-            MMLayout.ToXML(doc, fragment_node, "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            FragmentationOptions.ToXML(doc, fragment_node, "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
+            MMLayout.ToXML(doc, fragment_node, "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
 
         }
 
@@ -606,7 +596,7 @@ namespace quasanix.purifier_api.distillerdata
         /// this object into it.  That is the values are not saved as a new node.</param>
         internal void ToXML(XmlDocument doc, XmlElement preferences = null)
         {
-            XmlElement digest_node = doc.CreateElement("digestTab", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            XmlElement digest_node = doc.CreateElement("digestTab", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
             // The element is attached before its attributes are set; the order does not change the
             // output.
             if (preferences != null)
@@ -618,7 +608,7 @@ namespace quasanix.purifier_api.distillerdata
             digest_node.SetAttribute("clrLine", ClrLine + "");
             digest_node.SetAttribute("clrPeak", ClrPeak + "");
 
-            SearchOptions.ToXML(doc, digest_node, "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            SearchOptions.ToXML(doc, digest_node, "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
         }
 
         /// <summary>
@@ -715,8 +705,8 @@ namespace quasanix.purifier_api.distillerdata
         internal void ToXML(XmlDocument doc, XmlElement preferences)
         {
             // node
-            XmlElement processingOption_node = doc.CreateElement("processingOptionTab", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
-            XmlElement associations_node = doc.CreateElement("Associations", "http://www.vendor.example/xmlns/schema/distiller_preferences_1");
+            XmlElement processingOption_node = doc.CreateElement("processingOptionTab", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
+            XmlElement associations_node = doc.CreateElement("Associations", "http://www.quasanix.com/xmlns/schema/distiller_preferences_1");
             processingOption_node.AppendChild(associations_node);
 
             // The preferences element is required; passing null throws, because this tab has no

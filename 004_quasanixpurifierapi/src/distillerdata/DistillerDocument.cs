@@ -1,5 +1,5 @@
 using quasanix.purifier_api.internalclasses;
-using purifier_api.PurifierApiExtensionMethods;
+using PurifierApiExtensionMethods;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

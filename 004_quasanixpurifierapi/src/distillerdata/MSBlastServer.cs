@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using quasanix.purifier_api.internalclasses;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier_api.distillerdata
 {

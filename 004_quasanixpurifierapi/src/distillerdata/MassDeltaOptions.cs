@@ -6,8 +6,8 @@ using System.Runtime.CompilerServices;
 using System.Xml;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.internalinterfaces;
 using Alphaleonis.Win32.Filesystem;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier_api.distillerdata
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using quasanix.purifier_api.internalclasses;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier_api.distillerdata
 {

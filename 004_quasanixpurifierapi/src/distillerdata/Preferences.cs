@@ -1,4 +1,4 @@
-using purifier_api.PurifierApiExtensionMethods;
+using PurifierApiExtensionMethods;
 using System.Linq;
 using System.Xml;
 

@@ -9,7 +9,6 @@ using quasanix.msparser;
 
 using PurifierApiExtensionMethods;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.processing;
 
 
 

@@ -9,10 +9,8 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Xml.Schema;
 
-using Win32;
 using quasanix.msparser;
 using quasanix.msquantlib;
-using quasanix.purifier_api.datastructures;
 using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.settings;
 using quasanix.purifier_api.internalclasses;
@@ -229,7 +227,7 @@ namespace quasanix.purifier_api.internalclasses
 
                     // Full-path, case-insensitive comparison, so that "C:\X\Temp" and "c:\x\temp\"
                     // count as the same folder and the fallback logic is skipped.
-                    if (!PurifierApiExtensionMethods.ExtensionMethods.EqualsIgnoreCase(Path.GetFullPath(cacheDirectory_), Path.GetFullPath(programDataTempFolder)))
+                    if (!ExtensionMethods.EqualsIgnoreCase(Path.GetFullPath(cacheDirectory_), Path.GetFullPath(programDataTempFolder)))
                     {
                         if (!Directory.Exists(cacheDirectory_) || !FileUtils.HaveWriteAccessToFolder(cacheDirectory_))
                         {

@@ -42,10 +42,10 @@ namespace quasanix.purifier_api.internalclasses
 				string executable;
 				// Starts from the built-in default, so a missing ini file, a missing key or a
 				// failed read all return the default.
-				Settings.PurifierSettings.GetDefaultSettings().TryGetStringValue(language, out executable);
+				PurifierSettings.GetDefaultSettings().TryGetStringValue(language, out executable);
 				if (Alphaleonis.Win32.Filesystem.File.Exists(IniFileLocation))
 				{
-					Settings.PurifierSettings.ReportingIniMutex.WaitOne();
+					PurifierSettings.ReportingIniMutex.WaitOne();
 					try
 					{
 						var file = new ms_ini_file(IniFileLocation, true);
@@ -61,7 +61,7 @@ namespace quasanix.purifier_api.internalclasses
 					}				
 					finally
 					{
-						Settings.PurifierSettings.ReportingIniMutex.ReleaseMutex();
+						PurifierSettings.ReportingIniMutex.ReleaseMutex();
 					}
 				}
 				return executable;
@@ -79,7 +79,7 @@ namespace quasanix.purifier_api.internalclasses
 			if (language == PurifierSettings.SettingsNames_e.PythonExecutablePath ||
 			    language == PurifierSettings.SettingsNames_e.RExecutablePath)
 			{
-				Settings.PurifierSettings.ReportingIniMutex.WaitOne();
+				PurifierSettings.ReportingIniMutex.WaitOne();
 
 				try
 				{
@@ -95,7 +95,7 @@ namespace quasanix.purifier_api.internalclasses
 				}		
 				finally
 				{
-					Settings.PurifierSettings.ReportingIniMutex.ReleaseMutex();
+					PurifierSettings.ReportingIniMutex.ReleaseMutex();
 				}
 			}
 			return false;

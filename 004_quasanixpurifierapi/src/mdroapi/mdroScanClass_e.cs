@@ -16,6 +16,9 @@ namespace mdroapi
 		mdroScanClassNG,
 		mdroScanClassSIM,
 		mdroScanClassSRM,
-		mdroScanClassCalib
+		mdroScanClassCalib,
+		mdroScanClassNormal = mdroScanClassMS,
+		mdroScanClassSurvey = mdroScanClassMS,
+		mdroScanClassFTMS = mdroScanClassCalib + 1
 	}
 }

@@ -12,6 +12,13 @@ namespace mdroapi
 		mdroScanTypeMS,
 		mdroScanTypeZoom,
 		mdroScanTypeMSMS,
-		mdroScanTypeMSX
+		mdroScanTypeMSX,
+		mdroScanTypeSurvey = mdroScanTypeMS,
+		mdroScanTypeSAPrecursor = mdroScanTypeZoom,
+		mdroScanTypeSAFragment = mdroScanTypeMSMS,
+		mdroScan_ExperimentalPMF = mdroScanTypeMS,
+		mdroScan_ExperimentalMSMS = mdroScanTypeMSMS,
+		mdroScan_Merged = mdroScanTypeMSX + 1,
+		mdroScan_ICR = mdroScanTypeMSX + 2
 	}
 }

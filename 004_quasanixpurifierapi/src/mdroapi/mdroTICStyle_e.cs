@@ -11,6 +11,8 @@ namespace mdroapi
 		mdroTICStyleAuto,
 		mdroTICStyleStandard,
 		mdroTICStyleRaw,
-		mdroTICStyleAnalyst
+		mdroTICStyleAnalyst,
+		mdroTICStyleInterpolated = mdroTICStyleStandard,
+		mdroTICStyleSparse = mdroTICStyleRaw
 	}
 }

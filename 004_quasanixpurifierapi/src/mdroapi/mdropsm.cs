@@ -182,14 +182,14 @@ namespace mdroapi
     }
 
     [ComImport, TypeIdentifier, Guid("E2707C3B-6AA1-4F00-A441-0F355C1774E1")]
-    public interface ISpectrum
+    public partial interface ISpectrum
     {
         /// <summary>
         /// This returns a VARIANT, usually holding an array. Its element layout is defined by the
         /// engine and should not be assumed from here.
         /// </summary>
         [DispId(9)]
-        object _XYValues { [return: MarshalAs(UnmanagedType.Struct)] [MethodImpl(MethodImplOptions.InternalCall), DispId(9)] get; }
+        dynamic _XYValues { [return: MarshalAs(UnmanagedType.Struct)] [MethodImpl(MethodImplOptions.InternalCall), DispId(9)] get; }
     }
 
     [ComImport, Guid("431A2E94-CA77-42EA-A0AC-9711D5A95F87"),
@@ -252,7 +252,7 @@ namespace mdroapi
         /// dispatch table, so the two do not clash.
         /// </summary>
         [DispId(9)]
-        object _XYValues { [return: MarshalAs(UnmanagedType.Struct)] [MethodImpl(MethodImplOptions.InternalCall), DispId(9)] get; }
+        dynamic _XYValues { [return: MarshalAs(UnmanagedType.Struct)] [MethodImpl(MethodImplOptions.InternalCall), DispId(9)] get; }
     }
 
     /// <summary>
@@ -315,6 +315,8 @@ namespace mdroapi
     {
         mdroIonPolarityNeg = 1,
         mdroIonPolarityPos = 0,
+        mdroIonPolarityPositive = mdroIonPolarityPos,
+        mdroIonPolarityNegative = mdroIonPolarityNeg,
         /// <summary>
         /// As above, zero means positive, so an uninitialised value is not unknown.
         /// </summary>
@@ -386,7 +388,10 @@ namespace mdroapi
         mdroPeakFitMethodIsotope = 0,
         mdroPeakFitMethodSingle = 1,
         mdroPeakFitMethodVendorAnalystWiff = 2,
-        mdroPeakFitMethodVendorMassLynxMSE = 3
+        mdroPeakFitMethodVendorMassLynxMSE = 3,
+        mdroPeakFitMethodNone = -1,
+        mdroPeakFitMethodIsotopeDistribution = mdroPeakFitMethodIsotope,
+        mdroPeakFitMethodProfile = mdroPeakFitMethodSingle
     }
 
     [Guid("A1A44C83-8B3C-45D8-A79F-ECF215F9CF05")]
@@ -447,7 +452,8 @@ namespace mdroapi
         /// InProgress is 0, so a freshly defaulted status reads as in progress rather than unknown.
         /// </summary>
         mdroProcessingStatusInProgress = 0,
-        mdroProcessingStatusUnknown = -1
+        mdroProcessingStatusUnknown = -1,
+        mdroProcessingStatusWaiting = 4
     }
 
     [Guid("97C2F863-A916-48A1-A5F8-27968990E4FA")]

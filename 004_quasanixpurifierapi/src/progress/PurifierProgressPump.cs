@@ -8,6 +8,7 @@ using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.resources;
 using quasanix.purifier_api.tasks;
+using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 
 namespace quasanix.purifier_api.progress
 {
@@ -335,6 +336,11 @@ namespace quasanix.purifier_api.progress
 		/// <param name="message">The message to display next to the progress bar if any.</param>
 		/// <param name="status">Abnormal completion status</param>
 		/// <returns>False if the progress task is not recognised.</returns>
+		public bool UpdateProgress(long id, int task, short taskCompleted, short totalCompleted)
+		{
+			return UpdateProgress(id, task, taskCompleted, totalCompleted, false, string.Empty, ProgressStatus.Running);
+		}
+
 		public bool UpdateProgress(long id, int task, short taskCompleted, short totalCompleted, bool indeterminate, string message, ProgressStatus status)
 		{
 			if (mProgressItems_.ContainsKey(id))

@@ -109,6 +109,11 @@ namespace quasanix.purifier_api.progress
         /// <param name="indeterminate">whether to show indeterminate progress</param>
         /// <param name="message">optional message to be shown when updating</param>
         /// <param name="status">status for example: cancelled, running etc</param>
+        public void UpdateProgress(int task, int taskCompleted, int totalCompleted, bool indeterminate = false, string message = "")
+        {
+            UpdateProgress(task, (short)taskCompleted, (short)totalCompleted, indeterminate, message, ProgressStatus.Running);
+        }
+
         public void UpdateProgress(int task, short taskCompleted, short totalCompleted,
             bool indeterminate, string message, ProgressStatus status)
         {
@@ -205,6 +210,11 @@ namespace quasanix.purifier_api.progress
         /// <param name="taskPercentageCompleted">
         /// the percentage completion of the task, used internally for logging
         /// </param>
+        public void UpdateProgressIndeterminate()
+        {
+            UpdateProgressIndeterminate(string.Empty, ProgressStatus.Running);
+        }
+
         public void UpdateProgressIndeterminate(string message, ProgressStatus status, short taskPercentageCompleted = -1)
         {
             try

@@ -124,13 +124,13 @@ namespace quasanix.purifier_api.sequencetags
         internal void ToXML(XmlDocument doc, XmlElement tag)
         {
             System.Xml.XmlElement peakListTag = doc.CreateElement("PeakList",
-                                                                    "http://www.vendor.example/xmlns/schema/distiller_sequencetags_1");
+                                                                    "http://www.quasanix.com/xmlns/schema/distiller_sequencetags_1");
             tag.AppendChild(peakListTag);
             peakListTag.SetAttribute("type", this.PeakListType == SequenceTagPeakListType_e.left ? "left" : "right");
             foreach (ms_sequencetag_peak peak in this)
             {
                 System.Xml.XmlElement pt = doc.CreateElement("Peak",
-                                                             "http://www.vendor.example/xmlns/schema/distiller_sequencetags_1");
+                                                             "http://www.quasanix.com/xmlns/schema/distiller_sequencetags_1");
                 pt.SetAttribute("Miss", peak.Miss.ToString());
                 // The m/z value is written through ToBase64, while Miss, Nodes and Virt are
                 // written as plain integer text.

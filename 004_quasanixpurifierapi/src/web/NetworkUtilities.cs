@@ -366,7 +366,7 @@ namespace quasanix.purifier_api.web
                         // A live session is reused only when a quick build-only server test
                         // reports ready; otherwise the full test below is forced even though the
                         // session still passes the check.
-                        if (MascotServer.Test(buildOnly: true) != MascotServer.ServerStatus_e.msStatusReady)
+                        if (MascotServer.Test(ignoreLastStatus: false) != MascotServer.ServerStatus_e.msStatusReady)
                         {
                             forceTest = true;
                         }
@@ -387,7 +387,7 @@ namespace quasanix.purifier_api.web
 
                 // The server is tested in build-only mode unless the branch above forced a full
                 // test.
-                MascotServer.ServerStatus_e status = MascotServer.Test(buildOnly: !forceTest);
+                MascotServer.ServerStatus_e status = MascotServer.Test(ignoreLastStatus: forceTest);
                 if (status == MascotServer.ServerStatus_e.msStatusWrongVersion)
                 {
                     LastLoginResultCode = ms_http_client.LoginResultCode.LOGIN_FAIL;

@@ -6,7 +6,6 @@ using System.Text;
 using PurifierApiExtensionMethods;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.internalclasses;
-using quasanix.purifier_api.threading;
 using quasanix.purifier_api.Utils;
 using mdroapi;
 

@@ -39,6 +39,17 @@ namespace quasanix.msparser
             return Bag.Get<int>("loadedsearchindex");
         }
 
+        public int getQuantCount()
+        {
+            return Bag.Count("quant");
+        }
+
+        /// <summary>The quantitation added by addQuant, numbered from 1; null outside 1..getQuantCount().</summary>
+        public ms_distiller_data_quant getQuant(int number)
+        {
+            return number >= 1 && number <= Bag.Count("quant") ? new ms_distiller_data_quant((string)Bag.List("quant")[number - 1], number - 1) : null;
+        }
+
         public ms_distiller_data_quant getQuantForSearch(string taskId)
         {
             return Bag.Get<ms_distiller_data_quant>("quantforsearch", taskId);

@@ -123,6 +123,12 @@ namespace quasanix.msparser
         }
 
         /// <summary>Hands the message to every registered handler when its level is set for its source.</summary>
+        public void logMessage(Level_e level, Source_e source, uint msgId, string text, int contextId = 0, [CallerFilePath] string srcFileName = "", [CallerLineNumber] int srcFileLineNum = 0)
+        {
+            logMessage(level, source, (int)msgId, text, srcFileName, srcFileLineNum, contextId);
+        }
+
+        /// <summary>Hands the message to every registered handler when its level is set for its source.</summary>
         public void logMessage(Level_e level, Source_e source, int msgId, string text, string srcFileName, int srcFileLineNum, int contextId = 0)
         {
             if (!IsLogLevelSet(level, source))

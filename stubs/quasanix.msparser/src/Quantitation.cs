@@ -301,9 +301,9 @@ namespace quasanix.msparser
             return Bag.Get<int>("statu");
         }
 
-        public int getValue()
+        public double getValue()
         {
-            return Bag.Get<int>("value");
+            return Bag.Get<double>("value");
         }
 
         public bool isSet()
@@ -966,6 +966,11 @@ namespace quasanix.msparser
         public ms_quant_method getMethodByNumber(int number)
         {
             return Bag.Get<ms_quant_method>("method", number);
+        }
+
+        public ms_quant_method getMethodByNumber(uint number)
+        {
+            return getMethodByNumber((int)number);
         }
 
         public int getNumberOfMethods()
