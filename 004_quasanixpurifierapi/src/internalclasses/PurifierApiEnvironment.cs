@@ -903,7 +903,7 @@ namespace quasanix.purifier_api.internalclasses
             stb_ = ms_purifierlic.getLicensedFeatures().isFeatureLicensed(ms_purifierlic.Feature_e.SearchToolbox);
             qtb_ = ms_purifierlic.getLicensedFeatures().isFeatureLicensed(ms_purifierlic.Feature_e.QuantitationToolbox);
             dtb_ = ms_purifierlic.getLicensedFeatures().isFeatureLicensed(ms_purifierlic.Feature_e.DistillerDaemon);
-            var licFeatures = Enum.GetValues(typeof(ms_purifierlic.Feature_e)).Cast<ms_purifierlic.Feature_e>();
+            var licFeatures = Enum.GetValues(typeof(ms_purifierlic.Feature_e)).Cast<ms_purifierlic.Feature_e>().Distinct().Where(f => ms_purifierlic.getLicensedFeatures().isFeatureLicensed(f));
             var licFeatureBuilder = new StringBuilder();
             var stringFormat = "{0}{1}";
             foreach (var feature in licFeatures)

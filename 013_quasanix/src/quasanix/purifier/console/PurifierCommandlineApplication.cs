@@ -243,7 +243,7 @@ namespace quasanix.purifier.console
 				{
 					// Without /s, the preferences path comes from the default settings. It is only
 					// applied later if it is non-blank and the file exists.
-					string defaultPreferencesFile = PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.RSTPreferencesFile);
+					string defaultPreferencesFile = PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.RstFileLocation);
 					preferencesFile_ = defaultPreferencesFile;
 				}
 			}
@@ -275,7 +275,7 @@ namespace quasanix.purifier.console
 					if (!string.IsNullOrWhiteSpace(cmd_.UserName) && purifierManager_.MascotServer != null)
 					{
 						PurifierPasswordManager.GetPasswordManager()
-							.AddPassword(PasswordType_e.MascotUserAuthentication,
+							.AddPassword(PasswordType_e.MASCOT_SECURITY,
 										 purifierManager_.MascotServer.ServerWithoutCGI(),
 										 cmd_.UserName, cmd_.Password);
 
@@ -289,7 +289,7 @@ namespace quasanix.purifier.console
                     // is never null.
                     if (!cmd_.WebserverUsername.IsNullOrWhiteSpace() && purifierManager_.MascotServer != null)
                         {
-                        quasanix.purifier_api.settings.PurifierPasswordManager.GetPasswordManager().AddPassword(quasanix.purifier_api.settings.PasswordType_e.IntranetAuthentication,purifierManager_.MascotServer.ServerWithoutCGI(),cmd_.WebserverUsername,!cmd_.WebserverPassword.IsNullOrWhiteSpace() ? cmd_.WebserverPassword : string.Empty);
+                        quasanix.purifier_api.settings.PurifierPasswordManager.GetPasswordManager().AddPassword(quasanix.purifier_api.settings.PasswordType_e.HTTP_AUTHENTICATION,purifierManager_.MascotServer.ServerWithoutCGI(),cmd_.WebserverUsername,!cmd_.WebserverPassword.IsNullOrWhiteSpace() ? cmd_.WebserverPassword : string.Empty);
                         }
                         
 					if (!cmd_.SessionId.IsNullOrWhiteSpace())
@@ -301,7 +301,7 @@ namespace quasanix.purifier.console
 
                     // Begin check for same search parameters
                     //
-                    using (SilentProgressWrapper wrapper = new SilentProgressWrapper(1))
+                    using (SilentProgressWrapper wrapper = new SilentProgressWrapper(1, TaskNames.TASK_MERGE_MASCOT_RESULTS))
                     {
                         List<Search> searches = new List<Search>();
                         Dictionary<string, string> commonSearchParameters = null;
@@ -411,7 +411,7 @@ namespace quasanix.purifier.console
 						purifierManager_.MascotServer.Username = cmd_.UserName;
 
 						PurifierPasswordManager.GetPasswordManager()
-							.AddPassword(PasswordType_e.MascotUserAuthentication,
+							.AddPassword(PasswordType_e.MASCOT_SECURITY,
 										 purifierManager_.MascotServer.ServerWithoutCGI(),
 										 cmd_.UserName, cmd_.Password);
 					}
@@ -421,10 +421,10 @@ namespace quasanix.purifier.console
                         
                     if (!cmd_.WebserverUsername.IsNullOrWhiteSpace() && purifierManager_.MascotServer != null)
                         {
-                        quasanix.purifier_api.settings.PurifierPasswordManager.GetPasswordManager().AddPassword(quasanix.purifier_api.settings.PasswordType_e.IntranetAuthentication,purifierManager_.MascotServer.ServerWithoutCGI(),cmd_.WebserverUsername,!cmd_.WebserverPassword.IsNullOrWhiteSpace() ? cmd_.WebserverPassword : string.Empty);
+                        quasanix.purifier_api.settings.PurifierPasswordManager.GetPasswordManager().AddPassword(quasanix.purifier_api.settings.PasswordType_e.HTTP_AUTHENTICATION,purifierManager_.MascotServer.ServerWithoutCGI(),cmd_.WebserverUsername,!cmd_.WebserverPassword.IsNullOrWhiteSpace() ? cmd_.WebserverPassword : string.Empty);
                         // The GetPassword call pushes the intranet credentials into the COM
                         // password manager, not just the managed one.
-                        quasanix.purifier_api.settings.PurifierPasswordManager.GetPasswordManager().GetPassword(quasanix.purifier_api.settings.PasswordType_e.IntranetAuthentication,purifierManager_.MascotServer.ServerWithoutCGI(),"",true); // Apply to COM password manager
+                        quasanix.purifier_api.settings.PurifierPasswordManager.GetPasswordManager().GetPassword(quasanix.purifier_api.settings.PasswordType_e.HTTP_AUTHENTICATION,purifierManager_.MascotServer.ServerWithoutCGI(),"",true); // Apply to COM password manager
                         }
                         
 					if (!cmd_.SessionId.IsNullOrWhiteSpace())
@@ -434,7 +434,7 @@ namespace quasanix.purifier.console
 
 					// MascotServer is dereferenced here before the null check on the next lines,
 					// so a project without a server throws at this point.
-					if (purifierManager_.MascotServer.LastKnownStatus != MascotServer.ServerStatus_e.Success)
+					if (purifierManager_.MascotServer.LastKnownStatus != MascotServer.ServerStatus_e.msStatusReady)
 					{
 						if (purifierManager_.MascotServer != null && purifierManager_.MascotServer.Connection != null)
 						{
@@ -575,7 +575,7 @@ namespace quasanix.purifier.console
 
                             if (!cmd_.WebserverUsername.IsNullOrWhiteSpace())
                             {
-                                PurifierPasswordManager.GetPasswordManager().AddPassword(PasswordType_e.IntranetAuthentication,existingServer.ServerWithoutCGI(),cmd_.WebserverUsername,!cmd_.WebserverPassword.IsNullOrWhiteSpace() ? cmd_.WebserverPassword : string.Empty);
+                                PurifierPasswordManager.GetPasswordManager().AddPassword(PasswordType_e.HTTP_AUTHENTICATION,existingServer.ServerWithoutCGI(),cmd_.WebserverUsername,!cmd_.WebserverPassword.IsNullOrWhiteSpace() ? cmd_.WebserverPassword : string.Empty);
                             }
 
                             // The resolved server becomes the default, because the download client
@@ -588,7 +588,7 @@ namespace quasanix.purifier.console
                             senderArgs["projectmanager"] = purifierManager_;
                             Worker mascotSearchTask = new Worker(true, false);
                             mascotSearchTask.DoWork += new DoWorkEventHandler(msclient.DoWork_DownloadExistingResult);
-                            WorkerJob searchLookupJob = new WorkerJob(mascotSearchTask, senderArgs, 1, TaskNames.TASK_SUBMITMASCOTSEARCH, WorkerJob.ThreadSettings.Queue);
+                            WorkerJob searchLookupJob = new WorkerJob(mascotSearchTask, senderArgs, 1, TaskNames.TASK_SUBMITMASCOTSEARCH, WorkerJob.ThreadSettings.QUEUE_MTA_THREAD);
                             WorkerJobQueue.GetDefaultWorkerJobQueue().QueueWorker(searchLookupJob);
 
                             // Polls once a second until the queued download finishes. There is no
@@ -763,7 +763,7 @@ namespace quasanix.purifier.console
                                 EnumerationExtensions.GetErrorString(ErrorCodes_e.ERROR_DENOVO_UNASSIGNEDRANGE_FAILURE, "project"));
                         }					
                     }
-                    else if (cmd_.DenovoRange == PurifierCommandlineOptions.DenovoRange_e.SpecifiedRange)
+                    else if (cmd_.DenovoRange == PurifierCommandlineOptions.DenovoRange_e.Range)
                     {
                         // Start and end are swapped if given in reverse. For example, scans 500
                         // and 200 give the range 200–500.
@@ -782,7 +782,7 @@ namespace quasanix.purifier.console
 
                     EnqueDenovoQueriesHandler getPeaklist =
                         (Project owner, int index, int precursorIndex, ref QueueWrapper<KeepAliveWrapper<DenovoQuery>> queue, DenovoEngine[] engines) =>
-                            owner.PeakLists.PreparePeakListForDenovo(index, precursorIndex, ref queue, engines);
+                            owner.PeakLists.PreparePeakListForDenovo(index, precursorIndex, queue, engines);
 
                     // The task signals completion through this flag. The All path sets it from the
                     // async finished callback, not when the task body returns.
@@ -804,7 +804,7 @@ namespace quasanix.purifier.console
                             else
                             {
                                 bool? success = null;
-                                project.DeNovoPeakListsQueue(peaklistQueue, getPeaklist, null, ref success);
+                                project.DeNovoPeakListsQueue(peaklistQueue, getPeaklist, null, out success);
                                 finished.Value = true;
                             }
                         });
@@ -897,7 +897,7 @@ namespace quasanix.purifier.console
                     using (TemporaryFile tempFile = new TemporaryFile(".tmp"))
                     {
                         ReportingMethods.CreateReportOptions(purifierManager_, activeSearch, report, cmd_.QuantitationExportFilename, tempFile.FilePath);
-                        uint errorCode = report.RunReport(tempFile.FilePath);
+                        int errorCode = report.RunReport(tempFile.FilePath);
                         if (errorCode != 0)
                             lastErrorMessage_ = new Tuple<int, string>(report.getLastError(), report.getLastErrorString());
                     }
@@ -995,7 +995,7 @@ namespace quasanix.purifier.console
                                 }
                             }
                             XmlExportResponse_e response = search.QuantitationResults.SaveXmlReport(tempFile.FilePath, completeXml, true);
-                            if (response == XmlExportResponse_e.Success)
+                            if (response == XmlExportResponse_e.OK)
                             {
                                 try
                                 {
@@ -1056,17 +1056,17 @@ namespace quasanix.purifier.console
                             true,//ALWAYS
                             true);
 
-                        if (response != XmlExportResponse_e.Success)
+                        if (response != XmlExportResponse_e.OK)
                         {
-                            if (response == XmlExportResponse_e.NORESULTS)
+                            if (response == XmlExportResponse_e.FAILED_NO_QUANTITATION_DATA)
                             {
                                 lastErrorMessage_ = ErrorCodes_e.QUAN_NORESULTS.ToErrorTuple();
                             }
-                            else if (response == XmlExportResponse_e.MS1PrecursorProtocol)
+                            else if (response == XmlExportResponse_e.FAILED_NOT_MS1_QUANTITATION_DATA)
                             {
                                 lastErrorMessage_ = ErrorCodes_e.QUAN_XML_TYPE_NOT_SUPPORTED.ToErrorTuple();
                             }
-                            else if (response == XmlExportResponse_e.UnknownError)
+                            else if (response == XmlExportResponse_e.FAILED_ERROR)
                             {
                                 //_msp error code and string used
                                 lastErrorMessage_ = new Tuple<int, string>(activeSearch.getLastError(), activeSearch.getLastErrorString());
@@ -1130,7 +1130,7 @@ namespace quasanix.purifier.console
                 null, 
                 4, 
                 "Quantitation", 
-                PurifierApiEnvironment.IsMDRONTA.GetValueOrDefault() == true ? WorkerJob.ThreadSettings.BackgroundQueue : WorkerJob.ThreadSettings.Thread);
+                PurifierApiEnvironment.IsMDRONTA.GetValueOrDefault() == true ? WorkerJob.ThreadSettings.QUEUE_MTA_THREAD : WorkerJob.ThreadSettings.RUN_IMMEDIATELY_STA_THREAD);
 
             WorkerJobQueue.GetDefaultWorkerJobQueue().QueueWorker(quantitationJob);
 
@@ -1185,7 +1185,7 @@ namespace quasanix.purifier.console
             else if (purifierManager_.LoadedSearch.DatabaseNames.Contains(cmd_.QuantitationRange))
             {
                 // A null result here is replaced below, because Quantitate still runs.
-                if (!purifierManager_.LoadedSearch.GetProteinRangesForDatabase(cmd_.QuantitationRange, ref proteinRanges))
+                if (!purifierManager_.LoadedSearch.GetProteinRangesForDatabase(cmd_.QuantitationRange, out proteinRanges))
                     args.Result = null;
             }
             else
@@ -1356,7 +1356,7 @@ namespace quasanix.purifier.console
 
 			if (commandLineOptions.IsGetReportList)
 			{
-				List<ReportScript> reportScripts = ReportScript.GetAllReportScripts(RemoveDuplicateNames: true);
+				List<ReportScript> reportScripts = ReportScript.GetAllReportScripts(excludeInvalidScripts: true);
 				StringBuilder list = new StringBuilder();
                 // The protocol filter is lower-cased and trimmed. An empty filter lists every
                 // report.
@@ -1478,7 +1478,7 @@ namespace quasanix.purifier.console
 		/// </summary>
 		internal static bool? MDROVerifyFailed(string path)
 		{
-            if (PurifierSettings.GetDefaultSettings().GetBoolValue(PurifierSettings.SettingsNames_e.PurifierVerifyStreamsDontPromptBeforeRecovery))
+            if (PurifierSettings.GetDefaultSettings().GetBoolValue(PurifierSettings.SettingsNames_e.CMDAppRawVerificationFailWarning))
             {
                 ms_loggingmonitor.getDefaultMonitor().logMessage(quasanix.msparser.ms_loggingmonitor.Level_e.warning, quasanix.msparser.ms_loggingmonitor.Source_e.os_win32,
                     (int)ErrorCodes_e.MDROVERIFICATIONFAILED_SKIP, EnumerationExtensions.GetErrorString(ErrorCodes_e.MDROVERIFICATIONFAILED_SKIP, path));
