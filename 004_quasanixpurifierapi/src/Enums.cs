@@ -86,7 +86,15 @@ namespace quasanix.purifier_api
         USERNAME,
         USERID,
         SUBCLUSTER,
-        CROSSLINKING
+        CROSSLINKING,
+        // Fields of the search form that only the desktop program sets or reads.
+        ACQUISITION,
+        CLIENTUSERID,
+        EXTSEARCH,
+        PMF_SOURCE,
+        QUERYTAGS,
+        sqfile,
+        search_osased_ims_extended
     }
 
 
@@ -101,6 +109,8 @@ namespace quasanix.purifier_api
         [EnumAltVal("Normal")] NORMAL = 0,
         [EnumAltVal("Above Normal")] ABOVE_NORMAL = -10,
         [EnumAltVal("High")] HIGH = -20,
+        SEARCH_PRIORITY_20 = LOW, SEARCH_PRIORITY_10 = BELOW_NORMAL, SEARCH_PRIORITY_0 = NORMAL,
+        SEARCH_PRIORITY_MINUS_10 = ABOVE_NORMAL, SEARCH_PRIORITY_MINUS_20 = HIGH
     }
 
 
@@ -127,6 +137,7 @@ namespace quasanix.purifier_api
         Sciex,
         Shimadzu,
         Thermo,
-        Waters
+        Waters,
+        _Unknown = None, ABSciex = Sciex
     }
 }

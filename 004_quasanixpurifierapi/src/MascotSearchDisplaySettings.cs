@@ -18,7 +18,11 @@ namespace quasanix.purifier_api
             /// <summary>No protein grouping.</summary>
             None,
             /// <summary>No grouping chosen: the grouping of the result file is kept.</summary>
-            NoSelection
+            NoSelection,
+            // The desktop program's names for the same groupings.
+            AUTO = Auto, STANDARD = Standard, FAMILY = Family, UNGROUPED = None,
+            /// <summary>Peptide-spectrum matches listed without protein grouping.</summary>
+            PSM = NoSelection + 1
         }
 
         public enum ProteinScoring_e
@@ -27,7 +31,9 @@ namespace quasanix.purifier_api
             MudPIT,
             Standard,
             /// <summary>A protein scores as its best scoring peptide.</summary>
-            BestScoringPeptide
+            BestScoringPeptide,
+            // The desktop program's names for the same scorings.
+            AUTO = Auto, MUDPIT = MudPIT, MUDPIT_SCORING = MudPIT, STANDARD = Standard, STANDARD_SCORING = Standard
         }
 
         public enum SpectralLibrary_e
@@ -36,7 +42,10 @@ namespace quasanix.purifier_api
             SL_ONLY,
             INTEGRATED,
             /// <summary>No spectral library option.</summary>
-            NONE
+            NONE,
+            // The desktop program's names for the same report types.
+            FASTA_ONLY_REPORT = FASTA_ONLY, MascotOnly = FASTA_ONLY, LIBRARY_ONLY_REPORT = SL_ONLY, SpectralLibraryOnly = SL_ONLY,
+            INTEGRATED_REPORT = INTEGRATED, SpectralLibrarySearch = INTEGRATED
         }
 
         /// <summary>

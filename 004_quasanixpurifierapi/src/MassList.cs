@@ -256,7 +256,9 @@ namespace quasanix.purifier_api
         public enum MASSTYPE
         {
             eMoverZ,
-            eMr
+            eMr,
+            // Fragment peak masses are m/z values.
+            MONOISOTOPIC = eMoverZ
         }
     }
 }

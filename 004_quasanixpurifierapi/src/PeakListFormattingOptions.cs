@@ -178,10 +178,8 @@ namespace quasanix.purifier_api
 
         public PeakListFormattingOptions()
         {
-            // The COM class is created by CLSID at run time, so the component must be registered
-            // on the machine or construction throws.
-            Type t = Type.GetTypeFromCLSID(new Guid("378B786F-EA56-4A18-984C-91EBDD092557"));
-            mdroOptions_ = (PeakListFormatOptions)Activator.CreateInstance(t);
+            // The engine's options object is created directly (no COM activation).
+            mdroOptions_ = new PeakListFormatOptions();
         }
 
         /// <summary>

@@ -1409,7 +1409,7 @@ namespace quasanix.purifier_api
             List<Source> sources = new List<Source>();
             Dictionary<int, IAdditionalDataSourceParameters> missingTextParameters = new Dictionary<int, IAdditionalDataSourceParameters>();
             MdroDataSourceSpecCollection =
-                (DataSourceSpecCollection)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("C7F5CFCE-60F5-49D5-A555-7A9CAE504ABA")));
+                new DataSourceSpecCollection();
             MdroDataSourceCollection = MdroEnvironment.GetMdroEnvironment().CreateMDRODataSourceCollection();
             MdroDataSourceCollection.LogMonitor = ProjectManager.MdroLogMonitor;
             MdroDataSourceCollection.ProgressMonitor = ProjectManager.MdroProgressMonitor;
@@ -1458,7 +1458,7 @@ namespace quasanix.purifier_api
                     return;
                 }
                 DataSourceSpec spec =
-                    (DataSourceSpec)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("540DDCE0-F051-472F-B064-675F89525385")));
+                    new DataSourceSpec();
 
                 spec.Format = dataFormat;
                 spec.Path = rawFiles[i];

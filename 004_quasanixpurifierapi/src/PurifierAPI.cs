@@ -752,6 +752,8 @@ namespace quasanix.purifier_api
             /// The end marker has a fatal severity.
             /// </summary>
             ERR_MSP_LASTONE = 1,
+            // The information level (ms_loggingmonitor LOGINFO), for codes with no severity of their own.
+            INFORMATION = 4
         }
 
         /// <summary>
@@ -832,7 +834,16 @@ namespace quasanix.purifier_api
             /// <summary>The work is running - without "cancel" button </summary>
             RunningHideCancel,
             /// <summary>The usual state of running work, with cancel: the same as Running</summary>
-            Default = Running
+            Default = Running,
+            // The desktop program's names for the same states.
+            RUNNING = Running, StatusRunning = Running, InProgress = Running, Continue = Running, Started = Running, StepStart = Running,
+            UPDATE = Running, UPDATE_UNSPECIFIED = Running, PROGRESS_STANDARD = Running, OK = Running, NONE = Running,
+            Indeterminate = Running, INDETERMINATE = Running, Age = Running, OPEN = Running, POPULATING = Running, CLOSE = Running,
+            Done = Finished, Complete = Finished, Completed = Finished, FINISHED = Finished,
+            // A cancel was asked for and the work is winding down: cancel can no longer be pressed.
+            Cancelling = RunningNoCancel,
+            WaitingProcessSlot = Waiting,
+            SEVERE_ERROR = Error
         }
 
         /// <summary>
@@ -866,7 +877,10 @@ namespace quasanix.purifier_api
             Undefined = -1,
             MASCOT_SECURITY,
             PROXY_SERVER,
-            HTTP_AUTHENTICATION
+            HTTP_AUTHENTICATION,
+            // The desktop program's names for the same kinds.
+            PASSWORD = MASCOT_SECURITY, Mascot = MASCOT_SECURITY, MASCOT_ACCESS_PASSWD_TYPE = MASCOT_SECURITY,
+            HTTPPROXYPASSWORD = PROXY_SERVER, HTTPPASSWORD = HTTP_AUTHENTICATION, NT = HTTP_AUTHENTICATION
         }
     }
 

@@ -39,26 +39,36 @@ namespace quasanix.purifier_api
             unknown = -1,
             median = 0,
             average = 1,
-            weighted = 2
+            weighted = 2,
+            // The desktop program's names.
+            Unknown = unknown, NoSVRtype = unknown, Average = average, LibrarySVRtype = median, NoSVRtypeMultiplex = weighted, MASCOT_ION_COUNTING = weighted
         }
         public enum ProteinScoreType_e
         {
             standard = 0,
-            mudpit = 1
+            mudpit = 1,
+            /// <summary>A type not recognised.</summary>
+            Unknown = -1
         }
         public enum PeptideThresholdType_e
         {
             minimum_score = 0,
             maximum_expect = 1,
             identity = 2,
-            homology = 3
+            homology = 3,
+            // The desktop program's names (PValue and Sigma are the types that carry a significance value).
+            None = minimum_score, Identity = identity, PValue = maximum_expect, Sigma = identity
         }
         public enum NormalisationMethod_e
         {
             none = 0,
             sum = 1,
             average = 2,
-            median = 3
+            median = 3,
+            /// <summary>Normalisation offered for reporter protocols only.</summary>
+            protein = 4,
+            // The desktop program's names.
+            None = none, AverageProportions = average, Protein = protein, CentreAtUnity = protein
         }
         public enum OutlierRemovalMethod_e
         {
@@ -66,13 +76,18 @@ namespace quasanix.purifier_api
             auto = 1,
             dixons = 2,
             grubbs = 3,
-            rosners = 4
+            rosners = 4,
+            /// <summary>A method not recognised.</summary>
+            Unknown = -1,
+            DbetaStdev = auto
         }
         public enum IntegrationMethod_e
         {
             none = 0,
             simpsons = 1,
-            trapezium = 2
+            trapezium = 2,
+            /// <summary>A method not recognised.</summary>
+            Unknown = -1
         }
         public enum IntegrationSource_e
         {
@@ -80,13 +95,17 @@ namespace quasanix.purifier_api
             zoom = 1,
             header = 2,
             fragments = 3,
-            mrm = 4
+            mrm = 4,
+            /// <summary>A source not recognised.</summary>
+            Unknown = -1
         }
         public enum PeptideSelectionMethod_e
         {
             unique_sequence = 0,
             unique_mr = 1,
-            unique_mz = 2
+            unique_mz = 2,
+            /// <summary>A method not recognised.</summary>
+            Unknown = -1
         }
         public enum XmlExportResponse_e
         {

@@ -900,7 +900,8 @@ namespace quasanix.purifier_api
 			stSurvey = 1,
 			stZoom = 2,
 			stMSMS = 3,
-			stCalibrate = 4
+			stCalibrate = 4,
+			None = stNone, Survey = stSurvey, Zoom = stZoom, Msms = stMSMS, Calibration = stCalibrate
 		}
 
 		#endregion

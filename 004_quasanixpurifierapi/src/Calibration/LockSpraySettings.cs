@@ -29,6 +29,7 @@ namespace quasanix.purifier_api.Calibration
       /// ppm tolerance
       /// </summary>
       ppm,
+      mz = moverz
     }
 
     /// <summary>

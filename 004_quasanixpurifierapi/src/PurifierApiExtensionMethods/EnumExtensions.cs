@@ -91,11 +91,11 @@ namespace PurifierApiExtensionMethods
         /// </summary>
         public static IEnumerable<T> GetEnumerator<T>(this Enum value)
         {
-            // The enum instance only selects the type; its own value is ignored and every member
-            // of T is yielded.
+            // The enum instance only selects the type; its own value is ignored and every value
+            // of T is yielded once (a member named twice is not repeated).
             if (value is T)
             {
-                foreach(object val in Enum.GetValues(typeof(T)))
+                foreach(object val in Enum.GetValues(typeof(T)).Cast<object>().Distinct())
                 {
                     yield return (T) val;
                 }

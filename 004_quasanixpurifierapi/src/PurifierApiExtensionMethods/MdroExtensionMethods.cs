@@ -91,12 +91,12 @@ namespace PurifierApiExtensionMethods
             {
                 monitor = Task<mdroapi.IMonitor>.Factory.StartNew(() =>
                 {
-                    return (mdroapi.Monitor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDDC4D0E-49FA-4FAC-9F28-89701AEAA409")));
+                    return new mdroapi.Monitor();
                 }).Result;
             }
             else
             {
-                monitor = (mdroapi.Monitor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDDC4D0E-49FA-4FAC-9F28-89701AEAA409")));
+                monitor = new mdroapi.Monitor();
             }
             return monitor;
         }
@@ -113,14 +113,14 @@ namespace PurifierApiExtensionMethods
             mdroapi.ICompositeMonitor monitor = null;
             Func<mdroapi.ICompositeMonitor> func = new Func<mdroapi.ICompositeMonitor>(() =>
             {
-                mdroapi.ICompositeMonitor mi = (mdroapi.CompositeMonitor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("C3CFA4A2-A140-42F7-A37C-DC0AB77C6F1E")));
+                mdroapi.ICompositeMonitor mi = new mdroapi.CompositeMonitor();
                 if (setLogMonitor)
                 {
-                    mi.LogMonitor = (mdroapi.Monitor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDDC4D0E-49FA-4FAC-9F28-89701AEAA409")));
+                    mi.LogMonitor = new mdroapi.Monitor();
                 }
                 if (setProgressMonitor)
                 {
-                    mi.ProgressMonitor = (mdroapi.Monitor)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("CDDC4D0E-49FA-4FAC-9F28-89701AEAA409")));
+                    mi.ProgressMonitor = new mdroapi.Monitor();
                 }
                 return mi;
             });
@@ -906,7 +906,7 @@ namespace PurifierApiExtensionMethods
                 }
                 dsSpec.Params.IsCentroided = !parameters.IsProfile();
 
-                mdroapi.ScanType scType = (mdroapi.ScanType)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3969221E-291F-4684-BFD5-878F235C71CA")));
+                mdroapi.ScanType scType = new mdroapi.ScanType();
                 scType.Set(mdroapi.mdroScanClass_e.mdroScanClassMS, (short)(parameters.IsMSMS() == true ? 2 : 1), parameters.IsPositive() == true ?
                     mdroapi.mdroIonPolarity_e.mdroIonPolarityPositive : mdroapi.mdroIonPolarity_e.mdroIonPolarityNegative);
                 dsSpec.Params.ScanType2 = scType;
@@ -1761,7 +1761,7 @@ namespace PurifierApiExtensionMethods
         /// <returns>true if it worked</returns>
         public static bool LoadProcessingOptions(this mdroapi.MDROProject mdroProject, out mdroapi.ProcessingOptions options)
         {
-            options = (mdroapi.ProcessingOptions)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("821D18A3-0CE2-4D43-91F7-A7CABB4AB193")));
+            options = new mdroapi.ProcessingOptions();
             try
             {
                 mdroapi.IMDROProjectIOStream stream = (mdroapi.IMDROProjectIOStream)mdroProject.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmProcOpts);
@@ -1790,7 +1790,7 @@ namespace PurifierApiExtensionMethods
             {
                 // The engine default is read from a newly created ProcessingOptions. Only an exact
                 // match is replaced with defaultValue, so any value the user set is kept.
-                double defValue = ((((mdroapi.ProcessingOptions)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("821D18A3-0CE2-4D43-91F7-A7CABB4AB193")))) as mdroapi.ProcessingOptions).TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol;
+                double defValue = (((new mdroapi.ProcessingOptions()) as mdroapi.ProcessingOptions).TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol;
                 if (((options as mdroapi.ProcessingOptions)?.TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol == defValue)
                 {
                     ((options as mdroapi.ProcessingOptions)?.TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol = defaultValue;

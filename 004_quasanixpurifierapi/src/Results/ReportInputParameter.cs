@@ -27,7 +27,11 @@ namespace quasanix.purifier_api.Results
             text,
             integer,
             floatingPoint,
-            autocomplete
+            autocomplete,
+            // The desktop program's names.
+            ListParameter = select, MultiSelectParameter = multiSelect, RadioSelectParameter = radio, FilenameParameter = file,
+            StringParameter = text, String = text, IntegerParameter = integer, Int = integer, NumberParameter = floatingPoint,
+            AutoCompleteStringParameter = autocomplete
         };
 
         /// <summary>

@@ -43,6 +43,7 @@ namespace quasanix.purifier_api.Results
       /// This report is written in R
       /// </summary>
       R,
+      xR = R
     }
 
     /// <summary>

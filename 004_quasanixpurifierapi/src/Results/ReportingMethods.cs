@@ -95,7 +95,8 @@ namespace quasanix.purifier_api.Results
         {
             none = 0,
             auto = 1,
-            manual = 2
+            manual = 2,
+            ByData = auto, ByReportInput = manual
         }
 
         public enum ActionOptions_e

@@ -13,7 +13,10 @@ namespace quasanix.purifier_api.Rover
       /// <summary>
       /// TOLERANCE Enum
       /// </summary>
-      public enum TOLERANCE { eTolPercent, eTolDalton, eTolPpm, eTolMmu, eTolUndef };
+      public enum TOLERANCE { eTolPercent, eTolDalton, eTolPpm, eTolMmu, eTolUndef, 
+ // The desktop program's names.
+ PERCENT = eTolPercent, DALTONS = eTolDalton, TOL_DA = eTolDalton, TOL_MASS_DALTONS = eTolDalton,
+ PPM = eTolPpm, TOL_PPM = eTolPpm, MMU = eTolMmu, TOL_MMU = eTolMmu, Infinite = eTolUndef};
 
       /// <summary>
       /// Value of the tolerance

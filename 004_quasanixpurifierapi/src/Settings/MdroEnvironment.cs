@@ -104,10 +104,10 @@ namespace quasanix.purifier_api.settings
             try
             {
                ms_purifierlic licence = ms_purifierlic.getLicensedFeatures();
-               // The agent is created from its COM class id; a COMException from creation,
+               // The agent is created here (no COM activation); a COMException from creation,
                // registration or probing is logged, and the method then returns whatever
                // mdroAgent_ holds, which may be null.
-               mdroAgent_ = (AgentMgr)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DE1A236E-AD80-4409-B2E9-01D15BF99088")));
+               mdroAgent_ = new AgentMgr();
 
                // Register the CIM provider
                string strSoftwareContext = mdroAgent_.Context;

@@ -199,6 +199,8 @@ namespace quasanix.purifier_api.settings
          MDRO,
          AppCompatibilityCurrentUser,
          AppCompatibilityLocalMachine,
+         // The desktop program's names.
+         HKCU = Distiller, CURRENT_USER = Distiller, HklmAndHkcuKey = Distiller, HkcuKey = AppCompatibilityCurrentUser
       }
 
       #region private

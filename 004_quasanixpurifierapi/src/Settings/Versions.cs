@@ -75,9 +75,8 @@ namespace quasanix.purifier_api.Settings
                 // Stays 0.0 when the component does not return an object array, and the version
                 // range check then rejects it.
                 Version ret = new Version();
-                // Creates the COM object by its class id; this throws if the component is not
-                // registered on the machine.
-                mdroapi.Distiller mdroAPI = (mdroapi.Distiller)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("A10ECA99-6A0E-40CC-878C-466085629D8A")));
+                // Creates the engine object (no COM activation).
+                mdroapi.Distiller mdroAPI = new mdroapi.Distiller();
                 var versionParts = mdroAPI.Version;
 
                 if (versionParts is object[])

@@ -32,7 +32,8 @@ namespace quasanix.purifier_api.Utils
 			MdroProject,
 			MdroSearchStatus,
 			Quantitation,
-			Unimod
+			Unimod,
+			QUANT = Quantitation
 		}
 
 		// gives the schema file name, e.g. distiller_data_1.xsd, quantitation_1.xsd, quantitation_2.xsd

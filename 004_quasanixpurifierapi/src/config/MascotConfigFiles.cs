@@ -38,7 +38,14 @@ namespace quasanix.purifier_api.config {
       RovFile = 4,
       // No files were loaded: the server is not used for them.
       NONE = Unavailable,
-      ServerNotUsed = Unavailable
+      ServerNotUsed = Unavailable,
+      // The desktop program's names for the same values.
+      UNDEF = Unavailable, NOT_AVAILABLE = Unavailable, Failure = Unavailable, None = Unavailable, DEFAULT = Unavailable,
+      SERVER = MascotServer, FROM_SERVER = MascotServer,
+      CACHED = CacheDirectory, LocalCacheDirectory = CacheDirectory,
+      FILE = RovFile, FROM_FILE = RovFile,
+      // Every source, tried in the order above (the GetParams default of 7).
+      SCAFFOLD = MascotServer | CacheDirectory | RovFile
     };
 
     /// <summary>

@@ -17,7 +17,8 @@ namespace quasanix.purifier_api.denovo
     {
       NO_ENZYME = 0,
       ENZYME = 1,
-      SPECIFIC_NON_SPECIFIC = 2
+      SPECIFIC_NON_SPECIFIC = 2,
+      No = NO_ENZYME, Yes = ENZYME, Yes_and_No = SPECIFIC_NON_SPECIFIC
     }
     
     private bool delete_;

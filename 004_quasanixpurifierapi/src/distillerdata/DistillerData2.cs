@@ -1693,7 +1693,7 @@ namespace quasanix.purifier_api.distillerdata
       private mdroapi.IPeakListFormatOptions peakListOptions_;
 
       /// <summary>
-      /// A COM object is created from a fixed class id on first use and set up from this instance.
+      /// An engine object is created on first use and set up from this instance.
       /// It is rebuilt after PeakListPrefs changes.
       /// </summary>
       public mdroapi.IPeakListFormatOptions PeakListFormatOptions
@@ -1702,7 +1702,7 @@ namespace quasanix.purifier_api.distillerdata
          {
             if (peakListOptions_ == null)
             {
-               peakListOptions_ = (mdroapi.PeakListFormatOptions)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("378B786F-EA56-4A18-984C-91EBDD092557")));
+               peakListOptions_ = new mdroapi.PeakListFormatOptions();
                peakListOptions_.SetupPeakListFormatOptions(this, true);
             }
             return peakListOptions_;

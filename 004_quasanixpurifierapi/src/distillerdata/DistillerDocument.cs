@@ -96,6 +96,19 @@ namespace quasanix.purifier_api.distillerdata
             /// The last id.
             /// </summary>
             ROVERVIEW_MAX,
+            // The desktop program's names for the same views.
+            ALLROVIEWS_NOT_VALID = ROVERVIEW_NONE,
+            SCAN = ROVERVIEW_SCAN, MSCANDATAVIEW = ROVERVIEW_SCAN, SCAN_ROVERVIEW = ROVERVIEW_SCAN, ROV_RAWSCAN = ROVERVIEW_SCAN,
+            TIC = ROVERVIEW_TIC, TICVIEW = ROVERVIEW_TIC, TIC_ROVERVIEW = ROVERVIEW_TIC, ROV_TICSCAN = ROVERVIEW_TIC,
+            PEAKLISTVIEW = ROVERVIEW_PEAK, MSMS_ROVERVIEW = ROVERVIEW_PEAK,
+            ROV_DIGESTTABLE = ROVERVIEW_DIGEST, PROTEIN_ROVERVIEW = ROVERVIEW_DIGEST,
+            FRAGMENTS_ROVERVIEW = ROVERVIEW_FRAGMENT,
+            // Views the desktop program names but has no pane for (after ROVERVIEW_MAX, so no position is kept).
+            HTMLVIEW = ROVERVIEW_MAX + 1,
+            OMSSAVIEW,
+            BATCHTAGVIEW,
+            COMPLEXHISTOGRAMVIEW,
+            STARTMENU
         };
 
         /// <summary>

@@ -37,7 +37,12 @@ namespace quasanix.purifier_api.distillerdata
             msStatusCantAccess,
             msStatusWrongVersion,
             msStatusProxyAuthenticationRequired,
-            msStatusWebAuthenticationRequired
+            msStatusWebAuthenticationRequired,
+            // The desktop program's names for the same states.
+            SERVER_OK = msStatusReady, ServerRequiresLogin = msStatusReady, NOT_LOGGED_INTO_SERVER = msStatusUnknown,
+            PURIFIER_SERVER_NOT_FOUND = msStatusCantAccess, WRONG_MSPARSER_VERSION = msStatusWrongVersion,
+            THIS_SERVER_PROXY_AUTH_REQ = msStatusProxyAuthenticationRequired,
+            THIS_SERVER_WEB_AUTH_REQ = msStatusWebAuthenticationRequired, ServerRequiresWindowsAuthentication = msStatusWebAuthenticationRequired
         }
 
         #endregion

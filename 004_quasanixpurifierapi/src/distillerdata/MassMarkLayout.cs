@@ -159,6 +159,10 @@ namespace quasanix.purifier_api.distillerdata
             Dot = 3,
             DashDot = 4,
             DashDotDot = 5,
+            // The desktop program's names for the same patterns (the layout renderer draws LAYOUT_BAR_DASH_DOT as a plain dash).
+            BARS_NONE = None, BARS_SOLID = Solid, BARS_DASH = Dash, BARS_DOT = Dot, BARS_DASH_DOT = DashDot, BARS_DASH_DOT_DOT = DashDotDot,
+            LAYOUT_NO_BARS = None, LAYOUT_BAR_SOLID = Solid, LAYOUT_BAR_DOT = Dot, LAYOUT_BAR_DASH_DOT = Dash,
+            LAYOUT_BAR_DASH_DOT_DOT = DashDot, LAYOUT_BAR_DASH_DOT_DOT_DOT = DashDotDot
         }
         /// <summary>
         /// Gets the bar pattern.
@@ -176,7 +180,9 @@ namespace quasanix.purifier_api.distillerdata
             None,
             Box,
             Cross,
-            Circle
+            Circle,
+            BOX = Box, CROSS = Cross, CIRCLE = Circle,
+            LAYOUT_SHAPE_NONE = None, LAYOUT_SHAPE_RECTANGLE = Box, LAYOUT_SHAPE_X = Cross, LAYOUT_SHAPE_CIRCLE = Circle
         }
         /// <summary>
         /// Gets the mass mark shape.
@@ -192,7 +198,8 @@ namespace quasanix.purifier_api.distillerdata
         /// </summary>
         public enum MassMarkOrientation_e {
             Horizontal=0,
-            Veritical=1
+            Veritical=1,
+            LAYOUT_HORIZONTAL = Horizontal, LAYOUT_VERTICAL = Veritical
         }
         /// <summary>
         /// Gets the text orientation.

@@ -22,7 +22,14 @@ namespace quasanix.purifier_api.distillerdata
         {
             colProtAccession, colProtMass, colProtScore, colProtRatio, colProtSDgeo, colProtNum, colProtDescription,
             colMatchSequence, colMatchZ, colMatchX, colMatchStdErr, colMatchFraction, colMatchIntensity, colMatchCorrelation, colMatchModification,
-            colPepQuery, colPepRank, colPepMrCalc, colPepObserved, colPepDelta, colPepScore, colPepComponent
+            colPepQuery, colPepRank, colPepMrCalc, colPepObserved, colPepDelta, colPepScore, colPepComponent,
+            // The desktop program's names for the same columns (aliases: they add no index).
+            PROTEIN_NUM = colProtNum, NUM = colProtNum, DESCRIPTION = colProtDescription, MASS = colProtMass, SCORE = colProtScore,
+            STDERR = colMatchStdErr, StdDev = colMatchStdErr, FRACTION = colMatchFraction, FWHM = colMatchFraction,
+            INTENSITY = colMatchIntensity, Intensity = colMatchIntensity, CORRELATION = colMatchCorrelation, Correlation = colMatchCorrelation,
+            MODIFICATIONS = colMatchModification, Modifications = colMatchModification,
+            RANK = colPepRank, Rank = colPepRank, MR_CALCULATED = colPepMrCalc, MrCalc = colPepMrCalc, MR_EXPERIMENTAL = colPepObserved, MOverZ = colPepObserved,
+            DELTA = colPepDelta, DeltaScore = colPepDelta, PEPTIDE_SCORE = colPepScore, IonScore = colPepScore, COMPONENT = colPepComponent, Component = colPepComponent
         }
 
         public List<bool> Columns { get; set; }

@@ -26,7 +26,7 @@ namespace quasanix.purifier_api.internalclasses
     /// through the delegate properties below; any that stay null make the matching operation fall
     /// back to a "no" or "not handled" result rather than throwing.
     /// </summary>
-    public static class PurifierApiEnvironment
+    public static partial class PurifierApiEnvironment
     {
 
         public delegate void RefreshApplicationHandler();

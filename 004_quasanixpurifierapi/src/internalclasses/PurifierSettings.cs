@@ -221,6 +221,13 @@ namespace quasanix.purifier_api.internalclasses
             VMModelIDText,
             CMDAppRawVerificationFailWarning,
             LFQQuantMaxProjectsToSetPeakListsMetaData,
+            /// <summary>The offline registration case text printed on the registration form.</summary>
+            OFFLINE_CASE,
+            /// <summary>Shows the processing options group on the toolbar instead of the single edit item.</summary>
+            VISIBLE_TOOLBAR_PROCESSING_OPTIONS,
+            // The desktop program's names for settings above.
+            FilesCachingDaysAmounts = CacheCleanThresholdInDays, PurifierUseWLapProcOptsDlg = UseMDROProcessingOptionsPropertySheet,
+            RDPRedrawMitigationEnabled = EnableRDPRedrawMitigation, REPORT_PEPTIDE_MAX_MASSSETTING = MaxPeptideMass, USER_RST_FILE = RstFileLocation
         }
 
 

@@ -418,6 +418,15 @@ namespace quasanix.purifier_api.tasks
     public class Worker : INotifyPropertyChanged
     {
         /// <summary>
+        /// Values of <see cref="Error"/>.
+        /// </summary>
+        public static class ErrorType
+        {
+            /// <summary>No error recorded.</summary>
+            public const int OK = 0;
+        }
+
+        /// <summary>
         /// Gets or sets the e_.
         /// </summary>
         /// <value>

@@ -59,7 +59,15 @@ namespace quasanix.purifier_api.tasks
             RUN_IMMEDIATELY_STA_THREAD = 2,
             RUN_IMMEDIATELY_MTA_THREAD = 3,
             QUEUE_STA_THREAD = 4,
-            QUEUE_MTA_THREAD = 5
+            QUEUE_MTA_THREAD = 5,
+            // The desktop program's names for the same ways of running.
+            UI_THREAD = RUN_IMMEDIATELY_CURRENT_THREAD, USE_SYNC_UI_CONTEXT = RUN_IMMEDIATELY_CURRENT_THREAD,
+            Foreground = RUN_IMMEDIATELY_STA_THREAD, Separate = RUN_IMMEDIATELY_MTA_THREAD,
+            STA = QUEUE_STA_THREAD, STA_THREAD = QUEUE_STA_THREAD, STANummberAsCPUs = QUEUE_STA_THREAD, STANummberAsLogicalCPUs = QUEUE_STA_THREAD,
+            MultiThread = QUEUE_MTA_THREAD, MultiThreaded = QUEUE_MTA_THREAD, MdroBackgroundThread = QUEUE_MTA_THREAD,
+            NoLogging_ReportProgress_ShowUIWindow = QUEUE_MTA_THREAD,
+            // Combined with | by their callers, so each pair must share one value: a queued background job.
+            AllowSilentCancel = QUEUE_MTA_THREAD, ReadOnly = QUEUE_MTA_THREAD, BACKGROUND = QUEUE_MTA_THREAD, PAGEPROTECTED = QUEUE_MTA_THREAD
         };
 
         /// <summary>

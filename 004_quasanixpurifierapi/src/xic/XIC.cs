@@ -650,6 +650,8 @@ namespace quasanix.purifier_api.xic
 			/// A quant created XIC
 			/// </summary>
 			QUANT,
+			// The desktop program's names.
+			Quantitation = QUANT, XIC_REPLICATE = QUANT, XIC_REFERENCE = USER
 		}
 		#endregion
 	}

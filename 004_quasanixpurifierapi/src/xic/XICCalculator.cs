@@ -213,7 +213,7 @@ namespace quasanix.purifier_api.xic
             CalcStatus = CalculationStatus_e.stNone;
 
             // Fit data must be retained or no XIC value can be computed from the spectrum.
-            distillerFeatures_ = (mdroapi.DistillerFeatures)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("CF42FE40-2A3A-467B-B556-7D1D8983B5F9")));
+            distillerFeatures_ = new mdroapi.DistillerFeatures();
             
             /* Retain fit data is set to true so that the XIC
                can be calculated.
@@ -255,7 +255,7 @@ namespace quasanix.purifier_api.xic
                 }
             }
             
-            distillerFeatures_ = (mdroapi.DistillerFeatures)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("CF42FE40-2A3A-467B-B556-7D1D8983B5F9")));
+            distillerFeatures_ = new mdroapi.DistillerFeatures();
 
             /* Retain fit data is set to true so that the XIC
                can be calculated.
@@ -297,13 +297,13 @@ namespace quasanix.purifier_api.xic
                 ScanCollection newSc = this.ScanCollection.SubsetByTime(rtMin, rtMax, mdroUnits_e.mdroUnitsSeconds);
 
                 // Create MS1 scan filter
-                ScanTypeCollection ms1Filter = (ScanTypeCollection)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("986EFBCE-F5BD-4A61-B0BA-DFEDDD5FA123")));
-                ScanType ms1Type = (ScanType)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("3969221E-291F-4684-BFD5-878F235C71CA")));
+                ScanTypeCollection ms1Filter = new ScanTypeCollection();
+                ScanType ms1Type = new ScanType();
                 // Both polarities are added, so positive and negative MS1 scans are kept while MSn
                 // scans are dropped.
                 ms1Type.Set(mdroScanClass_e.mdroScanClassMS, 1, mdroIonPolarity_e.mdroIonPolarityPos);
                 ms1Filter.Add(ms1Type);
-                ScanType ms1TypeNeg = (ScanType)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("3969221E-291F-4684-BFD5-878F235C71CA")));
+                ScanType ms1TypeNeg = new ScanType();
                 ms1TypeNeg.Set(mdroScanClass_e.mdroScanClassMS, 1, mdroIonPolarity_e.mdroIonPolarityNeg);
                 ms1Filter.Add(ms1TypeNeg);
 

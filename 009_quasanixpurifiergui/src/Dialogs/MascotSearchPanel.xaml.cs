@@ -866,7 +866,7 @@ namespace quasanix.purifier.gui.Dialogs
             dlg.SetDisplayOptions(currentSettings, null);
             bool? result = dlg.BusyShowDialog();
             // Only a confirmed dialog that actually changed the options replaces ImportOptions.
-            if (result.HasValue && result.Value == true && dlg.BlueChanges != MascotSearchDisplaySettings.Changes.NONE)
+            if (result.HasValue && result.Value == true && dlg.BlueChanges != FormatOptionsBluePanel.FormatOptionsChanges_e.NO_CHANGES)
                 ImportOptions = dlg.BlueOptions;
         }
 

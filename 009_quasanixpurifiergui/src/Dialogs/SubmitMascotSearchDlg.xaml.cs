@@ -1027,19 +1027,19 @@ namespace quasanix.purifier.gui.Dialogs
 					// uses the title of its first source.
 					if (! com_.IsNullOrWhiteSpace())
 					{
-						mascotOptions[SearchMimeNames_e.TITLE.ToString()] = com_;
+						mascotOptions[SearchMimeNames_e.COM.ToString()] = com_;
 					}
 
-					if (!mascotOptions.ContainsKey(SearchMimeNames_e.TITLE.ToString()))
+					if (!mascotOptions.ContainsKey(SearchMimeNames_e.COM.ToString()))
 					{
 					    if (parent_.ActiveProjectManager.IsIndependentMultifile ||
 					        parent_.ActiveProjectManager.Projects[0].MdroDataSourceCollection.Count > 1)
 					    {
-					        mascotOptions[SearchMimeNames_e.TITLE.ToString()] = parent_.ActiveProjectManager.Title;
+					        mascotOptions[SearchMimeNames_e.COM.ToString()] = parent_.ActiveProjectManager.Title;
 					    }
 					    else
 					    {
-					        mascotOptions[SearchMimeNames_e.TITLE.ToString()] = parent_.ActiveProjectManager.GetProject(1).Sources.First().Title;
+					        mascotOptions[SearchMimeNames_e.COM.ToString()] = parent_.ActiveProjectManager.GetProject(1).Sources.First().Title;
 					    }
 					}
 

@@ -242,7 +242,7 @@ namespace quasanix.purifier.gui.Lib
 
             // A null normalisation selects None. If the stored method is not one of the offered
             // values, FirstOrDefault returns the enum's default value.
-            NormalisationMethod_e selection = methodEnum.Where(m => m.GetFieldName() == (normalisation == null ? NormalisationMethod_e.None.GetFieldName() : normalisation.getMethod())).FirstOrDefault();
+            NormalisationMethod_e selection = methodEnum.Where(m => m.GetFieldName() == (normalisation == null ? NormalisationMethod_e.none.GetFieldName() : normalisation.getMethod())).FirstOrDefault();
 
             var methodNode = new PurifierTreeViewItem(methodEnum, selection, !isreadonly, Purifier.IDH_NORMALISATION_METHOD);
             methodNode.SetHelpTextString(HtmlFormattedText.TXT_NORMALISATION_METHOD_HELP);

@@ -1321,6 +1321,14 @@ namespace quasanix.purifier.console
 		[MTAThread]
 		public static int Main(string[] args)
 		{
+            // Off Windows only the low byte of the exit code reaches the shell: an error code whose low
+            // byte is 0 (0x40100, 0x80131500, ...) would read as success there, so it exits 1 instead.
+            int exitCode = run(args);
+            return exitCode != 0 && (exitCode & 0xFF) == 0 && Environment.OSVersion.Platform == PlatformID.Unix ? 1 : exitCode;
+		}
+
+		private static int run(string[] args)
+		{
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 
 			var commandLineOptions = new PurifierCommandlineOptions(args);
