@@ -137,7 +137,6 @@ namespace quasanix.purifier_api
         Sciex,
         Shimadzu,
         Thermo,
-        Waters,
-        _Unknown = None, ABSciex = Sciex
+        Waters
     }
 }

@@ -39,9 +39,7 @@ namespace quasanix.purifier_api
             unknown = -1,
             median = 0,
             average = 1,
-            weighted = 2,
-            // The desktop program's names.
-            Unknown = unknown, NoSVRtype = unknown, Average = average, LibrarySVRtype = median, NoSVRtypeMultiplex = weighted, MASCOT_ION_COUNTING = weighted
+            weighted = 2
         }
         public enum ProteinScoreType_e
         {
@@ -66,9 +64,7 @@ namespace quasanix.purifier_api
             average = 2,
             median = 3,
             /// <summary>Normalisation offered for reporter protocols only.</summary>
-            protein = 4,
-            // The desktop program's names.
-            None = none, AverageProportions = average, Protein = protein, CentreAtUnity = protein
+            protein = 4
         }
         public enum OutlierRemovalMethod_e
         {
@@ -78,8 +74,7 @@ namespace quasanix.purifier_api
             grubbs = 3,
             rosners = 4,
             /// <summary>A method not recognised.</summary>
-            Unknown = -1,
-            DbetaStdev = auto
+            Unknown = -1
         }
         public enum IntegrationMethod_e
         {

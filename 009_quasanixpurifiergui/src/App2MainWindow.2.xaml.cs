@@ -361,7 +361,7 @@ namespace quasanix.purifier.gui {
 			// When the setting asks for processing options in the toolbar, the single edit item is
 			// swapped for the options group; if the setting is absent the defaults from the markup
 			// stay.
-			if (PurifierSettings.GetDefaultSettings().TryGetBoolValue(PurifierSettings.SettingsNames_e.VISIBLE_TOOLBAR_PROCESSING_OPTIONS, ref showProcOptsInToolbar)) {
+			if (PurifierSettings.GetDefaultSettings().TryGetBoolValue(PurifierSettings.SettingsNames_e.VISIBLE_TOOLBAR_PROCESSING_OPTIONS, out showProcOptsInToolbar)) {
 				if (showProcOptsInToolbar) {
 					this.dxMenuEditProcessingOptions_.IsVisible = false;
 					this.dxMenuProcessingOptionsGroup_.IsVisible = true;

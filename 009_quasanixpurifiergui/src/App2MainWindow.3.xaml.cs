@@ -58,7 +58,7 @@ using quasanix.purifier.gui.Trees;
           bool bUsecProcOptsDlg = false;
           // A stored PurifierUseWLapProcOptsDlg of true switches to the mdroprops property sheet.
           // A missing or unreadable setting leaves the WPF dialog as the default.
-          if (PurifierSettings.GetDefaultSettings().TryGetBoolValue(PurifierSettings.SettingsNames_e.PurifierUseWLapProcOptsDlg, ref bUsecProcOptsDlg))
+          if (PurifierSettings.GetDefaultSettings().TryGetBoolValue(PurifierSettings.SettingsNames_e.PurifierUseWLapProcOptsDlg, out bUsecProcOptsDlg))
             launchProcOptsDlg = !bUsecProcOptsDlg;
 
           bool bProcessingOptionsChanged = false;

@@ -394,7 +394,7 @@ namespace quasanix.purifier.gui
                     var responseAfterLogin = server.LoginToServer();
 
                     if (LoggingMonitor.IsLogLevelSet(Level_e.debug, Source_e.PurifierMascotServer))
-                        responseAfterLogin.LogMessage();
+                        LoggingMonitor.LogMessage(responseAfterLogin.ToString(), Source_e.PurifierMascotServer, Level_e.debug);
                 }
             }
         }

@@ -585,7 +585,7 @@ namespace quasanix.purifier.gui
       {
         // Any exception, such as a null protocol from QuantitationMethod, is logged. CanExecute
         // stays false in that case unless it was already set to true.
-        ex.LogExceptionToPuMon(PurifierApiEnvironment.LoggingMonitor);
+        PurifierApiEnvironment.LoggingMonitor.LogException(ex);
       }
     }
 

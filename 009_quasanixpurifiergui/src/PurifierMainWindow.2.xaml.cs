@@ -51,6 +51,7 @@ using TaskNames = quasanix.purifier_api.tasks.TaskNames;
 using quasanix.purifier_api.Utils;
 
 using quasanix.msparser;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui
 {

@@ -123,7 +123,7 @@ namespace quasanix.purifier.gui
                             // These cases show N/A instead of a number: ion counting, a single
                             // sample, a ratio of exactly 1 with SD 1, and a ratio of a label over
                             // itself.
-                            if ((method.GetProteinRatioType() == ProteinRatioType_e.MASCOT_ION_COUNTING) || ratio.getSampleSize() == 1 || (ratio.getStandardDeviation() == 1 && ratio.getValue() == 1) || method.IsRatioXoverX(ratio.getRatioName()))
+                            if ((method.GetProteinRatioType() == ProteinRatioType_e.weighted) || ratio.getSampleSize() == 1 || (ratio.getStandardDeviation() == 1 && ratio.getValue() == 1) || method.IsRatioXoverX(ratio.getRatioName()))
                             {
                                 pvalue = String.Format(Purifier.TXT_PVALUE_TT, "N/A");
                             }

@@ -635,7 +635,6 @@ namespace quasanix.purifier_api.Fragment {
             GROUP_N_TERM = 1,
             GROUP_C_TERM = 2,
             GROUP_INTERNAL = 4,
-            N = GROUP_N_TERM, C = GROUP_C_TERM, INTERNAL = GROUP_INTERNAL, GROUPS_INTERNAL = GROUP_INTERNAL
         }
         // Internal representation.
         private String title_;

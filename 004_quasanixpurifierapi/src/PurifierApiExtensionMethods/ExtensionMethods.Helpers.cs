@@ -83,6 +83,45 @@ namespace PurifierApiExtensionMethods
             return value.ToNullableDouble().HasValue;
         }
 
+        /// <summary>
+        /// True when the text is a number, plainly written or in the exact round-trip form that
+        /// ToBase64 writes.
+        /// </summary>
+        public static bool IsNumericOrBase64(this string value)
+        {
+            return value.IsNumeric();
+        }
+
+        /// <summary>The text cut to at most the given number of characters.</summary>
+        public static string Truncate(this string value, int maxLength)
+        {
+            if (value == null || value.Length <= maxLength)
+                return value;
+            return value.Substring(0, Math.Max(0, maxLength));
+        }
+
+        /// <summary>
+        /// The text made safe for an RTF document: backslash and braces escaped, and every
+        /// character outside ASCII written as an RTF unicode escape (\uN? with N a signed 16-bit
+        /// number).
+        /// </summary>
+        public static string GetRtfUnicodeEscapedString(this string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return value ?? string.Empty;
+            var sb = new StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                if (c == '\\' || c == '{' || c == '}')
+                    sb.Append('\\').Append(c);
+                else if (c > 127)
+                    sb.Append("\\u").Append(((short)c).ToString(CultureInfo.InvariantCulture)).Append('?');
+                else
+                    sb.Append(c);
+            }
+            return sb.ToString();
+        }
+
         /// <summary>"1" for true, "0" for false, as the project files store flags.</summary>
         public static string ToOneOrZero(this bool value)
         {
@@ -419,6 +458,44 @@ namespace PurifierApiExtensionMethods
             if (items == null)
                 return string.Empty;
             return string.Join(delimiter, items.Select(i => i == null ? string.Empty : Convert.ToString(i, CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
+        /// The largest peak at the mass, charge and tolerance, judged by area (see
+        /// MdroExtensionMethods.GetLargest).
+        /// </summary>
+        public static mdroapi.IPeak GetLargest(this mdroapi.IPeakCollection peaks, double mz, int charge, double tolerance)
+        {
+            return MdroExtensionMethods.GetLargest(peaks, mz, charge, tolerance, false);
+        }
+
+        /// <summary>True when the sequence is null or has no items.</summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
+        {
+            return items == null || !items.Any();
+        }
+
+        /// <summary>The keys whose value equals the given value, in the dictionary's order.</summary>
+        public static List<TKey> GetKeysForValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TValue value)
+        {
+            if (dictionary == null)
+                return null;
+            var comparer = EqualityComparer<TValue>.Default;
+            return dictionary.Where(kv => comparer.Equals(kv.Value, value)).Select(kv => kv.Key).ToList();
+        }
+
+        /// <summary>
+        /// Moves the item at one index to another; false, with the list unchanged, when either
+        /// index is outside the list.
+        /// </summary>
+        public static bool Move<T>(this List<T> list, int fromIndex, int toIndex)
+        {
+            if (list == null || fromIndex < 0 || fromIndex >= list.Count || toIndex < 0 || toIndex >= list.Count)
+                return false;
+            T item = list[fromIndex];
+            list.RemoveAt(fromIndex);
+            list.Insert(toIndex, item);
+            return true;
         }
 
         /// <summary>Shortens the list to count items, or lengthens it with the fill value.</summary>

@@ -68,6 +68,22 @@ namespace quasanix.purifier_api.Utils
             else collection_.Add(item);
         }
 
+        /// <summary>Removes every item.</summary>
+        public void Clear()
+        {
+            if (queue_ != null) queue_.Clear();
+            else if (concurrentQueue_ != null)
+            {
+                T item;
+                while (concurrentQueue_.TryDequeue(out item)) { }
+            }
+            else if (synchronised_)
+            {
+                lock (lock_) { collection_.Clear(); }
+            }
+            else collection_.Clear();
+        }
+
         /// <summary>
         /// Removes and returns the item at the front; throws InvalidOperationException when the
         /// queue is empty, as Queue does.

@@ -7,13 +7,14 @@ namespace quasanix.purifier_api.Utils
     /// <summary>
     /// Runs a function with its arguments on a background thread of its own, so the caller can
     /// poll IsFinished (and give up waiting) and then read Result. An exception of the function is
-    /// recorded in ErrorHandler when one is set; Result is then the default value.
+    /// recorded in ErrorHandler when one is set; Result is then the default value. The thread can be
+    /// set to STA before Start and joined (ThreadBase); RunThread runs the function on the calling
+    /// thread instead.
     /// </summary>
-    public class RunOnThread<T>
+    public class RunOnThread<T> : ThreadBase
     {
         private readonly Func<object[], T> function_;
         private readonly object[] arguments_;
-        private Thread thread_;
         private volatile bool finished_;
         private T result_;
 
@@ -37,13 +38,14 @@ namespace quasanix.purifier_api.Utils
             get { return result_; }
         }
 
-        public void Start()
+        public override void Start()
         {
-            thread_ = new Thread(run) { IsBackground = true, Name = "RunOnThread" };
-            thread_.Start();
+            thread_.IsBackground = true;
+            thread_.Name = "RunOnThread";
+            base.Start();
         }
 
-        private void run()
+        public override void RunThread()
         {
             try
             {

@@ -32,8 +32,7 @@ namespace quasanix.purifier_api.Utils
 			MdroProject,
 			MdroSearchStatus,
 			Quantitation,
-			Unimod,
-			QUANT = Quantitation
+			Unimod
 		}
 
 		// gives the schema file name, e.g. distiller_data_1.xsd, quantitation_1.xsd, quantitation_2.xsd

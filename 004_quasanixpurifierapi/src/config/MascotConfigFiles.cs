@@ -24,7 +24,7 @@ namespace quasanix.purifier_api.config {
   // including: enzymes, fragmentation rules, masses, modifications, quantitation, taxonomy, unimod files
   // the files can be loaded from a connected Mascot server, a cached copy or from a project archive
   // save the cached copy for warm start
-  public class MascotConfigFiles : ErrorHandler, IDisposable {
+  public class MascotConfigFiles : ErrorHandler, IDisposable, IConfigFilesSource {
 
     /// <summary>
     /// Values are bit flags so they can be OR-ed into the sourceFilesFrom mask of GetParams. 7 =

@@ -82,6 +82,19 @@ namespace quasanix.purifier_api.errors
         }
 
         /// <summary>
+        /// The code's own entry in ErrorSeverities_e, if it has one; false, with the severity left
+        /// as it was, for a code without one.
+        /// </summary>
+        public static bool TryGetErrorLevel(this ErrorCodes_e code, ref ErrorSeverities_e severity)
+        {
+            string name = code.ToString();
+            if (!Enum.IsDefined(typeof(ErrorSeverities_e), name))
+                return false;
+            severity = (ErrorSeverities_e)Enum.Parse(typeof(ErrorSeverities_e), name);
+            return true;
+        }
+
+        /// <summary>
         /// Writes the message of the code to the API's logging monitor at the code's severity.
         /// </summary>
         public static void LogMessage(this ErrorCodes_e code, ms_loggingmonitor.Source_e source, params object[] substitutions)

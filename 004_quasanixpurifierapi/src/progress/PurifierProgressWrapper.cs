@@ -109,6 +109,15 @@ namespace quasanix.purifier_api.progress
         /// <param name="indeterminate">whether to show indeterminate progress</param>
         /// <param name="message">optional message to be shown when updating</param>
         /// <param name="status">status for example: cancelled, running etc</param>
+        /// <summary>
+        /// Progress of a job with one task: the task's percentage is also the overall one (0 when
+        /// not given, as at the start of the work).
+        /// </summary>
+        public void UpdateProgress(int task, short percentCompleted = 0)
+        {
+            UpdateProgress(task, percentCompleted, percentCompleted, false, string.Empty, ProgressStatus.Running);
+        }
+
         public void UpdateProgress(int task, int taskCompleted, int totalCompleted, bool indeterminate = false, string message = "")
         {
             UpdateProgress(task, (short)taskCompleted, (short)totalCompleted, indeterminate, message, ProgressStatus.Running);
@@ -156,7 +165,7 @@ namespace quasanix.purifier_api.progress
         /// <param name="message"></param>
         /// <param name="status"></param>
         public void UpdateProgress(int task, long taskCompleted, long taskTotal, long totalCompleted,
-                                 long totalTotal, bool indeterminate, string message, ProgressStatus status)
+                                 long totalTotal, bool indeterminate = false, string message = "", ProgressStatus status = ProgressStatus.Running)
         {
             try
             {
@@ -215,7 +224,7 @@ namespace quasanix.purifier_api.progress
             UpdateProgressIndeterminate(string.Empty, ProgressStatus.Running);
         }
 
-        public void UpdateProgressIndeterminate(string message, ProgressStatus status, short taskPercentageCompleted = -1)
+        public void UpdateProgressIndeterminate(string message, ProgressStatus status = ProgressStatus.Running, short taskPercentageCompleted = -1)
         {
             try
             {

@@ -18,6 +18,13 @@ namespace quasanix.purifier_api.tasks
             parameters_ = parameters == null ? new Dictionary<string, object>() : new Dictionary<string, object>(parameters);
         }
 
+        /// <summary>The flag of that name; null when there is none.</summary>
+        public bool? TryGetParameterValueBool(string name)
+        {
+            bool value;
+            return TryGetParameterValue(name, out value) ? value : (bool?)null;
+        }
+
         /// <summary>The value of that name when there is one of type T.</summary>
         public bool TryGetParameterValue<T>(string name, out T value)
         {

@@ -164,7 +164,7 @@ namespace quasanix.purifier.gui.Dialogs {
                         // Only internal series other than the internal immonium type count; if
                         // none is present the internal tab stays hidden.
                         foreach (var series in fragmentation.TableIons)
-                            if (series.InGroup(quasanix.purifier_api.Fragment.PurifierIonSeries.GROUPS_e.GROUPS_INTERNAL)
+                            if (series.InGroup(quasanix.purifier_api.Fragment.PurifierIonSeries.GROUPS_e.GROUP_INTERNAL)
                                 && series.MascotIonSeries != quasanix.msparser.ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_SERIES_INTERNAL_IMMON)
                                 {
                                 foundMatchingInternalIonSeries = true;
@@ -239,7 +239,7 @@ namespace quasanix.purifier.gui.Dialogs {
 
                             bool foundMatchingInternalIonSeries = false;
                             foreach (var series in fragmentation.TableIons) {
-                                if (series.InGroup(quasanix.purifier_api.Fragment.PurifierIonSeries.GROUPS_e.GROUPS_INTERNAL)
+                                if (series.InGroup(quasanix.purifier_api.Fragment.PurifierIonSeries.GROUPS_e.GROUP_INTERNAL)
                                 && series.MascotIonSeries != quasanix.msparser.ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_SERIES_INTERNAL_IMMON) {
                                     foundMatchingInternalIonSeries = true;
                                     break;

@@ -27,7 +27,7 @@ namespace quasanix.purifier.gui.Dialogs {
         private List<OutlierRemovalMethod_e> outlierTypes_;
         private List<Tuple<PeptideThresholdType_e, string>> peptideThresholdTypes_;
 
-        private ProteinRatioType_e ratioType_ = ProteinRatioType_e.LibrarySVRtype;
+        private ProteinRatioType_e ratioType_ = ProteinRatioType_e.median;
         private NormalisationMethod_e normalisationType_;
         private OutlierRemovalMethod_e outlierRemovalType_;
         private Tuple<PeptideThresholdType_e, string> peptideThresholdType_;
@@ -70,8 +70,8 @@ namespace quasanix.purifier.gui.Dialogs {
                     proteinRatioTypes_ = new ObservableCollection<ProteinRatioType_e>();
                     // NoSVRtype is never offered; NoSVRtypeMultiplex is removed later for
                     // multiplex protocols.
-                    foreach (ProteinRatioType_e type in EnumExtensions.GetEnumerator<ProteinRatioType_e>(ProteinRatioType_e.LibrarySVRtype)) {
-                        if (type != ProteinRatioType_e.NoSVRtype) {
+                    foreach (ProteinRatioType_e type in EnumExtensions.GetEnumerator<ProteinRatioType_e>(ProteinRatioType_e.median)) {
+                        if (type != ProteinRatioType_e.unknown) {
                             proteinRatioTypes_.Add(type);
                         }
                     }
@@ -129,7 +129,7 @@ namespace quasanix.purifier.gui.Dialogs {
             get {
                 if (outlierTypes_ == null) {
                     outlierTypes_ = new List<OutlierRemovalMethod_e>();
-                    outlierTypes_.AddRange(EnumExtensions.GetEnumerator<OutlierRemovalMethod_e>(OutlierRemovalMethod_e.DbetaStdev));
+                    outlierTypes_.AddRange(EnumExtensions.GetEnumerator<OutlierRemovalMethod_e>(OutlierRemovalMethod_e.auto));
                 }
                 return outlierTypes_;
             }
@@ -610,7 +610,7 @@ namespace quasanix.purifier.gui.Dialogs {
             // For multiplex protocols the multiplex-specific "no ratio" option is removed from the
             // list the combo shows.
             if (quantMethod_.getProtocol().getMultiplex() != null) {
-                ProteinRatioTypes.Remove(ProteinRatioType_e.NoSVRtypeMultiplex);
+                ProteinRatioTypes.Remove(ProteinRatioType_e.weighted);
             }
 
             // The Protein Ratio Type
@@ -620,10 +620,10 @@ namespace quasanix.purifier.gui.Dialogs {
             // its current selection are kept instead of being rebuilt.
             if (clearNormalisationMethods) {
                 NormalisationMethods.Clear();
-                foreach (NormalisationMethod_e item in EnumExtensions.GetEnumerator<NormalisationMethod_e>(NormalisationMethod_e.AverageProportions)) {
+                foreach (NormalisationMethod_e item in EnumExtensions.GetEnumerator<NormalisationMethod_e>(NormalisationMethod_e.average)) {
                     // CentreAtUnity is offered only for reporter protocols; every other
                     // normalisation method is always listed.
-                    if (item == NormalisationMethod_e.CentreAtUnity) {
+                    if (item == NormalisationMethod_e.protein) {
                         if (quantMethod_.getProtocol().getReporter() != null) {
                             NormalisationMethods.Add(item);
                         }

@@ -290,7 +290,7 @@ namespace quasanix.purifier.gui.Dialogs
 
                         if( MascotServer.ConfigFiles != null )
                         {
-                            string umodFile = MascotServer.ConfigFiles.UmodFile;
+                            var umodFile = MascotServer.ConfigFiles.UmodFile;
                             // Without Masses the tables are left empty and modifications_ stays as
                             // it was, yet the sequence is still set.
                             if( MascotServer.ConfigFiles.Masses != null )

@@ -8,6 +8,7 @@ using quasanix.purifier.gui.Utilities;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Peptide;
 using quasanix.purifier_api.Protein;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Lib
 {
@@ -46,7 +47,7 @@ namespace quasanix.purifier.gui.Lib
 									// quant method allows ion mobility filtering and whose match
 									// yields a range, e.g. "PEPTIDE(2, Ion Mobility range:
 									// 0.8000-1.1000)".
-									if (match.TryGetIonMobilityFilteringRange(ref lower, ref upper))
+									if (match.TryGetIonMobilityFilteringRange(out lower, out upper))
 									{ 
 										return $"{scan.GetWindowTitle()} - {string.Format("{0}({1}, Ion Mobility range: {2:#,0.0000}-{3:#,0.0000})", match.Sequence, match.Charge, lower.Value, upper.Value)}";
 									}

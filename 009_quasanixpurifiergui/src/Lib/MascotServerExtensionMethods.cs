@@ -117,7 +117,7 @@ namespace quasanix.purifier.gui.Lib
                 }
                 else
                 {
-                    MascotSearchDisplaySettings Settings = PurifierGUISettings.PurifierApplication.ActiveProjectManager.DefaultSearchDisplaySettings.ToDistillerDataSearch(server, search.getTaskId(), false, "", "");
+                    var Settings = PurifierGUISettings.PurifierApplication.ActiveProjectManager.DefaultSearchDisplaySettings.ToDistillerDataSearch(server, search.getTaskId(), false, "", "");
                     Process.Start(server.GetResultURL(Settings, search.getResultsFile(), true));
                 }
             }

@@ -58,9 +58,9 @@ namespace quasanix.purifier.gui.Lib
                 // dereferenced here without a null check, so a method with no protocol fails at
                 // this point.
                 item = new PurifierTreeViewItem(
-                    EnumExtensions.GetEnumerator<ProteinRatioType_e>(ProteinRatioType_e.Unknown).Where(e =>
-                            method.getProtocol().getAverage() != null ? e == ProteinRatioType_e.Average :
-                                                                        e != ProteinRatioType_e.Unknown),
+                    EnumExtensions.GetEnumerator<ProteinRatioType_e>(ProteinRatioType_e.unknown).Where(e =>
+                            method.getProtocol().getAverage() != null ? e == ProteinRatioType_e.average :
+                                                                        e != ProteinRatioType_e.unknown),
                     method.GetProteinRatioType(), !isreadonly, Purifier.IDH_PROTEIN_RATIO_TYPE);
                 item.SetHelpTextString(HtmlFormattedText.TXT_PROTEIN_RATIO_TYPE_HELP);
                 item.SetSetMethodString("setProteinRatioType", method);
@@ -186,7 +186,7 @@ namespace quasanix.purifier.gui.Lib
                     if (method.getNormalisation() == null)
                     {
                         method.setNormalisation(new ms_quant_normalisation());
-                        method.SetNormalisationMethod(NormalisationMethod_e.None);
+                        method.SetNormalisationMethod(NormalisationMethod_e.none);
                     }
 
                     var normalizationNode = new PurifierTreeViewItem(Purifier.IDH_NORMALISATION, true);
@@ -237,8 +237,8 @@ namespace quasanix.purifier.gui.Lib
             // Protein normalisation is removed from the choices unless the protocol is a reporter
             // protocol.
             var methodEnum = isreporter ?
-                EnumExtensions.GetEnumerator<NormalisationMethod_e>(NormalisationMethod_e.None) :
-                EnumExtensions.GetEnumerator<NormalisationMethod_e>(NormalisationMethod_e.None).Where(e => e != NormalisationMethod_e.Protein);
+                EnumExtensions.GetEnumerator<NormalisationMethod_e>(NormalisationMethod_e.none) :
+                EnumExtensions.GetEnumerator<NormalisationMethod_e>(NormalisationMethod_e.none).Where(e => e != NormalisationMethod_e.protein);
 
             // A null normalisation selects None. If the stored method is not one of the offered
             // values, FirstOrDefault returns the enum's default value.
@@ -360,7 +360,7 @@ namespace quasanix.purifier.gui.Lib
             list.Add(minA1Test);
             // The total intensity settings are shown only when the quantitation schema's minor
             // version (with major 2) is at least 4.
-            if (XmlSchemaUtils.GetSchemaVersion(XmlSchemaUtils.Schema_e.QUANT,
+            if (XmlSchemaUtils.GetSchemaVersion(XmlSchemaUtils.Schema_e.Quantitation,
                                                 2,
                                                 null).Minor >= 4)
             {
@@ -1359,7 +1359,7 @@ namespace quasanix.purifier.gui.Lib
         {
             for (int modNum = 0; modNum < modifications.getNumberOfModifications(); modNum++)
             {
-                ms_inputquery_modification mod = modifications.getModificationByNumber(modNum);
+                var mod = modifications.getModificationByNumber(modNum);
 
                 if (mod.isHidden())
                 {

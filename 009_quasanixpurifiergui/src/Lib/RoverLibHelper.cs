@@ -507,12 +507,12 @@ namespace quasanix.purifier.gui.Lib
                     for (int mod = 0; mod < checkerFixMods.getNumberOfModifications(); ++mod)
                     {
                         var fMod = checkerFixMods.getModificationByNumber(mod);
-                        if (fMod.getModificationType() == (int)MOD_TYPES.MOD_TYPE_N_TERM)
+                        if (fMod.getModificationType() == MOD_TYPES.MOD_TYPE_N_TERM)
                         {
                             nTerminalMasses.Add(fMod.getNTerminusMass(MASS_TYPE.MASS_TYPE_MONO));
                             isFixedMNDelta = false;
                         }
-                        if (fMod.getModificationType() == (int)MOD_TYPES.MOD_TYPE_C_TERM)
+                        if (fMod.getModificationType() == MOD_TYPES.MOD_TYPE_C_TERM)
                         {
                             cTerminalMasses.Add(fMod.getCTerminusMass(MASS_TYPE.MASS_TYPE_MONO));
                             isFixedMCDelta = false;

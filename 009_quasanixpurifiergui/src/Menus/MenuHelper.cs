@@ -2142,7 +2142,7 @@ namespace quasanix.purifier.gui.Menus
             foreach (Vendor_e vendor in (Vendor_e[])typeof(Vendor_e).GetEnumValues())
             {
                 // The unknown vendor gets no submenu, so its formats land at the top level.
-                if (vendor == Vendor_e._Unknown)
+                if (vendor == Vendor_e.None)
                     continue;
 
                 BarSubItem subItem = new BarSubItem();
@@ -2156,7 +2156,7 @@ namespace quasanix.purifier.gui.Menus
                         subItem.Content = Purifier.IDM_NEWP_BRUKER;
                         subItem.Name = "dxNewBruker_";
                         break;
-                    case Vendor_e.ABSciex:
+                    case Vendor_e.Sciex:
                         subItem.Content = Purifier.IDM_NEWP_SCIEX;
                         subItem.Name = "dxNewSciex_";
                         break;
@@ -2321,7 +2321,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 // Any failure is logged and then reported to the user instead of being allowed to
                 // escape the menu click.
-                e.LogException(parentWindow.LoggingMonitor, ms_loggingmonitor.Source_e.Application, true);
+                parentWindow.LoggingMonitor.LogException(e, ms_loggingmonitor.Source_e.Application, true);
 
                 var x = e.ToPurifierException();
                 parentWindow.ReportException(x, ms_loggingmonitor.Source_e.Gui);

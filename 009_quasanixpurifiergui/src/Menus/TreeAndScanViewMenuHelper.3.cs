@@ -17,6 +17,7 @@ using quasanix.purifier_api.Digest;
 using quasanix.purifier.gui.Menus;
 using quasanix.purifier_api.Peptide;
 using ScanViewAx;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.Menus
 {

@@ -1290,7 +1290,7 @@ namespace quasanix.purifier.gui.ScanView
                             ProjectDocument.XICManager.AddXICs(pairXICs.ToArray());
                         }
 
-                        if (SuppressXICPeakScanSelection == false && pairXICs[mostIntenseXICIndex].FindMostIntenseScanId(true, ref purifierScanId, ref mdroScanId))
+                        if (SuppressXICPeakScanSelection == false && pairXICs[mostIntenseXICIndex].FindMostIntenseScanId(true, out purifierScanId, out mdroScanId))
                         {
                             ISource source = null;
                             //in an isf project we want to ensure we "go to" a scan in the selected source therefore only if we are 

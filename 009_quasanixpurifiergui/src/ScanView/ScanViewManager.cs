@@ -29,6 +29,7 @@ using System.Windows.Media;
 using WinForms = System.Windows.Forms;
 using System.Threading;
 using DevExpress.Xpf.Docking.VisualElements;
+using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui.ScanView
 {
@@ -781,7 +782,7 @@ namespace quasanix.purifier.gui.ScanView
             {
                 // A TIC view is created or reused only for a selected source that is not an LC run
                 // and has more than one scan.
-                if ( e.PropertyName.Equals( "SelectedSource" ) && Application.ExplorerTreesManager.SelectedSource != null && Application.ExplorerTreesManager.SelectedSource.ExperimentType != ExperimentType.dtLC_RUN && Application.ExplorerTreesManager.SelectedSource.ScanCount > 1 )
+                if ( e.PropertyName.Equals( "SelectedSource" ) && Application.ExplorerTreesManager.SelectedSource != null && Application.ExplorerTreesManager.SelectedSource.ExperimentType != mdroapi.mdroExperimentType_e.mdroExperimentTypeLCMSMS && Application.ExplorerTreesManager.SelectedSource.ScanCount > 1 )
                 {
                     PurifierTICView ticView;
                     if ( GetTICViewer( Application.ExplorerTreesManager.SelectedSource.Project.ProjectManager , out ticView ) )

@@ -641,7 +641,7 @@ namespace quasanix.purifier.gui.ScanView
             int sourceScanId = 0;
             return new HashSet<int>(
                         this.Where(x => x.XICType == XIC.XICType_e.Quantitation)
-                        .Where(xic => xic.FindScanId(displayScanId, ref index, ref sourceScanId))
+                        .Where(xic => xic.FindScanId(displayScanId, out index, ref sourceScanId))
                         .Select(xic => sourceScanId)
                         .Distinct()
                         );

@@ -289,8 +289,8 @@ namespace quasanix.purifier.gui.Tables
                     foreach (PurifierIonSeries series in ioncollection)
                     {
                         ms_fragmentvector fragments = null;
-                        if (series.InGroup(PurifierIonSeries.GROUPS_e.N) ||
-                            series.InGroup(PurifierIonSeries.GROUPS_e.C) ||
+                        if (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_N_TERM) ||
+                            series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_C_TERM) ||
                             series.MascotIonSeries == ms_fragmentationrules.FRAG_SERIES_TYPE.PRECURSOR)
                         {
                             if (!Internal)
@@ -326,7 +326,7 @@ namespace quasanix.purifier.gui.Tables
                                 }
                             }
                         }
-                        if (series.InGroup(PurifierIonSeries.GROUPS_e.INTERNAL) && Internal)
+                        if (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_INTERNAL) && Internal)
                         {
                             fillInternalTableColumn(series, charge);
                         }
@@ -345,7 +345,7 @@ namespace quasanix.purifier.gui.Tables
         private void fillInternalTableColumn(PurifierIonSeries series, int charge)
         {
             // Non-internal series are ignored, so a caller may pass any series.
-            if (!series.InGroup(PurifierIonSeries.GROUPS_e.INTERNAL))
+            if (!series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_INTERNAL))
             {
                 return;
             }
@@ -450,7 +450,7 @@ namespace quasanix.purifier.gui.Tables
 
                         // Same reversal as the general case. An index that falls outside 1..Count
                         // is skipped rather than thrown.
-                        columnIndex = (series.InGroup(PurifierIonSeries.GROUPS_e.C)) ? TableData.Count - columnIndex + 1 : columnIndex;
+                        columnIndex = (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_C_TERM)) ? TableData.Count - columnIndex + 1 : columnIndex;
                         if ((columnIndex - 1) >= 0 && (columnIndex - 1) < TableData.Count)
                         {
                             TableData[(columnIndex - 1)][series.GetMascotIonNumber(), Math.Abs(charge)] = string.Format("{0}", fragment.getMass());
@@ -466,7 +466,7 @@ namespace quasanix.purifier.gui.Tables
                         if (i > 0)
                         {
                             prev = fragments.getFragmentByNumber((uint)(i - 1)).getColumn();
-                            prev = (series.InGroup(PurifierIonSeries.GROUPS_e.C)) ? TableData.Count - columnIndex + 1 : prev;
+                            prev = (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_C_TERM)) ? TableData.Count - columnIndex + 1 : prev;
                             if (prev < 1)
                             {
                                 prev = 1;
@@ -490,7 +490,7 @@ namespace quasanix.purifier.gui.Tables
                     // C-terminal series count from the other end, so a fragment's column maps to a
                     // reversed row: row = Count - column + 1. With a 10-residue peptide, column 3
                     // lands in row 8 (index 7); N-terminal series use the column directly.
-                    int columnIndex = (series.InGroup(PurifierIonSeries.GROUPS_e.C)) ? TableData.Count - fragment.getColumn() + 1 : fragment.getColumn();
+                    int columnIndex = (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_C_TERM)) ? TableData.Count - fragment.getColumn() + 1 : fragment.getColumn();
                     if ((columnIndex - 1) >= 0 && (columnIndex - 1) < TableData.Count)
                     {
                         TableData[(columnIndex - 1)][series.GetMascotIonNumber(), Math.Abs(charge)] = fragment.getMass().ToString();
@@ -548,7 +548,7 @@ namespace quasanix.purifier.gui.Tables
                 if (series != null)
                 {
                     // Dictionary.Add throws if two series share an ion number.
-                    ionInternal_.Add(series.GetMascotIonNumber(), series.InGroup(PurifierIonSeries.GROUPS_e.INTERNAL));
+                    ionInternal_.Add(series.GetMascotIonNumber(), series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_INTERNAL));
                 }
             }
             // A single converter instance is shared by every ion column. The fill methods later
@@ -576,7 +576,7 @@ namespace quasanix.purifier.gui.Tables
                 setColumnHeaderStyle(residueName);
                 dgFragments_.Columns.Add(residueName);
 
-                addSeriesColumns(PurifierIonSeries.GROUPS_e.INTERNAL);
+                addSeriesColumns(PurifierIonSeries.GROUPS_e.GROUP_INTERNAL);
             }
             else
             {
@@ -602,7 +602,7 @@ namespace quasanix.purifier.gui.Tables
                     }));
                 setColumnHeaderStyle(residueNumber);
                 dgFragments_.Columns.Add(residueNumber);
-                addSeriesColumns(PurifierIonSeries.GROUPS_e.N);
+                addSeriesColumns(PurifierIonSeries.GROUPS_e.GROUP_N_TERM);
 
                 // Residue value column
                 DataGridTextColumn residueName = new DataGridTextColumn()
@@ -633,7 +633,7 @@ namespace quasanix.purifier.gui.Tables
                     }));
                 setColumnHeaderStyle(residueName);
                 dgFragments_.Columns.Add(residueName);
-                addSeriesColumns(PurifierIonSeries.GROUPS_e.C);
+                addSeriesColumns(PurifierIonSeries.GROUPS_e.GROUP_C_TERM);
 
                 // C - Terminal ions
                 DataGridTextColumn residueNumberR = new DataGridTextColumn()
@@ -670,11 +670,11 @@ namespace quasanix.purifier.gui.Tables
                     // The precursor series is placed among the N-terminal columns even though it
                     // is not in that group.
                     if (series.InGroup(group) ||
-                        ((group == PurifierIonSeries.GROUPS_e.N && series.MascotIonSeries == ms_fragmentationrules.FRAG_SERIES_TYPE.PRECURSOR)))
+                        ((group == PurifierIonSeries.GROUPS_e.GROUP_N_TERM && series.MascotIonSeries == ms_fragmentationrules.FRAG_SERIES_TYPE.PRECURSOR)))
                     {
                         // The precursor is kept out of the internal table, matching
                         // fillInternalTableColumn, which skips it.
-                        if (group != PurifierIonSeries.GROUPS_e.INTERNAL || series.MascotIonSeries != ms_fragmentationrules.FRAG_SERIES_TYPE.PRECURSOR)
+                        if (group != PurifierIonSeries.GROUPS_e.GROUP_INTERNAL || series.MascotIonSeries != ms_fragmentationrules.FRAG_SERIES_TYPE.PRECURSOR)
                         {
                             DataGridTextColumn column = new DataGridTextColumn()
                             {

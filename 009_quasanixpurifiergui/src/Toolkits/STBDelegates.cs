@@ -856,7 +856,7 @@ namespace quasanix.purifier.gui.Toolkits
         static void loadProteinPeptideMatches_Completed(quasanix.purifier_api.tasks.Worker sender, System.ComponentModel.RunWorkerCompletedEventArgs args)
         {
             object oNode;
-            if (((PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Node", out oNode))
+            if (((quasanix.purifier_api.tasks.PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Node", out oNode))
             {
                 quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.InvokeOnUIThread(() =>
                 {
@@ -874,7 +874,7 @@ namespace quasanix.purifier.gui.Toolkits
                         else
                         {
                             object oNodes;
-                            if (((PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Nodes", out oNodes))
+                            if (((quasanix.purifier_api.tasks.PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Nodes", out oNodes))
                             {
                                 foreach (quasanix.purifier.gui.Trees.ProteinsTreePeptideNode peptideNode in (oNodes as List<quasanix.purifier.gui.Trees.ProteinsTreePeptideNode>))
                                 {
@@ -1139,7 +1139,7 @@ namespace quasanix.purifier.gui.Toolkits
                 object oNode;
                 // A null Result skips the UI update. The finally block still re-enables the
                 // application and resumes the layout.
-                if (args.Result != null && ((PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Node", out oNode))
+                if (args.Result != null && ((quasanix.purifier_api.tasks.PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Node", out oNode))
                 {
                     (oNode as IPurifierTreeNode).Application.InvokeOnUIThread(() =>
                     {
@@ -1151,7 +1151,7 @@ namespace quasanix.purifier.gui.Toolkits
                         else
                         {
                             object oNodes;
-                            if (((PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Nodes", out oNodes))
+                            if (((quasanix.purifier_api.tasks.PurifierRunWorkerCompletedEventArgs)args).TryGetParameterValue("Nodes", out oNodes))
                             {
                                 foreach (quasanix.purifier.gui.Trees.ProteinsTreePeptideNode child in (oNodes as List<quasanix.purifier.gui.Trees.ProteinsTreePeptideNode>))
                                 {
@@ -2227,13 +2227,13 @@ namespace quasanix.purifier.gui.Toolkits
 
                         if (PurifierApiEnvironment.IsMDRONTA == true)
                         {
-                            peaklist.PeaklistsOwner.Project.DenovoManager.DeNovoQueueFinishedHelper = document.ClearDeNovoSolutionsNodeQueue;
+                            peaklist.PeakLists.Project.DenovoManager.DeNovoQueueFinishedHelper = document.ClearDeNovoSolutionsNodeQueue;
                         }
 
                         // The run is asynchronous. Re-enabling the application is left to the
                         // completion handler, since the wait cursor scope ends as soon as the run
                         // is queued.
-                        peaklist.PeaklistsOwner.Project.DenovoManager.DeNovoPeakListAsync(peaklist, document.SinglePeakListDeNovoFinished);
+                        peaklist.PeakLists.Project.DenovoManager.DeNovoPeakListAsync(peaklist, document.SinglePeakListDeNovoFinished);
                     }
                 }
             }

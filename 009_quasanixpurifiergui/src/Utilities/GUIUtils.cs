@@ -29,7 +29,7 @@ namespace quasanix.purifier.gui.Utilities
         /// <summary>
         /// formate the chargeState
         /// </summary>
-        internal static string FormatChargeState(int chargeState)
+        internal static string FormatChargeState(this int chargeState)
         {
             // A charge of 0 gives "Mr", 2 gives "2+", and a negative value gets "-" appended after
             // its own digits.
@@ -176,7 +176,7 @@ namespace quasanix.purifier.gui.Utilities
             }
         }
         //--------------------------------------
-        internal static void ReportException(Exception e, ms_loggingmonitor.Source_e source, bool applicationBusy = true)
+        internal static void ReportException(this Exception e, ms_loggingmonitor.Source_e source = ms_loggingmonitor.Source_e.GUI, bool applicationBusy = true)
         {
             ReportException(e, source, applicationBusy, getMessageBoxOptions());
         }

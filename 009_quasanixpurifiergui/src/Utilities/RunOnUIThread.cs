@@ -150,7 +150,7 @@ namespace quasanix.purifier.gui.Utilities
                     //this is to prevent hanging
                     if (PurifierApiEnvironment.IsShuttingDown)
                     {
-                        throw PurifierApiErrors.ERROR_PURIFIER_SHUTTING_DOWN.GenerateException();
+                        throw ErrorCodes_e.ERR_SHUTDOWN.GenerateException();
                     }
                     Task.Delay(100).Wait();
                 }
@@ -161,7 +161,7 @@ namespace quasanix.purifier.gui.Utilities
             {
 
                 if (ex is PurifierApiInternalException &&
-                    (ex as PurifierApiInternalException).ErrorCode == PurifierApiErrors.ERROR_PURIFIER_SHUTTING_DOWN)
+                    (ex as PurifierApiInternalException).ErrorCode == ErrorCodes_e.ERR_SHUTDOWN)
                 {
                     PurifierApiEnvironment.LoggingMonitor.LogMessage(ex.Message,
                        ms_loggingmonitor.Source_e.PURIFIERAPI, ms_loggingmonitor.Level_e.ERROR);

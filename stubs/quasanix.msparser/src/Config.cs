@@ -481,6 +481,13 @@ namespace quasanix.msparser
             return number >= 1 && number <= names.Length ? names[number - 1] : "";
         }
 
+        public static string getSeriesName(int number)
+        {
+            // the short label of each series by number (* = loss of NH3, ° = loss of H2O)
+            string[] names = { "immonium", "a", "a*", "a°", "b", "b*", "b°", "c", "x", "y", "y*", "y°", "z", "yb", "ya", "z+1", "d", "v", "w", "z+2", "precursor", "eno", "e", "internal immonium", "side", "" };
+            return number >= 1 && number <= names.Length ? names[number - 1] : "";
+        }
+
         public string getTitle()
         {
             return Bag.Get<string>("title") ?? "";
