@@ -147,6 +147,7 @@ namespace quasanix.purifier.gui
         internal BarButtonItem dxMenuExternalServers_;
         internal BarButtonItem dxMenuClearCaches_;
         internal BarButtonItem dxMenuFormatOptions_;
+        internal BarButtonItem dxMenuReportingOptions_;
 
         internal BarSubItem dxMenuWindows_;
         internal BarButtonItem dxMenuCascade_;
@@ -455,6 +456,8 @@ namespace quasanix.purifier.gui
             dxMenuHomeSpectrum_ = NewButton("dxMenuHomeSpectrum_", "Home Spectrum", PurifierCommands.HomeSpectrum);
             dxMenuYScaleUp_ = NewButton("dxMenuYScaleUp_", "Y Scale Up", PurifierCommands.YScaleUp);
             dxMenuYScaleDown_ = NewButton("dxMenuYScaleDown_", "Y Scale Down", PurifierCommands.YScaleDown);
+            dxMenuYScaleUp_.CommandParameter = FtUp;
+            dxMenuYScaleDown_.CommandParameter = FtDown;
             dxMenuAutoRangeY_ = NewCheck("dxMenuAutoRangeY_", "Auto Range Y");
             dxMenuDrawAs_ = NewSubItem("dxMenuDrawAs_", "Draw As");
             dxMenuDrawAsSolid_ = NewCheck("dxMenuDrawAsSolid_", "Solid");
@@ -463,12 +466,15 @@ namespace quasanix.purifier.gui
             dxMenuRange_ = NewButton("dxMenuRange_", "Range...", PurifierCommands.DisplayRange);
             dxMenuLockMassRange_ = NewCheck("dxMenuLockMassRange_", "Lock Mass Range");
             dxMenuSortPeakList_ = NewSubItem("dxMenuSortPeakList_", "Sort Peak Lists");
-            // All three sort choices raise the same command. Nothing here marks which one was
-            // picked, and the checks are not grouped, so keeping only one checked is left to the
+            // All three sort choices raise the same command, each with its sort order as the
+            // parameter. The checks are not grouped, so keeping only one checked is left to the
             // command handlers.
             dxMenuSortPeakListScanId_ = NewCheck("dxMenuSortPeakListScanId_", "Scan ID", PurifierCommands.SortPeakListsTree);
             dxMenuSortPeakListMoverZ_ = NewCheck("dxMenuSortPeakListMoverZ_", "m/z", PurifierCommands.SortPeakListsTree);
             dxMenuSortPeakListMr_ = NewCheck("dxMenuSortPeakListMr_", "Mr", PurifierCommands.SortPeakListsTree);
+            dxMenuSortPeakListScanId_.CommandParameter = SortScanID;
+            dxMenuSortPeakListMoverZ_.CommandParameter = SortMZ;
+            dxMenuSortPeakListMr_.CommandParameter = SortMr;
 
             AddItems(dxMenuToolbars_, dxMenuTBStandard_, dxMenuTBScan_, dxMenuTBPeakview_);
             AddItems(dxMenuExplorer_, dxMenuShowAcquisition_, dxMenuShowPrecursors_, dxMenuShowPeakLists_, dxMenuShowProteins_,
@@ -553,10 +559,11 @@ namespace quasanix.purifier.gui
             dxMenuClearCaches_ = NewButton("dxMenuClearCaches_", "Clear Caches");
             dxMenuClearCaches_.ItemClick += clearCaches_clicked;
             dxMenuFormatOptions_ = NewButton("dxMenuFormatOptions_", "Format Options...", PurifierCommands.FormatOptions);
+            dxMenuReportingOptions_ = NewButton("dxMenuReportingOptions_", "Reporting Options...", PurifierCommands.ReportingOptions);
 
             AddItems(dxMenuLog_, dxMenuClearLogWindow_, dxMenuOpenLogFile_, dxMenuDeleteLogFile_, dxMenuLoggingPreferences_);
             AddItems(dxMenuTools_, dxMenuDatasetInfo_, dxMenuPreferences_, dxMenuLog_, dxMenuExternalServers_, dxMenuClearCaches_,
-                     dxMenuFormatOptions_);
+                     dxMenuFormatOptions_, dxMenuReportingOptions_);
 
             // Windows
             dxMenuWindows_ = NewSubItem("dxMenuWindows_", "Windows");
@@ -570,7 +577,7 @@ namespace quasanix.purifier.gui
 
             // Help
             dxMenuHelp_ = NewSubItem("dxMenuHelp_", "Help");
-            dxMenuLaunchHelp_ = NewButton("dxMenuLaunchHelp_", "Help");
+            dxMenuLaunchHelp_ = NewButton("dxMenuLaunchHelp_", "Help", ApplicationCommands.Help);
             dxMenuEnterSerial_ = NewButton("dxMenuEnterSerial_", "Enter Serial Number...", PurifierCommands.EnterSerialNumber);
             dxMenuEnterLic_ = NewButton("dxMenuEnterLic_", "Enter Licence Data...", PurifierCommands.EnterLicenceData);
             dxMenuCheckForUpdates_ = NewButton("dxMenuCheckForUpdates_", "Check for Updates", PurifierCommands.CheckForUpdates);

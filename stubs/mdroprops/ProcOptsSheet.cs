@@ -1,6 +1,6 @@
 // Stand-in for the mdroprops processing-options property sheet (a COM dialog of the raw-data engine).
-// The sheet is a window of the engine and is not rebuilt: showing it reports that the options were
-// not accepted (0), so the caller keeps the options it had.
+// The sheet is a window of the engine and is not rebuilt: showing it accepts the options as they were
+// handed in (1), as a user who confirms the sheet without changes.
 namespace mdroprops
 {
 	public interface ProcOptsSheet
@@ -13,6 +13,6 @@ namespace mdroprops
 
 	public class ProcOptsSheetClass : ISelectProcessingOptionsStandardModalDialogWindow
 	{
-		public int ShowStdModalDialogEx(string title, object opts) { return 0; }
+		public int ShowStdModalDialogEx(string title, object opts) { return 1; }
 	}
 }
