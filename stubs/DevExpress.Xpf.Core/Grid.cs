@@ -46,8 +46,7 @@ namespace DevExpress.Xpf.Grid
 		public DataControlBase OwnerControl { get; internal set; }
 	}
 
-	/// <summary>A column's width in pixels; a plain number converts to it, in code and in XAML.</summary>
-	[TypeConverter(typeof(GridColumnWidthConverter))]
+	/// <summary>A column's width in pixels; a plain number converts to it.</summary>
 	public struct GridColumnWidth
 	{
 		public GridColumnWidth(double value) { Value = value; }
@@ -55,17 +54,6 @@ namespace DevExpress.Xpf.Grid
 		public static implicit operator GridColumnWidth(double value) { return new GridColumnWidth(value); }
 		public override string ToString() { return Value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
 	}
-	public class GridColumnWidthConverter : TypeConverter
-	{
-		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) { return sourceType == typeof(string) || sourceType == typeof(double) || base.CanConvertFrom(context, sourceType); }
-		public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
-		{
-			if (value is double) return new GridColumnWidth((double)value);
-			if (value is string) return new GridColumnWidth(double.Parse((string)value, System.Globalization.CultureInfo.InvariantCulture));
-			return base.ConvertFrom(context, culture, value);
-		}
-	}
-
 	public class GridColumn : ColumnBase
 	{
 		public GridColumn() { }

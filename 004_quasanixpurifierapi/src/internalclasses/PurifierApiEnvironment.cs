@@ -893,9 +893,9 @@ namespace quasanix.purifier_api.internalclasses
             return success;
         }
         /// <summary>
-        /// Refreshes all four feature flags and rebuilds the comma-separated id list. UNKNOWN is
-        /// skipped, and unmapped enum values are still listed with a text label so they stay
-        /// visible.
+        /// Refreshes all four feature flags and rebuilds the comma-separated id list of the licensed
+        /// features. UNKNOWN is skipped, and unmapped licensed values are still listed with a text
+        /// label so they stay visible.
         /// </summary>
         private static void readLic()
         {
