@@ -58,13 +58,14 @@ namespace mdroapi
 
     /// <summary>
     /// HRESULTs the stand-in raises in its COMExceptions. MDRO_ERR_PROJECT_OPEN is the code the callers read as
-    /// "project cannot be opened" (a lost mutex when the file exists, a missing subproject when it does not);
+    /// "project cannot be opened" (a lost mutex when the file exists, a missing subproject when it does not),
+    /// MDRO_ERR_ENTRY_NOT_FOUND the one they read as a missing stream;
     /// the two data-source codes are the ones the callers' recovery for a missing or inaccessible raw file
     /// looks for.
     /// </summary>
     public enum MDROObjectError
     {
-        MDRO_ERR_ENTRY_NOT_FOUND = unchecked((int)0x80040A01),
+        MDRO_ERR_ENTRY_NOT_FOUND = unchecked((int)0x80040236),
         MDRO_ERR_FORMAT_NOT_SUPPORTED = unchecked((int)0x80040A02),
         MDRO_ERR_DS_UNKNOWN_FILE = unchecked((int)0x80041101),
         MDRO_ERR_DS_ACCESS_DENIED = unchecked((int)0x80041102),
