@@ -12,14 +12,14 @@ namespace quasanix.purifier.gui
     public enum TreeType_e
     {
         Unknown,
+        PeptideTree,
         Source,
-        SourceTree,
+        SourceTree = Source,
         Precursor,
         PeakList,
         Proteins,
         Searches,
         Calculator,
-        PeptideTree,
         HistoryTree
     }
 
