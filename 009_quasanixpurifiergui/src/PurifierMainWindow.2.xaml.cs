@@ -71,6 +71,7 @@ namespace quasanix.purifier.gui
 
             // Create the log window
             LogPanel = new LogPanel(LoggingController);
+            paneLog_.Content = LogPanel;
 
             // Logged right after the logging controller is created, so the startup entry comes
             // before anything else the initialisation logs.
