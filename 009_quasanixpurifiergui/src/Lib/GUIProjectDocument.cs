@@ -3061,7 +3061,7 @@ namespace quasanix.purifier.gui.Lib {
       if (!digestDigests_.ContainsKey(digest)) {
         // Digests are cached per calculator digest, like the fragmentations above, until
         // RemoveEnzymeDigest is called.
-        digestDigests_.Add(digest, new EnzymeDigest(ProjectManager));
+        digestDigests_.Add(digest, new EnzymeDigestUser(digest, ProjectManager));
       }
       return digestDigests_[digest];
     }
