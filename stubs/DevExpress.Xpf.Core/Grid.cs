@@ -209,6 +209,8 @@ namespace DevExpress.Xpf.Grid
 	public class DataControlDetailDescriptor : DetailDescriptorBase
 	{
 		public DataControlBase DataControl { get; set; }
+		/// <summary>The binding, against the master row, that gives the detail grid its rows.</summary>
+		public System.Windows.Data.BindingBase ItemsSourceBinding { get; set; }
 	}
 
 	/// <summary>The layout of a grid's rows: selection, focus, column headers.</summary>
