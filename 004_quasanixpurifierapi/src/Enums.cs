@@ -93,8 +93,7 @@ namespace quasanix.purifier_api
         EXTSEARCH,
         PMF_SOURCE,
         QUERYTAGS,
-        sqfile,
-        search_osased_ims_extended
+        sqfile
     }
 
 

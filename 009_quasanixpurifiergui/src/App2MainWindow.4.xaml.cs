@@ -741,15 +741,15 @@ namespace quasanix.purifier.gui
                             result = frm.DoShowDialog(false);
                         if (result.HasValue && result.Value)
                         {
-                            // When ion mobility options are present, the data source may warn the
+                            // When a quantitation method is chosen, the data source may warn the
                             // user first. An explicit false from that warning aborts the whole
                             // submission.
                             if (frm.SearchOptions.ContainsKey(
-                                SearchMimeNames_e.search_osased_ims_extended.ToString()))
+                                SearchMimeNames_e.QUANTITATION.ToString()))
                             {
                                 bool? display = ActiveProjectDocument.DataSourceFormat.DisplayIonMobilitySearchWarning(
                                     ActiveProjectDocument.PeakListFormatOptions as IPeakListFormatOptions7,
-                                    frm.SearchOptions[SearchMimeNames_e.search_osased_ims_extended.ToString()],
+                                    frm.SearchOptions[SearchMimeNames_e.QUANTITATION.ToString()],
                                     ActiveProjectDocument.ProjectManager.MascotServer);
                                 if (display != null && display == false) return;
                             }

@@ -460,13 +460,13 @@ namespace quasanix.purifier.gui
 				if (result.HasValue && result.Value)
 				{
 					// Issue a warning if the search form contains ion mobility as it currently renders incorrectly for non-ion mobility results
-					if (submitDlg.SearchOptions.ContainsKey(SearchMimeNames_e.TOLU.ToString()))
+					if (submitDlg.SearchOptions.ContainsKey(SearchMimeNames_e.QUANTITATION.ToString()))
 					{
 						var o = ActiveProjectDocument.PeakListFormatOptions as mdroapi.IPeakListFormatOptions7;
 
 						// If the user declines the ion mobility warning, nothing is submitted and
 						// the search settings are not dumped.
-						if (MDROExtensionMethods.DisplayIonMobilitySearchWarning(ActiveProjectDocument.DataSourceFormat, o, submitDlg.SearchOptions[SearchMimeNames_e.TOLU.ToString()], ActiveProjectDocument.ProjectManager.MascotServer) == false)
+						if (MDROExtensionMethods.DisplayIonMobilitySearchWarning(ActiveProjectDocument.DataSourceFormat, o, submitDlg.SearchOptions[SearchMimeNames_e.QUANTITATION.ToString()], ActiveProjectDocument.ProjectManager.MascotServer) == false)
 							return;
 					}
 					

@@ -1239,12 +1239,12 @@ namespace quasanix.purifier.gui.Lib {
               bool? ret = subDlg.DoShowDialog(false);
               if (ret.HasValue && ret.Value) {
                 // An ion mobility warning can be declined, and declining stops the submission.
-                if (subDlg.SearchOptions.ContainsKey(SearchMimeNames_e.PMF_SOURCE.ToString())) {
+                if (subDlg.SearchOptions.ContainsKey(SearchMimeNames_e.QUANTITATION.ToString())) {
                   var ok = DataSourceFormat.DisplayIonMobilitySearchWarning(PeakListFormatOptions as IPeakListFormatOptions7,
-                                                                            subDlg.SearchOptions[SearchMimeNames_e.PMF_SOURCE.ToString()],
+                                                                            subDlg.SearchOptions[SearchMimeNames_e.QUANTITATION.ToString()],
                                                                             ProjectManager.MascotServer);
                   if (ok == false) {
-                    // Ion Mobility data, but PMF_SOURCE is not mgf parser, suggest we don't submit it???
+                    // Ion mobility data for MS1 quantitation, but the peak list lacks ion mobility: the user chose not to submit.
                     return;
                   }
                 }
@@ -1374,12 +1374,12 @@ namespace quasanix.purifier.gui.Lib {
             subDlg.Owner = Application.ApplicationMainWindow;
             ret = subDlg.DoShowDialog(false);
             if (ret.HasValue && ret.Value) {
-              if (subDlg.SearchOptions.ContainsKey(SearchMimeNames_e.PMF_SOURCE.ToString())) {
+              if (subDlg.SearchOptions.ContainsKey(SearchMimeNames_e.QUANTITATION.ToString())) {
                 var ok = DataSourceFormat.DisplayIonMobilitySearchWarning(PeakListFormatOptions as IPeakListFormatOptions7,
-                                                                          subDlg.SearchOptions[SearchMimeNames_e.PMF_SOURCE.ToString()],
+                                                                          subDlg.SearchOptions[SearchMimeNames_e.QUANTITATION.ToString()],
                                                                           ProjectManager.MascotServer);
                 if (ok == false) {
-                  // Ion Mobility data, but PMF_SOURCE is not mgf parser, suggest we don't submit it???
+                  // Ion mobility data for MS1 quantitation, but the peak list lacks ion mobility: the user chose not to submit.
                   return;
                 }
               }
