@@ -1,3 +1,4 @@
+using PurifierApiExtensionMethods;
 using quasanix.purifier_api;
 using quasanix.purifier_api.Results;
 
@@ -20,8 +21,14 @@ namespace quasanix.purifier.gui.Toolkits
             suppressIonMobility_ = suppressIonMobility;
         }
 
+        /// <summary>
+        /// Suppressing ion mobility keeps only the match's ion mobility range, where it has one.
+        /// </summary>
         public Spectrum ToSpectrum()
         {
+            double? minIM, maxIM;
+            if (suppressIonMobility_ && QuantitationPeptide.TryGetIonMobilityFilteringRange(out minIM, out maxIM))
+                return new IMFilteredSpectrum(Scan.MdroScan.Id, Scan.MdroScan.Id, Scan.Source, minIM.Value, maxIM.Value);
             return Scan.ToSpectrum();
         }
 
