@@ -1095,7 +1095,19 @@ namespace quasanix.purifier.gui.Lib
             }
 
             string filename = project.GetTempPeakListsFilename(startScan, endScan);
-            return peakLists.ExportTempFile(ref filename) ? filename : string.Empty;
+            if (!peakLists.ExportTempFile(ref filename))
+            {
+                return string.Empty;
+            }
+
+            // The project's task is complete and the total reaches the end of its share. As in the
+            // callers, the worker reports only when there is no aggregate progress_.
+            if (this.progress_ == null)
+            {
+                sender.UpdateProgress(projectIndex + 1, 100, (short)(percentPerProject * (projectIndex + 1)), false,
+                                      string.Format(PurifierApiResources.TXT_PROCESSING, project.Title), ProgressStatus.OK);
+            }
+            return filename;
         }
 
         /// <summary>
