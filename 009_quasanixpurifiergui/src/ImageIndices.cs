@@ -16,13 +16,13 @@ namespace quasanix.purifier.gui
     public enum Standard24ImageIndexs { NewDocument = 0 }
 
     /// <summary>Further icons in the standard strip (standard16hot).</summary>
-    public enum Standard16ImagesEnum { Help2Color = 1 }
+    public enum Standard16ImagesEnum { Help2Color = 8 }
 
     /// <summary>Further icons in the standard strip (standard24hot).</summary>
-    public enum Standard24ImagesEnum { Help2Color = 1 }
+    public enum Standard24ImagesEnum { Help2Color = 8 }
 
     /// <summary>Icons in the peak strips.</summary>
-    public enum Peaks16 { Mascot = 0 }
+    public enum Peaks16 { Mascot = 4 }
 
     /// <summary>Icons of the tree nodes (tree16white); the first indices belong to PurifierNode.ImageIds.</summary>
     public enum TreeImages { MSIcon = 8, MSMSIcon, MZOMSIcon, NGMSMSIcon, NLMSMSIcon, SIMIcon, IMSCalIcon }
@@ -42,11 +42,11 @@ namespace quasanix.purifier.gui
         {
             public enum ScanViewIcons
             {
-                ScanView16NormalIndex_ProcessScan = 6,
+                ScanView16NormalIndex_ProcessScan = 7,
                 ScanView16NormalIndex_ProcessRange,
                 ScanView16NormalIndex_ProcessAll,
                 ScanView16NormalIndex_EditProcessingOpts,
-                ScanView24NormalIndex_ProcessScan = 6,
+                ScanView24NormalIndex_ProcessScan = 7,
                 ScanView24NormalIndex_ProcessRange,
                 ScanView24NormalIndex_ProcessAll,
                 ScanView24NormalIndex_EditProcessingOpts

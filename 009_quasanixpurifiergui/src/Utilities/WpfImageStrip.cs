@@ -19,9 +19,9 @@ namespace quasanix.purifier.gui.Utilities
         /// </summary>
         public enum enum_t
         {
-            print = 2,
-            save_16 = 1,
-            save_24 = 1
+            print = 7,
+            save_16 = 3,
+            save_24 = 3
         }
 
         public int Count
