@@ -808,6 +808,9 @@ namespace quasanix.purifier.gui
 			// Format options...
 			this.dxMenuFormatOptions_.Content = MenuHelper.FormatOptionsHeader;
 			this.dxMenuFormatOptions_.Glyph = Tree16Images.GetWpfImage(16, System.Drawing.Color.FromKnownColor(System.Drawing.KnownColor.White)).Source;
+
+			// Reporting options...
+			this.dxMenuReportingOptions_.Content = MenuHelper.ReportingOptionsHeader;
 		}
 		#endregion Private methods
 	}
