@@ -75,9 +75,9 @@ namespace quasanix.purifier.gui
                             // Did the user choose to save the changes?
                             if (preferences.ReturnAction == PreferencesDlg.SelectedAction.OK && ActiveProjectDocument != null)
                             {
-                                // Only reached for APPLY with an open project; the preferences
+                                // Only reached for OK with an open project; the preferences
                                 // replace the project's settings, not the application defaults.
-                                // Without a project, APPLY falls through to the branch below and
+                                // Without a project, OK falls through to the branch below and
                                 // updates the defaults instead.
                                 ActiveProjectManager.DistillerData = preferences.Preferences;
 

@@ -404,8 +404,7 @@ namespace quasanix.purifier.gui.Menus
         #endregion
         #region MSBlast
         /// <summary>
-        /// async void because it is an event handler; the MSBlast call is awaited so it does not
-        /// block the UI thread.
+        /// The MS-BLAST launch is left to CreateGoogleSearchHandler, which is not awaited here.
         /// </summary>
         private async static void msblast_Click(object sender, RoutedEventArgs e)
         {

@@ -1662,25 +1662,23 @@ namespace quasanix.purifier.gui.Toolkits
                 quasanix.purifier_api.distillerdata.DigestT newDigest = new quasanix.purifier_api.distillerdata.DigestT(document.ProjectManager.DistillerData.DigestPrefs);
 
                 quasanix.purifier.gui.Dialogs.DigestSequenceDlg dlg = new quasanix.purifier.gui.Dialogs.DigestSequenceDlg();
+                dlg.Owner = quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.ApplicationMainWindow;
+                dlg.Digest = newDigest;
+                dlg.MascotServer = document.ProjectManager.DistillerData.DefaultMascotServer;
+                dlg.Document = document;
+
+                if (dlg.BusyShowDialog() == true)
                 {
-                    dlg.Owner = quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.ApplicationMainWindow;
-                    dlg.Digest = newDigest;
-                    dlg.MascotServer = document.ProjectManager.DistillerData.DefaultMascotServer;
-                    dlg.Document = document;
+                    // The dialog's values are copied into the new object seeded from
+                    // preferences. It is shown and added only on OK, and the document is then
+                    // marked modified.
+                    newDigest.CopyFrom(dlg.Digest);
 
-                    if (dlg.BusyShowDialog() == true)
-                    {
-                        // The dialog's values are copied into the new object seeded from
-                        // preferences. It is shown and added only on OK, and the document is then
-                        // marked modified.
-                        newDigest.CopyFrom(dlg.Digest);
+                    newDigest.Show = true;
 
-                        newDigest.Show = true;
+                    document.ProjectManager.DistillerData.Digests.AddDigest(newDigest);
 
-                        document.ProjectManager.DistillerData.Digests.AddDigest(newDigest);
-
-                        document.MarkAsModified();
-                    }
+                    document.MarkAsModified();
                 }
             }
         }
@@ -1692,22 +1690,20 @@ namespace quasanix.purifier.gui.Toolkits
                 quasanix.purifier_api.distillerdata.FragmentT newFragmentation = new quasanix.purifier_api.distillerdata.FragmentT(document.ProjectManager.DistillerData.FragmentationPrefs);
 
                 quasanix.purifier.gui.Dialogs.FragmentPeptideDlg dlg = new quasanix.purifier.gui.Dialogs.FragmentPeptideDlg();
+                dlg.Owner = quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.ApplicationMainWindow;
+                dlg.Fragmentation = newFragmentation;
+                dlg.MascotServer = document.ProjectManager.DistillerData.DefaultMascotServer;
+                dlg.Document = document;
+
+                if (dlg.BusyShowDialog() == true)
                 {
-                    dlg.Owner = quasanix.purifier.gui.settings.PurifierGUISettings.PurifierApplication.ApplicationMainWindow;
-                    dlg.Fragmentation = newFragmentation;
-                    dlg.MascotServer = document.ProjectManager.DistillerData.DefaultMascotServer;
-                    dlg.Document = document;
+                    newFragmentation.CopyFrom(dlg.Fragmentation);
 
-                    if (dlg.BusyShowDialog() == true)
-                    {
-                        newFragmentation.CopyFrom(dlg.Fragmentation);
+                    newFragmentation.Show = true;
 
-                        newFragmentation.Show = true;
+                    document.ProjectManager.DistillerData.Fragmentations.AddFragmentation(newFragmentation);
 
-                        document.ProjectManager.DistillerData.Fragmentations.AddFragmentation(newFragmentation);
-
-                        document.MarkAsModified();
-                    }
+                    document.MarkAsModified();
                 }
             }
         }
