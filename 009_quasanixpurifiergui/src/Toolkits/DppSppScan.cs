@@ -22,12 +22,13 @@ namespace quasanix.purifier.gui.Toolkits
         }
 
         /// <summary>
-        /// Suppressing ion mobility keeps only the match's ion mobility range, where it has one.
+        /// Unless ion mobility is suppressed, the spectrum keeps only the match's ion mobility range, where it has one
+        /// (the callers ask for suppression where the data or the quantitation method has no ion mobility filtering).
         /// </summary>
         public Spectrum ToSpectrum()
         {
             double? minIM, maxIM;
-            if (suppressIonMobility_ && QuantitationPeptide.TryGetIonMobilityFilteringRange(out minIM, out maxIM))
+            if (!suppressIonMobility_ && QuantitationPeptide != null && QuantitationPeptide.TryGetIonMobilityFilteringRange(out minIM, out maxIM))
                 return new IMFilteredSpectrum(Scan.MdroScan.Id, Scan.MdroScan.Id, Scan.Source, minIM.Value, maxIM.Value);
             return Scan.ToSpectrum();
         }
