@@ -52,8 +52,17 @@ namespace PurifierApiExtensionMethods
 
         public static double ToDouble(this string value, double defaultValue = 0.0)
         {
-            double? result = value.ToNullableDouble();
+            double? result = value.ToNullableDouble() ?? value.FromBase64();
             return result ?? defaultValue;
+        }
+
+        /// <summary>The number in the exact form ToBase64 writes, or null when the text is not in that form.</summary>
+        private static double? FromBase64(this string value)
+        {
+            double result;
+            if (value != null && value.Trim().Length == 12 && value.Trim().EndsWith("=") && MSUtils.ConvertBase64ToDouble(value.Trim(), out result))
+                return result;
+            return null;
         }
 
         /// <summary>The number in the text, or null when there is none.</summary>
@@ -89,7 +98,7 @@ namespace PurifierApiExtensionMethods
         /// </summary>
         public static bool IsNumericOrBase64(this string value)
         {
-            return value.IsNumeric();
+            return value.IsNumeric() || value.FromBase64().HasValue;
         }
 
         /// <summary>The text cut to at most the given number of characters.</summary>
@@ -379,12 +388,13 @@ namespace PurifierApiExtensionMethods
         #region numbers
 
         /// <summary>
-        /// The number as text that reads back to exactly the same value (the files store numbers
-        /// this way, and read them back with ToDouble).
+        /// The number as the Base64 of its little-endian bytes, which reads back to exactly the same
+        /// value (the files store numbers this way, and read them back with ToDouble or
+        /// MSUtils.ConvertBase64ToDouble).
         /// </summary>
         public static string ToBase64(this double value)
         {
-            return value.ToString("R", CultureInfo.InvariantCulture);
+            return MSUtils.EncodeAsBase64(value);
         }
 
         /// <summary>True when the two numbers are the same when rounded to the given decimals.</summary>

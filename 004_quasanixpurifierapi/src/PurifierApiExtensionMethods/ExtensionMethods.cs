@@ -313,6 +313,7 @@ namespace PurifierApiExtensionMethods
                                 finished = true;
                                 subProjectMonitoringCompleted.Value = true;
                                 break;
+                            case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCEL:
                             case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCELLED:
                             case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_DONE:
                                 finished = true;
@@ -422,6 +423,7 @@ namespace PurifierApiExtensionMethods
                                         }
                                         break;
                                     case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCELLING:
+                                    case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCEL:
                                     case QuantlibProject.PROGRESS_STATUS.PROGRESS_STATUS_CANCELLED:
                                         finishedOrCancelled = true;
                                         subProjectCancelled = true;

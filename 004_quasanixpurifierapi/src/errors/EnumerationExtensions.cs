@@ -16,7 +16,7 @@ namespace quasanix.purifier_api.errors
     {
         /// <summary>
         /// The message of the code with the substitutions placed in it. A code without a message
-        /// gives its name; substitutions that the message has no place for are appended.
+        /// gives its name with the substitutions appended.
         /// </summary>
         public static string GetErrorString(this ErrorCodes_e code, params object[] substitutions)
         {
@@ -30,11 +30,11 @@ namespace quasanix.purifier_api.errors
             {
             }
 
-            if (string.IsNullOrEmpty(format))
-                format = name;
-
             if (substitutions == null || substitutions.Length == 0)
-                return format;
+                return string.IsNullOrEmpty(format) ? name : format;
+
+            if (string.IsNullOrEmpty(format))
+                return name + " " + string.Join(", ", substitutions.Select(s => s == null ? string.Empty : s.ToString()));
 
             try
             {
