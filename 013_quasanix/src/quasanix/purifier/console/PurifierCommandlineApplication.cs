@@ -1349,7 +1349,7 @@ namespace quasanix.purifier.console
             }
 
 			// The info options are checked in this order: help, version, report list, then
-			// features. Only the first one given runs.
+			// features. Only the first of these that is given runs, whatever the order on the line.
 			if (commandLineOptions.IsShowHelp)
 			{
 				showHelp();
@@ -1364,7 +1364,7 @@ namespace quasanix.purifier.console
 
 			if (commandLineOptions.IsGetReportList)
 			{
-				List<ReportScript> reportScripts = ReportScript.GetAllReportScripts(excludeInvalidScripts: true);
+				List<ReportScript> reportScripts = ReportScript.GetAllReportScripts(excludeInvalidScripts: true).GroupBy(r => Path.GetFileName(r.Path), StringComparer.OrdinalIgnoreCase).Select(g => g.First()).ToList();
 				StringBuilder list = new StringBuilder();
                 // The protocol filter is lower-cased and trimmed. An empty filter lists every
                 // report.
