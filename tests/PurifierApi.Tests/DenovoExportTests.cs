@@ -1,9 +1,10 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using mdroapi;
 using NUnit.Framework;
+using PurifierApiExtensionMethods;
+using quasanix.denovo;
 using quasanix.purifier_api;
 using quasanix.purifier_api.config;
 using quasanix.purifier_api.denovo;
@@ -11,12 +12,14 @@ using quasanix.purifier_api.Utils;
 
 namespace PurifierApi.Tests
 {
-    // The de novo export: the solutions a project holds, one CSV row each with its peak list's
-    // number and title, after a header block of the search parameters.
+    // The batch jobs /denovo and /denovoout on a project in the raw-data engine stand-in's format,
+    // opened as the command-line program opens it: the peak lists are sequenced de novo, and the
+    // solutions the project holds are exported as CSV, one row each with its peak list's number
+    // and title, after a header block of the search parameters.
     [TestFixture]
     public class DenovoExportTests
     {
-        // Two MS/MS peak lists, in the form the project's peak-list file holds them.
+        // Two MS/MS peak lists, in the form the stand-in's peak-list file holds them.
         private const string PeakListsText =
             "LIST\t2\tScan 12\n" +
             "PRECURSOR\t400.5\t2\n" +
@@ -40,6 +43,9 @@ namespace PurifierApi.Tests
             "</DenovoSolutions>" +
             "</DenovoResult>";
 
+        // Monoisotopic residue masses.
+        private const double S = 87.03203, E = 129.04259, F = 147.06841, W = 186.07931;
+
         private string dir_;
 
         [SetUp]
@@ -62,12 +68,13 @@ namespace PurifierApi.Tests
             return path;
         }
 
-        [Test]
-        public void EachStoredSolutionIsARowOfItsPeakList()
+        // The project opened as the command-line program opens it, with its peak lists.
+        private ProjectManager open(string rov, string peakLists)
         {
             // The results are read with the schema directory the manager is given.
             write("distiller_denovo_result_1.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" />");
-            var manager = (ProjectManager)IProjectManagerFactory.CreateNewProjectManager(new NewProjectDefinition { XmlSchemaPath = dir_ });
+            var manager = (ProjectManager)IProjectManagerFactory.OpenProjectFile(rov, dir_, true);
+            Assert.IsTrue(manager.IsValid, manager.getLastErrorString());
             // The Mascot configuration files come from a Mascot server, which the tests don't
             // have: empty ones take their place. The default de novo parameters name no
             // modifications, so only the residue letters are needed.
@@ -76,26 +83,65 @@ namespace PurifierApi.Tests
                 FieldInfo f = typeof(MascotConfigFiles).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
                 f.SetValue(manager.MascotConfigFiles, System.Activator.CreateInstance(f.FieldType));
             }
-            // A project whose data source is named but not opened, with its peak lists and its
-            // stored de novo results, as a project opened from a file has them.
-            var project = new Project(manager, 1, mdroDataSourceFormat_e.mdroDataSourceFormatText, new List<string> { write("run1.txt", "") }, null, false);
-            project.PeakLists = new PeakLists(project, null, write("run1.pkl", PeakListsText));
-            var search = new DeNovoSearch(project, write("run1.dnv", string.Format(ResultsXml, DistillerNamespaces.DENOVO_XMLNS)));
+            // The stand-in reads no raw data, so the project names no data file: its peak lists
+            // are read from the stand-in's peak-list file, as for a project being made.
+            var project = (Project)manager.GetProject(1);
+            project.PeakLists = new PeakLists(project, null, write("run1.pkl", peakLists));
+            return manager;
+        }
 
+        private string[] exportRows(ProjectManager manager)
+        {
             string csvFile = Path.Combine(dir_, "denovo.csv");
-            using (var csv = new StreamWriter(csvFile))
-                Assert.IsTrue(search.ExportToCSV(csv));
-
+            Assert.IsTrue(manager.ExportDeNovoCSV(csvFile), manager.getLastErrorString());
             string[] lines = File.ReadAllLines(csvFile);
             CollectionAssert.Contains(lines, "Enzyme,\"Trypsin/P\"");
-            var rows = lines.SkipWhile(l => !l.StartsWith("PeakListIndex,")).ToArray();
+            return lines.SkipWhile(l => !l.StartsWith("PeakListIndex,")).ToArray();
+        }
+
+        [Test]
+        public void Denovo_SequencesEachPeakListOfTheProject()
+        {
+            double start = 300.15;
+            string ladder = string.Join("", new[] { 250.0, start, start + S, start + S + E, start + S + E + F, start + S + E + F + W }
+                .Select(mz => "PEAK\t" + mz.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t100\t1\t0\n"));
+            var manager = open(StandInProject.Make(Path.Combine(dir_, "run.rov")), "LIST\t2\tScan 7\nPRECURSOR\t700\t2\n" + ladder);
+            var project = (Project)manager.GetProject(1);
+
+            // /denovo checks the search licence, and sets up its engines from the server's
+            // configuration after the engine's own licence handshake; both refuse here, so this
+            // begins behind them, with an engine set to a 0.02 Da ion tolerance, where the step
+            // fills a query from the peak list and keeps the engine's solutions in the project.
+            var engine = new DenovoEngine();
+            Assert.IsTrue(engine.setSearchParams(0, 1.0, TOL_UNITS.Da, 0.02, TOL_UNITS.Da,
+                "", "", "", "", "", ENZYME_APPLY_TYPE.ENZYME_APPLY_NONE, 0), engine.getLastErrorString());
+            project.DenovoSearch = new DeNovoSearch(project);
+            project.PeakLists.LoadPeaklists();
+            var peakList = project.PeakLists[1];
+            DenovoQuery query = null;
+            peakList.PrepareDenovoQuery(engine, ref query);
+            engine.putQuery(query);
+            Assert.IsTrue(project.DenovoSearch.AddNewSolutions(engine, query, peakList.Index, query.getMoverZ()));
+
+            // The ladder S, E, F, W between peaks 2 and 6 is found; peak 1 is noise.
+            Assert.That(exportRows(manager), Has.Member("1,\"Scan 7\",2,700.000,80,\"no\",\"SEFW\",\"SEFW\""));
+        }
+
+        [Test]
+        public void DenovoOut_EachStoredSolutionIsARowOfItsPeakList()
+        {
+            // The project holds its de novo results in the stream the project data names for them.
+            string rov = StandInProject.Make(Path.Combine(dir_, "run.rov"),
+                (mdroProjectStm_e.mdroProjectStmRover, 1, string.Format(ResultsXml, DistillerNamespaces.DENOVO_XMLNS)));
+            var manager = open(rov, PeakListsText);
+
             CollectionAssert.AreEqual(new[]
             {
                 "PeakListIndex,PeakListTitle,Charge,ObsMOverZ,Score,EnzymeSpecific,Sequence,FullSequence",
                 "1,\"Scan 12\",2,400.250,57,\"yes\",\"PEPTIDE\",\"PEPTIDE\"",
                 "1,\"Scan 12\",2,400.250,31,\"no\",\"PEPTLDE\",\"PEPTLDE\"",
                 "2,\"Scan 20\",3,612.300,12,\"no\",\"GAK\",\"GAK\"",
-            }, rows);
+            }, exportRows(manager));
         }
     }
 }
