@@ -7,10 +7,16 @@ namespace quasanix.msparser
     {
         public ms_distiller_data() { }
 
+        /// <summary>Adds a quantitation for the search under the next free stream number, and returns that number.</summary>
         public virtual int addQuant(string taskId)
         {
-            Bag.Add("quant", taskId);
-            return (int)(Bag.Count("quant") - 1);
+            int stream = 0;
+            foreach (ms_distiller_data_quant q in Bag.List("quant"))
+            {
+                stream = System.Math.Max(stream, q.getStreamNumber() + 1);
+            }
+            Bag.Add("quant", new ms_distiller_data_quant(taskId, stream));
+            return stream;
         }
 
         public virtual ms_datfile getDatfile()
@@ -44,15 +50,23 @@ namespace quasanix.msparser
             return Bag.Count("quant");
         }
 
-        /// <summary>The quantitation added by addQuant, numbered from 1; null outside 1..getQuantCount().</summary>
+        /// <summary>The quantitation added by addQuant or loaded, numbered from 1; null outside 1..getQuantCount().</summary>
         public ms_distiller_data_quant getQuant(int number)
         {
-            return number >= 1 && number <= Bag.Count("quant") ? new ms_distiller_data_quant((string)Bag.List("quant")[number - 1], number - 1) : null;
+            return Bag.Get<ms_distiller_data_quant>("quant", number - 1);
         }
 
+        /// <summary>The quantitation of the search with this task id; null when it has none.</summary>
         public ms_distiller_data_quant getQuantForSearch(string taskId)
         {
-            return Bag.Get<ms_distiller_data_quant>("quantforsearch", taskId);
+            foreach (ms_distiller_data_quant q in Bag.List("quant"))
+            {
+                if (q.getTaskId() == taskId)
+                {
+                    return q;
+                }
+            }
+            return null;
         }
 
         public virtual ms_quant_method getQuantMethod()
@@ -60,9 +74,10 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_quant_method>("quantmethod");
         }
 
+        /// <summary>The search loaded from the project XML, numbered from 1; null outside 1..getSearchCount().</summary>
         public ms_distiller_data_search getSearch(int number)
         {
-            return Bag.Get<ms_distiller_data_search>("search", number);
+            return Bag.Get<ms_distiller_data_search>("search", number - 1);
         }
 
         public int getSearchCount()
@@ -72,23 +87,55 @@ namespace quasanix.msparser
 
         public virtual bool loadXml(string xmlSchemaPath, string xmlText)
         {
-            return ReadXml(xmlText, false);
+            return Load(ReadXml(xmlText, false));
         }
 
         public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
         {
-            return ReadXml(xmlFilename, true);
+            return Load(ReadXml(xmlFilename, true));
         }
 
         public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
         {
-            return ReadXml(ReadAll(xmlStream), false);
+            return Load(ReadXml(ReadAll(xmlStream), false));
         }
 
         public virtual bool saveXmlFile(string xmlSchemaPath, string xmlFilename)
         {
-            CannotWrite(xmlSchemaPath);
+            CannotWrite(xmlFilename);
             return default(bool);
+        }
+
+        /// <summary>
+        /// Takes the version, the searches (each MascotSearch with its import and display options)
+        /// and the quantitation results out of project data XML; the search marked Loaded is the
+        /// loaded search.
+        /// </summary>
+        private bool Load(System.Xml.XmlDocument doc)
+        {
+            if (doc == null)
+            {
+                return false;
+            }
+            Bag.Clear("search");
+            Bag.Clear("quant");
+            Bag.Set("distillerversion", doc.DocumentElement.GetAttribute("distillerVersion"));
+            Bag.Set("loadedsearchindex", 0);
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("MascotSearch", "*"))
+            {
+                var search = new ms_distiller_data_search();
+                search.Load(e);
+                Bag.Add("search", search);
+                if (e.GetAttribute("Loaded") == "1")
+                {
+                    Bag.Set("loadedsearchindex", Bag.Count("search"));
+                }
+            }
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("QuantResult", "*"))
+            {
+                Bag.Add("quant", new ms_distiller_data_quant(e.GetAttribute("TaskID"), XmlInt(e.GetAttribute("projectStream"))));
+            }
+            return true;
         }
     }
 
@@ -98,8 +145,8 @@ namespace quasanix.msparser
 
         public ms_distiller_data_quant(string taskId, int projectStreamId)
         {
-            Bag.Set("ctor.taskId", taskId);
-            Bag.Set("ctor.projectStreamId", projectStreamId);
+            Bag.Set("taskid", taskId);
+            Bag.Set("streamnumber", projectStreamId);
         }
 
         public int getStreamNumber()
@@ -141,31 +188,31 @@ namespace quasanix.msparser
 
         public ms_distiller_data_search(string taskid, bool loaded, string cacheFileName, string quantMethodXML, string url, string version, uint flags, uint flags2, bool isRequireBoldRed, bool isShowSamesets, double showSubsets, bool isLoadUnassigned, double significanceThreshold, ms_distiller_data_search.eScoring scoring, int reportNumberHits, bool isDisplayErrorTolPeptides, ms_distiller_data_search.eGrouping grouping, bool isPercolator, double ignoreIonsBelow, bool isFamilyShowSamesets, bool isFamilyShowSubsets, ms_distiller_data_search.eSpectralLibrary spectralLibrary, bool recalcPercolator, bool recalcRT, int minPeptideLenInPeptideSummary)
         {
-            Bag.Set("ctor.taskid", taskid);
-            Bag.Set("ctor.loaded", loaded);
-            Bag.Set("ctor.cacheFileName", cacheFileName);
-            Bag.Set("ctor.quantMethodXML", quantMethodXML);
-            Bag.Set("ctor.url", url);
-            Bag.Set("ctor.version", version);
-            Bag.Set("ctor.flags", flags);
-            Bag.Set("ctor.flags2", flags2);
-            Bag.Set("ctor.isRequireBoldRed", isRequireBoldRed);
-            Bag.Set("ctor.isShowSamesets", isShowSamesets);
-            Bag.Set("ctor.showSubsets", showSubsets);
-            Bag.Set("ctor.isLoadUnassigned", isLoadUnassigned);
-            Bag.Set("ctor.significanceThreshold", significanceThreshold);
-            Bag.Set("ctor.scoring", scoring);
-            Bag.Set("ctor.reportNumberHits", reportNumberHits);
-            Bag.Set("ctor.isDisplayErrorTolPeptides", isDisplayErrorTolPeptides);
-            Bag.Set("ctor.grouping", grouping);
-            Bag.Set("ctor.isPercolator", isPercolator);
-            Bag.Set("ctor.ignoreIonsBelow", ignoreIonsBelow);
-            Bag.Set("ctor.isFamilyShowSamesets", isFamilyShowSamesets);
-            Bag.Set("ctor.isFamilyShowSubsets", isFamilyShowSubsets);
-            Bag.Set("ctor.spectralLibrary", spectralLibrary);
-            Bag.Set("ctor.recalcPercolator", recalcPercolator);
-            Bag.Set("ctor.recalcRT", recalcRT);
-            Bag.Set("ctor.minPeptideLenInPeptideSummary", minPeptideLenInPeptideSummary);
+            Bag.Set("taskid", taskid);
+            Bag.Set("loaded", loaded);
+            Bag.Set("cachefilename", cacheFileName);
+            Bag.Set("quantmethodxml", quantMethodXML);
+            Bag.Set("mascotserverurl", url);
+            Bag.Set("version", version);
+            Bag.Set("peptidesummaryflags", flags);
+            Bag.Set("peptidesummaryflags2", flags2);
+            Bag.Set("requireboldred", isRequireBoldRed);
+            Bag.Set("showsamesets", isShowSamesets);
+            Bag.Set("showsubset", showSubsets);
+            Bag.Set("loadunassigned", isLoadUnassigned);
+            Bag.Set("significancethreshold", significanceThreshold);
+            Bag.Set("scoring", scoring);
+            Bag.Set("reporttop", reportNumberHits);
+            Bag.Set("errtolpeptide", isDisplayErrorTolPeptides);
+            Bag.Set("proteingrouping", grouping);
+            Bag.Set("percolator", isPercolator);
+            Bag.Set("scoreexpectcutoff", ignoreIonsBelow);
+            Bag.Set("showsamesetsfamily", isFamilyShowSamesets);
+            Bag.Set("showsubsetfamily", isFamilyShowSubsets);
+            Bag.Set("spectrallibrarydisplayoption", spectralLibrary);
+            Bag.Set("percolatoruseproteins", recalcPercolator);
+            Bag.Set("percolatorusert", recalcRT);
+            Bag.Set("minpepleninpepsummary", minPeptideLenInPeptideSummary);
         }
 
         public string getCacheFileName()
@@ -200,7 +247,7 @@ namespace quasanix.msparser
 
         public uint getPeptideSummaryFlags()
         {
-            return Bag.Get<uint>("peptidesummaryflag");
+            return Bag.Get<uint>("peptidesummaryflags");
         }
 
         public uint getPeptideSummaryFlags2()
@@ -215,7 +262,7 @@ namespace quasanix.msparser
 
         public bool getPercolatorUseProteins()
         {
-            return Bag.Get<bool>("percolatoruseprotein");
+            return Bag.Get<bool>("percolatoruseproteins");
         }
 
         public bool getPercolatorUseRT()
@@ -255,7 +302,7 @@ namespace quasanix.msparser
 
         public bool getShowSamesets()
         {
-            return Bag.Get<bool>("showsameset");
+            return Bag.Get<bool>("showsamesets");
         }
 
         public bool getShowSamesetsFamily()
@@ -287,6 +334,42 @@ namespace quasanix.msparser
         {
             return Bag.Get<string>("taskid") ?? "";
         }
+
+        /// <summary>Takes the values of a MascotSearch element of project data XML.</summary>
+        internal void Load(System.Xml.XmlElement e)
+        {
+            Bag.Set("taskid", e.GetAttribute("TaskID"));
+            Bag.Set("loaded", e.GetAttribute("Loaded") == "1");
+            Bag.Set("cachefilename", e.GetAttribute("cacheFileName"));
+            var options = XmlChild(e, "MascotImportOptions");
+            var blue = options == null ? null : XmlChild(options, "blueoptions");
+            if (options == null || blue == null)
+            {
+                return;
+            }
+            Bag.Set("quantmethodxml", options.GetAttribute("quantMethod"));
+            Bag.Set("requireboldred", blue.GetAttribute("requireBoldRed") == "1");
+            Bag.Set("showsamesets", blue.GetAttribute("showSameset") == "1");
+            Bag.Set("showsubset", XmlDouble(blue.GetAttribute("showSubset")));
+            Bag.Set("loadunassigned", blue.GetAttribute("loadUnassignedList") == "1");
+            var scoring = blue.GetAttribute("scoringType");
+            Bag.Set("scoring", scoring == "mudpit" ? eScoring.eScMudpit : scoring == "standard" ? eScoring.eScStandard : eScoring.eScDef);
+            Bag.Set("reporttop", XmlInt(blue.GetAttribute("reportTop")));
+            Bag.Set("errtolpeptide", blue.GetAttribute("ErrTolPeptide") == "1");
+            var grouping = blue.GetAttribute("proteinGrouping");
+            Bag.Set("proteingrouping", grouping == "family" ? eGrouping.eGProtein : grouping == "standard" ? eGrouping.eGSimple : eGrouping.eGDef);
+            Bag.Set("percolator", blue.GetAttribute("percolator") == "1");
+            Bag.Set("scoreexpectcutoff", XmlDouble(blue.GetAttribute("ScoreExpectCutOff")));
+            Bag.Set("showsamesetsfamily", blue.GetAttribute("showSamesetFamily") == "1");
+            Bag.Set("showsubsetfamily", blue.GetAttribute("showSubsetFamily") == "1");
+            Bag.Set("significancethreshold", XmlDouble(blue.GetAttribute("significanceThresholdStr")));
+            Bag.Set("minpepleninpepsummary", XmlInt(blue.GetAttribute("minPepLenInPepSummary")));
+            Bag.Set("percolatoruseproteins", blue.GetAttribute("percolatorUseProteins") == "1");
+            Bag.Set("percolatorusert", blue.GetAttribute("percolatorUseRT") == "1");
+            var library = blue.GetAttribute("spectralLibraryDisplayOption");
+            Bag.Set("spectrallibrarydisplayoption", library == "fasta" ? eSpectralLibrary.eSpecLibFASTAOnly : library == "library" ? eSpectralLibrary.eSpecLibSLOnly
+                : library == "integrated" ? eSpectralLibrary.eSpecLibIntegrated : eSpectralLibrary.eSpecLibNotDef);
+        }
     }
 
     public partial class ms_distiller_master_project : ms_errors
@@ -295,7 +378,7 @@ namespace quasanix.msparser
 
         public virtual int getNumSearches()
         {
-            return (int)Bag.Count("searche");
+            return (int)Bag.Count("search");
         }
 
         public virtual int getNumSubprojects()
@@ -303,29 +386,72 @@ namespace quasanix.msparser
             return (int)Bag.Count("subproject");
         }
 
+        /// <summary>Numbered from 1; null outside 1..getNumSearches().</summary>
         public virtual ms_distiller_master_search getSearch(int index)
         {
-            return Bag.Get<ms_distiller_master_search>("search", index);
+            return Bag.Get<ms_distiller_master_search>("search", index - 1);
         }
 
+        /// <summary>Numbered from 1; null outside 1..getNumSubprojects().</summary>
         public virtual ms_distiller_sub_project getSubproject(int index)
         {
-            return Bag.Get<ms_distiller_sub_project>("subproject", index);
+            return Bag.Get<ms_distiller_sub_project>("subproject", index - 1);
         }
 
         public virtual bool loadXml(string xmlSchemaPath, string xmlText)
         {
-            return ReadXml(xmlText, false);
+            return Load(ReadXml(xmlText, false));
         }
 
         public virtual bool loadXmlFile(string xmlSchemaPath, string xmlFilename)
         {
-            return ReadXml(xmlFilename, true);
+            return Load(ReadXml(xmlFilename, true));
         }
 
         public virtual bool loadXmlStream(string xmlSchemaPath, ms_input_string_stream xmlStream)
         {
-            return ReadXml(ReadAll(xmlStream), false);
+            return Load(ReadXml(ReadAll(xmlStream), false));
+        }
+
+        /// <summary>Takes the sub-projects and the master searches (with their sub-searches) out of master project XML.</summary>
+        private bool Load(System.Xml.XmlDocument doc)
+        {
+            if (doc == null)
+            {
+                return false;
+            }
+            Bag.Clear("subproject");
+            Bag.Clear("search");
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("SubProject", "*"))
+            {
+                var sub = new ms_distiller_sub_project();
+                sub.Bag.Set("id", XmlInt(e.GetAttribute("id")));
+                sub.Bag.Set("name", e.GetAttribute("subProjectName"));
+                sub.Bag.Set("type", e.GetAttribute("type"));
+                sub.Bag.Set("rawformat", XmlInt(e.GetAttribute("RawFormat")));
+                sub.Bag.Set("havepeaklist", e.GetAttribute("havePeaklist") == "1");
+                sub.Bag.Set("rawsamplenumber", XmlInt(e.GetAttribute("RawSampleNumber")));
+                sub.Bag.Set("projectrelativepath", XmlUnescape(e.GetAttribute("ProjectPathRel")));
+                sub.Bag.Set("rawrelativepath", XmlUnescape(e.GetAttribute("RawPathRel")));
+                sub.Bag.Set("rawabsolutepath", XmlUnescape(e.GetAttribute("RawPathAbs")));
+                Bag.Add("subproject", sub);
+            }
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("Search", "*"))
+            {
+                var search = new ms_distiller_master_search();
+                search.Bag.Set("id", XmlInt(e.GetAttribute("id")));
+                search.Bag.Set("cachefilename", e.GetAttribute("parserCache"));
+                foreach (System.Xml.XmlElement s in e.GetElementsByTagName("SubSearch", "*"))
+                {
+                    var sub = new ms_distiller_subsearch();
+                    sub.Bag.Set("taskid", s.GetAttribute("taskID"));
+                    sub.Bag.Set("title", s.GetAttribute("title"));
+                    sub.Bag.Set("resultsfile", s.GetAttribute("resultFile"));
+                    search.Bag.Add("subsearch", sub);
+                }
+                Bag.Add("search", search);
+            }
+            return true;
         }
     }
 
@@ -350,12 +476,13 @@ namespace quasanix.msparser
 
         public virtual int getNumSubsearches()
         {
-            return (int)Bag.Count("subsearche");
+            return (int)Bag.Count("subsearch");
         }
 
+        /// <summary>Numbered from 1; null outside 1..getNumSubsearches().</summary>
         public virtual ms_distiller_subsearch getSubsearch(int index)
         {
-            return Bag.Get<ms_distiller_subsearch>("subsearch", index);
+            return Bag.Get<ms_distiller_subsearch>("subsearch", index - 1);
         }
     }
 
@@ -410,17 +537,38 @@ namespace quasanix.msparser
 
         public int getNumSearches()
         {
-            return (int)Bag.Count("searche");
+            return (int)Bag.Count("search");
         }
 
+        /// <summary>Numbered from 1; null outside 1..getNumSearches().</summary>
         public ms_distiller_search_status getSearch(int number)
         {
-            return Bag.Get<ms_distiller_search_status>("search", number);
+            return Bag.Get<ms_distiller_search_status>("search", number - 1);
         }
 
+        /// <summary>Takes each searchStatus element (id, task id, title, server, submit time, results file, message, error) out of the file.</summary>
         public bool loadXmlFile(string xmlSchemaPath, string srchStatusFile)
         {
-            return ReadXml(srchStatusFile, true);
+            var doc = ReadXml(srchStatusFile, true);
+            if (doc == null)
+            {
+                return false;
+            }
+            Bag.Clear("search");
+            foreach (System.Xml.XmlElement e in doc.GetElementsByTagName("searchStatus", "*"))
+            {
+                var status = new ms_distiller_search_status();
+                status.Bag.Set("id", XmlInt(e.GetAttribute("id")));
+                foreach (var name in new[] { "taskId", "title", "server", "submitTime", "resultsFile", "statusMsg" })
+                {
+                    var child = XmlChild(e, name);
+                    status.Bag.Set(name.ToLowerInvariant(), child == null ? "" : child.InnerText);
+                }
+                var error = XmlChild(e, "error");
+                status.Bag.Set("error", XmlInt(error == null ? "" : error.InnerText));
+                Bag.Add("search", status);
+            }
+            return true;
         }
     }
 

@@ -223,10 +223,10 @@ namespace quasanix.msparser
         }
 
         /// <summary>
-        /// Checks that project XML (text, or a file when isFile) is well formed; records the failure and
-        /// returns false when it is not. No schema check is made.
+        /// Reads project XML (text, or a file when isFile); records the failure and returns null when
+        /// it is not well formed. No schema check is made.
         /// </summary>
-        internal bool ReadXml(string textOrFile, bool isFile)
+        internal System.Xml.XmlDocument ReadXml(string textOrFile, bool isFile)
         {
             try
             {
@@ -239,13 +239,47 @@ namespace quasanix.msparser
                 {
                     doc.LoadXml(textOrFile ?? "");
                 }
-                return true;
+                return doc;
             }
             catch (System.Exception e)
             {
                 addError(ms_errs.ERR_MSP_FAILED_TO_OPEN_FILE, (isFile ? "Cannot read '" + textOrFile + "': " : "Cannot read XML: ") + e.Message);
-                return false;
+                return null;
             }
+        }
+
+        /// <summary>The first child element with this local name, or null.</summary>
+        internal static System.Xml.XmlElement XmlChild(System.Xml.XmlElement parent, string localName)
+        {
+            foreach (System.Xml.XmlNode n in parent.ChildNodes)
+            {
+                if (n is System.Xml.XmlElement && n.LocalName == localName)
+                {
+                    return (System.Xml.XmlElement)n;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>A whole number as the files write it; 0 when there is none.</summary>
+        internal static int XmlInt(string text)
+        {
+            int v;
+            return int.TryParse(text, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : 0;
+        }
+
+        /// <summary>A number as the files write it (invariant, else this machine's culture); 0 when there is none.</summary>
+        internal static double XmlDouble(string text)
+        {
+            double v;
+            return double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v)
+                || double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out v) ? v : 0;
+        }
+
+        /// <summary>Decodes the %XX (UTF-8) escapes the files use in paths.</summary>
+        internal static string XmlUnescape(string text)
+        {
+            return System.Uri.UnescapeDataString(text ?? "");
         }
 
         /// <summary>Reads a string stream to its end.</summary>
