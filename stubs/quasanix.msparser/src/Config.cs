@@ -299,7 +299,7 @@ namespace quasanix.msparser
 
         public ms_enzyme getEnzymeByName(string enzyme)
         {
-            return Bag.Get<ms_enzyme>("enzymebyname", enzyme);
+            return Bag.Find<ms_enzyme>("enzyme", e => e.getTitle() == enzyme);
         }
 
         public ms_enzyme getEnzymeByNumber(int number)
@@ -505,7 +505,7 @@ namespace quasanix.msparser
 
         public ms_fragment getFragmentByNumber(uint number)
         {
-            return Bag.Get<ms_fragment>("fragment", number);
+            return Bag.Get<ms_fragment>("fragment", (int)number);
         }
 
         public int getNumberOfFragments()
@@ -546,7 +546,7 @@ namespace quasanix.msparser
 
         public ms_fragmentationrules getInstrumentByName(string instrument)
         {
-            return Bag.Get<ms_fragmentationrules>("instrumentbyname", instrument);
+            return Bag.Find<ms_fragmentationrules>("instrument", i => i.getTitle() == instrument);
         }
 
         public ms_fragmentationrules getInstrumentByNumber(int number)
@@ -556,7 +556,8 @@ namespace quasanix.msparser
 
         public string getInstrumentName(int number)
         {
-            return Bag.Get<string>("instrumentname", number) ?? "";
+            var instrument = getInstrumentByNumber(number);
+            return instrument == null ? "" : instrument.getTitle();
         }
 
         public int getNumberOfInstruments()
@@ -728,9 +729,11 @@ namespace quasanix.msparser
             Bag.Set("filename", absoluteName);
         }
 
+        /// <summary>Sets a residue's monoisotopic and average mass.</summary>
         public void setResidueMasses(char character, double value, double value2)
         {
-            Bag.Set("residuemasse", character, value, value2);
+            Bag.Set("residuemass", MASS_TYPE.MASS_TYPE_MONO, character, value);
+            Bag.Set("residuemass", MASS_TYPE.MASS_TYPE_AVE, character, value2);
         }
     }
 
@@ -779,7 +782,7 @@ namespace quasanix.msparser
 
         public ms_modification getModificationByName(string varModification)
         {
-            return Bag.Get<ms_modification>("modificationbyname", varModification);
+            return Bag.Find<ms_modification>("modification", m => m.getTitle() == varModification);
         }
 
         public ms_modification getModificationByNumber(int number)
@@ -902,7 +905,8 @@ namespace quasanix.msparser
 
         public string getModificationByName(string mod)
         {
-            return Bag.Get<string>("modificationbyname", mod);
+            var found = Bag.Find<ms_modification>("modification", m => m.getTitle() == mod);
+            return found == null ? null : found.getTitle();
         }
 
         public ms_modification getModificationByNumber(int number)
@@ -1084,7 +1088,7 @@ namespace quasanix.msparser
 
         public ms_umod_element getElementByName(string text)
         {
-            return Bag.Get<ms_umod_element>("elementbyname", text);
+            return Bag.Find<ms_umod_element>("element", e => e.getTitle() == text);
         }
 
         public ms_umod_element getElementByNumber(int number)
@@ -1099,7 +1103,7 @@ namespace quasanix.msparser
 
         public ms_umod_modification getModificationByName(string libraryModName)
         {
-            return Bag.Get<ms_umod_modification>("modificationbyname", libraryModName);
+            return Bag.Find<ms_umod_modification>("modification", m => m.getTitle() == libraryModName);
         }
 
         public ms_umod_modification getModificationByNumber(int number)

@@ -439,6 +439,19 @@ namespace quasanix.msparser
             }
         }
 
+        /// <summary>The first item of a collection that matches, or the default.</summary>
+        public T Find<T>(string name, System.Predicate<T> match)
+        {
+            foreach (var v in List(name))
+            {
+                if (v is T && match((T)v))
+                {
+                    return (T)v;
+                }
+            }
+            return default(T);
+        }
+
         public int Count(string name)
         {
             lock (this)

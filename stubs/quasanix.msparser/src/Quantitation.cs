@@ -418,7 +418,7 @@ namespace quasanix.msparser
 
         public int getNumMatches()
         {
-            return (int)Bag.Count("matche");
+            return (int)Bag.Count("match");
         }
 
         public int getNumMatchesForHit(int query, int memberNumber)
@@ -522,9 +522,15 @@ namespace quasanix.msparser
 
         public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
 
+        /// <summary>The names of the ratios set for the results file (numbered from 1) by setReportRatioInFile.</summary>
         public VectorString getReportRatioNamesInFile(uint number)
         {
-            return Bag.Get<VectorString>("reportrationamesinfile", number) ?? new VectorString();
+            var names = new VectorString();
+            foreach (string name in Bag.List("reportratioinfile#" + number))
+            {
+                names.Add(name);
+            }
+            return names;
         }
 
         public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
@@ -543,7 +549,11 @@ namespace quasanix.msparser
 
         public void normalisePeptideRatios() { }
 
-        public void removeReportRatioInFile(uint number, string text) { }
+        public void removeReportRatioInFile(uint number, string text)
+        {
+            Bag.Remove("reportratioinfile#" + number, text);
+            Bag.Clear("reportratioinfile#" + number + "#" + text);
+        }
 
         public bool saveCdbFile(string ms2QuantCDBFile)
         {
@@ -559,6 +569,10 @@ namespace quasanix.msparser
 
         public void setReportRatioInFile(uint number, string text, ms_quant_ratio quantRatio)
         {
+            if (!Bag.Has("reportratioinfile", number, text))
+            {
+                Bag.Add("reportratioinfile#" + number, text);
+            }
             Bag.Set("reportratioinfile", number, text, quantRatio);
         }
     }
@@ -569,13 +583,13 @@ namespace quasanix.msparser
 
         public ms_peptide_quant_key(int number)
         {
-            Bag.Set("ctor.number", number);
+            Bag.Set("id", number);
         }
 
         public ms_peptide_quant_key(int query, int rank)
         {
-            Bag.Set("ctor.query", query);
-            Bag.Set("ctor.rank", rank);
+            Bag.Set("query", query);
+            Bag.Set("rank", rank);
         }
 
         public bool getCharge(out int charge)
@@ -586,8 +600,8 @@ namespace quasanix.msparser
 
         public bool getID(out int id)
         {
-            id = default(int);
-            return Bag.Get<bool>("id");
+            id = Bag.Get<int>("id");
+            return Bag.Has("id");
         }
 
         public bool getOpaqueString(out string opaqueString)
@@ -605,9 +619,15 @@ namespace quasanix.msparser
 
         public bool getQueryAndRank(out int query, out int rank)
         {
-            query = default(int);
-            rank = default(int);
-            return Bag.Get<bool>("queryandrank");
+            query = Bag.Get<int>("query");
+            rank = Bag.Get<int>("rank");
+            return Bag.Has("query");
+        }
+
+        /// <summary>The key's values, so that two keys made from the same values name the same stored value.</summary>
+        public override string ToString()
+        {
+            return Bag.Has("id") ? "id" + Bag.Get<int>("id") : "q" + Bag.Get<int>("query") + "r" + Bag.Get<int>("rank");
         }
     }
 
@@ -617,7 +637,7 @@ namespace quasanix.msparser
 
         public ms_peptide_quant_key get(int idx)
         {
-            return default(ms_peptide_quant_key);
+            return Bag.Get<ms_peptide_quant_key>("item", idx);
         }
 
         public void push(ms_peptide_quant_key peptideKey)
@@ -873,7 +893,7 @@ namespace quasanix.msparser
 
         public int getNumberOfFileIndexes()
         {
-            return (int)Bag.Count("fileindexe");
+            return (int)Bag.Count("fileindex");
         }
 
         public int getNumberOfIsotopes()
@@ -960,7 +980,7 @@ namespace quasanix.msparser
 
         public ms_quant_method getMethodByName(string quantMethod)
         {
-            return Bag.Get<ms_quant_method>("methodbyname", quantMethod);
+            return Bag.Find<ms_quant_method>("method", m => m.getName() == quantMethod);
         }
 
         public ms_quant_method getMethodByNumber(int number)
@@ -1324,7 +1344,7 @@ namespace quasanix.msparser
 
         public void deleteReportRatioByName(string name)
         {
-            bool removed = Bag.Remove("reportratiobyname", name);
+            Bag.Remove("reportratio", getReportRatioByName(name));
         }
 
         public void deleteReportRatioByNumber(int number)
@@ -1339,7 +1359,7 @@ namespace quasanix.msparser
 
         public ms_quant_component getComponentByName(string component)
         {
-            return Bag.Get<ms_quant_component>("componentbyname", component);
+            return Bag.Find<ms_quant_component>("component", c => c.getName() == component);
         }
 
         public ms_quant_component getComponentByNumber(int number)
@@ -1434,7 +1454,7 @@ namespace quasanix.msparser
 
         public ms_quant_ratio getReportRatioByName(string ratioName)
         {
-            return Bag.Get<ms_quant_ratio>("reportratiobyname", ratioName);
+            return Bag.Find<ms_quant_ratio>("reportratio", r => r.getName() == ratioName);
         }
 
         public ms_quant_ratio getReportRatioByNumber(int jdx)
@@ -2007,7 +2027,7 @@ namespace quasanix.msparser
 
         public void appendNumerator(ms_quant_numerator numerator)
         {
-            Bag.Add("erator", numerator);
+            Bag.Add("numerator", numerator);
         }
 
         public void deleteDenominatorByNumber(int index)
@@ -2017,7 +2037,7 @@ namespace quasanix.msparser
 
         public void deleteNumeratorByNumber(int index)
         {
-            bool removed = Bag.Remove("erator", index);
+            bool removed = Bag.Remove("numerator", index);
         }
 
         public ms_quant_numerator getDenominatorByNumber(int number)
@@ -2042,7 +2062,7 @@ namespace quasanix.msparser
 
         public ms_quant_numerator getNumeratorByNumber(int number)
         {
-            return Bag.Get<ms_quant_numerator>("erator", number);
+            return Bag.Get<ms_quant_numerator>("numerator", number);
         }
 
         public void setName(string text)
@@ -2102,12 +2122,12 @@ namespace quasanix.msparser
 
         public int getNumberOfNeutralLosses()
         {
-            return (int)Bag.Count("neutrallosse");
+            return (int)Bag.Count("neutralloss");
         }
 
         public int getNumberOfPepNeutralLosses()
         {
-            return (int)Bag.Count("pepneutrallosse");
+            return (int)Bag.Count("pepneutralloss");
         }
 
         public ms_quant_composition getPepNeutralLoss(int iLoss)
@@ -2228,12 +2248,12 @@ namespace quasanix.msparser
 
         public void setPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
         {
-            Bag.Set("peptideratioexcluded", key, ratioName);
+            Bag.Set("peptideratioexcluded", key, ratioName, true);
         }
 
         public void setPeptideRatioIncluded(ms_peptide_quant_key key, string ratioName)
         {
-            Bag.Set("peptideratioincluded", key, ratioName);
+            Bag.Set("peptideratioexcluded", key, ratioName, false);
         }
 
         public void setPeptideRatioNormalisationBase(string ratioName, double value)
