@@ -17,6 +17,8 @@ namespace PurifierApi.Tests
             string message = ErrorCodes_e.ERR_FILE_MISSING.GetErrorString(@"c:\data\run1.raw");
             StringAssert.Contains(@"c:\data\run1.raw", message);
             Assert.AreNotEqual("ERR_FILE_MISSING", message);
+            // A code without a message keeps its substitutions after its name.
+            Assert.AreEqual("PURIFIERMANAGER_GENERAL_FAILURE disk full, 5", ErrorCodes_e.PURIFIERMANAGER_GENERAL_FAILURE.GetErrorString("disk full", 5));
 
             var tuple = ErrorCodes_e.ERR_INVALID_PEAKLIST_INDEX.ToErrorTuple(7, 3);
             Assert.AreEqual((int)ErrorCodes_e.ERR_INVALID_PEAKLIST_INDEX, tuple.Item1);
