@@ -8,6 +8,7 @@ using quasanix.denovo;
 using quasanix.purifier_api;
 using quasanix.purifier_api.config;
 using quasanix.purifier_api.denovo;
+using quasanix.purifier_api.distillerdata;
 using quasanix.purifier_api.Utils;
 
 namespace PurifierApi.Tests
@@ -125,6 +126,22 @@ namespace PurifierApi.Tests
 
             // The ladder S, E, F, W between peaks 2 and 6 is found; peak 1 is noise.
             Assert.That(exportRows(manager), Has.Member("1,\"Scan 7\",2,700.000,80,\"no\",\"SEFW\",\"SEFW\""));
+        }
+
+        [Test]
+        public void Denovo_TolerancesOfTheProjectsPreferencesReadBack()
+        {
+            // The project keeps its de novo tolerances in its preferences, as Base64 numbers.
+            var saved = new DenovoTagPreferences();
+            saved.Parameters.Tol = 0.5;
+            saved.Parameters.Itol = 0.02;
+            var doc = new System.Xml.XmlDocument();
+            saved.ToXML(doc);
+
+            var read = new DenovoTagPreferences();
+            read.ParseXML(doc.OuterXml);
+            Assert.AreEqual(0.5, read.Parameters.Tol);
+            Assert.AreEqual(0.02, read.Parameters.Itol);
         }
 
         [Test]
