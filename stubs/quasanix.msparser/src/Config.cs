@@ -633,9 +633,37 @@ namespace quasanix.msparser
 
     public partial class ms_masses : ms_errors
     {
-        public ms_masses() { }
+        /// <summary>Monoisotopic and average masses of H, C, N, O, S and the electron mass (standard atomic values).</summary>
+        private static readonly double[,] Elements = { { 1.00782503207, 1.00794 }, { 12.0, 12.0107 }, { 14.0030740048, 14.0067 }, { 15.99491461956, 15.9994 }, { 31.97207100, 32.065 } };
+        private const double Electron = 0.000548579909;
 
-        public ms_masses(ms_umod_configfile umodFile)
+        /// <summary>Each standard amino acid residue: its letter, then its numbers of C, H, N, O and S atoms in hexadecimal.</summary>
+        private static readonly string Residues = "G23110 A35110 S35120 P57110 V59110 T47120 C35111 L6B110 I6B110 N46220 D45130 Q58220 K6C210 E57130 M59111 H67310 F99110 R6C410 Y99120 WBA210";
+
+        /// <summary>A masses object holding the standard element masses and the residue masses made from them.</summary>
+        public ms_masses()
+        {
+            for (int t = 0; t < 2; t++)
+            {
+                var massType = (MASS_TYPE)t;
+                Bag.Set("hydrogenmass", massType, Elements[0, t]);
+                Bag.Set("carbonmass", massType, Elements[1, t]);
+                Bag.Set("nitrogenmass", massType, Elements[2, t]);
+                Bag.Set("oxygenmass", massType, Elements[3, t]);
+                foreach (var r in Residues.Split(' '))
+                {
+                    double mass = 0;
+                    for (int i = 0; i < 5; i++)
+                    {
+                        mass += System.Convert.ToInt32(r[i + 1].ToString(), 16) * Elements[i == 0 ? 1 : i == 1 ? 0 : i, t];
+                    }
+                    Bag.Set("residuemass", massType, r[0], mass);
+                }
+            }
+            Bag.Set("electronmass", Electron);
+        }
+
+        public ms_masses(ms_umod_configfile umodFile) : this()
         {
             Bag.Set("ctor.umodFile", umodFile);
         }
@@ -663,7 +691,7 @@ namespace quasanix.msparser
             CannotRead(configFile);
         }
 
-        public ms_masses(ms_umod_configfile umodFile, bool flag)
+        public ms_masses(ms_umod_configfile umodFile, bool flag) : this()
         {
             Bag.Set("ctor.umodFile", umodFile);
             Bag.Set("ctor.flag", flag);
@@ -709,9 +737,19 @@ namespace quasanix.msparser
             return Bag.Get<double>("residuemass", massType, aa);
         }
 
+        /// <summary>True when both hold the same element and residue masses of the mass type.</summary>
         public bool isSame(ms_masses masses2, MASS_TYPE massType)
         {
-            return Bag.Get<bool>("same", masses2, massType);
+            for (char aa = 'A'; aa <= 'Z'; aa++)
+            {
+                if (getResidueMass(massType, aa) != masses2.getResidueMass(massType, aa))
+                {
+                    return false;
+                }
+            }
+            return getHydrogenMass(massType) == masses2.getHydrogenMass(massType) && getCarbonMass(massType) == masses2.getCarbonMass(massType)
+                && getNitrogenMass(massType) == masses2.getNitrogenMass(massType) && getOxygenMass(massType) == masses2.getOxygenMass(massType)
+                && getElectronMass() == masses2.getElectronMass();
         }
 
         public void read_file()

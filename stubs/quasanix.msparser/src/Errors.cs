@@ -17,6 +17,9 @@ namespace quasanix.msparser
         /// <summary>Number of the error recorded when a server cannot be reached.</summary>
         internal const int ERR_MSP_HTTP_CONNECT_FAILED = 100;
 
+        /// <summary>Number of the error recorded when a calculation cannot be made.</summary>
+        internal const int ERR_MSP_CANNOT_CALCULATE = 101;
+
         private readonly List<ErrorEntry> errors_ = new List<ErrorEntry>();
 
         public ms_errs()

@@ -19,21 +19,184 @@ namespace quasanix.msparser
             }
         }
 
-        public void calcFragmentsEx(ms_peptide peptide, int sid, int charge, int number, double value, MASS_TYPE massType, ms_fragmentvector fv, ms_errs mserrs) { }
+        /// <summary>
+        /// Adds to fv the ions of one series of the peptide at the charge (negative for negative ions):
+        /// the neutral fragment mass M from the residue masses of the masses object, as m/z (M + z * proton) / z.
+        /// Series this stand-in does not calculate are reported as a warning. Fragments heavier than maxMass are left out.
+        /// </summary>
+        public void calcFragmentsEx(ms_peptide peptide, int sid, int charge, int number, double maxMass, MASS_TYPE massType, ms_fragmentvector fv, ms_errs mserrs)
+        {
+            var masses = Bag.Get<ms_masses>("masses");
+            var r = peptide == null || masses == null ? null : ResidueMasses(peptide, masses, massType, mserrs);
+            if (r == null)
+            {
+                mserrs.addError(ms_errs.ERR_MSP_CANNOT_CALCULATE, peptide == null ? "No peptide to fragment" : "No masses to fragment the peptide with");
+                return;
+            }
+            string seq = peptide.getPeptideStr();
+            int len = seq.Length, z = System.Math.Max(1, System.Math.Abs(charge));
+            double h = masses.getHydrogenMass(massType), o = masses.getOxygenMass(massType), co = masses.getCarbonMass(massType) + o;
+            double water = 2 * h + o, nh3 = masses.getNitrogenMass(massType) + 3 * h, proton = h - masses.getElectronMass();
+            var series = (ms_fragmentationrules.FRAG_SERIES_TYPE)sid;
+            for (int n = 1; n <= len; n++)
+            {
+                // prefix: the first n residues with the N-terminus; suffix: the last n with the C-terminus
+                string covered = seq.Substring(0, n);
+                double prefix = r[0], suffix = r[len + 1];
+                for (int i = 1; i <= n; i++)
+                {
+                    prefix += r[i];
+                    suffix += r[len + 1 - i];
+                }
+                double? mass = null;
+                bool nterm = true, immonium = series == ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_IMMONIUM;
+                if (immonium)
+                {
+                    mass = r[n] - co;
+                    covered = seq.Substring(n - 1, 1);
+                }
+                else if (n < len)
+                {
+                    bool lossNH3 = false, lossH2O = false;
+                    switch (series)
+                    {
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_A_SERIES: mass = prefix - co; break;
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_A_MINUS_NH3: mass = prefix - co - nh3; lossNH3 = true; break;
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_A_MINUS_H2O: mass = prefix - co - water; lossH2O = true; break;
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_B_SERIES: mass = prefix; break;
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_B_MINUS_NH3: mass = prefix - nh3; lossNH3 = true; break;
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_B_MINUS_H2O: mass = prefix - water; lossH2O = true; break;
+                        case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_C_SERIES: mass = prefix + nh3; break;
+                        default: nterm = false; break;
+                    }
+                    if (!nterm)
+                    {
+                        covered = seq.Substring(len - n);
+                        switch (series)
+                        {
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_X_SERIES: mass = suffix + water + co - 2 * h; break;
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Y_SERIES: mass = suffix + water; break;
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Y_MINUS_NH3: mass = suffix + water - nh3; lossNH3 = true; break;
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Y_MINUS_H2O: mass = suffix; lossH2O = true; break;
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Z_SERIES: mass = suffix + water - nh3; break;
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Z_PLUS_1: mass = suffix + water - nh3 + h; break;
+                            case ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Z_PLUS_2: mass = suffix + water - nh3 + 2 * h; break;
+                            default:
+                                mserrs.addError(ms_errs.ERR_MSP_CANNOT_CALCULATE, "Ion series " + sid + " is not calculated by this build", ms_log.msg_sev.msg_warning);
+                                return;
+                        }
+                    }
+                    // ammonia is lost only from a fragment holding R, K, N or Q, water only from one holding S, T, E or D
+                    if ((lossNH3 && covered.IndexOfAny("RKNQ".ToCharArray()) < 0) || (lossH2O && covered.IndexOfAny("STED".ToCharArray()) < 0))
+                    {
+                        mass = null;
+                    }
+                }
+                if (mass == null || mass.Value > maxMass)
+                {
+                    continue;
+                }
+                var fragment = new ms_fragment();
+                fragment.Bag.Set("mass", (mass.Value + System.Math.Sign(charge == 0 ? 1 : charge) * z * proton) / z);
+                fragment.Bag.Set("charge", charge);
+                fragment.Bag.Set("column", n);
+                fragment.Bag.Set("start", immonium ? n : nterm ? 1 : len - n + 1);
+                fragment.Bag.Set("end", immonium || nterm ? n : len);
+                fragment.Bag.Set("label", ms_fragmentationrules.getSeriesName(sid) + (immonium ? "(" + covered + ")" : n.ToString()) + (z > 1 ? new string('+', z) : ""));
+                fragment.Bag.Set(immonium ? "immonium" : "regular", true);
+                fv.Bag.Add("fragment", fragment);
+            }
+        }
+
+        /// <summary>
+        /// The masses of the peptide's termini and residues (index 0 the N-terminus, then each residue, then the
+        /// C-terminus) with their modifications; null, with the error recorded, when a residue has no mass.
+        /// </summary>
+        private double[] ResidueMasses(ms_peptide peptide, ms_masses masses, MASS_TYPE massType, ms_errs mserrs)
+        {
+            string seq = peptide.getPeptideStr();
+            var mods = peptide.Bag.Get<ms_modification[]>("mods");
+            var fixedMods = Bag.Get<ms_modvector>("fixedmods");
+            var r = new double[seq.Length + 2];
+            for (int i = 0; i < r.Length; i++)
+            {
+                bool residue = i > 0 && i <= seq.Length;
+                if (residue)
+                {
+                    r[i] = masses.getResidueMass(massType, seq[i - 1]);
+                    if (r[i] == 0)
+                    {
+                        mserrs.addError(ms_errs.ERR_MSP_CANNOT_CALCULATE, "Residue '" + seq[i - 1] + "' has no mass");
+                        return null;
+                    }
+                }
+                for (int m = 0; fixedMods != null && m < fixedMods.getNumberOfModifications(); m++)
+                {
+                    var mod = fixedMods.getModificationByNumber(m);
+                    var type = mod.getModificationType();
+                    if (residue ? mod.isResidueModified(seq[i - 1]) : type == (i == 0 ? MOD_TYPES.MOD_TYPE_N_TERM : MOD_TYPES.MOD_TYPE_C_TERM))
+                    {
+                        r[i] += mod.getDelta(massType);
+                    }
+                }
+                if (mods[i] != null)
+                {
+                    r[i] += mods[i].getDelta(massType);
+                }
+            }
+            return r;
+        }
+
+        /// <summary>
+        /// The peptide of sequence[start..end] (from 1) with the variable modifications that modVec numbers (from 1,
+        /// one entry for the N-terminus, each residue and the C-terminus) and its calculated Mr.
+        /// </summary>
+        private ms_peptide CreatePeptide(string sequence, int start, int end, vectori modVec, int chargeState, MASS_TYPE massType, ms_errs mserrs)
+        {
+            var masses = Bag.Get<ms_masses>("masses");
+            if (masses == null || sequence == null || start < 1 || end > sequence.Length || start > end)
+            {
+                mserrs.addError(ms_errs.ERR_MSP_CANNOT_CALCULATE, masses == null ? "No masses to make the peptide with" : "No peptide in '" + sequence + "' from " + start + " to " + end);
+                return null;
+            }
+            string seq = sequence.Substring(start - 1, end - start + 1);
+            var varMods = Bag.Get<ms_modvector>("varmods");
+            var mods = new ms_modification[seq.Length + 2];
+            for (int i = 0; modVec != null && i < mods.Length && i < modVec.Count; i++)
+            {
+                mods[i] = modVec[i] > 0 && varMods != null ? varMods.getModificationByNumber(modVec[i] - 1) : null;
+            }
+            var peptide = new ms_peptide();
+            peptide.Bag.Set("peptidestr", seq);
+            peptide.Bag.Set("charge", chargeState);
+            peptide.Bag.Set("mods", (object)mods);
+            var r = ResidueMasses(peptide, masses, massType, mserrs);
+            if (r == null)
+            {
+                return null;
+            }
+            double mr = 2 * masses.getHydrogenMass(massType) + masses.getOxygenMass(massType);
+            foreach (var m in r)
+            {
+                mr += m;
+            }
+            peptide.Bag.Set("mrcalc", mr);
+            return peptide;
+        }
 
         public double calcPeptideMZ(string sequence, int sequenceLength, int start, int end, vectori numThatmustbeModded, int chargeState, MASS_TYPE massType, ms_errs errors)
         {
             return default(double);
         }
 
-        public ms_peptide createPeptide(string sequence, int peptideLen, int start, int peptideLen2, vectori peptideModVec, vectori summedPos, int chargeState, MASS_TYPE massType, ms_errs mserrs)
+        public ms_peptide createPeptide(string sequence, int peptideLen, int start, int end, vectori peptideModVec, vectori summedPos, int chargeState, MASS_TYPE massType, ms_errs mserrs)
         {
-            return default(ms_peptide);
+            return CreatePeptide(sequence, start, end, peptideModVec, chargeState, massType, mserrs);
         }
 
-        public ms_peptide createPeptide(string sequenceStr, int sLen, int number, int sLen2, vectori peptideModVec, vectori modpos, vectori peptideSummedVec, vectori summpos, int number2, MASS_TYPE massType, ms_errs mserrs)
+        public ms_peptide createPeptide(string sequenceStr, int sLen, int start, int end, vectori peptideModVec, vectori modpos, vectori peptideSummedVec, vectori summpos, int chargeState, MASS_TYPE massType, ms_errs mserrs)
         {
-            return default(ms_peptide);
+            return CreatePeptide(sequenceStr, start, end, peptideModVec, chargeState, massType, mserrs);
         }
 
         public int getMissed()
@@ -61,9 +224,11 @@ namespace quasanix.msparser
             return Bag.GetOrNew<ms_modvector>("varmod");
         }
 
-        public void setAvailableModifications(ms_modvector nTermModVec, ms_modvector cTermModVec)
+        /// <summary>The fixed modifications and the variable ones that createPeptide's modification vector numbers.</summary>
+        public void setAvailableModifications(ms_modvector fixedMods, ms_modvector varMods)
         {
-            Bag.Set("availablemodification", nTermModVec, cTermModVec);
+            Bag.Set("fixedmods", fixedMods);
+            Bag.Set("varmods", varMods);
         }
 
         public void setEnzyme(ms_enzyme enzyme)
@@ -73,7 +238,7 @@ namespace quasanix.msparser
 
         public void setMasses(ms_masses masses)
         {
-            Bag.Set("masse", masses);
+            Bag.Set("masses", masses);
         }
 
         public void startIteratePeptides(string sequence, int sequenceLength, int missed) { }
