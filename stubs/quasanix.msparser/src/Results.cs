@@ -55,6 +55,10 @@ namespace quasanix.msparser
                     mass = r[n] - co;
                     covered = seq.Substring(n - 1, 1);
                 }
+                else if (series == ms_fragmentationrules.FRAG_SERIES_TYPE.PRECURSOR)
+                {
+                    mass = n == len ? prefix + r[len + 1] + water : (double?)null;
+                }
                 else if (n < len)
                 {
                     bool lossNH3 = false, lossH2O = false;
