@@ -520,7 +520,10 @@ namespace quasanix.msparser
             }
         }
 
-        public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
+        public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector)
+        {
+            CannotCalculate("the ratio " + ratioName + " of protein " + accession);
+        }
 
         /// <summary>The names of the ratios set for the results file (numbered from 1) by setReportRatioInFile.</summary>
         public VectorString getReportRatioNamesInFile(uint number)
@@ -533,7 +536,10 @@ namespace quasanix.msparser
             return names;
         }
 
-        public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
+        public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector)
+        {
+            CannotCalculate("the ratio " + ratioName + " of protein " + accession);
+        }
 
         public void loadCdbFile(string cacheFile)
         {
@@ -545,9 +551,21 @@ namespace quasanix.msparser
             CannotRead(string.Join(", ", cdbFiles));
         }
 
-        public void normaliseIntensities() { }
+        public void normaliseIntensities()
+        {
+            CannotCalculate("normalised intensities");
+        }
 
-        public void normalisePeptideRatios() { }
+        public void normalisePeptideRatios()
+        {
+            CannotCalculate("normalised peptide ratios");
+        }
+
+        /// <summary>Records that the results needed are not held (this stand-in reads no results or cache files).</summary>
+        private void CannotCalculate(string what)
+        {
+            addError(ms_errs.ERR_MSP_CANNOT_CALCULATE, "Cannot calculate " + what + ": this build holds no quantitation results");
+        }
 
         public void removeReportRatioInFile(uint number, string text)
         {
