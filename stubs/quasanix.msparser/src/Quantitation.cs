@@ -1315,11 +1315,6 @@ namespace quasanix.msparser
             MP_ERROR_NO_ERROR = 0,
         }
 
-        public enum incompatibleMethodInfo
-        {
-            METHODS_INFO_COMPATIBLE = 0,
-        }
-
         public ms_quant_method() { }
 
         public ms_quant_method(ms_quant_method method)

@@ -315,16 +315,6 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_inputquery_modification : ms_errors
-    {
-        public ms_inputquery_modification() { }
-
-        public bool isHidden()
-        {
-            return Bag.Get<bool>("hidden");
-        }
-    }
-
     public partial class ms_mascotoptions : ms_errors
     {
         public ms_mascotoptions() { }
@@ -1117,16 +1107,6 @@ namespace quasanix.msparser
         {
             return Bag.Get<string>("varmodsstr") ?? "";
         }
-    }
-
-    public partial class ms_peptidesdata : ms_errors
-    {
-        public enum changes
-        {
-            NOCHANGE = 0,
-        }
-
-        public ms_peptidesdata() { }
     }
 
     public partial class ms_peptidesummary : ms_proteinsummary
