@@ -90,11 +90,7 @@ namespace mdroapi
         ScanType Type2 { get; }
     }
 
-    public interface IScan4 : IScan3
-    {
-    }
-
-    public interface IScan5 : IScan4
+    public interface IScan5 : IScan3
     {
 
     }
@@ -285,15 +281,7 @@ namespace mdroapi
         object PrecursorDefaultCharges { get; set; }
     }
 
-    public interface IMSMSProcessingOptions2 : IMSMSProcessingOptions
-    {
-    }
-
-    public interface IMSMSProcessingOptions3 : IMSMSProcessingOptions2
-    {
-    }
-
-    public interface IMSMSProcessingOptions4 : IMSMSProcessingOptions3
+    public interface IMSMSProcessingOptions4 : IMSMSProcessingOptions
     {
         void SetPrecursorPeakCountRange(int lMin, int lMax);
     }
