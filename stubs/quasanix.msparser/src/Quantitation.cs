@@ -418,7 +418,7 @@ namespace quasanix.msparser
 
         public int getNumMatches()
         {
-            return (int)Bag.Count("matche");
+            return (int)Bag.Count("match");
         }
 
         public int getNumMatchesForHit(int query, int memberNumber)
@@ -520,14 +520,26 @@ namespace quasanix.msparser
             }
         }
 
-        public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
-
-        public VectorString getReportRatioNamesInFile(uint number)
+        public void excludeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector)
         {
-            return Bag.Get<VectorString>("reportrationamesinfile", number) ?? new VectorString();
+            CannotCalculate("the ratio " + ratioName + " of protein " + accession);
         }
 
-        public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector) { }
+        /// <summary>The names of the ratios set for the results file (numbered from 1) by setReportRatioInFile.</summary>
+        public VectorString getReportRatioNamesInFile(uint number)
+        {
+            var names = new VectorString();
+            foreach (string name in Bag.List("reportratioinfile#" + number))
+            {
+                names.Add(name);
+            }
+            return names;
+        }
+
+        public void includeProteinPeptideRatioKeys(string accession, int dbIdx, string ratioName, ms_peptide_quant_key_vector peptideQuantKeyVector)
+        {
+            CannotCalculate("the ratio " + ratioName + " of protein " + accession);
+        }
 
         public void loadCdbFile(string cacheFile)
         {
@@ -539,11 +551,27 @@ namespace quasanix.msparser
             CannotRead(string.Join(", ", cdbFiles));
         }
 
-        public void normaliseIntensities() { }
+        public void normaliseIntensities()
+        {
+            CannotCalculate("normalised intensities");
+        }
 
-        public void normalisePeptideRatios() { }
+        public void normalisePeptideRatios()
+        {
+            CannotCalculate("normalised peptide ratios");
+        }
 
-        public void removeReportRatioInFile(uint number, string text) { }
+        /// <summary>Records that the results needed are not held (this stand-in reads no results or cache files).</summary>
+        private void CannotCalculate(string what)
+        {
+            addError(ms_errs.ERR_MSP_CANNOT_CALCULATE, "Cannot calculate " + what + ": this build holds no quantitation results");
+        }
+
+        public void removeReportRatioInFile(uint number, string text)
+        {
+            Bag.Remove("reportratioinfile#" + number, text);
+            Bag.Clear("reportratioinfile#" + number + "#" + text);
+        }
 
         public bool saveCdbFile(string ms2QuantCDBFile)
         {
@@ -559,6 +587,10 @@ namespace quasanix.msparser
 
         public void setReportRatioInFile(uint number, string text, ms_quant_ratio quantRatio)
         {
+            if (!Bag.Has("reportratioinfile", number, text))
+            {
+                Bag.Add("reportratioinfile#" + number, text);
+            }
             Bag.Set("reportratioinfile", number, text, quantRatio);
         }
     }
@@ -569,13 +601,13 @@ namespace quasanix.msparser
 
         public ms_peptide_quant_key(int number)
         {
-            Bag.Set("ctor.number", number);
+            Bag.Set("id", number);
         }
 
         public ms_peptide_quant_key(int query, int rank)
         {
-            Bag.Set("ctor.query", query);
-            Bag.Set("ctor.rank", rank);
+            Bag.Set("query", query);
+            Bag.Set("rank", rank);
         }
 
         public bool getCharge(out int charge)
@@ -586,8 +618,8 @@ namespace quasanix.msparser
 
         public bool getID(out int id)
         {
-            id = default(int);
-            return Bag.Get<bool>("id");
+            id = Bag.Get<int>("id");
+            return Bag.Has("id");
         }
 
         public bool getOpaqueString(out string opaqueString)
@@ -605,9 +637,15 @@ namespace quasanix.msparser
 
         public bool getQueryAndRank(out int query, out int rank)
         {
-            query = default(int);
-            rank = default(int);
-            return Bag.Get<bool>("queryandrank");
+            query = Bag.Get<int>("query");
+            rank = Bag.Get<int>("rank");
+            return Bag.Has("query");
+        }
+
+        /// <summary>The key's values, so that two keys made from the same values name the same stored value.</summary>
+        public override string ToString()
+        {
+            return Bag.Has("id") ? "id" + Bag.Get<int>("id") : "q" + Bag.Get<int>("query") + "r" + Bag.Get<int>("rank");
         }
     }
 
@@ -617,7 +655,7 @@ namespace quasanix.msparser
 
         public ms_peptide_quant_key get(int idx)
         {
-            return default(ms_peptide_quant_key);
+            return Bag.Get<ms_peptide_quant_key>("item", idx);
         }
 
         public void push(ms_peptide_quant_key peptideKey)
@@ -873,7 +911,7 @@ namespace quasanix.msparser
 
         public int getNumberOfFileIndexes()
         {
-            return (int)Bag.Count("fileindexe");
+            return (int)Bag.Count("fileindex");
         }
 
         public int getNumberOfIsotopes()
@@ -960,7 +998,7 @@ namespace quasanix.msparser
 
         public ms_quant_method getMethodByName(string quantMethod)
         {
-            return Bag.Get<ms_quant_method>("methodbyname", quantMethod);
+            return Bag.Find<ms_quant_method>("method", m => m.getName() == quantMethod);
         }
 
         public ms_quant_method getMethodByNumber(int number)
@@ -1277,11 +1315,6 @@ namespace quasanix.msparser
             MP_ERROR_NO_ERROR = 0,
         }
 
-        public enum incompatibleMethodInfo
-        {
-            METHODS_INFO_COMPATIBLE = 0,
-        }
-
         public ms_quant_method() { }
 
         public ms_quant_method(ms_quant_method method)
@@ -1324,7 +1357,7 @@ namespace quasanix.msparser
 
         public void deleteReportRatioByName(string name)
         {
-            bool removed = Bag.Remove("reportratiobyname", name);
+            Bag.Remove("reportratio", getReportRatioByName(name));
         }
 
         public void deleteReportRatioByNumber(int number)
@@ -1339,7 +1372,7 @@ namespace quasanix.msparser
 
         public ms_quant_component getComponentByName(string component)
         {
-            return Bag.Get<ms_quant_component>("componentbyname", component);
+            return Bag.Find<ms_quant_component>("component", c => c.getName() == component);
         }
 
         public ms_quant_component getComponentByNumber(int number)
@@ -1434,7 +1467,7 @@ namespace quasanix.msparser
 
         public ms_quant_ratio getReportRatioByName(string ratioName)
         {
-            return Bag.Get<ms_quant_ratio>("reportratiobyname", ratioName);
+            return Bag.Find<ms_quant_ratio>("reportratio", r => r.getName() == ratioName);
         }
 
         public ms_quant_ratio getReportRatioByNumber(int jdx)
@@ -2007,7 +2040,7 @@ namespace quasanix.msparser
 
         public void appendNumerator(ms_quant_numerator numerator)
         {
-            Bag.Add("erator", numerator);
+            Bag.Add("numerator", numerator);
         }
 
         public void deleteDenominatorByNumber(int index)
@@ -2017,7 +2050,7 @@ namespace quasanix.msparser
 
         public void deleteNumeratorByNumber(int index)
         {
-            bool removed = Bag.Remove("erator", index);
+            bool removed = Bag.Remove("numerator", index);
         }
 
         public ms_quant_numerator getDenominatorByNumber(int number)
@@ -2042,7 +2075,7 @@ namespace quasanix.msparser
 
         public ms_quant_numerator getNumeratorByNumber(int number)
         {
-            return Bag.Get<ms_quant_numerator>("erator", number);
+            return Bag.Get<ms_quant_numerator>("numerator", number);
         }
 
         public void setName(string text)
@@ -2102,12 +2135,12 @@ namespace quasanix.msparser
 
         public int getNumberOfNeutralLosses()
         {
-            return (int)Bag.Count("neutrallosse");
+            return (int)Bag.Count("neutralloss");
         }
 
         public int getNumberOfPepNeutralLosses()
         {
-            return (int)Bag.Count("pepneutrallosse");
+            return (int)Bag.Count("pepneutralloss");
         }
 
         public ms_quant_composition getPepNeutralLoss(int iLoss)
@@ -2228,12 +2261,12 @@ namespace quasanix.msparser
 
         public void setPeptideRatioExcluded(ms_peptide_quant_key key, string ratioName)
         {
-            Bag.Set("peptideratioexcluded", key, ratioName);
+            Bag.Set("peptideratioexcluded", key, ratioName, true);
         }
 
         public void setPeptideRatioIncluded(ms_peptide_quant_key key, string ratioName)
         {
-            Bag.Set("peptideratioincluded", key, ratioName);
+            Bag.Set("peptideratioexcluded", key, ratioName, false);
         }
 
         public void setPeptideRatioNormalisationBase(string ratioName, double value)
