@@ -1058,9 +1058,10 @@ namespace quasanix.purifier_api.Results
     /// <summary>
     /// Only .xml descriptions drive discovery. Installed reports load before user reports, each
     /// sorted by path. A valid description with no script file next to it is always dropped, and
-    /// invalid ones are kept only when excludeInvalidScripts is false.
+    /// invalid ones are kept only when excludeInvalidScripts is false. With RemoveDuplicateNames, a script
+    /// whose file name is already listed (the same report in both folders) is listed once, as installed.
     /// </summary>
-    public static List<ReportScript> GetAllReportScripts( bool excludeInvalidScripts = true )
+    public static List<ReportScript> GetAllReportScripts( bool excludeInvalidScripts = true, bool RemoveDuplicateNames = false )
     {
       var reportScripts = new List<ReportScript>();
       IOrderedEnumerable<string> knownReports = null, userReports = null;
@@ -1104,6 +1105,8 @@ namespace quasanix.purifier_api.Results
           }
         }
       }
+      if( RemoveDuplicateNames )
+        return reportScripts.GroupBy( ( report ) => System.IO.Path.GetFileName( report.Path ), StringComparer.OrdinalIgnoreCase ).Select( ( names ) => names.First() ).ToList();
       return reportScripts;
     }
 

@@ -1364,7 +1364,7 @@ namespace quasanix.purifier.console
 
 			if (commandLineOptions.IsGetReportList)
 			{
-				List<ReportScript> reportScripts = ReportScript.GetAllReportScripts(excludeInvalidScripts: true).GroupBy(r => Path.GetFileName(r.Path), StringComparer.OrdinalIgnoreCase).Select(g => g.First()).ToList();
+				List<ReportScript> reportScripts = ReportScript.GetAllReportScripts(RemoveDuplicateNames: true);
 				StringBuilder list = new StringBuilder();
                 // The protocol filter is lower-cased and trimmed. An empty filter lists every
                 // report.
