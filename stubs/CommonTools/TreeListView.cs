@@ -17,7 +17,6 @@ namespace CommonTools
 		public string Caption { get; set; }
 		public int Width { get; set; } = 50;
 		public int Index { get; internal set; }
-		public bool AutoSize { get; set; }
 		/// <summary>Where the column was last laid out, in control coordinates.</summary>
 		public Rectangle CalculatedRect { get; set; }
 	}
@@ -30,7 +29,6 @@ namespace CommonTools
 		public ColumnsOptions Options { get; } = new ColumnsOptions();
 		/// <summary>The columns shown, in order (every column; the stand-in hides none).</summary>
 		public TreeListColumn[] VisibleColumns { get { return ToArray(); } }
-		public TreeListColumn this[string fieldname] { get { return Find(c => c.Fieldname == fieldname); } }
 	}
 
 	public static class TreeList
@@ -66,14 +64,11 @@ namespace CommonTools
 		NodeCollection nodes_;
 		bool hasChildren_;
 		public Node() { }
-		public Node(string text) { this[0] = text; }
-		public Node(object[] fields) { data_ = (object[])fields.Clone(); }
 		public object this[int index]
 		{
 			get { return index < data_.Length ? data_[index] : null; }
 			set { if (index >= data_.Length) Array.Resize(ref data_, index + 1); data_[index] = value; }
 		}
-		public object this[string fieldname] { get { return OwnerView != null ? this[OwnerView.Columns.FindIndex(c => c.Fieldname == fieldname)] : null; } set { if (OwnerView != null) this[OwnerView.Columns.FindIndex(c => c.Fieldname == fieldname)] = value; } }
 		public NodeCollection Nodes { get { if (nodes_ == null) nodes_ = new NodeCollection(this); return nodes_; } }
 		/// <summary>The text of the first column.</summary>
 		public string Text { get { return this[0] as string; } set { this[0] = value; } }
@@ -113,7 +108,6 @@ namespace CommonTools
 			if (view != null) view.OnNotifyBeforeExpand(this, false);
 			Expanded = false;
 		}
-		public void ExpandAll() { Expand(); foreach (Node n in Nodes) n.ExpandAll(); }
 		/// <summary>Lets go of the node's children and takes it out of its collection, so nothing holds it any more.</summary>
 		public void ClearNodeForDestruction()
 		{
@@ -135,7 +129,6 @@ namespace CommonTools
 		public Node this[int index] { get { return list_[index]; } }
 		public Node FirstNode { get { return list_.Count > 0 ? list_[0] : null; } }
 		public virtual void Add(Node node) { Detach(node); node.Owner = this; list_.Add(node); }
-		public Node Add(string text) { Node node = new Node(text); Add(node); return node; }
 		public virtual void Insert(int index, Node node) { Detach(node); node.Owner = this; list_.Insert(index, node); }
 		/// <summary>Inserts node after insertAfter, or first when insertAfter is not in the collection.</summary>
 		public void InsertAfter(Node node, Node insertAfter) { Detach(node); Insert(list_.IndexOf(insertAfter) + 1, node); }
@@ -143,9 +136,6 @@ namespace CommonTools
 		public virtual void Remove(Node node) { if (list_.Remove(node)) node.Owner = null; }
 		public virtual void Clear() { foreach (Node n in list_) n.Owner = null; list_.Clear(); }
 		public int IndexOf(Node node) { return list_.IndexOf(node); }
-		public bool Contains(Node node) { return list_.Contains(node); }
-		public void Sort(IComparer<Node> comparer) { list_.Sort(comparer); }
-		public void Sort(Comparison<Node> comparison) { list_.Sort(comparison); }
 		public IEnumerator<Node> GetEnumerator() { return list_.GetEnumerator(); }
 		IEnumerator IEnumerable.GetEnumerator() { return list_.GetEnumerator(); }
 		static void Detach(Node node) { if (node.Owner != null) node.Owner.Remove(node); }
