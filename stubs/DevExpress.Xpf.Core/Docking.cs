@@ -54,11 +54,7 @@ namespace DevExpress.Xpf.Docking.Base
 		public ItemIsVisibleChangedEventArgs(BaseLayoutItem item, bool isVisible) : base(item) { Value = isVisible; }
 		public bool Value { get; private set; }
 	}
-	public delegate void DockItemActivatedEventHandler(object sender, DockItemActivatedEventArgs ea);
 	public delegate void MDIItemActivatedEventHandler(object sender, MDIItemActivatedEventArgs ea);
-	public delegate void DockItemDockingEventHandler(object sender, DockItemDockingEventArgs e);
-	public delegate void DockItemDraggingEventHandler(object sender, DockItemDraggingEventArgs e);
-	public delegate void DockItemCancelEventHandler(object sender, ItemCancelEventArgs e);
 	public delegate void ItemIsVisibleChangedEventHandler(object sender, ItemIsVisibleChangedEventArgs e);
 }
 
@@ -197,7 +193,7 @@ namespace DevExpress.Xpf.Docking
 	/// <summary>The docking root of a window: its layout tree, auto-hide and floating groups and the active items.</summary>
 	public class DockLayoutManager : Control
 	{
-		public static readonly DependencyProperty ActiveDockItemProperty = DependencyProperty.Register("ActiveDockItem", typeof(BaseLayoutItem), typeof(DockLayoutManager), new PropertyMetadata(null, (d, e) => ((DockLayoutManager)d).OnActiveDockItemChanged(e)));
+		public static readonly DependencyProperty ActiveDockItemProperty = DependencyProperty.Register("ActiveDockItem", typeof(BaseLayoutItem), typeof(DockLayoutManager), new PropertyMetadata(null));
 		public static readonly DependencyProperty ActiveMDIItemProperty = DependencyProperty.Register("ActiveMDIItem", typeof(BaseLayoutItem), typeof(DockLayoutManager), new PropertyMetadata(null, (d, e) => ((DockLayoutManager)d).OnActiveMDIItemChanged(e)));
 		public static readonly DependencyProperty DockLayoutManagerProperty = DependencyProperty.RegisterAttached("DockLayoutManager", typeof(DockLayoutManager), typeof(DockLayoutManager), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
@@ -221,20 +217,9 @@ namespace DevExpress.Xpf.Docking
 		public BaseLayoutItem ActiveMDIItem { get { return (BaseLayoutItem)GetValue(ActiveMDIItemProperty); } set { SetValue(ActiveMDIItemProperty, value); } }
 		public bool ShowInvisibleItems { get; set; }
 
-		public event DockItemActivatedEventHandler DockItemActivated;
 		public event MDIItemActivatedEventHandler MDIItemActivated;
-		public event DockItemDockingEventHandler DockItemDocking;
-		public event DockItemDockingEventHandler DockItemEndDocking;
-		public event DockItemDraggingEventHandler DockItemDragging;
-		public event DockItemCancelEventHandler DockItemActivating;
-		public event DockItemCancelEventHandler DockItemClosing;
-		public event DockItemCancelEventHandler DockItemHiding;
 		public event ItemIsVisibleChangedEventHandler ItemIsVisibleChanged;
 
-		void OnActiveDockItemChanged(DependencyPropertyChangedEventArgs e)
-		{
-			DockItemActivated?.Invoke(this, new DockItemActivatedEventArgs((BaseLayoutItem)e.NewValue, (BaseLayoutItem)e.OldValue));
-		}
 		void OnActiveMDIItemChanged(DependencyPropertyChangedEventArgs e)
 		{
 			MDIItemActivated?.Invoke(this, new MDIItemActivatedEventArgs((BaseLayoutItem)e.NewValue, (BaseLayoutItem)e.OldValue));

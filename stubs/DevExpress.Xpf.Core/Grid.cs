@@ -247,7 +247,6 @@ namespace DevExpress.Xpf.Grid
 
 	public class TableView : DataViewBase
 	{
-		public bool AutoWidth { get; set; }
 		public FormatConditionCollection FormatConditions { get; } = new FormatConditionCollection();
 		/// <summary>The visible grid columns, in order.</summary>
 		public new IList<GridColumn> VisibleColumns
@@ -273,7 +272,6 @@ namespace DevExpress.Xpf.Grid
 		public string CheckBoxFieldName { get; set; }
 		public bool AutoExpandAllNodes { get; set; }
 		public bool ShowCheckboxes { get; set; }
-		public bool AutoWidth { get; set; }
 	}
 
 	public abstract class CellEditorBase : Control
