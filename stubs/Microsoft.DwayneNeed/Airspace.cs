@@ -35,8 +35,6 @@ namespace Microsoft.DwayneNeed.Interop
 		All, Automatic, LocalOnly, Direct2DSource, AloDisable, Always, Never
 	}
 
-	public enum RemoteSessionAirspaceOptionsE { NONE, PREVENT_CLIENT_REDIRECTION }
-
 	/// <summary>A program object that hosts WinForms content subject to airspace problems.</summary>
 	public interface WinFormsHostAirspaceAware
 	{
