@@ -33,10 +33,8 @@ namespace Alphaleonis.Win32.Filesystem
         public static bool Exists(string path) { return System.IO.File.Exists(path); }
         public static void Delete(string path) { System.IO.File.Delete(path); }
         public static string ReadAllText(string path) { return System.IO.File.ReadAllText(path); }
-        public static string ReadAllText(string path, Encoding encoding) { return System.IO.File.ReadAllText(path, encoding); }
         public static void WriteAllText(string path, string contents) { System.IO.File.WriteAllText(path, contents); }
         public static void WriteAllText(string path, string contents, Encoding encoding) { System.IO.File.WriteAllText(path, contents, encoding); }
-        public static void WriteAllLines(string path, IEnumerable<string> contents) { System.IO.File.WriteAllLines(path, contents); }
         public static void WriteAllLines(string path, string[] contents) { System.IO.File.WriteAllLines(path, contents); }
         public static IEnumerable<string> ReadLines(string path) { return System.IO.File.ReadLines(path); }
         public static void Move(string sourceFileName, string destFileName) { System.IO.File.Move(sourceFileName, destFileName); }
@@ -51,7 +49,6 @@ namespace Alphaleonis.Win32.Filesystem
             System.IO.File.Move(sourceFileName, destFileName);
         }
         public static void Copy(string sourceFileName, string destFileName) { System.IO.File.Copy(sourceFileName, destFileName); }
-        public static void Copy(string sourceFileName, string destFileName, bool overwrite) { System.IO.File.Copy(sourceFileName, destFileName, overwrite); }
         public static FileStream OpenRead(string path) { return System.IO.File.OpenRead(path); }
         public static FileStream OpenWrite(string path) { return System.IO.File.OpenWrite(path); }
         public static FileStream Create(string path) { return System.IO.File.Create(path); }
@@ -72,7 +69,6 @@ namespace Alphaleonis.Win32.Filesystem
             // Access rules are a Windows matter; the folder itself is what callers need.
             return CreateDirectory(path);
         }
-        public static void Delete(string path) { System.IO.Directory.Delete(path); }
         public static void Delete(string path, bool recursive) { System.IO.Directory.Delete(path, recursive); }
         public static DirectoryInfo GetParent(string path)
         {
@@ -80,11 +76,9 @@ namespace Alphaleonis.Win32.Filesystem
             return parent == null ? null : new DirectoryInfo(parent.FullName);
         }
         public static IEnumerable<string> EnumerateFiles(string path) { return System.IO.Directory.EnumerateFiles(path); }
-        public static IEnumerable<string> EnumerateFiles(string path, string searchPattern) { return System.IO.Directory.EnumerateFiles(path, searchPattern); }
         public static IEnumerable<string> EnumerateFiles(string path, string searchPattern, SearchOption searchOption) { return System.IO.Directory.EnumerateFiles(path, searchPattern, searchOption); }
         public static string[] GetFiles(string path) { return System.IO.Directory.GetFiles(path); }
         public static string[] GetFiles(string path, string searchPattern) { return System.IO.Directory.GetFiles(path, searchPattern); }
-        public static string[] GetFiles(string path, string searchPattern, SearchOption searchOption) { return System.IO.Directory.GetFiles(path, searchPattern, searchOption); }
         public static string[] GetDirectories(string path) { return System.IO.Directory.GetDirectories(path); }
         public static DirectorySecurity GetAccessControl(string path)
         {
@@ -137,7 +131,6 @@ namespace Alphaleonis.Win32.Filesystem
         public string Name { get { return Inner.Name; } }
         public virtual bool Exists { get { Inner.Refresh(); return Inner.Exists; } }
         public DateTime LastAccessTime { get { return Inner.LastAccessTime; } set { Inner.LastAccessTime = value; } }
-        public void Refresh() { Inner.Refresh(); }
         public abstract void Delete();
         public override string ToString() { return Inner.ToString(); }
     }
@@ -150,16 +143,8 @@ namespace Alphaleonis.Win32.Filesystem
 
         protected override System.IO.FileSystemInfo Inner { get { return inner_; } }
 
-        public long Length { get { return inner_.Length; } }
         public DirectoryInfo Directory { get { return inner_.DirectoryName == null ? null : new DirectoryInfo(inner_.DirectoryName); } }
         public override void Delete() { inner_.Delete(); }
-        public FileStream OpenRead() { return inner_.OpenRead(); }
-        public FileStream OpenWrite() { return inner_.OpenWrite(); }
-        public FileStream Create() { return inner_.Create(); }
-        public FileStream Open(FileMode mode) { return inner_.Open(mode); }
-        public FileStream Open(FileMode mode, FileAccess access) { return inner_.Open(mode, access); }
-        public FileStream Open(FileMode mode, FileAccess access, FileShare share) { return inner_.Open(mode, access, share); }
-        public FileInfo CopyTo(string destFileName, bool overwrite) { return new FileInfo(inner_.CopyTo(destFileName, overwrite).FullName); }
     }
 
     public sealed class DirectoryInfo : FileSystemInfo
@@ -173,10 +158,7 @@ namespace Alphaleonis.Win32.Filesystem
         public DirectoryInfo Parent { get { return inner_.Parent == null ? null : new DirectoryInfo(inner_.Parent.FullName); } }
         public void Create() { inner_.Create(); }
         public override void Delete() { inner_.Delete(); }
-        public void Delete(bool recursive) { inner_.Delete(recursive); }
         public FileInfo[] GetFiles() { return inner_.GetFiles().Select(f => new FileInfo(f.FullName)).ToArray(); }
-        public FileInfo[] GetFiles(string searchPattern) { return inner_.GetFiles(searchPattern).Select(f => new FileInfo(f.FullName)).ToArray(); }
-        public FileInfo[] GetFiles(string searchPattern, SearchOption searchOption) { return inner_.GetFiles(searchPattern, searchOption).Select(f => new FileInfo(f.FullName)).ToArray(); }
         /// <summary>Deletes every empty folder below this one (folders left empty by that too).</summary>
         public void DeleteEmptySubdirectories()
         {
@@ -192,7 +174,6 @@ namespace Alphaleonis.Win32.Filesystem
         }
 
         public DirectorySecurity GetAccessControl() { return Directory.GetAccessControl(inner_.FullName); }
-        public void SetAccessControl(DirectorySecurity directorySecurity) { Directory.SetAccessControl(inner_.FullName, directorySecurity); }
     }
 
     public sealed class DriveInfo
@@ -204,7 +185,6 @@ namespace Alphaleonis.Win32.Filesystem
             inner_ = new System.IO.DriveInfo(string.IsNullOrEmpty(driveName) ? System.IO.Path.GetPathRoot(System.IO.Path.GetTempPath()) : driveName);
         }
 
-        public string Name { get { return inner_.Name; } }
         public DriveType DriveType { get { return inner_.DriveType; } }
         public override string ToString() { return inner_.ToString(); }
     }
