@@ -49,23 +49,7 @@ namespace quasanix.msquantlib {
       }
     }
 
-      /// <summary>
-      /// Each element must be a string, or the cast throws partway through with the earlier items
-      /// already added.
-      /// </summary>
-      public VectorString(ICollection c) : this() {
-        if (c == null)
-          throw new ArgumentNullException("c");
-        foreach (string item in c) {
-          Add(item);
-        }
-      }
 
-    public bool IsFixedSize {
-      get {
-        return false;
-      }
-    }
 
     public bool IsReadOnly {
       get {
@@ -82,18 +66,6 @@ namespace quasanix.msquantlib {
       }
     }
 
-    public int Capacity {
-      get {
-        return (int)capacity();
-      } 
-      // A value below the current count is rejected, which also keeps negative numbers away from
-      // the uint cast.
-      set {
-        if (value < size())
-          throw new ArgumentOutOfRangeException("Capacity");
-        reserve((uint)value);
-      }
-    }
 
     public int Count {
       get {
@@ -101,16 +73,7 @@ namespace quasanix.msquantlib {
       } 
     }
 
-    public bool IsSynchronized {
-      get {
-        return false;
-      }
-    }
 
-    public void CopyTo(string[] array)
-    {
-      CopyTo(0, array, 0, this.Count);
-    }
 
     public void CopyTo(string[] array, int arrayIndex)
     {
@@ -240,25 +203,12 @@ namespace quasanix.msquantlib {
       return ret;
     }
 
-    private uint capacity() {
-      uint ret = msquantlibPINVOKE.VectorString_capacity(swigCPtr);
-      return ret;
-    }
 
-    private void reserve(uint n) {
-      msquantlibPINVOKE.VectorString_reserve(swigCPtr, n);
-    }
 
     public VectorString() : this(msquantlibPINVOKE.new_VectorString__SWIG_0(), true) {
     }
 
-    public VectorString(VectorString other) : this(msquantlibPINVOKE.new_VectorString__SWIG_1(VectorString.getCPtr(other)), true) {
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public VectorString(int capacity) : this(msquantlibPINVOKE.new_VectorString__SWIG_2(capacity), true) {
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
     private string getitemcopy(int index) {
       string ret = msquantlibPINVOKE.VectorString_getitemcopy(swigCPtr, index);
@@ -277,60 +227,23 @@ namespace quasanix.msquantlib {
       if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
     }
 
-    public void AddRange(VectorString values) {
-      msquantlibPINVOKE.VectorString_AddRange(swigCPtr, VectorString.getCPtr(values));
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public VectorString GetRange(int index, int count) {
-      IntPtr cPtr = msquantlibPINVOKE.VectorString_GetRange(swigCPtr, index, count);
-      // A zero native pointer becomes null. Any pending native error takes precedence and is
-      // thrown.
-      VectorString ret = (cPtr == IntPtr.Zero) ? null : new VectorString(cPtr, true);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-      return ret;
-    }
 
     public void Insert(int index, string x) {
       msquantlibPINVOKE.VectorString_Insert(swigCPtr, index, x);
       if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
     }
 
-    public void InsertRange(int index, VectorString values) {
-      msquantlibPINVOKE.VectorString_InsertRange(swigCPtr, index, VectorString.getCPtr(values));
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
     public void RemoveAt(int index) {
       msquantlibPINVOKE.VectorString_RemoveAt(swigCPtr, index);
       if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
     }
 
-    public void RemoveRange(int index, int count) {
-      msquantlibPINVOKE.VectorString_RemoveRange(swigCPtr, index, count);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public static VectorString Repeat(string value, int count) {
-      IntPtr cPtr = msquantlibPINVOKE.VectorString_Repeat(value, count);
-      VectorString ret = (cPtr == IntPtr.Zero) ? null : new VectorString(cPtr, true);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-      return ret;
-    }
 
-    public void Reverse() {
-      msquantlibPINVOKE.VectorString_Reverse__SWIG_0(swigCPtr);
-    }
 
-    public void Reverse(int index, int count) {
-      msquantlibPINVOKE.VectorString_Reverse__SWIG_1(swigCPtr, index, count);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public void SetRange(int index, VectorString values) {
-      msquantlibPINVOKE.VectorString_SetRange(swigCPtr, index, VectorString.getCPtr(values));
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
     /// <summary>
     /// The search calls below take a string, so a null value is refused natively like in Add.
@@ -347,11 +260,6 @@ namespace quasanix.msquantlib {
       return ret;
     }
 
-    public int LastIndexOf(string value) {
-      int ret = msquantlibPINVOKE.VectorString_LastIndexOf(swigCPtr, value);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-      return ret;
-    }
 
     public bool Remove(string value) {
       bool ret = msquantlibPINVOKE.VectorString_Remove(swigCPtr, value);

@@ -49,23 +49,7 @@ namespace quasanix.msquantlib {
       }
     }
 
-      /// <summary>
-      /// Each element must unbox to int, or the cast throws partway through with the earlier items
-      /// already added.
-      /// </summary>
-      public vectori(ICollection c) : this() {
-        if (c == null)
-          throw new ArgumentNullException("c");
-        foreach (int item in c) {
-          Add(item);
-        }
-      }
 
-    public bool IsFixedSize {
-      get {
-        return false;
-      }
-    }
 
     public bool IsReadOnly {
       get {
@@ -82,18 +66,6 @@ namespace quasanix.msquantlib {
       }
     }
 
-    public int Capacity {
-      get {
-        return (int)capacity();
-      } 
-      // A value below the current count is rejected, which also keeps negative numbers away from
-      // the uint cast.
-      set {
-        if (value < size())
-          throw new ArgumentOutOfRangeException("Capacity");
-        reserve((uint)value);
-      }
-    }
 
     public int Count {
       get {
@@ -101,16 +73,7 @@ namespace quasanix.msquantlib {
       } 
     }
 
-    public bool IsSynchronized {
-      get {
-        return false;
-      }
-    }
 
-    public void CopyTo(int[] array)
-    {
-      CopyTo(0, array, 0, this.Count);
-    }
 
     public void CopyTo(int[] array, int arrayIndex)
     {
@@ -239,25 +202,12 @@ namespace quasanix.msquantlib {
       return ret;
     }
 
-    private uint capacity() {
-      uint ret = msquantlibPINVOKE.vectori_capacity(swigCPtr);
-      return ret;
-    }
 
-    private void reserve(uint n) {
-      msquantlibPINVOKE.vectori_reserve(swigCPtr, n);
-    }
 
     public vectori() : this(msquantlibPINVOKE.new_vectori__SWIG_0(), true) {
     }
 
-    public vectori(vectori other) : this(msquantlibPINVOKE.new_vectori__SWIG_1(vectori.getCPtr(other)), true) {
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public vectori(int capacity) : this(msquantlibPINVOKE.new_vectori__SWIG_2(capacity), true) {
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
     private int getitemcopy(int index) {
       int ret = msquantlibPINVOKE.vectori_getitemcopy(swigCPtr, index);
@@ -276,60 +226,23 @@ namespace quasanix.msquantlib {
       if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
     }
 
-    public void AddRange(vectori values) {
-      msquantlibPINVOKE.vectori_AddRange(swigCPtr, vectori.getCPtr(values));
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public vectori GetRange(int index, int count) {
-      IntPtr cPtr = msquantlibPINVOKE.vectori_GetRange(swigCPtr, index, count);
-      // A zero native pointer becomes null. Any pending native error takes precedence and is
-      // thrown.
-      vectori ret = (cPtr == IntPtr.Zero) ? null : new vectori(cPtr, true);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-      return ret;
-    }
 
     public void Insert(int index, int x) {
       msquantlibPINVOKE.vectori_Insert(swigCPtr, index, x);
       if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
     }
 
-    public void InsertRange(int index, vectori values) {
-      msquantlibPINVOKE.vectori_InsertRange(swigCPtr, index, vectori.getCPtr(values));
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
     public void RemoveAt(int index) {
       msquantlibPINVOKE.vectori_RemoveAt(swigCPtr, index);
       if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
     }
 
-    public void RemoveRange(int index, int count) {
-      msquantlibPINVOKE.vectori_RemoveRange(swigCPtr, index, count);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public static vectori Repeat(int value, int count) {
-      IntPtr cPtr = msquantlibPINVOKE.vectori_Repeat(value, count);
-      vectori ret = (cPtr == IntPtr.Zero) ? null : new vectori(cPtr, true);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-      return ret;
-    }
 
-    public void Reverse() {
-      msquantlibPINVOKE.vectori_Reverse__SWIG_0(swigCPtr);
-    }
 
-    public void Reverse(int index, int count) {
-      msquantlibPINVOKE.vectori_Reverse__SWIG_1(swigCPtr, index, count);
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
-    public void SetRange(int index, vectori values) {
-      msquantlibPINVOKE.vectori_SetRange(swigCPtr, index, vectori.getCPtr(values));
-      if (msquantlibPINVOKE.SWIGPendingException.Pending) throw msquantlibPINVOKE.SWIGPendingException.Retrieve();
-    }
 
     /// <summary>
     /// The search calls below do not check for pending native exceptions. Their results come
@@ -345,10 +258,6 @@ namespace quasanix.msquantlib {
       return ret;
     }
 
-    public int LastIndexOf(int value) {
-      int ret = msquantlibPINVOKE.vectori_LastIndexOf(swigCPtr, value);
-      return ret;
-    }
 
     public bool Remove(int value) {
       bool ret = msquantlibPINVOKE.vectori_Remove(swigCPtr, value);

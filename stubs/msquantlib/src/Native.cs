@@ -469,22 +469,8 @@ internal sealed class NativeVector<T> {
     Items = new List<T>();
   }
 
-  public NativeVector(IEnumerable<T> items) {
-    Items = new List<T>(items);
-  }
-
   public static Exception CheckIndex(int index, int size) {
     return (index >= 0 && index < size) ? null : new ArgumentOutOfRangeException("index", "Index out of range");
-  }
-
-  public static Exception CheckRange(int index, int count, int size) {
-    if (index < 0)
-      return new ArgumentOutOfRangeException("index", "index");
-    if (count < 0)
-      return new ArgumentOutOfRangeException("count", "count");
-    if (index >= size + 1 || index + count > size)
-      return new ArgumentException("invalid range");
-    return null;
   }
 }
 

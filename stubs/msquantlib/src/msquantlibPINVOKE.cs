@@ -476,91 +476,33 @@ internal class msquantlibPINVOKE {
   // vectori (std::vector< int >)
 
   internal static IntPtr new_vectori__SWIG_0() { return Handles.Add(new NativeVector<int>()); }
-  internal static IntPtr new_vectori__SWIG_1(HandleRef other) {
-    NativeVector<int> o = Handles.Get<NativeVector<int>>(other);
-    if (IsNull(o, "std::vector< int > const & type")) return IntPtr.Zero;
-    return Handles.Add(new NativeVector<int>(o.Items));
-  }
-  internal static IntPtr new_vectori__SWIG_2(int capacity) {
-    if (Raise(capacity < 0 ? new ArgumentOutOfRangeException("capacity", "capacity") : null)) return IntPtr.Zero;
-    NativeVector<int> v = new NativeVector<int>();
-    v.Items.Capacity = capacity;
-    return Handles.Add(v);
-  }
   internal static void delete_vectori(HandleRef jarg1) { Handles.Delete(jarg1); }
   internal static void vectori_Clear(HandleRef jarg1) { Handles.Use<NativeVector<int>>(jarg1).Items.Clear(); }
   internal static void vectori_Add(HandleRef jarg1, int x) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; l.Add(x); }
   internal static uint vectori_size(HandleRef jarg1) { return (uint)Handles.Use<NativeVector<int>>(jarg1).Items.Count; }
-  internal static uint vectori_capacity(HandleRef jarg1) { return (uint)Handles.Use<NativeVector<int>>(jarg1).Items.Capacity; }
-  internal static void vectori_reserve(HandleRef jarg1, uint n) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (n > l.Capacity) l.Capacity = (int)n; }
   internal static int vectori_getitemcopy(HandleRef jarg1, int index) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckIndex(index, l.Count))) return 0; return l[index]; }
   internal static int vectori_getitem(HandleRef jarg1, int index) { return vectori_getitemcopy(jarg1, index); }
   internal static void vectori_setitem(HandleRef jarg1, int index, int val) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckIndex(index, l.Count))) return; l[index] = val; }
-  internal static void vectori_AddRange(HandleRef jarg1, HandleRef values) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; NativeVector<int> v = Handles.Get<NativeVector<int>>(values); if (IsNull(v, "std::vector< int > const & type")) return; l.AddRange(v.Items.ToArray()); }
-  internal static IntPtr vectori_GetRange(HandleRef jarg1, int index, int count) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckRange(index, count, l.Count))) return IntPtr.Zero; return Handles.Add(new NativeVector<int>(l.GetRange(index, count))); }
   internal static void vectori_Insert(HandleRef jarg1, int index, int x) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckIndex(index, l.Count + 1))) return; l.Insert(index, x); }
-  internal static void vectori_InsertRange(HandleRef jarg1, int index, HandleRef values) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; NativeVector<int> v = Handles.Get<NativeVector<int>>(values); if (IsNull(v, "std::vector< int > const & type")) return; if (Raise(NativeVector<int>.CheckIndex(index, l.Count + 1))) return; l.InsertRange(index, v.Items.ToArray()); }
   internal static void vectori_RemoveAt(HandleRef jarg1, int index) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckIndex(index, l.Count))) return; l.RemoveAt(index); }
-  internal static void vectori_RemoveRange(HandleRef jarg1, int index, int count) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckRange(index, count, l.Count))) return; l.RemoveRange(index, count); }
-  internal static IntPtr vectori_Repeat(int value, int count) { if (Raise(count < 0 ? new ArgumentOutOfRangeException("count", "count") : null)) return IntPtr.Zero; NativeVector<int> v = new NativeVector<int>(); for (int i = 0; i < count; i++) v.Items.Add(value); return Handles.Add(v); }
-  internal static void vectori_Reverse__SWIG_0(HandleRef jarg1) { Handles.Use<NativeVector<int>>(jarg1).Items.Reverse(); }
-  internal static void vectori_Reverse__SWIG_1(HandleRef jarg1, int index, int count) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; if (Raise(NativeVector<int>.CheckRange(index, count, l.Count))) return; l.Reverse(index, count); }
-  internal static void vectori_SetRange(HandleRef jarg1, int index, HandleRef values) {
-    List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items;
-    NativeVector<int> v = Handles.Get<NativeVector<int>>(values);
-    if (IsNull(v, "std::vector< int > const & type")) return;
-    if (Raise(index < 0 ? new ArgumentOutOfRangeException("index", "index") : index + v.Items.Count > l.Count ? new ArgumentOutOfRangeException("index", "index") : null)) return;
-    int[] items = v.Items.ToArray();
-    for (int i = 0; i < items.Length; i++) l[index + i] = items[i];
-  }
   internal static bool vectori_Contains(HandleRef jarg1, int value) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; return l.Contains(value); }
   internal static int vectori_IndexOf(HandleRef jarg1, int value) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; return l.IndexOf(value); }
-  internal static int vectori_LastIndexOf(HandleRef jarg1, int value) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; return l.LastIndexOf(value); }
   internal static bool vectori_Remove(HandleRef jarg1, int value) { List<int> l = Handles.Use<NativeVector<int>>(jarg1).Items; return l.Remove(value); }
 
   // VectorString (std::vector< std::string >)
 
   internal static IntPtr new_VectorString__SWIG_0() { return Handles.Add(new NativeVector<string>()); }
-  internal static IntPtr new_VectorString__SWIG_1(HandleRef other) {
-    NativeVector<string> o = Handles.Get<NativeVector<string>>(other);
-    if (IsNull(o, "std::vector< std::string > const & type")) return IntPtr.Zero;
-    return Handles.Add(new NativeVector<string>(o.Items));
-  }
-  internal static IntPtr new_VectorString__SWIG_2(int capacity) {
-    if (Raise(capacity < 0 ? new ArgumentOutOfRangeException("capacity", "capacity") : null)) return IntPtr.Zero;
-    NativeVector<string> v = new NativeVector<string>();
-    v.Items.Capacity = capacity;
-    return Handles.Add(v);
-  }
   internal static void delete_VectorString(HandleRef jarg1) { Handles.Delete(jarg1); }
   internal static void VectorString_Clear(HandleRef jarg1) { Handles.Use<NativeVector<string>>(jarg1).Items.Clear(); }
   internal static void VectorString_Add(HandleRef jarg1, string x) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(x, "null string")) return; l.Add(x); }
   internal static uint VectorString_size(HandleRef jarg1) { return (uint)Handles.Use<NativeVector<string>>(jarg1).Items.Count; }
-  internal static uint VectorString_capacity(HandleRef jarg1) { return (uint)Handles.Use<NativeVector<string>>(jarg1).Items.Capacity; }
-  internal static void VectorString_reserve(HandleRef jarg1, uint n) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (n > l.Capacity) l.Capacity = (int)n; }
   internal static string VectorString_getitemcopy(HandleRef jarg1, int index) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (Raise(NativeVector<string>.CheckIndex(index, l.Count))) return null; return l[index]; }
   internal static string VectorString_getitem(HandleRef jarg1, int index) { return VectorString_getitemcopy(jarg1, index); }
   internal static void VectorString_setitem(HandleRef jarg1, int index, string val) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(val, "null string")) return; if (Raise(NativeVector<string>.CheckIndex(index, l.Count))) return; l[index] = val; }
-  internal static void VectorString_AddRange(HandleRef jarg1, HandleRef values) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; NativeVector<string> v = Handles.Get<NativeVector<string>>(values); if (IsNull(v, "std::vector< std::string > const & type")) return; l.AddRange(v.Items.ToArray()); }
-  internal static IntPtr VectorString_GetRange(HandleRef jarg1, int index, int count) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (Raise(NativeVector<string>.CheckRange(index, count, l.Count))) return IntPtr.Zero; return Handles.Add(new NativeVector<string>(l.GetRange(index, count))); }
   internal static void VectorString_Insert(HandleRef jarg1, int index, string x) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(x, "null string")) return; if (Raise(NativeVector<string>.CheckIndex(index, l.Count + 1))) return; l.Insert(index, x); }
-  internal static void VectorString_InsertRange(HandleRef jarg1, int index, HandleRef values) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; NativeVector<string> v = Handles.Get<NativeVector<string>>(values); if (IsNull(v, "std::vector< std::string > const & type")) return; if (Raise(NativeVector<string>.CheckIndex(index, l.Count + 1))) return; l.InsertRange(index, v.Items.ToArray()); }
   internal static void VectorString_RemoveAt(HandleRef jarg1, int index) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (Raise(NativeVector<string>.CheckIndex(index, l.Count))) return; l.RemoveAt(index); }
-  internal static void VectorString_RemoveRange(HandleRef jarg1, int index, int count) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (Raise(NativeVector<string>.CheckRange(index, count, l.Count))) return; l.RemoveRange(index, count); }
-  internal static IntPtr VectorString_Repeat(string value, int count) { if (IsNull(value, "null string")) return IntPtr.Zero; if (Raise(count < 0 ? new ArgumentOutOfRangeException("count", "count") : null)) return IntPtr.Zero; NativeVector<string> v = new NativeVector<string>(); for (int i = 0; i < count; i++) v.Items.Add(value); return Handles.Add(v); }
-  internal static void VectorString_Reverse__SWIG_0(HandleRef jarg1) { Handles.Use<NativeVector<string>>(jarg1).Items.Reverse(); }
-  internal static void VectorString_Reverse__SWIG_1(HandleRef jarg1, int index, int count) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (Raise(NativeVector<string>.CheckRange(index, count, l.Count))) return; l.Reverse(index, count); }
-  internal static void VectorString_SetRange(HandleRef jarg1, int index, HandleRef values) {
-    List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items;
-    NativeVector<string> v = Handles.Get<NativeVector<string>>(values);
-    if (IsNull(v, "std::vector< std::string > const & type")) return;
-    if (Raise(index < 0 ? new ArgumentOutOfRangeException("index", "index") : index + v.Items.Count > l.Count ? new ArgumentOutOfRangeException("index", "index") : null)) return;
-    string[] items = v.Items.ToArray();
-    for (int i = 0; i < items.Length; i++) l[index + i] = items[i];
-  }
   internal static bool VectorString_Contains(HandleRef jarg1, string value) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(value, "null string")) return false; return l.Contains(value); }
   internal static int VectorString_IndexOf(HandleRef jarg1, string value) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(value, "null string")) return -1; return l.IndexOf(value); }
-  internal static int VectorString_LastIndexOf(HandleRef jarg1, string value) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(value, "null string")) return -1; return l.LastIndexOf(value); }
   internal static bool VectorString_Remove(HandleRef jarg1, string value) { List<string> l = Handles.Use<NativeVector<string>>(jarg1).Items; if (IsNull(value, "null string")) return false; return l.Remove(value); }
 }
 
