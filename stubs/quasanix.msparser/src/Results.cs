@@ -497,10 +497,11 @@ namespace quasanix.msparser
             return default(bool);
         }
 
+        /// <summary>Reports that the results file can't be read (this stand-in reads none) and returns 0, the callers' failure value.</summary>
         public int appendResfile(string path)
         {
-            Bag.Add("resfile", path);
-            return (int)(Bag.Count("resfile") - 1);
+            CannotRead(path);
+            return 0;
         }
 
         public bool doesSectionExist(ms_mascotresfile.section section)
@@ -630,9 +631,10 @@ namespace quasanix.msparser
             return Bag.Get<string>("querysectionvaluestr", query, seqKey) ?? "";
         }
 
+        /// <summary>Numbered from 1, as the callers count the results files.</summary>
         public ms_mascotresfile getResfile(int number)
         {
-            return Bag.Get<ms_mascotresfile>("resfile", number);
+            return Bag.Get<ms_mascotresfile>("resfile", number - 1);
         }
 
         public string getSectionValueStr(ms_mascotresfile.section section, string sIndex)
