@@ -150,23 +150,23 @@ namespace quasanix.msparser
         public ms_http_client_search(ms_http_client_session session, string taskId)
         {
             Bag.Set("ctor.session", session);
-            Bag.Set("ctor.taskId", taskId);
+            Bag.Set("searchtaskid", taskId);
         }
 
         public bool downloadPercolatorFile(string filename, ms_http_helper_progress oProgress)
         {
-            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
+            return CannotConnect("search " + getSearchTaskID());
         }
 
         public bool downloadResultsFile(string filename, ms_http_helper_progress oProgress)
         {
-            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
+            return CannotConnect("search " + getSearchTaskID());
         }
 
         public bool getResultsFileName(out string resultsFile)
         {
             resultsFile = "";
-            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
+            return CannotConnect("search " + getSearchTaskID());
         }
 
         public string getSearchTaskID()
@@ -178,7 +178,7 @@ namespace quasanix.msparser
         {
             status = default(int);
             errNum = default(int);
-            return CannotConnect("search " + Bag.Get<string>("ctor.taskId"));
+            return CannotConnect("search " + getSearchTaskID());
         }
     }
 
@@ -189,18 +189,18 @@ namespace quasanix.msparser
         public ms_http_client_session(ms_http_helper httpHelper, string sessionId)
         {
             Bag.Set("ctor.httpHelper", httpHelper);
-            Bag.Set("ctor.sessionId", sessionId);
+            Bag.Set("sessionid", sessionId);
         }
 
         public bool getIsPermitted(ms_security_tasks.TASKID task, out bool permitted)
         {
             permitted = default(bool);
-            return CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
+            return CannotConnect("session " + getSessionID());
         }
 
         public bool getSequenceFile(string database, VectorString accessions, vectori frames, string localFileName)
         {
-            return CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
+            return CannotConnect("session " + getSessionID());
         }
 
         public string getSessionID()
@@ -210,12 +210,12 @@ namespace quasanix.msparser
 
         public void logout()
         {
-            CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
+            CannotConnect("session " + getSessionID());
         }
 
         public bool submitSearch(ms_http_client_search search, string httpHeader, string prologue, string peaklistFilename, string epilogue, ms_http_helper_progress progress, bool flag)
         {
-            return CannotConnect("session " + Bag.Get<string>("ctor.sessionId"));
+            return CannotConnect("session " + getSessionID());
         }
     }
 

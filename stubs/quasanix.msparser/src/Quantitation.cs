@@ -500,9 +500,11 @@ namespace quasanix.msparser
             return default(bool);
         }
 
+        /// <summary>Sets the reference protein of the average results.</summary>
         public void setAverageReferenceProtein(string accession, int number, bool selectedByUser)
         {
-            Bag.Set("averagereferenceprotein", accession, number, selectedByUser);
+            getAverageResults().setReferenceAccession(accession);
+            getAverageResults().Bag.Set("referenceuserselected", selectedByUser ? 1 : 0);
         }
     }
 
@@ -717,7 +719,7 @@ namespace quasanix.msparser
         {
             Bag.Set("ctor.accession", accession);
             Bag.Set("ctor.dbIdx", dbIdx);
-            Bag.Set("ctor.ratioName", ratioName);
+            Bag.Set("rationame", ratioName);
         }
 
         public ms_peptide_quant_key_vector getActiveKeys()
