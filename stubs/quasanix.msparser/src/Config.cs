@@ -1,6 +1,7 @@
 // Stand-in for quasanix.msparser: the configuration-file classes (mascot.dat, enzymes, modifications, masses, fragmentation rules, taxonomy, unimod, cross-linking).
 // Written from what the callers use. A value set is kept and read back, a collection holds what
-// is added to it; reading a file or talking to a server reports the failure through ms_errors.
+// is added to it; a masses object made without a file holds the standard element and residue
+// masses; reading a file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
     public partial class ms_composition : ms_errors

@@ -1,6 +1,7 @@
 // Stand-in for quasanix.msparser: the project XML classes (project data, searches, quantitation, sub-projects, search status) and the string input stream.
 // Written from what the callers use. A value set is kept and read back, a collection holds what
-// is added to it; reading a file or talking to a server reports the failure through ms_errors.
+// is added to it; the project-data, master-project and search-status XML the program writes is
+// loaded back; reading any other file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
     public partial class ms_distiller_data : ms_errors

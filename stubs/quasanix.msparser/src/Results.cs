@@ -1,6 +1,7 @@
 // Stand-in for quasanix.msparser: the results-file classes (Mascot results file, peptide/protein summaries, search parameters).
 // Written from what the callers use. A value set is kept and read back, a collection holds what
-// is added to it; reading a file or talking to a server reports the failure through ms_errors.
+// is added to it; peptides are made and their fragment ions computed from the masses object;
+// reading a file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
     public partial class ms_aahelper : ms_errors
