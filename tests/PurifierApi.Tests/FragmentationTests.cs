@@ -42,9 +42,9 @@ namespace PurifierApi.Tests
                 FieldInfo f = typeof(MascotConfigFiles).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
                 f.SetValue(manager.MascotConfigFiles, System.Activator.CreateInstance(f.FieldType));
             }
-            // The calculator's entry: PEPTIDE with the b and y series; its table asks for each
-            // series singly and doubly charged.
-            var entry = new FragmentT(new FragmentT { SearchOptions = new SearchOptions(), MMLayout = new MassMarkLayout(), Peptide = new PeptideT(sequence: "PEPTIDE") });
+            // The calculator's entry as its dialog fills it in: PEPTIDE with the b and y series; the
+            // fragmentation table asks for each series singly and doubly charged.
+            var entry = new FragmentT { SearchOptions = new SearchOptions(), MMLayout = new MassMarkLayout(), Peptide = new PeptideT(sequence: "PEPTIDE") };
             entry.SearchOptions.IonsSeries.AddRange(new[] { (int)ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_B_SERIES, (int)ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Y_SERIES });
 
             using (var fragmentation = new MSMSFragmentation(entry, manager.DistillerData))
