@@ -35,7 +35,7 @@ namespace PurifierApi.Tests
         public void FragmentPeptideGivesTheBAndYIonsOfThePeptide()
         {
             var manager = (ProjectManager)IProjectManagerFactory.CreateNewProjectManager(new NewProjectDefinition { XmlSchemaPath = dir_ });
-            // The Mascot configuration files come from a Mascot server, which the tests don't have:
+            // The configuration files come from a search server, which the tests don't have:
             // the masses are the standard ones and the other files are empty.
             foreach (string field in new[] { "enzymeFile_", "masses_", "modFile_" })
             {

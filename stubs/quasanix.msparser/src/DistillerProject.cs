@@ -108,7 +108,7 @@ namespace quasanix.msparser
         }
 
         /// <summary>
-        /// Takes the version, the searches (each MascotSearch with its import and display options)
+        /// Takes the version, the searches (each search element with its import and display options)
         /// and the quantitation results out of project data XML; the search marked Loaded is the
         /// loaded search.
         /// </summary>
@@ -336,7 +336,7 @@ namespace quasanix.msparser
             return Bag.Get<string>("taskid") ?? "";
         }
 
-        /// <summary>Takes the values of a MascotSearch element of project data XML.</summary>
+        /// <summary>Takes the values of a search element of project data XML.</summary>
         internal void Load(System.Xml.XmlElement e)
         {
             Bag.Set("taskid", e.GetAttribute("TaskID"));
