@@ -35,16 +35,16 @@ namespace PurifierApi.Tests
         public void FragmentPeptideGivesTheBAndYIonsOfThePeptide()
         {
             var manager = (ProjectManager)IProjectManagerFactory.CreateNewProjectManager(new NewProjectDefinition { XmlSchemaPath = dir_ });
-            // The Mascot configuration files come from a Mascot server, which the tests don't have:
+            // The configuration files come from a search server, which the tests don't have:
             // the masses are the standard ones and the other files are empty.
             foreach (string field in new[] { "enzymeFile_", "masses_", "modFile_" })
             {
                 FieldInfo f = typeof(MascotConfigFiles).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
                 f.SetValue(manager.MascotConfigFiles, System.Activator.CreateInstance(f.FieldType));
             }
-            // The calculator's entry: PEPTIDE with the b and y series; its table asks for each
-            // series singly and doubly charged.
-            var entry = new FragmentT(new FragmentT { SearchOptions = new SearchOptions(), MMLayout = new MassMarkLayout(), Peptide = new PeptideT(sequence: "PEPTIDE") });
+            // The calculator's entry as its dialog fills it in: PEPTIDE with the b and y series; the
+            // fragmentation table asks for each series singly and doubly charged.
+            var entry = new FragmentT { SearchOptions = new SearchOptions(), MMLayout = new MassMarkLayout(), Peptide = new PeptideT(sequence: "PEPTIDE") };
             entry.SearchOptions.IonsSeries.AddRange(new[] { (int)ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_B_SERIES, (int)ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_Y_SERIES });
 
             using (var fragmentation = new MSMSFragmentation(entry, manager.DistillerData))

@@ -1,6 +1,7 @@
 // Stand-in for quasanix.msparser: the project XML classes (project data, searches, quantitation, sub-projects, search status) and the string input stream.
 // Written from what the callers use. A value set is kept and read back, a collection holds what
-// is added to it; reading a file or talking to a server reports the failure through ms_errors.
+// is added to it; the project-data, master-project and search-status XML the program writes is
+// loaded back; reading any other file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
     public partial class ms_distiller_data : ms_errors
@@ -107,7 +108,7 @@ namespace quasanix.msparser
         }
 
         /// <summary>
-        /// Takes the version, the searches (each MascotSearch with its import and display options)
+        /// Takes the version, the searches (each search element with its import and display options)
         /// and the quantitation results out of project data XML; the search marked Loaded is the
         /// loaded search.
         /// </summary>
@@ -335,7 +336,7 @@ namespace quasanix.msparser
             return Bag.Get<string>("taskid") ?? "";
         }
 
-        /// <summary>Takes the values of a MascotSearch element of project data XML.</summary>
+        /// <summary>Takes the values of a search element of project data XML.</summary>
         internal void Load(System.Xml.XmlElement e)
         {
             Bag.Set("taskid", e.GetAttribute("TaskID"));

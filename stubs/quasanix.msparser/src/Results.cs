@@ -1,6 +1,7 @@
 // Stand-in for quasanix.msparser: the results-file classes (Mascot results file, peptide/protein summaries, search parameters).
 // Written from what the callers use. A value set is kept and read back, a collection holds what
-// is added to it; reading a file or talking to a server reports the failure through ms_errors.
+// is added to it; peptides are made and their fragment ions computed from the masses object;
+// reading a file or talking to a server reports the failure through ms_errors.
 namespace quasanix.msparser
 {
     public partial class ms_aahelper : ms_errors
@@ -497,10 +498,11 @@ namespace quasanix.msparser
             return default(bool);
         }
 
+        /// <summary>Reports that the results file can't be read (this stand-in reads none) and returns 0, the callers' failure value.</summary>
         public int appendResfile(string path)
         {
-            Bag.Add("resfile", path);
-            return (int)(Bag.Count("resfile") - 1);
+            CannotRead(path);
+            return 0;
         }
 
         public bool doesSectionExist(ms_mascotresfile.section section)
@@ -630,9 +632,10 @@ namespace quasanix.msparser
             return Bag.Get<string>("querysectionvaluestr", query, seqKey) ?? "";
         }
 
+        /// <summary>Numbered from 1, as the callers count the results files.</summary>
         public ms_mascotresfile getResfile(int number)
         {
-            return Bag.Get<ms_mascotresfile>("resfile", number);
+            return Bag.Get<ms_mascotresfile>("resfile", number - 1);
         }
 
         public string getSectionValueStr(ms_mascotresfile.section section, string sIndex)
