@@ -449,7 +449,7 @@ namespace quasanix.purifier_api
         }
         if (!IsIndependentMultifile && DistillerData.getSearchCount() > 0)
         {
-          for (int i = 0; i < DistillerData.getSearchCount(); i++)
+          for (int i = 1; i <= DistillerData.getSearchCount(); i++)
           {
             Search search = GetSearch(DistillerData.getSearch(i).getTaskId());
             if (search != null && !search.IsDelete)
