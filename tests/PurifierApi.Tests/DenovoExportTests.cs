@@ -76,7 +76,7 @@ namespace PurifierApi.Tests
             write("distiller_denovo_result_1.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" />");
             var manager = (ProjectManager)IProjectManagerFactory.OpenProjectFile(rov, dir_, true);
             Assert.IsTrue(manager.IsValid, manager.getLastErrorString());
-            // The Mascot configuration files come from a Mascot server, which the tests don't
+            // The configuration files come from a search server, which the tests don't
             // have: empty ones take their place. The default de novo parameters name no
             // modifications, so only the residue letters are needed.
             foreach (string field in new[] { "enzymeFile_", "masses_", "modFile_" })

@@ -1,4 +1,4 @@
-// Stand-in for quasanix.msparser: the results-file classes (Mascot results file, peptide/protein summaries, search parameters).
+// Stand-in for quasanix.msparser: the results-file classes (search results file, peptide/protein summaries, search parameters).
 // Written from what the callers use. A value set is kept and read back, a collection holds what
 // is added to it; peptides are made and their fragment ions computed from the masses object;
 // reading a file or talking to a server reports the failure through ms_errors.
