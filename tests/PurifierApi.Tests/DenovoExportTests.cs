@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using mdroapi;
 using NUnit.Framework;
 using PurifierApiExtensionMethods;
@@ -76,14 +75,8 @@ namespace PurifierApi.Tests
             write("distiller_denovo_result_1.xsd", "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" />");
             var manager = (ProjectManager)IProjectManagerFactory.OpenProjectFile(rov, dir_, true);
             Assert.IsTrue(manager.IsValid, manager.getLastErrorString());
-            // The configuration files come from a search server, which the tests don't
-            // have: empty ones take their place. The default de novo parameters name no
-            // modifications, so only the residue letters are needed.
-            foreach (string field in new[] { "enzymeFile_", "masses_", "modFile_" })
-            {
-                FieldInfo f = typeof(MascotConfigFiles).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
-                f.SetValue(manager.MascotConfigFiles, System.Activator.CreateInstance(f.FieldType));
-            }
+            // The default de novo parameters name no modifications, so only the residue letters are needed.
+            StandInProject.BlankConfigFiles(manager);
             // The stand-in reads no raw data, so the project names no data file: its peak lists
             // are read from the stand-in's peak-list file, as for a project being made.
             var project = (Project)manager.GetProject(1);

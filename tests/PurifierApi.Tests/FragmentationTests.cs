@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using NUnit.Framework;
 using quasanix.msparser;
 using quasanix.purifier_api;
@@ -35,13 +34,7 @@ namespace PurifierApi.Tests
         public void FragmentPeptideGivesTheBAndYIonsOfThePeptide()
         {
             var manager = (ProjectManager)IProjectManagerFactory.CreateNewProjectManager(new NewProjectDefinition { XmlSchemaPath = dir_ });
-            // The configuration files come from a search server, which the tests don't have:
-            // the masses are the standard ones and the other files are empty.
-            foreach (string field in new[] { "enzymeFile_", "masses_", "modFile_" })
-            {
-                FieldInfo f = typeof(MascotConfigFiles).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
-                f.SetValue(manager.MascotConfigFiles, System.Activator.CreateInstance(f.FieldType));
-            }
+            StandInProject.BlankConfigFiles(manager);
             // The calculator's entry as its dialog fills it in: PEPTIDE with the b and y series; the
             // fragmentation table asks for each series singly and doubly charged.
             var entry = new FragmentT { SearchOptions = new SearchOptions(), MMLayout = new MassMarkLayout(), Peptide = new PeptideT(sequence: "PEPTIDE") };

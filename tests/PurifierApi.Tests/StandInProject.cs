@@ -1,8 +1,11 @@
 // Writes a small project in the raw-data engine stand-in's own format (stubs/mdroapi): the stand-in's
 // project manager creates it, the given streams are written into it, and it is saved.
 using System;
+using System.Reflection;
 using System.Text;
 using mdroapi;
+using quasanix.purifier_api;
+using quasanix.purifier_api.config;
 
 namespace PurifierApi.Tests
 {
@@ -23,6 +26,19 @@ namespace PurifierApi.Tests
             project.Save();
             project.Close();
             return path;
+        }
+
+        /// <summary>
+        /// The configuration files come from a search server, which the tests don't have: empty
+        /// ones take their place, and the masses object holds the standard masses.
+        /// </summary>
+        internal static void BlankConfigFiles(ProjectManager manager)
+        {
+            foreach (string field in new[] { "enzymeFile_", "masses_", "modFile_" })
+            {
+                FieldInfo f = typeof(MascotConfigFiles).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
+                f.SetValue(manager.MascotConfigFiles, Activator.CreateInstance(f.FieldType));
+            }
         }
     }
 }
