@@ -134,7 +134,18 @@ namespace mdroapi
         public Monitor LogMonitor { get; set; }
         public Monitor ProgressMonitor { get; set; }
 
-        public IDataSourceObj this[int lIndex] { get { return sources_[lIndex - 1]; } }
+        /// <summary>An open data source, numbered from 1; an index with none open is reported as the engine's error.</summary>
+        public IDataSourceObj this[int lIndex]
+        {
+            get
+            {
+                if (lIndex < 1 || lIndex > sources_.Count)
+                {
+                    throw EngineErrors.Error(MDROObjectError.MDRO_ERR_ENTRY_NOT_FOUND, "No data source {0} is open: no raw-data reader is installed.", lIndex);
+                }
+                return sources_[lIndex - 1];
+            }
+        }
 
         public int Count { get { return sources_.Count; } }
 
