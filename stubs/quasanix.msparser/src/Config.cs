@@ -19,25 +19,57 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_crosslinking_configfile : ms_errors
+    /// <summary>Holds what the stand-in's configuration-file classes share.</summary>
+    public partial class ms_configfile_base : ms_errors
     {
-        public ms_crosslinking_configfile() { }
+        protected ms_configfile_base() { }
 
-        public ms_crosslinking_configfile(ms_crosslinking_configfile crosslinkingFile)
+        protected ms_configfile_base(ms_configfile_base file)
         {
-            if (crosslinkingFile != null)
+            if (file != null)
             {
-                Bag.CopyFrom(crosslinkingFile.Bag);
+                Bag.CopyFrom(file.Bag);
             }
         }
 
-        public ms_crosslinking_configfile(string configFile, string crosslinkingSchemaFile, ms_connection_settings settings)
+        protected ms_configfile_base(string configFile)
         {
             Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.crosslinkingSchemaFile", crosslinkingSchemaFile);
-            Bag.Set("ctor.settings", settings);
             Bag.Set("filename", configFile);
             CannotRead(configFile);
+        }
+
+        protected ms_configfile_base(string configFile, ms_connection_settings settings) : this(configFile)
+        {
+            Bag.Set("ctor.settings", settings);
+        }
+
+        /// <summary>The file name set, else the file the object was made from.</summary>
+        internal string FilePath
+        {
+            get { return Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"); }
+        }
+
+        public void save_file()
+        {
+            CannotWrite(FilePath);
+        }
+
+        public void setFileName(string absoluteName)
+        {
+            Bag.Set("filename", absoluteName);
+        }
+    }
+
+    public partial class ms_crosslinking_configfile : ms_configfile_base
+    {
+        public ms_crosslinking_configfile() { }
+
+        public ms_crosslinking_configfile(ms_crosslinking_configfile crosslinkingFile) : base(crosslinkingFile) { }
+
+        public ms_crosslinking_configfile(string configFile, string crosslinkingSchemaFile, ms_connection_settings settings) : base(configFile, settings)
+        {
+            Bag.Set("ctor.crosslinkingSchemaFile", crosslinkingSchemaFile);
         }
 
         public ms_crosslinking_method getMethodByNumber(int number)
@@ -59,16 +91,6 @@ namespace quasanix.msparser
         {
             CannotWrite("the given text");
             return "";
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
         }
 
         public void setSchemaFileName(string text)
@@ -172,25 +194,15 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_datfile : ms_errors
+    public partial class ms_datfile : ms_configfile_base
     {
         public ms_datfile() { }
 
-        public ms_datfile(ms_datfile datFile)
-        {
-            if (datFile != null)
-            {
-                Bag.CopyFrom(datFile.Bag);
-            }
-        }
+        public ms_datfile(ms_datfile datFile) : base(datFile) { }
 
-        public ms_datfile(string configFile, int number, ms_connection_settings settings)
+        public ms_datfile(string configFile, int number, ms_connection_settings settings) : base(configFile, settings)
         {
-            Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.number", number);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
         }
 
         public ms_databases getDatabases()
@@ -206,16 +218,6 @@ namespace quasanix.msparser
         public ms_mascotoptions getMascotOptions()
         {
             return Bag.GetOrNew<ms_mascotoptions>("mascotoption");
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string filePath)
-        {
-            Bag.Set("filename", filePath);
         }
     }
 
@@ -273,25 +275,13 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_enzymefile : ms_errors
+    public partial class ms_enzymefile : ms_configfile_base
     {
         public ms_enzymefile() { }
 
-        public ms_enzymefile(ms_enzymefile enzymeFile)
-        {
-            if (enzymeFile != null)
-            {
-                Bag.CopyFrom(enzymeFile.Bag);
-            }
-        }
+        public ms_enzymefile(ms_enzymefile enzymeFile) : base(enzymeFile) { }
 
-        public ms_enzymefile(string configFile, ms_connection_settings settings)
-        {
-            Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
-        }
+        public ms_enzymefile(string configFile, ms_connection_settings settings) : base(configFile, settings) { }
 
         public void appendEnzyme(ms_enzyme enzyme)
         {
@@ -326,16 +316,6 @@ namespace quasanix.msparser
         public void read_buffer(string xml)
         {
             CannotRead("the given text");
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
         }
     }
 
@@ -515,25 +495,13 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_fragrulesfile : ms_errors
+    public partial class ms_fragrulesfile : ms_configfile_base
     {
         public ms_fragrulesfile() { }
 
-        public ms_fragrulesfile(ms_fragrulesfile fragRulesFile)
-        {
-            if (fragRulesFile != null)
-            {
-                Bag.CopyFrom(fragRulesFile.Bag);
-            }
-        }
+        public ms_fragrulesfile(ms_fragrulesfile fragRulesFile) : base(fragRulesFile) { }
 
-        public ms_fragrulesfile(string configFile, ms_connection_settings settings)
-        {
-            Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
-        }
+        public ms_fragrulesfile(string configFile, ms_connection_settings settings) : base(configFile, settings) { }
 
         public void appendInstrument(ms_fragmentationrules instrument)
         {
@@ -569,16 +537,6 @@ namespace quasanix.msparser
         public void read_buffer(string xml)
         {
             CannotRead("the given text");
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
         }
     }
 
@@ -632,7 +590,7 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_masses : ms_errors
+    public partial class ms_masses : ms_configfile_base
     {
         /// <summary>Monoisotopic and average masses of H, C, N, O, S and the electron mass (standard atomic values).</summary>
         private static readonly double[,] Elements = { { 1.00782503207, 1.00794 }, { 12.0, 12.0107 }, { 14.0030740048, 14.0067 }, { 15.99491461956, 15.9994 }, { 31.97207100, 32.065 } };
@@ -669,13 +627,7 @@ namespace quasanix.msparser
             Bag.Set("ctor.umodFile", umodFile);
         }
 
-        public ms_masses(ms_masses masses)
-        {
-            if (masses != null)
-            {
-                Bag.CopyFrom(masses.Bag);
-            }
-        }
+        public ms_masses(ms_masses masses) : base(masses) { }
 
         public ms_masses(string filename)
         {
@@ -684,13 +636,7 @@ namespace quasanix.msparser
             CannotRead(filename);
         }
 
-        public ms_masses(string configFile, ms_connection_settings settings)
-        {
-            Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
-        }
+        public ms_masses(string configFile, ms_connection_settings settings) : base(configFile, settings) { }
 
         public ms_masses(ms_umod_configfile umodFile, bool flag) : this()
         {
@@ -755,17 +701,7 @@ namespace quasanix.msparser
 
         public void read_file()
         {
-            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
+            CannotRead(FilePath);
         }
 
         /// <summary>Sets a residue's monoisotopic and average mass.</summary>
@@ -776,7 +712,7 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_modfile : ms_errors
+    public partial class ms_modfile : ms_configfile_base
     {
         public ms_modfile() { }
 
@@ -799,14 +735,10 @@ namespace quasanix.msparser
             Bag.Set("ctor.maxValue", maxValue);
         }
 
-        public ms_modfile(string configFile, ms_masses masses, bool flag, ms_connection_settings settings)
+        public ms_modfile(string configFile, ms_masses masses, bool flag, ms_connection_settings settings) : base(configFile, settings)
         {
-            Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.masses", masses);
             Bag.Set("ctor.flag", flag);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
         }
 
         public void appendModification(ms_modification mod)
@@ -836,17 +768,7 @@ namespace quasanix.msparser
 
         public void read_file()
         {
-            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
+            CannotRead(FilePath);
         }
 
         public void setMassFile(ms_masses masses)
@@ -969,25 +891,13 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_taxonomyfile : ms_errors
+    public partial class ms_taxonomyfile : ms_configfile_base
     {
         public ms_taxonomyfile() { }
 
-        public ms_taxonomyfile(ms_taxonomyfile taxonomyFile)
-        {
-            if (taxonomyFile != null)
-            {
-                Bag.CopyFrom(taxonomyFile.Bag);
-            }
-        }
+        public ms_taxonomyfile(ms_taxonomyfile taxonomyFile) : base(taxonomyFile) { }
 
-        public ms_taxonomyfile(string configFile, ms_connection_settings settings)
-        {
-            Bag.Set("ctor.configFile", configFile);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
-        }
+        public ms_taxonomyfile(string configFile, ms_connection_settings settings) : base(configFile, settings) { }
 
         public ms_taxonomy_entry getEntryByNumber(int number)
         {
@@ -1007,16 +917,6 @@ namespace quasanix.msparser
         public void read_buffer(string value)
         {
             CannotRead("the given text");
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
         }
     }
 
@@ -1090,24 +990,15 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_umod_configfile : ms_errors
+    public partial class ms_umod_configfile : ms_configfile_base
     {
         public ms_umod_configfile() { }
 
-        public ms_umod_configfile(ms_umod_configfile umodFile)
-        {
-            if (umodFile != null)
-            {
-                Bag.CopyFrom(umodFile.Bag);
-            }
-        }
+        public ms_umod_configfile(ms_umod_configfile umodFile) : base(umodFile) { }
 
-        public ms_umod_configfile(string configFile, string unimodSchemaFile)
+        public ms_umod_configfile(string configFile, string unimodSchemaFile) : base(configFile)
         {
-            Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.unimodSchemaFile", unimodSchemaFile);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
         }
 
         public void appendModification(ms_umod_modification umod)
@@ -1172,7 +1063,7 @@ namespace quasanix.msparser
 
         public void read_file()
         {
-            CannotRead(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
+            CannotRead(FilePath);
         }
 
         public string save_buffer()
@@ -1181,19 +1072,9 @@ namespace quasanix.msparser
             return "";
         }
 
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
         public void setConnectionSettings(ms_connection_settings connection)
         {
             Bag.Set("connectionsetting", connection);
-        }
-
-        public void setFileName(string configFile)
-        {
-            Bag.Set("filename", configFile);
         }
 
         public void setSchemaFileName(string schemaFilePathname)

@@ -972,25 +972,15 @@ namespace quasanix.msparser
         }
     }
 
-    public partial class ms_quant_configfile : ms_errors
+    public partial class ms_quant_configfile : ms_configfile_base
     {
         public ms_quant_configfile() { }
 
-        public ms_quant_configfile(ms_quant_configfile quantConfigFile)
-        {
-            if (quantConfigFile != null)
-            {
-                Bag.CopyFrom(quantConfigFile.Bag);
-            }
-        }
+        public ms_quant_configfile(ms_quant_configfile quantConfigFile) : base(quantConfigFile) { }
 
-        public ms_quant_configfile(string configFile, string quantitationSchemaFile, ms_connection_settings settings)
+        public ms_quant_configfile(string configFile, string quantitationSchemaFile, ms_connection_settings settings) : base(configFile, settings)
         {
-            Bag.Set("ctor.configFile", configFile);
             Bag.Set("ctor.quantitationSchemaFile", quantitationSchemaFile);
-            Bag.Set("ctor.settings", settings);
-            Bag.Set("filename", configFile);
-            CannotRead(configFile);
         }
 
         public void appendMethod(ms_quant_method searchMethod)
@@ -1027,16 +1017,6 @@ namespace quasanix.msparser
         {
             CannotWrite("the given text");
             return "";
-        }
-
-        public void save_file()
-        {
-            CannotWrite(Bag.Get<string>("filename") ?? Bag.Get<string>("ctor.configFile"));
-        }
-
-        public void setFileName(string absoluteName)
-        {
-            Bag.Set("filename", absoluteName);
         }
 
         public void setSchemaDirectory(string xmlSchemaPath)
