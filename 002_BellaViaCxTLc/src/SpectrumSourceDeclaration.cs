@@ -26,9 +26,9 @@ namespace BellaVia.CxT.Lc
 
 		public Unit XAxisUnit
 		{
-			// This value is fixed and does not come from the wrapped declaration, so XAxis values
-			// are always reported in seconds, whatever the source holds.
-			get { return Unit.Seconds; }
+			// This value comes from the wrapped declaration, so XAxis values are reported
+			// in the unit that the source holds.
+			get { return m_SpectrumSourceDecl.XAxisUnit; }
 		}
 
 		public string Description

@@ -39,6 +39,7 @@ namespace BellaVia.Tests
                     // the example casts each source to the wrapper class
                     SpectrumSourceDeclaration source = (SpectrumSourceDeclaration)analysis.GetSpectrumSourceDeclarations().Single();
                     Assert.That(source.XAxis, Is.EqualTo(new[] { 200.0, 202.0, 204.0 }));
+                    Assert.That(source.XAxisUnit, Is.EqualTo(Unit.U_NM));
                     Assert.That(source.Instrument, Is.EqualTo("DAD"));
                     Assert.That(source.TimeOffset, Is.EqualTo(0.25));
                     ISpectrumCollection spectra = analysis.GetSpectrumCollection(source.SpectrumCollectionId);
