@@ -258,7 +258,7 @@ namespace quasanix.purifier_api.Calibration
                 {
                   if (sb.Length > 0) sb.Append(";");
                   // G8 keeps eight significant digits, so 1234.567891 is written as 1234.5679.
-                  sb.AppendFormat("{0:G8}", mass);
+                  sb.AppendFormat(System.Globalization.CultureInfo.InvariantCulture, "{0:G8}", mass);
                 }
                 val = sb.ToString();
               }
@@ -272,7 +272,7 @@ namespace quasanix.purifier_api.Calibration
             else if (ToleranceUnits == LockSprayTolUnits.ppm)
               deltaunit = "ppm";
             // "1m/z" or "5ppm", the format that Load splits back into number and unit.
-            val = string.Format("{0:G8}{1}", Delta, deltaunit);
+            val = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:G8}{1}", Delta, deltaunit);
           }
           else if (key.Equals("Lockfunction"))
           {
