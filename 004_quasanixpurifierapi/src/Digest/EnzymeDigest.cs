@@ -84,7 +84,10 @@ namespace quasanix.purifier_api.Digest
                 if (scanType_ != value)
                 {
                     scanType_ = value;
-                    Polarity = ScanType.IonPolarity;
+                    if (scanType_ != null)
+                    {
+                        Polarity = ScanType.IonPolarity;
+                    }
                 }
             }
         }

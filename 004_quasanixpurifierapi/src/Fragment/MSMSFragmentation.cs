@@ -145,9 +145,10 @@ namespace quasanix.purifier_api.Fragment {
                 if (scanType_ != value)
                 {
                     scanType_ = value;
-                    // The new scan type is dereferenced without a null check, so assigning null
-                    // from a non-null value throws.
-                    polarity_ = scanType_.IonPolarity;
+                    if (scanType_ != null)
+                    {
+                        polarity_ = scanType_.IonPolarity;
+                    }
                 }
             }
         }
