@@ -79,6 +79,10 @@ namespace quasanix.purifier_api
 			{
 				return false;
 			}
+			catch (UnauthorizedAccessException)
+			{
+				return false;
+			}
 		}
 		
 		public static bool CanReadWrite(string filename)
@@ -101,6 +105,10 @@ namespace quasanix.purifier_api
 				return true;
 			}
 			catch (System.IO.IOException)
+			{
+				return false;
+			}
+			catch (UnauthorizedAccessException)
 			{
 				return false;
 			}
