@@ -28,14 +28,20 @@ namespace quasanix.purifier_api
                 {
                     // Builds the spectrum with a copy of the processing options narrowed to this
                     // mobility range, then restores the original options. If CreateSpectrum
-                    // throws, the restore is skipped. Other users of the same Distiller see the
+                    // throws, the original options are still restored. Other users of the same Distiller see the
                     // narrowed options while this runs.
                     ProcessingOptions poptions = Source.Distiller.ProcessingOptions as ProcessingOptions;
                     ProcessingOptions temp = poptions.Copy() as ProcessingOptions;
                     (temp.MS as IMSProcessingOptions3).SetSpectrumIonMobilityRange(MinimumIonMobility, MaximumIonMobility);
                     Source.Distiller.ProcessingOptions = temp;
-                    spectrum_ = Source.Distiller.CreateSpectrum(Source.MdroScanCollection.Subset(MinScanNumber, MaxScanNumber)) as mdroapi.Spectrum;
-                    Source.Distiller.ProcessingOptions = poptions;
+                    try
+                    {
+                        spectrum_ = Source.Distiller.CreateSpectrum(Source.MdroScanCollection.Subset(MinScanNumber, MaxScanNumber)) as mdroapi.Spectrum;
+                    }
+                    finally
+                    {
+                        Source.Distiller.ProcessingOptions = poptions;
+                    }
                 }
                 return spectrum_;
             }
