@@ -90,6 +90,7 @@ namespace quasanix.purifier_api.IndependentMultifile
       if (!beenOpened_)
       {
         Project.MdroDataSourceCollection.DoOpen2(Project.MdroDataSourceSpecCollection[Index], AdditionalDSSpecParameters);
+        beenOpened_ = true;
       }
       Load();
       // The log and progress monitors are cleared after loading so the shared collection does not
@@ -108,6 +109,7 @@ namespace quasanix.purifier_api.IndependentMultifile
       if (!beenOpened_)
       {
         Project.MdroDataSourceCollection.DoOpen2(Project.MdroDataSourceSpecCollection[Index], AdditionalDSSpecParameters);
+        beenOpened_ = true;
       }
       Load();
       Project.MdroDataSourceCollection.LogMonitor = null;
