@@ -219,7 +219,7 @@ namespace quasanix.purifier_api
                                         if (!hasTaskOptionsBeenChanged.HasValue || !hasTaskOptionsBeenChanged.Value)
                                         {
                                             string lineSubString = line.Replace("title=", "").URLUnescape();
-                                            if (!lineSubString.IsNullOrWhiteSpace() && lineSubString.Contains(":"))
+                                            if (!lineSubString.IsNullOrWhiteSpace() && lineSubString.Contains(": "))
                                             {
                                                 // Without an index line, the index is taken from the
                                                 // text before ": " in the unescaped title, with 0
