@@ -532,6 +532,8 @@ namespace quasanix.purifier_api
                 if (peaklistFiles.Count > 1 && !File.Exists(peaklistFiles[i]))
                 {
                     taskIds.Add(peaklistFiles[i]);
+                    peaklistFilesSearch.Add(string.Empty);
+                    popFiles.Add(string.Empty);
 
                     if (SearchCompleted != null)
                     {
@@ -1199,11 +1201,9 @@ namespace quasanix.purifier_api
                     searchParamNames.Add(name);
                 }
 
-                // The extra pass runs only when searchArguments holds more than one entry beyond
-                // the known mime names plus FILE. Any key not already written is then added as a
-                // plain form-data part. For example, with 10 known names and FILE counted (11), a
-                // dictionary of 13 keys triggers it.
-                if (searchArguments.Count > searchParamNames.Count + 1) //More than the filepath so need to check for
+                // The extra pass runs when searchArguments holds any key that is not a known mime
+                // name or FILE. Each such key is then added as a plain form-data part.
+                if (searchArguments.Keys.Any(k => !searchParamNames.Contains(k))) //More than the filepath so need to check for
                 {
                     foreach (var extra in searchArguments)
                     {
@@ -1415,6 +1415,7 @@ namespace quasanix.purifier_api
                     if (isMemoryEfficientMultifile == true)
                     {
                         KillSearch(search.getSearchTaskID());
+                        IsKillCurrentSearch = false;
                     }
                     return true;
                 }

@@ -160,6 +160,13 @@ namespace quasanix.purifier_api
                 {
                     foreach (string path in compressedResultFiles_)
                     {
+                        // An empty entry stands in for a skipped peak list file and keeps its
+                        // place, so the list stays aligned with the task ids.
+                        if (path.IsNullOrWhiteSpace())
+                        {
+                            decompressedResultFiles.Add(string.Empty);
+                            continue;
+                        }
                         // The output name is the input file name without its last extension,
                         // placed in the project cache folder.
                         string resultFile = Alphaleonis.Win32.Filesystem.Path.Combine(new string[] { manager_.ProjectCachePath, Alphaleonis.Win32.Filesystem.Path.GetFileNameWithoutExtension(path) });
