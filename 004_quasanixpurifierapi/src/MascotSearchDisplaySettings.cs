@@ -804,7 +804,7 @@ namespace quasanix.purifier_api
                 server.ConfigFiles.DatFile.getMascotOptions().isPercolatorUseRT() : false;
             
             return new ms_distiller_data_search(taskid, loaded, cacheFileName, quantMethodXML, server.URL, server.Version,
-                this.IsProteinSummary ? this.GetProteinSummaryFlags() : this.GetPeptideSummaryFlags2(),
+                this.IsProteinSummary ? this.GetProteinSummaryFlags() : this.getPeptideSummaryFlags1(),
                 this.IsProteinSummary ? 0 : this.GetPeptideSummaryFlags2(),
                 IsRequireBoldRed, IsShowSamesets, ShowSubsets, IsLoadUnassigned,
                 SignificanceThreshold, toMsParser(ProteinScoring), ReportNumberHits, IsDisplayErrorTolPeptides, toMsParser(ProteinGrouping),
