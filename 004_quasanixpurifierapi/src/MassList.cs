@@ -51,7 +51,13 @@ namespace quasanix.purifier_api
                         // charge 1. A peak whose m/z cannot be read is left out of the list.
                         if (mt == MASSTYPE.eMr)
                         {
-                            masses_.Add(new Tuple<int, double>(i, CalcMass.CalcRelMassFromMZ(peak.MZRatio, 1)));
+                            try
+                            {
+                                masses_.Add(new Tuple<int, double>(i, CalcMass.CalcRelMassFromMZ(peak.MZRatio, 1)));
+                            }
+                            catch
+                            {
+                            }
                         }
                     }
                 }
