@@ -179,6 +179,17 @@ namespace quasanix.purifier_api
 
                 if (ProjectManager != null)
                 {
+                    ProjectManager.PropertyChanged -= ProjectManager_PropertyChanged;
+                    if (ProjectManager.Projects != null)
+                    {
+                        foreach (IProject project in ProjectManager.Projects)
+                        {
+                            if (project.Sources != null && project.Sources.Count() > 0)
+                            {
+                                project.Sources.First().PropertyChanged -= Source_PropertyChanged;
+                            }
+                        }
+                    }
                     ProjectManager = null;
                 }
             }
@@ -376,9 +387,9 @@ namespace quasanix.purifier_api
                         // Stream based projects dont support the non-stream  based "keep" call
                         // setting the in-memory copy to use the connection that's had this error.
                         // Closing and reopening is a convoluted compromise
-                        newProject = MdroProject;
-                        // The retry writes through the in-memory MdroProject, which becomes
-                        // newProject from here on.
+                        MdroProject = newProject;
+                        // The in-memory MdroProject now points at the recreated project, which
+                        // the retry writes through.
                         newProject.TakeControl();
                         result = (options as ProcessingOptions).SaveToProject(newProject);
                     }
@@ -1158,6 +1169,10 @@ namespace quasanix.purifier_api
                         if (iproj.MdroProject.LoadProcessingOptions(out proc_options) == false)
                         {
                             iproj.ProjectProcessingOptions = proc_bucket as ProcessingOptions;
+                        }
+                        else
+                        {
+                            iproj.ProjectProcessingOptions = proc_options;
                         }
                     }
 
