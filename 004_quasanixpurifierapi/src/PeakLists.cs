@@ -369,7 +369,7 @@ namespace quasanix.purifier_api
                 metadata = this.metadata_;
             else
             {
-                metadata_ = new mdroapi.PeakListCollection();
+                mdroapi.IPeakListCollection5 collection = new mdroapi.PeakListCollection();
 
                 mdroapi.CompositeMonitor monitors = this.Project.ProjectManager.MdroCompositeMonitor as mdroapi.CompositeMonitor;
 
@@ -397,11 +397,12 @@ namespace quasanix.purifier_api
                             Project.MdroDataSourceCollection.LogMonitor = null;
                             Project.MdroDataSourceCollection.ProgressMonitor = null;
 
-                            this.metadata_.LoadMetadataFromStream(peakListStream, Project.MdroDataSourceCollection);
+                            collection.LoadMetadataFromStream(peakListStream, Project.MdroDataSourceCollection);
 
                             Project.MdroDataSourceCollection.LogMonitor = null;
                             Project.MdroDataSourceCollection.ProgressMonitor = null;
                         }
+                        this.metadata_ = collection;
                         metadata = this.metadata_;
                     }
                     finally
@@ -411,7 +412,8 @@ namespace quasanix.purifier_api
                 }
                 else
                 {
-                    this.metadata_.LoadMetadataFromProject(this.Project.MdroProject, Project.MdroDataSourceCollection, monitors);
+                    collection.LoadMetadataFromProject(this.Project.MdroProject, Project.MdroDataSourceCollection, monitors);
+                    this.metadata_ = collection;
                     metadata = this.metadata_;
                 }
             }
