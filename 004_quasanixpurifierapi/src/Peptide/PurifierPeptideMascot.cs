@@ -947,7 +947,7 @@ namespace quasanix.purifier_api.Peptide
                     if (loopLinkAminoAcid != null)
                     {
                         // The loop-link start carries the linker mass delta.
-                        loopLinkAminoAcid.Modify(PurifierApiExtensionMethods.PurifierApiExtensionMethods.GetReadableLoopLinkModification(this, peptideIndex + 1), loopLinkMod.getDelta(MASS_TYPE.MASS_TYPE_MONO), 0 /* modificationIndex */, 0.0 /* neutralLoss */);
+                        loopLinkAminoAcid.Modify(PurifierApiExtensionMethods.PurifierApiExtensionMethods.GetReadableLoopLinkModification(this, peptideIndex + 1), (loopLinkMod != null) ? loopLinkMod.getDelta(MASS_TYPE.MASS_TYPE_MONO) : 0, 0 /* modificationIndex */, 0.0 /* neutralLoss */);
                         currentModdedResidues.Add(loopLinkAminoAcid);
                     }
                 }
@@ -1240,7 +1240,7 @@ namespace quasanix.purifier_api.Peptide
                                         modification = PurifierApiExtensionMethods.MsParserExtensionMethods.GetModification(msctConfig.ModFile, aa);
                                     }
 
-                                    if (modification == null || (!(modification.GetCleanTitle().EqualsIgnoreCase(peptideModificationTitle)) && !(modification.getTitle().EqualsIgnoreCase(peptideModificationTitle))))
+                                    if (modification == null || (!(modification.GetCleanTitle().EqualsIgnoreCase(currentModName)) && !(modification.getTitle().EqualsIgnoreCase(currentModName))))
                                     {
                                         continue;
                                     }
