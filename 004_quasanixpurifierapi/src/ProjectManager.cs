@@ -1339,9 +1339,8 @@ namespace quasanix.purifier_api
       Search search = LoadedSearch;
 
       // MS2 methods get their values from the search results themselves, so the call reports OK
-      // without building any quantitation projects. LoadedSearch is dereferenced here without a
-      // null check.
-      if (search.QuantitationMethod != null && search.QuantitationMethod.IsMS2QuantMethod())
+      // without building any quantitation projects.
+      if (search != null && search.QuantitationMethod != null && search.QuantitationMethod.IsMS2QuantMethod())
       {
         return QuantlibProject.QUANTITATE_RETURN_VAL.OK;
       }
