@@ -544,9 +544,9 @@ namespace quasanix.purifier_api.Protein
 							string buf = peptide.VarModsStr.ToLower();
 							for (int i = 0; i < buf.Length; i++)
 							{
-								// Each lowercased character is mapped to its offset from '0', so
-								// "0010" becomes 0,0,1,0.
-								vecReturn.Add(buf[i] - 0x30);
+								// Digits are mapped to their offset from '0' and lowercased letters
+								// to 10 upward from 'a', so "0010" becomes 0,0,1,0.
+								vecReturn.Add(buf[i] >= 'a' ? buf[i] - 'a' + 10 : buf[i] - 0x30);
 							}
 							return vecReturn;
 						}
