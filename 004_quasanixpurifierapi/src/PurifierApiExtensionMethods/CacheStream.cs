@@ -114,11 +114,11 @@ namespace PurifierApiExtensionMethods
         {
             if (!isOverExhausted())
             {
-                // Counts items after the next one to read: with five items and nothing read it
-                // gives 5 - 0 - 1 = 4.
+                // Counts items not yet read: with five items and nothing read it
+                // gives 5 - 0 = 5.
                 var pos = position_ + 1;
                 if (pos < buffer_.Count)
-                    return buffer_.Count - pos - 1;
+                    return buffer_.Count - pos;
             }
 
             return 0;
