@@ -48,8 +48,8 @@ namespace PurifierApiExtensionMethods
         /// </summary>
         public static int IndexOf<T>(this IEnumerable<T> obj, T value, IEqualityComparer<T> comparer)
         {
-            // Lists use their own IndexOf, which ignores the comparer passed in.
-            if (obj is IList<T>)
+            // Lists use their own IndexOf when no comparer is passed in.
+            if (comparer == null && obj is IList<T>)
             {
                 return (obj as IList<T>).IndexOf(value);
             }
