@@ -92,10 +92,9 @@ namespace PurifierApiExtensionMethods
                         {
                             retval = QuantlibProject.QUANTITATE_RETURN_VAL.ERR_USERCANCELLED;
                         }
-                        // Reached only after a cancel; search is dereferenced here without a null
-                        // check, so a cancel on a call made with the default null search throws at
-                        // this point.
-                        if (search.IsMergedSearch())
+                        // Reached only after a cancel; a call made with the default null search
+                        // skips the merged-search wait.
+                        if (search != null && search.IsMergedSearch())
                         {
                             // For merged searches, wait a further second after a cancel so the
                             // sub-projects have time to leave their cancelling state before the
@@ -339,6 +338,7 @@ namespace PurifierApiExtensionMethods
                     // Exceptions are logged rather than rethrown, because nothing can observe a
                     // rethrow from this background task.
                     MsParserExtensionMethods.LogException(PurifierApiEnvironment.LoggingMonitor, ex, ms_loggingmonitor.Source_e.Q_LIB, PurifierApiEnvironment.IsLogExceptionStackTrace);
+                    monitoringCompleted.Value = true;
                 }
                 finally
                 {
