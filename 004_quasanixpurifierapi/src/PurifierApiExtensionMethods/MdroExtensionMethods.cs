@@ -1435,9 +1435,11 @@ namespace PurifierApiExtensionMethods
                     {
                         return true;
                     }
-                    // The result of this call is discarded, so it has no effect on the return
-                    // value.
-                    FileUtils.DoesDirectoryContainFile(path, diagnosticFile, false);
+                    // The folder contents are also checked for the diagnostic file.
+                    if (FileUtils.DoesDirectoryContainFile(path, diagnosticFile, false))
+                    {
+                        return true;
+                    }
                 }
             }
             else
@@ -2328,7 +2330,7 @@ namespace PurifierApiExtensionMethods
             // name. Otherwise an anomaly is logged and the output stays off.
             if (dd.PeakListPrefs.OutputInstrument && !string.IsNullOrWhiteSpace(dd.PeakListPrefs.OutputInstrumentChoice))
             {   
-                if (dd.DefaultMascotServer.ConfigFiles != null)
+                if (dd.DefaultMascotServer != null && dd.DefaultMascotServer.ConfigFiles != null)
                 {
                     var fragrules = dd.DefaultMascotServer.ConfigFiles.FragRulesFile;
                     if (fragrules != null && MsParserExtensionMethods.Find(fragrules, dd.PeakListPrefs.OutputInstrumentChoice))
@@ -2350,7 +2352,7 @@ namespace PurifierApiExtensionMethods
                 else
                 {
                     MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.LLEV_ANOMALY, ms_loggingmonitor.Source_e.LSOURCE_MDRO_PARSER_MS,
-                        0, $@"Configuration details are not available for Mascot Server {dd.DefaultMascotServer.URL}");
+                        0, $@"Configuration details are not available for Mascot Server {dd.DefaultMascotServer?.URL}");
                 }
             }
         }
