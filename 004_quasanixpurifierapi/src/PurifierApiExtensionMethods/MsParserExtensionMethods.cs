@@ -3476,6 +3476,7 @@ namespace PurifierApiExtensionMethods
                 // no need to pump this through the task queue
                 var quantitation = new ms_ms1quantitation(summary, method);
                 LockableValue<bool> createQuantCompleted = new LockableValue<bool>(false);
+                bool mergeCancelled = false;
 
                 Task createQuantTask = Task.Factory.StartNew(() =>
                 {
@@ -3486,8 +3487,8 @@ namespace PurifierApiExtensionMethods
                 Task progressTask = Task.Factory.StartNew(() =>
                     {
                         // MonitorProgressInfo returns true on cancel, so a cancel clears retVal.
-                        // Both tasks write retVal without locking.
-                        retVal &= !quantitation.getProgressInfo().MonitorProgressInfo(createQuantCompleted);
+                        // The outcome is combined with retVal once this task has finished.
+                        mergeCancelled = quantitation.getProgressInfo().MonitorProgressInfo(createQuantCompleted);
                     }, PurifierProgressPump.GetDefaultProgressPump().CancellationSource.Token);
 
                 createQuantTask.WaitForCompleted();
@@ -3498,6 +3499,7 @@ namespace PurifierApiExtensionMethods
                 retVal &= quantitation.isValid();
 
                 progressTask.Wait();
+                retVal &= !mergeCancelled;
 
                 // Save the merged object to local temporary files
                 // then reload from those files - this has to happen
