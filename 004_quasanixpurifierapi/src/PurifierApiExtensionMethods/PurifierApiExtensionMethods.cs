@@ -390,12 +390,12 @@ namespace PurifierApiExtensionMethods
                             double rt = retentiontimes[rtIndx].ToDouble(0);
 
                             // A value that does not parse as a single number is taken as a
-                            // "start-end" range; a string without '-' would have no second part.
+                            // "start-end" range; a string without '-' gives an end of 0.
                             if (rt == 0)
                             {
                                 string[] rtrange = retentiontimes[rtIndx].Split('-');
                                 double rtstart = rtrange[0].ToDouble(0);
-                                double rtend = rtrange[1].ToDouble(0);
+                                double rtend = rtrange.Length > 1 ? rtrange[1].ToDouble(0) : 0;
 
                                 // Zero is used as "not yet set", so a start of 0 is never kept as
                                 // the minimum.
@@ -5434,13 +5434,13 @@ namespace PurifierApiExtensionMethods
             {
                 if (limitToSelectedRegion)
                 {
-                    // Ranges are still queried after this check, so null ranges would throw.
+                    // Without ranges no selected region is found, so no scan is reported.
                     if (xic.Ranges == null || xic.Ranges.Count == 0)
                     {
                         limitToSelectedRegion = false;
                     }
 
-                    PurifierRange prev = xic.Ranges.Where(r => r.Colour.R == PurifierRange.SelectedRegionBackground.R &&
+                    PurifierRange prev = xic.Ranges == null ? null : xic.Ranges.Where(r => r.Colour.R == PurifierRange.SelectedRegionBackground.R &&
                         r.Colour.G == PurifierRange.SelectedRegionBackground.G &&
                         r.Colour.B == PurifierRange.SelectedRegionBackground.B).FirstOrDefault();
                     if (prev != null)
