@@ -208,16 +208,16 @@ namespace PurifierApiExtensionMethods
                     {
                         return search;
                     }
+                }
 
-                    foreach (IProject anyProject in result.ProjectManager.Projects)
+                foreach (IProject anyProject in result.ProjectManager.Projects)
+                {
+                    if (anyProject != project && anyProject is Project)
                     {
-                        if (anyProject != project && anyProject is Project)
+                        Search search = (anyProject as Project).GetSubSearch(guid);
+                        if (search != null)
                         {
-                            search = (anyProject as Project).GetSubSearch(guid);
-                            if (search != null)
-                            {
-                                return search;
-                            }
+                            return search;
                         }
                     }
                 }
