@@ -243,7 +243,7 @@ namespace quasanix.purifier_api
       if (bret)
       {
         // The file is opened a second time for our own parse after the base call has read it.
-        using (XmlReader rd = XmlReader.Create(new FileStream(xmlFilename, FileMode.Open)))
+        using (XmlReader rd = XmlReader.Create(new FileStream(xmlFilename, FileMode.Open), new XmlReaderSettings { CloseInput = true }))
         {
           bret = parseXml(rd);
         }
@@ -500,9 +500,9 @@ namespace quasanix.purifier_api
           // A missing or non-numeric "current" attribute becomes 0.
           current_ = (wrap.GetAttribute("current").ToInt(0));
 
-          // ReadOuterXml leaves the reader on the next node, so ReadToNextSibling is tried when
-          // ReadToFollowing finds nothing more.
-          while (wrap.ReadToFollowing("SubProject") || wrap.ReadToNextSibling("SubProject"))
+          // ReadOuterXml leaves the reader on the next node, which may already be the next
+          // sub-project; otherwise ReadToFollowing, then ReadToNextSibling, looks for it.
+          while ((wrap.NodeType == XmlNodeType.Element && wrap.Name == "SubProject") || wrap.ReadToFollowing("SubProject") || wrap.ReadToNextSibling("SubProject"))
           {
             PurifierSubproject subProj = new PurifierSubproject();
             // The first sub-project that fails to parse stops the loop, and searches are then not
@@ -523,7 +523,7 @@ namespace quasanix.purifier_api
             //parse master level searches
             if (wrap.ReadToFollowing("Searches") || wrap.ReadToNextSibling("Searches"))
             {
-              while (wrap.ReadToFollowing("Search") || wrap.ReadToDescendant("Search"))
+              while ((wrap.NodeType == XmlNodeType.Element && wrap.Name == "Search") || wrap.ReadToFollowing("Search") || wrap.ReadToDescendant("Search"))
               {
                 PurifierMasterSearch search = new PurifierMasterSearch();
                 string strSearch = wrap.ReadOuterXml();

@@ -733,9 +733,9 @@ namespace quasanix.purifier_api.distillerdata
             {
                 using (XmlReader reader = XmlReader.Create(new StringReader(xml)))
                 {
-                    // ReadOuterXml leaves the reader after each element, so ReadToFollowing moves
-                    // on to the next ProcOptList and every one is read exactly once.
-                    while (reader.ReadToFollowing("ProcOptList"))
+                    // ReadOuterXml leaves the reader after each element, possibly on the next
+                    // ProcOptList, which the loop then takes without reading further.
+                    while ((reader.NodeType == XmlNodeType.Element && reader.Name == "ProcOptList") || reader.ReadToFollowing("ProcOptList"))
                     {
                         ProcOptList asssociationPref = new ProcOptList();
                         asssociationPref.ParseXML(reader.ReadOuterXml());
