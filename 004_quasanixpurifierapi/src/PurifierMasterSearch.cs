@@ -183,7 +183,7 @@ namespace quasanix.purifier_api
 
                         if (success)
                         {
-                            while (reader.ReadToFollowing("SubSearch") || reader.ReadToNextSibling("SubSearch"))
+                            while ((reader.NodeType == XmlNodeType.Element && reader.Name == "SubSearch") || reader.ReadToFollowing("SubSearch") || reader.ReadToNextSibling("SubSearch"))
                             {
                                 var s = new PurifierSubsearch();
                                 success = s.ParseXML(reader.ReadOuterXml());
