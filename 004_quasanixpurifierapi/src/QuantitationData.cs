@@ -1750,7 +1750,7 @@ namespace quasanix.purifier_api
                 }
                 this.RaisePropertyChanged("AverageReferenceProtein");
                 // Only a forced update marks the data changed.
-                IsChanged = forceUpdate;
+                IsChanged = IsChanged || forceUpdate;
             }
         }
         #endregion Public helper methods
