@@ -374,7 +374,8 @@ namespace quasanix.purifier_api.Results
                                     result = match.getQuality();
                                     break;
                                 case (int)PurifierMatchProperty_s.PM_Quant_PeptideIncluded:
-                                    result = !Protein.Quantitation.IsPeptideRatioExcluded(QuantMatch.getKey(), ratio.getName(), Protein.Accession, Protein.DB, null);
+                                    if (Protein != null)
+                                        result = !Protein.Quantitation.IsPeptideRatioExcluded(QuantMatch.getKey(), ratio.getName(), Protein.Accession, Protein.DB, null);
                                     break;
                                 default:
                                     // A peak shared with other matches gets no value, so an
@@ -429,7 +430,7 @@ namespace quasanix.purifier_api.Results
                         }
                         Protein.RefreshAverageQuantAmount();
                     }
-                    else
+                    else if (Protein != null)
                     {
                         // Unlike the getter, iRatio is not range-checked here.
                         var ratio = Search.QuantitationMethod.getReportRatioByNumber(iRatio);
