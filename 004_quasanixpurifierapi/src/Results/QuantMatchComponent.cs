@@ -306,7 +306,7 @@ namespace quasanix.purifier_api.Results
                             AfterShiftApplied = (int)msparserXic.getElutionTimeShift();
 
                             //retrieve RT before shifting
-                            rt = mdro.RT(msparserXic.getStartIndex() + xicPointIndex);
+                            rt = mdro.RT(scanCollectionRTStartIndex + xicPointIndex);
                         }
                     }
                     else
@@ -653,7 +653,7 @@ namespace quasanix.purifier_api.Results
                     // Without time shift, the shift counts scans. It is turned into minutes as the
                     // RT gap between the start scan and the scan that many places before it,
                     // negated.
-                    timeShift = -(mdro.RT(msparserXic.getStartIndex()) - mdro.RT(msparserXic.getStartIndex() - (int)msparserXic.getElutionTimeShift()));
+                    timeShift = -(mdro.RT(scanCollectionRTStartIndex) - mdro.RT(scanCollectionRTStartIndex - (int)msparserXic.getElutionTimeShift()));
                 }
                 xic.ShiftValue = timeShift;
             }
