@@ -443,7 +443,11 @@ namespace quasanix.purifier_api.Results
       if (ms1QuantPeptides_ != null)
         ms1QuantPeptides_.Clear();
       if (ms2QuantPeptides_ != null)
+      {
+        foreach (var ms2peptide in ms2QuantPeptides_)
+          ms2peptide.Dispose();
         ms2QuantPeptides_.Clear();
+      }
       ms1QuantPeptides_ = null;
       ms2QuantPeptides_ = null;
 
