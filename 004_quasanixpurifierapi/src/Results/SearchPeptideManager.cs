@@ -12,6 +12,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 
 namespace quasanix.purifier_api.Results
@@ -137,7 +138,7 @@ namespace quasanix.purifier_api.Results
             ms_peptide peptide;
             // Unimod assignments are looked up only for matches that came from the error-tolerant
             // search. In every other case the vector returned is empty.
-            if (this.GetPeptide(query, rank, out peptide) && peptide.getIsFromErrorTolerant())
+            if (this.GetPeptide(query, rank, out peptide) && peptide.getIsFromErrorTolerant() && UnimodHelper != null)
             {
                 // A null residue is passed on as the character '0'.
                 mods = UnimodHelper.FindMods(modName, terminus, modDelta, residue == null ? '0' : (char)residue, peptide, Search.SearchParams);
@@ -258,10 +259,10 @@ namespace quasanix.purifier_api.Results
                 resultIndexes.Add(peakListIndex);
             }
 
-            for (int i = 0; i < resultIndexes.Count; i++)
+            for (int i = 0; resultIndexes != null && i < resultIndexes.Count; i++)
             {
                 StructPair<int, int> key = new StructPair<int, int>(sourceIndex, resultIndexes[i]);
-                if (indexToQuery.ContainsKey(key))
+                if (indexToQuery != null && indexToQuery.ContainsKey(key))
                 {
                     queries.AddRange(indexToQuery[key]);
                 }
@@ -449,12 +450,16 @@ namespace quasanix.purifier_api.Results
             // the list comes back empty.
             if (resultIndexes != null)
             {
+                if (queryToIndex == null || queryToIndex.Count == 0)
+                {
+                    this.initialise();
+                }
                 List<int> queries = new List<int>();
                 
                 for (int i = 0; i < resultIndexes.Count; i++)
                 {
                     StructPair<int, int> key = new StructPair<int, int>(sourceIndex, resultIndexes[i]);
-                    if (indexToQuery.ContainsKey(key))
+                    if (indexToQuery != null && indexToQuery.ContainsKey(key))
                     {
                         queries.AddRange(indexToQuery[key]);
                     }
@@ -558,8 +563,8 @@ namespace quasanix.purifier_api.Results
             status = new ms_ms1quant_peptide_status();
 
             ms_peptide peptide;
-            // QuantitationMethod is not checked for null here, unlike in GetPeptideComponent.
-            if (Search.QuantitationMethod.IsMS1QuantMethod() && Search.QuantitationResults != null && Search.QuantitationResults.Loaded 
+            // QuantitationMethod is checked for null here, as in GetPeptideComponent.
+            if (Search.QuantitationMethod != null && Search.QuantitationMethod.IsMS1QuantMethod() && Search.QuantitationResults != null && Search.QuantitationResults.Loaded 
                 && GetPeptide(query, rank, out peptide) && Search.QuantitationResults.MS1QuantitationResults.findPeptideStatus(query, rank, status))
             {
                 return true;
@@ -687,8 +692,8 @@ namespace quasanix.purifier_api.Results
 
                     int findReturn = Search.PeptideSummary.findPeptides(0, peptideSequence, ms_mascotresults.FIND_FLAGS.FIND_SEQUENCE, ms_mascotresults.FIND_COMPARE_FLAGS.COMP_SEQUENCE | ms_mascotresults.FIND_COMPARE_FLAGS.COMP_UNASSIGNED, firstMatchArray, lastMatchArray);
 
-                    // A return value of 0 is taken to mean the sequence was found.
-                    if (findReturn == 0)
+                    // A positive return value is taken to mean the sequence was found.
+                    if (findReturn > 0)
                     {
                         return true;
                     }
@@ -750,9 +755,9 @@ namespace quasanix.purifier_api.Results
                 ms_mascotresults.FIND_FLAGS find = ms_mascotresults.FIND_FLAGS.FIND_EOM;
                 ms_mascotresults.FIND_COMPARE_FLAGS compare = ms_mascotresults.FIND_COMPARE_FLAGS.COMP_MASK;
 
-                // The delta is passed as text, so it is formatted with the current culture's
+                // The delta is passed as text, so it is formatted with the invariant culture's
                 // number format.
-                return yieldMatchingQueries(delta.ToString(), find, compare);
+                return yieldMatchingQueries(delta.ToString(CultureInfo.InvariantCulture), find, compare);
             }
             else
             {
@@ -905,9 +910,9 @@ namespace quasanix.purifier_api.Results
                 Version searchVersion;
                 if (Version.TryParse(mascotResfile.getMascotVer(), out searchVersion))
                 {
-                    // Results with minor version below 3, and SQ results, are read as having no
-                    // index property, so the index is taken from the query title.
-                    if (searchVersion.Minor < 3)
+                    // Results before major version 3 with minor version below 3, and SQ results,
+                    // are read as having no index property, so the index is taken from the query title.
+                    if (searchVersion.Major < 3 && searchVersion.Minor < 3)
                     {
                         resultHasNoIndexes_ = true;
                     }
@@ -951,12 +956,12 @@ namespace quasanix.purifier_api.Results
                     else
                     {
                         data = mascotResfile.getQuerySectionValueStr(1, "title");
-                        if (!data.IsNullOrWhiteSpace())
+                        if (!data.IsNullOrWhiteSpace() && data.URLUnescape().Contains(": "))
                         {
                             data = data.URLUnescape();
 
                             // Takes the number before the first ": " in the title. A title without
-                            // ": " makes IndexOf return -1, and Substring then throws.
+                            // ": " is left to the general indexing below.
                             data = data.Substring(0, data.IndexOf(": "));
 
                             int value = (int)data.ToInt();
@@ -991,7 +996,7 @@ namespace quasanix.purifier_api.Results
                             if (!title.IsNullOrWhiteSpace())
                             {
                                 title = title.URLUnescape();
-                                if (title.Contains(":"))
+                                if (title.Contains(": "))
                                 {
                                     // Same title rule as the single-query case, for example "12:
                                     // scan" gives 12.
