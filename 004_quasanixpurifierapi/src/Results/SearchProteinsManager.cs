@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -583,7 +584,7 @@ namespace quasanix.purifier_api.Results
                 // FIND_CONTAINS is added only for error-tolerant deltas, so a modification delta
                 // matches within the longer text of the error-tolerant entry. Elsewhere, no
                 // proteins are returned.
-                return yieldMatchingProteins(modDelta.ToString(), ms_mascotresults.FIND_FLAGS.FIND_ERRORTOLERANT_MODS, ms_mascotresults.FIND_COMPARE_FLAGS.FIND_APPROX | ms_mascotresults.FIND_COMPARE_FLAGS.FIND_CONTAINS | ms_mascotresults.FIND_COMPARE_FLAGS.FIND_IGNORE_MOD_POSITIONS_PEPTIDE_SEQUENCE | ms_mascotresults.FIND_COMPARE_FLAGS.FIND_TERMINI);
+                return yieldMatchingProteins(modDelta.ToString(CultureInfo.InvariantCulture), ms_mascotresults.FIND_FLAGS.FIND_ERRORTOLERANT_MODS, ms_mascotresults.FIND_COMPARE_FLAGS.FIND_APPROX | ms_mascotresults.FIND_COMPARE_FLAGS.FIND_CONTAINS | ms_mascotresults.FIND_COMPARE_FLAGS.FIND_IGNORE_MOD_POSITIONS_PEPTIDE_SEQUENCE | ms_mascotresults.FIND_COMPARE_FLAGS.FIND_TERMINI);
             }
             
             return new List<IPurifierProtein>();    
@@ -767,8 +768,8 @@ namespace quasanix.purifier_api.Results
         
         private void doInitialise()
         {
-            // initialised_ is never reset when the search is unloaded, so a later reload returns
-            // here without rebuilding the maps.
+            // initialised_ is reset when the search is unloaded, so a later reload rebuilds the
+            // maps here.
             if (Search.Loaded && !initialised_)
             {
                 proteinsLookup = new Dictionary<Tuple<string, int>, ms_protein>();
@@ -905,6 +906,7 @@ namespace quasanix.purifier_api.Results
                 {
                     if (!Search.Loaded)
                     {
+                        initialised_ = false;
                         if (anchorProteins_ != null)
                         {
                             anchorProteins_.Clear();
