@@ -1338,10 +1338,8 @@ namespace quasanix.purifier_api.Results
                     }
                     else if (localCharge.Contains("-"))
                     {
-                        // appendHeaderInfo puts a tab before '-' when the builder is not empty. A
-                        // negative charge after the first part then carries a tab inside the
-                        // Charge cell.
-                        appendHeaderInfo(charge, "-");
+                        // The minus sign is kept in front of the charge value.
+                        charge.Append("-");
                         localCharge = localCharge.Replace("-", "");
                     }
                     charge.Append(localCharge);
