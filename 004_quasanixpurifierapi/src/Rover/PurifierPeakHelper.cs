@@ -97,9 +97,9 @@ namespace quasanix.purifier_api.Rover
         {
             IScanCollection scans = peakList.Scans;
             int num = scans.Count;
-            // The first scan is read at index 0 and the last at index Count. The file name uses
+            // The first scan is read at index 1 and the last at index Count. The file name uses
             // the first and last scan ids, in that order, followed by the charge.
-            IScan fst = scans[0];
+            IScan fst = scans[1];
             IScan last = scans[num];
             return string.Format(PurifierRes.DTA_FILENAME_FORMAT, prefix, fst.Id, last.Id, charge);
         }
@@ -108,7 +108,7 @@ namespace quasanix.purifier_api.Rover
         {
             IScanCollection scans = peakList.Scans;
             int num = scans.Count;
-            IScan fst = scans[0];
+            IScan fst = scans[1];
             IScan last = scans[num];
             return string.Format(PurifierRes.PEAKLIST_FILENAME_FORMAT, prefix, fst.Id, last.Id, suffix);
         }
