@@ -145,6 +145,12 @@ namespace quasanix.purifier_api.Rover
                      // The modification is looked up by file name, and the copy is written back
                      // only if its delta changed.
                      int number = umodfile_.findModFileName(fn);
+                     if (number == -1)
+                     {
+                        ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.Error, ms_loggingmonitor.Source_e.PeakListReader, 0, string.Format("Unknown modification {0} in ms_quant_component {1}", fn, qcomp.getName()));
+                        continue;
+                     }
+
                      ms_umod_modification umod1 = umodfile_.getModificationByNumber(number);
                      ms_umod_modification umod2 = new ms_umod_modification();
                      umod2.copyFrom(umod1);
@@ -281,8 +287,8 @@ namespace quasanix.purifier_api.Rover
          {
             ms_modification mod = modfile_.getModificationByNumber(i);
             if ((Math.Abs(unknownDelta + mod.getDelta(massType)) <= tol)
-               || (Math.Abs(unknownDelta - C13Diff + mod.getDelta(massType)) <= tol)
-               || (Math.Abs(unknownDelta - C132Diff + mod.getDelta(massType)) <= tol))
+               || (Math.Abs(unknownDelta + C13Diff + mod.getDelta(massType)) <= tol)
+               || (Math.Abs(unknownDelta + C132Diff + mod.getDelta(massType)) <= tol))
             {
                MOD_TYPES modtype = (MOD_TYPES)mod.getModificationType();
                // For an N-terminal site, a mod is kept if it is a terminal or protein-terminal
