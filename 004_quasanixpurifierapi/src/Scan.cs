@@ -63,12 +63,12 @@ namespace quasanix.purifier_api
 				}
 
 				// The spectrum is rebuilt when none is held yet or when ClearSpectrum has been
-				// called. The old reference is dropped without Dispose; only DeleteSpectrum and
-				// Dispose release it.
+				// called. The old spectrum is disposed before it is replaced.
 				if (spectrum_ == null || clearSpectrum_.Value)
 				{
 					if (spectrum_ != null)
 					{
+						spectrum_.Dispose();
 						spectrum_ = null;
 					}
 
