@@ -2871,7 +2871,7 @@ namespace quasanix.purifier_api
                 Boolean cancelled;
                 Load(out cancelled, true);
 
-                if (quantRange != null)
+                if (quantRange != null && QuantitationResults != null)
                 {
                     QuantitationResults.QuantifiedRange = quantRange;
                 }
@@ -2880,7 +2880,7 @@ namespace quasanix.purifier_api
             }
 
             Boolean ok = loadQuantitationData();
-            if (quantRange != null)
+            if (quantRange != null && QuantitationResults != null)
             {
                 QuantitationResults.QuantifiedRange = quantRange;
             }
