@@ -95,6 +95,7 @@ namespace quasanix.purifier_api.Sequence
         {
             if (sequence_.Count > 0)
             {
+                compactDirty_ = true;
                 return sequence_.PopAt(0);
             }
             else
@@ -107,6 +108,7 @@ namespace quasanix.purifier_api.Sequence
         {
             if (sequence_.Count > 0)
             {
+                compactDirty_ = true;
                 return sequence_.PopAt(sequence_.Count - 1);
             }
             else
