@@ -325,7 +325,7 @@ namespace quasanix.purifier_api
                                 returnSet.AddSequenceTag(tag);
                         }
                         //if we don't have a precursor ... add to the first entry
-                        else if (peakList.PrecursorCount > 1 && peakList.PrecursorIndex == 1)
+                        else if (peakList.PrecursorCount <= 1 || peakList.PrecursorIndex == 1)
                             returnSet.AddSequenceTag(tag);
                     }
                 }
@@ -456,7 +456,7 @@ namespace quasanix.purifier_api
                 if (!IsDelete)
                 {
                     //if any of the sequence tags are to be deleted, save the tags
-                    if (!newResults_)
+                    if (!newResults_ && Tags != null)
                     {
                         foreach (ms_sequencetag tag in Tags)
                         {
