@@ -278,10 +278,10 @@ namespace quasanix.purifier_api.Settings
             Product = product;
             updateURL_ = PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.UpdatesURL);
             errorHandler_ = ErrorHandlerHelper.CreateErrorHandler();
-            // The stored flag is read first, but the next step turns it on whenever it is off, so
-            // after construction background checking is always on and 1 is written back.
+            // The stored flag is read first; when no flag is stored yet, background checking is
+            // turned on and 1 is written back.
             IsBackgroundCheck = (RegistryHelper.ReadInt("Update", "BackGround", 0) == 1);
-            if (!IsBackgroundCheck)
+            if (RegistryHelper.ReadInt("Update", "BackGround", -1) == -1)
             {
                 IsBackgroundCheck = true;
             }
