@@ -132,7 +132,17 @@ namespace quasanix.purifier_api.Settings
             // The max has no revision, so its Revision is -1; how IsNewerThanOrTheSame treats that
             // decides whether 2.8.99.x passes.
             Version maxVersion = new Version(2, 8, 99);
-            Version mdroVersion = MdroVersion;
+            Version mdroVersion;
+            try
+            {
+                mdroVersion = MdroVersion;
+            }
+            catch (Exception)
+            {
+                errorMessage = string.Format(ErrorCodes_e.ERR_INCORRECT_LIBRARY_VERSION.GetErrorString("MDRO", "unknown",
+                    minVersion.ToString()));
+                return false;
+            }
 
             return CheckLibraryVersion("MDRO", mdroVersion,
                 minVersion, maxVersion, out errorMessage);
@@ -502,6 +512,10 @@ namespace quasanix.purifier_api.Settings
                             if (!process.WaitForExit(2000))
                             {
                                 process.Kill();
+                            }
+                            else
+                            {
+                                process.WaitForExit();
                             }
                         }
                     }
