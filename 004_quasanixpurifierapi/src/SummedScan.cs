@@ -142,9 +142,25 @@ namespace quasanix.purifier_api
             aSummedScans_.Clear();
             if (Source != null)
             {
-                // This clears the project settings even in independent multifile mode, where
-                // Remove uses DistillerData instead.
-                Source.Project.ProjectSettings.SummedScans.SummedScans.Clear();
+                // Only this source's ranges are cleared, from the same store that Remove uses.
+                if (Source.Project.ProjectManager.IsIndependentMultifile)
+                {
+                    int thisSourceIndex = Source.Project.Index;
+                    var store = Source.Project.ProjectManager.DistillerData.SummedScans;
+                    foreach (var ss in store.Where(s => s.SourceIndex == thisSourceIndex).ToList())
+                    {
+                        store.Remove(ss);
+                    }
+                }
+                else
+                {
+                    int thisSourceIndex = Source.Index;
+                    var store = Source.Project.ProjectSettings.SummedScans;
+                    foreach (var ss in store.Where(s => s.SourceIndex == thisSourceIndex).ToList())
+                    {
+                        store.Remove(ss);
+                    }
+                }
             }
         }
 
@@ -302,8 +318,11 @@ namespace quasanix.purifier_api
             {
                 if (spectrum_ != null)
                 {
-                    // This also disposes a spectrum borrowed from the peak list.
-                    spectrum_.Dispose();
+                    // A spectrum borrowed from the peak list is left to the peak list.
+                    if (peakList_ == null)
+                    {
+                        spectrum_.Dispose();
+                    }
                     spectrum_ = null;
                 }
 
