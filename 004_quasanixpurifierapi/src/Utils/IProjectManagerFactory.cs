@@ -170,7 +170,7 @@ namespace quasanix.purifier_api.Utils
                 }
                   
 
-                foreach (IProjectFileDefinition def in toAdd)
+                foreach (IProjectFileDefinition def in toAdd ?? Enumerable.Empty<IProjectFileDefinition>())
                 {
                     if (manager.ExtendIndependentMultifileProject(def))
                     {
