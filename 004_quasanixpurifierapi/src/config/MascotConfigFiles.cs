@@ -134,6 +134,8 @@ namespace quasanix.purifier_api.config {
       if (source.TaxonomyFile != null) taxonomyFile_ = new ms_taxonomyfile(source.TaxonomyFile);
 
       if (source.UmodFile != null) umodFile_ = new ms_umod_configfile(source.UmodFile);
+      if (source.masses_ != null) masses_ = new ms_masses(source.masses_);
+      if (source.modFile_ != null) modFile_ = new ms_modfile(source.modFile_);
       if (source.UmodFileCrossLinkers != null) umodXLFile_ = new ms_umod_configfile(source.UmodFileCrossLinkers);
       if (source.CrosslinkingFile != null) xlFile_ = new ms_crosslinking_configfile(source.CrosslinkingFile);
 
@@ -275,7 +277,7 @@ namespace quasanix.purifier_api.config {
         bool success2 = false;
         success = (sourceFilesFrom & (int)ConfigFileSources_e.MascotServer) > 0 //needs MascotServer
           && !PurifierApiEnvironment.IsSuppressConfigFileDownload;              //remote configFileDownload is not suppressed
-        if (success && MascotServer.LoginCancellationToken.IsCancelRequested)
+        if (success && MascotServer.LoginCancellationToken != null && MascotServer.LoginCancellationToken.IsCancelRequested)
         {
           success = false;
         }
@@ -305,14 +307,14 @@ namespace quasanix.purifier_api.config {
               addError((ErrorCodes_e)MascotServer.Connection.ErrorCode, MascotServer.Connection.ErrorMessage);
             }
           }
-          if (token.IsCancellationRequested || MascotServer.LoginCancellationToken.IsCancelRequested)
+          if (token.IsCancellationRequested || (MascotServer.LoginCancellationToken != null && MascotServer.LoginCancellationToken.IsCancelRequested))
           {
             success = false;
           }
         }
         // Cancellation is checked again because login can take long, and either token may have
         // fired meanwhile.
-        if (MascotServer.LoginCancellationToken.IsCancelRequested || token.IsCancellationRequested)
+        if ((MascotServer.LoginCancellationToken != null && MascotServer.LoginCancellationToken.IsCancelRequested) || token.IsCancellationRequested)
         {
           success = false;
         }
@@ -982,7 +984,7 @@ namespace quasanix.purifier_api.config {
       get {
         if (enzymeFile_ == null) GetParams();
         // Built from the unimod file when no mod_file was read.
-        if (modFile_ == null) modFile_ = new ms_modfile(UmodFile);
+        if (modFile_ == null && UmodFile != null) modFile_ = new ms_modfile(UmodFile);
         return modFile_;
       }
     }

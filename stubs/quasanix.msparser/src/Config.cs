@@ -716,6 +716,8 @@ namespace quasanix.msparser
     {
         public ms_modfile() { }
 
+        public ms_modfile(ms_modfile modFile) : base(modFile) { }
+
         public ms_modfile(ms_umod_configfile umodFile)
         {
             Bag.Set("ctor.umodFile", umodFile);
