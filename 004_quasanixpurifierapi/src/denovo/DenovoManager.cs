@@ -224,7 +224,13 @@ namespace quasanix.purifier_api.denovo
                   // result from any peaklist stops the worker that met it.
                   bool? unfinished = true;
                   var queries = new QueueWrapper<KeepAliveWrapper<DenovoQuery>>(new Queue<KeepAliveWrapper<DenovoQuery>>());
-                  var indexes = peaklistIndexes.Dequeue();
+                  Tuple<int, int> indexes;
+                  lock (lock_)
+                  {
+                    if (peaklistIndexes.Count == 0)
+                      break;
+                    indexes = peaklistIndexes.Dequeue();
+                  }
                   PeakList pl = null;
                   DenovoEngine[] engines = null;
                   if (DenovoSearchParameters.EnzymeType == ms_denovo_params.EnzymeType_e.NON_SPECIFIC)
@@ -467,10 +473,10 @@ namespace quasanix.purifier_api.denovo
                 var currEngine = dnQuery == enzymeQueryValue ? enzymeSpecificEngine : nonSpecificEngine;
                 // The query is started without awaiting; the loop below polls isFinished every 20
                 // ms so that progress can be reported while the engine runs.
-                putQueryAsync(dnQuery, currEngine);
-                // Polling also stops once an error has been recorded, since putQueryAsync records
+                var queryTask = putQueryTask(dnQuery, currEngine);
+                // Polling also stops once the query task has ended, since putQueryTask records
                 // failures through addError and the engine may then never finish.
-                while (isValid() && !currEngine.isFinished())
+                while (!queryTask.IsCompleted && !currEngine.isFinished())
                 {
                   if (outputProgress)
                   {
@@ -555,7 +561,12 @@ namespace quasanix.purifier_api.denovo
     /// </summary>
     private async void putQueryAsync(DenovoQuery query, DenovoEngine engine)
     {
-      await Task.Run(() =>
+      await putQueryTask(query, engine);
+    }
+
+    private Task putQueryTask(DenovoQuery query, DenovoEngine engine)
+    {
+      return Task.Run(() =>
                          {
                            try
                            {
@@ -1013,13 +1024,14 @@ namespace quasanix.purifier_api.denovo
 
     /// <summary>
     /// Disposing removes the temporary config files and releases both engine wrappers. The handler
-    /// added to the shared search parameters in the constructor is not removed.
+    /// added to the shared search parameters in the constructor is removed.
     /// </summary>
     protected virtual void Dispose(bool disposing)
     {
       if (disposing)
       {
         // Dispose managed resources.
+        DenovoSearchParameters.PropertyChanged -= new PropertyChangedEventHandler(searchParametersPropertyChanged);
         cleanTempFiles();
         if (errors_ != null)
           errors_ = null;
