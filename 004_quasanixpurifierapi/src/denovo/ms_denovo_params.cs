@@ -566,11 +566,11 @@ namespace quasanix.purifier_api.denovo
                 {
                   while (subtreeReader.Read())
                   {
-                    if (subtreeReader.Name == "Mod")
+                    if (subtreeReader.NodeType == XmlNodeType.Element && subtreeReader.Name == "Mod")
                     {
                       // Only the exact lowercase type "fix" marks a fixed modification; anything
                       // else is variable.
-                      this.modifications_.AddModification(subtreeReader.GetAttribute("type").Equals("fix") ? true : false,
+                      this.modifications_.AddModification("fix".Equals(subtreeReader.GetAttribute("type")) ? true : false,
                         subtreeReader.GetAttribute("Name"));
                     }
                   }
