@@ -122,6 +122,36 @@ namespace PurifierApi.Tests
         }
 
         [Test]
+        public void Denovo_SolutionsForAnotherPrecursorOfAPeakListAreAddedAsTheirOwnSet()
+        {
+            // Peak list 1 already holds a set for precursor 400.25; the engine now sequences its
+            // precursor at 700.
+            double start = 300.15;
+            string ladder = string.Join("", new[] { 250.0, start, start + S, start + S + E, start + S + E + F, start + S + E + F + W }
+                .Select(mz => "PEAK\t" + mz.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t100\t1\t0\n"));
+            string rov = StandInProject.Make(Path.Combine(dir_, "run.rov"),
+                (mdroProjectStm_e.mdroProjectStmRover, 1, string.Format(ResultsXml, DistillerNamespaces.DENOVO_XMLNS)));
+            var manager = open(rov, "LIST\t2\tScan 7\nPRECURSOR\t700\t2\n" + ladder +
+                "LIST\t2\tScan 20\nPRECURSOR\t612.3\t2,3\nPEAK\t200.1\t5\t1\t0\n");
+            var project = (Project)manager.GetProject(1);
+            Assert.IsNotNull(project.DenovoSearch.DeNovoResults);
+
+            var engine = new DenovoEngine();
+            Assert.IsTrue(engine.setSearchParams(0, 1.0, TOL_UNITS.Da, 0.02, TOL_UNITS.Da,
+                "", "", "", "", "", ENZYME_APPLY_TYPE.ENZYME_APPLY_NONE, 0), engine.getLastErrorString());
+            project.PeakLists.LoadPeaklists();
+            var peakList = project.PeakLists[1];
+            DenovoQuery query = null;
+            peakList.PrepareDenovoQuery(engine, ref query);
+            engine.putQuery(query);
+            Assert.IsTrue(project.DenovoSearch.AddNewSolutions(engine, query, peakList.Index, query.getMoverZ()));
+
+            string[] rows = exportRows(manager);
+            Assert.That(rows, Has.Member("1,\"Scan 7\",2,700.000,80,\"no\",\"SEFW\",\"SEFW\""));
+            Assert.That(rows, Has.Member("1,\"Scan 7\",2,400.250,57,\"yes\",\"PEPTIDE\",\"PEPTIDE\""));
+        }
+
+        [Test]
         public void Denovo_TolerancesOfTheProjectsPreferencesReadBack()
         {
             // The project keeps its de novo tolerances in its preferences, as Base64 numbers.

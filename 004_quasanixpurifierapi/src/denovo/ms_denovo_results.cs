@@ -199,6 +199,12 @@ namespace quasanix.purifier_api.denovo
             // unstored set when nothing matches.
             bool isnew = !HasSolutions(peaklistID,precursorMass);
             ms_denovo_solutions peaklistSolution = GetSolutionsForPeakList(peaklistID, precursorMass);
+            if (!isnew && precursorMass.HasValue && peaklistSolution.PrecursorMass.HasValue
+                && peaklistSolution.PrecursorMass.Value != precursorMass.Value)
+            {
+                isnew = true;
+                peaklistSolution = new ms_denovo_solutions(peaklistID, precursorMass);
+            }
             if (ms_loggingmonitor.getDefaultMonitor().IsLogLevelSet(ms_loggingmonitor.Level_e.LEVEL_TRACE, ms_loggingmonitor.Source_e.SOURCE_DECOY))
             {
                 ErrorCodes_e.DB1_LOG_DENOVO_RESULT.LogMessage(ms_loggingmonitor.Source_e.SOURCE_DECOY, peaklistID,
