@@ -268,13 +268,13 @@ namespace quasanix.purifier_api.denovo
                 || sequence.IndexOf("P") > -1
                 || sequence.IndexOf("M") > -1)
             {
-                string seqModifiedUniversal = sequence.Replace('Q', 'q').Replace('K', 'q').Replace('I', 'i').Replace('L', 'l').Replace('P', 'f').Replace('M', 'f');
+                string seqModifiedUniversal = sequence.Replace('Q', 'q').Replace('K', 'q').Replace('I', 'i').Replace('L', 'i').Replace('P', 'f').Replace('M', 'f');
 
-                if (this.GetShortSeq().Replace('Q', 'q').Replace('K', 'q').Replace('I', 'i').Replace('L', 'l').Replace('P', 'f').Replace('M', 'f').Contains(seqModifiedUniversal))
+                if (this.GetShortSeq().Replace('Q', 'q').Replace('K', 'q').Replace('I', 'i').Replace('L', 'i').Replace('P', 'f').Replace('M', 'f').Contains(seqModifiedUniversal))
                 {
                     return true;
                 }
-                else if (this.GetFullSeq().Replace('Q', 'q').Replace('K', 'q').Replace('I', 'i').Replace('L', 'l').Replace('P', 'f').Replace('M', 'f').Contains(seqModifiedUniversal))
+                else if (this.GetFullSeq().Replace('Q', 'q').Replace('K', 'q').Replace('I', 'i').Replace('L', 'i').Replace('P', 'f').Replace('M', 'f').Contains(seqModifiedUniversal))
                 {
                     return true;
                 }
