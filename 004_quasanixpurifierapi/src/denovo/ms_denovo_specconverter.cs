@@ -314,8 +314,7 @@ namespace quasanix.purifier_api.denovo
       ms_denovo_solpeak peak = null;
       ms_denovo_combination comb = null;
       int len = denovoSpec.Length;
-      // Any character other than S, P, C or A never advances pos, so the loop would spin forever
-      // on it.
+      // Any character other than S, P, C or A at the top of the loop is skipped.
       while (pos < len)
       {
         char c = denovoSpec[pos];
@@ -418,6 +417,10 @@ namespace quasanix.purifier_api.denovo
             pos ++;
           }
           comb.AddAtom(res, mod, tmod, nl);
+        }
+        else
+        {
+          pos++;
         }
       }
     }
