@@ -51,9 +51,9 @@ namespace quasanix.purifier_api.distillerdata
                         Fragments.ParseXML(reader.ReadOuterXml());
                     }
                     // After ReadOuterXml the reader may already sit on the next sibling, and
-                    // ReadToFollowing would then skip past it, so the sibling search is tried as
-                    // well.
-                    if(reader.ReadToFollowing("Digests") || reader.ReadToNextSibling("Digests"))
+                    // ReadToFollowing would then skip past it, so the current node is checked
+                    // first.
+                    if((reader.NodeType == XmlNodeType.Element && reader.Name == "Digests") || reader.ReadToFollowing("Digests") || reader.ReadToNextSibling("Digests"))
                     {
                         Digests.ParseXML(reader.ReadOuterXml());
                     }
