@@ -100,13 +100,16 @@ namespace quasanix.purifier_api.distillerdata
                 {
                     if(reader.ReadToFollowing("Digests"))
                     {
-                        // Each ReadOuterXml moves the reader past the digest it copies, so the
-                        // loop goes on to the next Digest element and ends when none is left.
-                        while(reader.ReadToFollowing("Digest"))
+                        // Each ReadOuterXml moves the reader past the digest it copies, possibly onto
+                        // the next Digest element, which is used as it stands before searching further.
+                        // The loop ends when none is left.
+                        bool found = reader.ReadToFollowing("Digest");
+                        while(found)
                         {
                             DigestT digest = new DigestT();
                             digest.ParseXML(reader.ReadOuterXml());
                             digests_.Add(digest);
+                            found = (reader.NodeType == XmlNodeType.Element && reader.Name == "Digest") || reader.ReadToFollowing("Digest");
                         }
                     }
                 }
