@@ -1010,18 +1010,22 @@ namespace quasanix.purifier_api.distillerdata
          bool bRet = true;
          try
          {
-            while (xmlReader.Read())
+            // ReadOuterXml leaves the reader on the node after the element, which may be the next
+            // element, so no further Read is made before that node is looked at.
+            bool onNext = false;
+            while (onNext || xmlReader.Read())
             {
+               onNext = false;
                if (xmlReader.Name.Equals("SummedScans"))
                {
-                  // ReadOuterXml moves the reader past the element, so the next Read begins after
-                  // it.
                   string summedScansXml = xmlReader.ReadOuterXml();
+                  onNext = true;
                   internalDataset_.SummedScans.ParseXML(summedScansXml);
                }
                else if (xmlReader.Name.Equals("Calculator"))
                {
                   string calculatorXml = xmlReader.ReadOuterXml();
+                  onNext = true;
                   internalDataset_.Calculator.ParseXML(calculatorXml);
                }
                else if (xmlReader.Name.Equals("SequenceTags"))
@@ -1052,6 +1056,7 @@ namespace quasanix.purifier_api.distillerdata
                else if (xmlReader.Name.Equals("distillerPreferences"))
                {
                   PreferencesXml = xmlReader.ReadOuterXml();
+                  onNext = true;
 
                   // Only the server tab is read at once, because the password cache must be filled
                   // before connection strings are built. The rest of the preferences wait until
@@ -1071,6 +1076,7 @@ namespace quasanix.purifier_api.distillerdata
                else if (xmlReader.Name.Equals("mascotserverTab"))
                {
                   var server = xmlReader.ReadOuterXml();
+                  onNext = true;
                   MascotServers = MascotServers.ParseXml(server, this);
                }
                else if (xmlReader.Name.Equals("mascotConfig"))
@@ -1078,10 +1084,12 @@ namespace quasanix.purifier_api.distillerdata
                   // Stored compressed and not parsed here. The Get...File accessors parse it
                   // lazily.
                   ConfigFileXml = xmlReader.ReadOuterXml();
+                  onNext = true;
                }
                else if (xmlReader.Name.Equals("document"))
                {
                   internalDocument_.ParseXML(xmlReader.ReadOuterXml());
+                  onNext = true;
                }
             }
             // Runs after the loop, so the preferences come from the last distillerPreferences

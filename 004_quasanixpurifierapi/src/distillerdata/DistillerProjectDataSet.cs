@@ -70,7 +70,7 @@ namespace quasanix.purifier_api.distillerdata
                             this.SummedScans.ParseXML(reader.ReadOuterXml());
                         }
 
-                        if (reader.ReadToFollowing("Calculator"))
+                        if ((reader.NodeType == XmlNodeType.Element && reader.Name == "Calculator") || reader.ReadToFollowing("Calculator"))
                         {
                             this.Calculator.ParseXML(reader.ReadOuterXml());
                         }
