@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -131,15 +132,15 @@ namespace quasanix.purifier_api.distillerdata
             {
                 submitOptions[SearchMimeNames_e.IT_MODS.ToString()] = varMods.ToString();
             }
-            // Numbers use ToString with the current culture, so the decimal separator depends on
-            // the machine's locale.
-            submitOptions[SearchMimeNames_e.ITOL.ToString()] = SearchOptions.ITol.ToString();
+            // Tolerances use ToString with the invariant culture, so the decimal separator is
+            // always a point whatever the machine's locale.
+            submitOptions[SearchMimeNames_e.ITOL.ToString()] = SearchOptions.ITol.ToString(CultureInfo.InvariantCulture);
             submitOptions[SearchMimeNames_e.ITOLU.ToString()] = SearchOptions.ITolU;
             submitOptions[SearchMimeNames_e.PEP_ISOTOPE_ERROR.ToString()] = SearchOptions.PepIsotopeError.ToString();
             submitOptions[SearchMimeNames_e.PFA.ToString()] = SearchOptions.Missed.ToString();
             submitOptions[SearchMimeNames_e.QUANTITATION.ToString()] = SearchOptions.Quantitation;
             submitOptions[SearchMimeNames_e.TAXONOMY.ToString()] = SearchOptions.Taxonomy;
-            submitOptions[SearchMimeNames_e.TOL.ToString()] = SearchOptions.Tol.ToString();
+            submitOptions[SearchMimeNames_e.TOL.ToString()] = SearchOptions.Tol.ToString(CultureInfo.InvariantCulture);
             submitOptions[SearchMimeNames_e.TOLU.ToString()] = SearchOptions.TolU;
 
             // A null or whitespace crosslinking value is sent as an empty string, so this key is
