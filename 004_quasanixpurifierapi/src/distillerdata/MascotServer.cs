@@ -1030,7 +1030,7 @@ namespace quasanix.purifier_api.distillerdata
                 }
                 if (result.IsErrorTolerant)
                 {
-                    viewURL.AppendFormat("&_noerrortolerant={0}", result.SearchDisplaySettings.IsDisplayErrorTolPeptides.ToOneOrZero());
+                    viewURL.AppendFormat("&_noerrortolerant={0}", (!result.SearchDisplaySettings.IsDisplayErrorTolPeptides).ToOneOrZero());
                 }
             }
             if (includeSession && IsNewerThanOrSame(2, 1) && Connection != null && !Connection.GetSessionId().IsNullOrWhiteSpace())
@@ -1055,7 +1055,7 @@ namespace quasanix.purifier_api.distillerdata
                 (URL.EndsWith("/") ? URL : string.Format("{0}/", URL)),
                 result.GetServerDatFile(fileId).RoverURLEscape(),
                 query,
-                result.PeptideSummary.getSrcRank(query, peptide.Rank));
+                result.PeptideSummary.getSrcRank(peptide.Query, peptide.Rank));
             if (!accession.IsNullOrWhiteSpace())
             {
                 peptideViewURL.AppendFormat("&index={0}", accession);
@@ -1340,14 +1340,17 @@ namespace quasanix.purifier_api.distillerdata
                 {
                     ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.warn, ms_loggingmonitor.Source_e.srvr, 0, e.Message);
                     error_ = e.Message;
-                    if (((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                    if (e.Response != null && ((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
                     {
                         lastStatus_ = ServerStatus_e.msStatusProxyAuthenticationRequired;
                     }
                     else
                     {
                         lastStatus_ = ServerStatus_e.msStatusCantAccess;
-                        error_ = ErrorCodes_e.ERR_HTTP_ERROR_CODE.GetErrorString(URL, e.Message, ((HttpWebResponse)e.Response).StatusCode);
+                        if (e.Response != null)
+                        {
+                            error_ = ErrorCodes_e.ERR_HTTP_ERROR_CODE.GetErrorString(URL, e.Message, ((HttpWebResponse)e.Response).StatusCode);
+                        }
                     }
                 }
             }
