@@ -164,9 +164,9 @@ namespace quasanix.purifier_api.distillerdata
                     if (!string.IsNullOrWhiteSpace(default_str) && int.TryParse(default_str, out default_int)) {
                         servers.defaultServer_ = default_int;
                     }
-                    while (reader.ReadToFollowing("Server")) {
-                        // ReadOuterXml moves the reader past the element, so the next
-                        // ReadToFollowing starts after this server.
+                    while ((reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "Server") || reader.ReadToFollowing("Server")) {
+                        // ReadOuterXml moves the reader past the element, possibly onto the next
+                        // server, which the loop condition then accepts without reading further.
                         string serverXml = reader.ReadOuterXml();
                         // With no DistillerData2, the string constructor is used. Otherwise Init
                         // parses the element, and password managers are set up after the loop only
