@@ -147,13 +147,23 @@ namespace quasanix.purifier_api.distillerdata
         internal Preferences(Preferences source)
         {
             // Only the first six sections are copied. MascotSearchPrefs, MascotServers and the
-            // other sections stay null, so ToXML and ParseXML would throw on a copy.
+            // other sections start with their default values.
             GeneralPrefs = new GeneralPreferences(source.GeneralPrefs);
             LoggingPrefs = new LoggingPreferences(source.LoggingPrefs);
             DenovoTagPrefs = new DenovoTagPreferences(source.DenovoTagPrefs);
             FragmentationPrefs = new FragmentationPreferences(source.FragmentationPrefs);
             DigestPrefs = new DigestPreferences(source.DigestPrefs);
             PeakListPrefs = new PeakListFormatPreferences(source.PeakListPrefs);
+            MascotSearchPrefs = new MascotSearchPreferences();
+            ProcessingOptionsPrefs = new ProcessingOptions();
+            MassDeltaPrefs = new MassDeltaOptions();
+            TicPrefs = new TicOptions();
+            ScanPrefs = new ScanOptions();
+            BlastPrefs = new BlastServerOptions();
+            MSBlastPrefs = new MSBlastServerOptions();
+            GlobalPrefs = new GlobalOptions();
+            QuantTablePrefs = new QuantitationTableOptions();
+            MascotServers = new MascotServers();
         }
 
         /// <summary>
