@@ -847,8 +847,8 @@ namespace quasanix.purifier_api.distillerdata
 
                         // The Mod children are re-read from a separate reader over the outer XML.
                         // ReadOuterXml moves the main reader past Modifications, which is why
-                        // IonSeries is then looked for as a descendant, a sibling or anywhere
-                        // following.
+                        // IonSeries is then looked for as the current node, a descendant, a
+                        // sibling or anywhere following.
                         if (xmlReader.ReadToDescendant("Modifications"))
                         {
                             this.ICAT = xmlReader.GetAttribute("ICAT").ToBool();
@@ -862,7 +862,7 @@ namespace quasanix.purifier_api.distillerdata
                                 }
                             }
                         }
-                        if (xmlReader.ReadToDescendant("IonSeries") || xmlReader.ReadToNextSibling("IonSeries") || xmlReader.ReadToFollowing("IonSeries"))
+                        if ((xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "IonSeries") || xmlReader.ReadToDescendant("IonSeries") || xmlReader.ReadToNextSibling("IonSeries") || xmlReader.ReadToFollowing("IonSeries"))
                         {
                             this.AddIonsSeries(xmlReader.GetAttribute("Ions"));
                         }
