@@ -91,13 +91,15 @@ namespace quasanix.purifier_api.distillerdata
             {
                 using (XmlReader reader = XmlReader.Create(new System.IO.StringReader(xml)))
                 {
-                    // ReadOuterXml moves past each Fragment element, so the next ReadToFollowing
-                    // finds the next one.
-                    while (reader.ReadToFollowing("Fragment"))
+                    // ReadOuterXml moves past each Fragment element, either onto the next one or
+                    // to a node before it, which ReadToFollowing then passes.
+                    bool found = reader.ReadToFollowing("Fragment");
+                    while (found)
                     {
                         FragmentT fragment = new FragmentT();
                         fragment.ParseXML(reader.ReadOuterXml());
                         fragments_.Add(fragment);
+                        found = (reader.NodeType == XmlNodeType.Element && reader.Name == "Fragment") || reader.ReadToFollowing("Fragment");
                     }
                 }
 
@@ -363,10 +365,14 @@ namespace quasanix.purifier_api.distillerdata
             // The list is cleared first, so the result matches the source list and nothing is
             // added twice.
             this.IonsSeries.Clear();
-            this.SearchOptions.CopyFrom(source.SearchOptions);
-            this.MMLayout.CopyFrom(source.MMLayout);
-            this.Peptide.CopyFrom(source.Peptide);
-            this.IonsSeries.AddRange(source.IonsSeries);
+            if (source.SearchOptions != null)
+                this.SearchOptions.CopyFrom(source.SearchOptions);
+            if (source.MMLayout != null)
+                this.MMLayout.CopyFrom(source.MMLayout);
+            if (source.Peptide != null)
+                this.Peptide.CopyFrom(source.Peptide);
+            if (source.IonsSeries != null)
+                this.IonsSeries.AddRange(source.IonsSeries);
             this.CTermCharge = source.CTermCharge;
             this.CTermClr = source.CTermClr;
             this.Instrument = source.Instrument;
@@ -461,23 +467,28 @@ namespace quasanix.purifier_api.distillerdata
                             this.SearchOptions.ParseXML(reader.ReadOuterXml());
                         }
 
-                        if (reader.ReadToDescendant("MMLayout") || reader.ReadToNextSibling("MMLayout"))
+                        if (IsOnElement(reader, "MMLayout") || reader.ReadToNextSibling("MMLayout"))
                         {
                             this.MMLayout.ParseXML(reader.ReadOuterXml());
                         }
 
-                        if (reader.ReadToDescendant("peptide") || reader.ReadToNextSibling("peptide"))
+                        if (IsOnElement(reader, "peptide") || reader.ReadToNextSibling("peptide"))
                         {
                             this.Peptide.ParseXML(reader.ReadOuterXml());
                         }
 
-                        if (reader.ReadToDescendant("IonSeries") || reader.ReadToNextSibling("IonSeries"))
+                        if (IsOnElement(reader, "IonSeries") || reader.ReadToNextSibling("IonSeries"))
                         {
                             this.AddIonsSeries(reader.GetAttribute("Ions"));
                         }
                     }
                 }
             }
+        }
+
+        private static bool IsOnElement(XmlReader reader, string name)
+        {
+            return reader.NodeType == XmlNodeType.Element && reader.Name == name;
         }
 
         /// <summary>
