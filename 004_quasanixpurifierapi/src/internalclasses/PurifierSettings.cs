@@ -451,6 +451,7 @@ namespace quasanix.purifier_api.internalclasses
                         // A file found only in the common folder is copied into the per-user
                         // roaming folder. The per-user copy is used only if it now exists.
                         string appdata = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"QuasaNix\Mascot Distiller\Distiller.rst");
+                        Directory.CreateDirectory(Path.GetDirectoryName(appdata));
                         File.Copy(rstFileLocation, appdata);
                         if (File.Exists(appdata))
                         {
