@@ -85,9 +85,14 @@ namespace quasanix.purifier_api.internalclasses
 				ms.Position = 0;
 				using (var zip = new GZipStream(ms, CompressionMode.Decompress))
 				{
-					// A single Read call may return fewer bytes than requested. Any unfilled tail
-					// stays as zero bytes in the decoded text.
-					zip.Read(buffer, 0, buffer.Length);
+					// A single Read call may return fewer bytes than requested, so reading repeats
+					// until the buffer is full or the stream ends.
+					int offset = 0;
+					int read;
+					while (offset < buffer.Length && (read = zip.Read(buffer, offset, buffer.Length - offset)) > 0)
+					{
+						offset += read;
+					}
 				}
 
 				text = Encoding.UTF8.GetString(buffer);
