@@ -94,7 +94,11 @@ namespace quasanix.purifier_api.legacy
                     if (mctConfig_.DistillerData != null && mctConfig_.DistillerData.ProjectManager != null &&
                         mctConfig_.DistillerData.ProjectManager.LoadedSearch != null)
                     {
-                        mod = new ms_modfile(mctConfig_.DistillerData.ProjectManager.LoadedSearch.UmodConfigFile).getModificationByName(name);
+                        ms_modfile umodFile = new ms_modfile(mctConfig_.DistillerData.ProjectManager.LoadedSearch.UmodConfigFile);
+                        mod = umodFile.getModificationByName(name);
+                        if (mod != null)
+                            mod = new ms_modification(mod);
+                        GC.KeepAlive(umodFile);
                     }
                 }
 
