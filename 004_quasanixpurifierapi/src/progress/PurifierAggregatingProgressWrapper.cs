@@ -438,10 +438,11 @@ namespace quasanix.purifier_api.progress
                             {
                                 if (subtaskIDs_[i] == e.ProgressItemId)
                                 {
-                                    // StructPair is a value type, so this sets the flag on a copy;
-                                    // the entry in subtaskDetails_ is not changed.
+                                    // StructPair is a value type, so the flag is set on a copy
+                                    // which is then written back into subtaskDetails_.
                                     var structPair = subtaskDetails_[i].Item2;
                                     structPair.Item2 = true;
+                                    subtaskDetails_[i] = new Pair<string, StructPair<double, bool>>(subtaskDetails_[i].Item1, structPair);
                                     break;
                                 }
                             }
@@ -606,8 +607,8 @@ namespace quasanix.purifier_api.progress
                 // Ignore any exceptions as probably a task thread has been aborted
 
                 PurifierApiEnvironment.LoggingMonitor.LogMessage("Unknown progress task id " + e.ProgressItemId + " (" + (sender as PurifierProgressItem).Name + ")", ms_loggingmonitor.Source_e.MS_LM_USER, ms_loggingmonitor.Level_e.MS_LL_TRACE, 263067);
-                // The failed child's entry is marked finished, but as a value-type copy, so the
-                // stored entry does not change.
+                // The failed child's entry is marked finished; StructPair is a value type, so the
+                // changed copy is written back.
                 PurifierApiEnvironment.LoggingMonitor.LogException(ex, ms_loggingmonitor.Source_e.MS_LM_EXCEPTION_HANDLER, true);
 
                 for (int i = 0; i < subtaskDetails_.Count; i++)
@@ -616,6 +617,7 @@ namespace quasanix.purifier_api.progress
                     {
                         var structPair = subtaskDetails_[i].Item2;
                         structPair.Item2 = true;
+                        subtaskDetails_[i].Item2 = structPair;
                     }
                 }
             }
@@ -642,7 +644,7 @@ namespace quasanix.purifier_api.progress
                 short existingPercentageCompleted;
 
                 // When the name lookup fails the child has been removed, so it is treated as
-                // finished; this write goes to a copy.
+                // finished.
                 if (!Pump.TryGetProgressItemName(e.ProgressItemId, out progressItemName))
                 {
                     progressItemName = String.Empty;
@@ -654,6 +656,7 @@ namespace quasanix.purifier_api.progress
                             {
                                 var structPair = subtaskDetails_[i].Item2;
                                 structPair.Item2 = true;
+                                subtaskDetails_[i].Item2 = structPair;
                             }
                             break;
                         }
