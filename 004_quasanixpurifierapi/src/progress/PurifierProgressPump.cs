@@ -85,6 +85,8 @@ namespace quasanix.purifier_api.progress
 			// Ids start at long.MinValue, so the first items have negative ids.
 			index_ = long.MinValue;
 			indexLock_ = new Object();
+			mProgressItems_ = new Dictionary<long, PurifierProgressItem>();
+			mProgressItemLocks_ = new Dictionary<long, object>();
 		}
 
 		public CancellationTokenSource CreateLinkedCancellationTokenSource(CancellationToken secondaryToken)
@@ -585,21 +587,23 @@ namespace quasanix.purifier_api.progress
 		/// <param name="id"></param>
 		public void RemoveProgressItem(long id)
 		{
-			if (mProgressItems_.ContainsKey(id))
+			PurifierProgressItem progress;
+			object itemLock;
+			// Both entries are taken out under indexLock_, which guards every change to the
+			// dictionaries; it is released before the item's own lock is taken.
+			lock (indexLock_)
 			{
-				lock (mProgressItemLocks_[id])
-				{
-					PurifierProgressItem progress = mProgressItems_[id];
-					// The item is taken out of the dictionary before its handlers are dropped; its
-					// lock object is removed last, outside the lock.
-					mProgressItems_.Remove(id);
-
-					//Dereference event handlers assigned to this item.
-					progress.Dispose();
-
-					PurifierApiExtensionMethods.MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.LOW, ms_loggingmonitor.Source_e.DB, (int)ErrorCodes_e.DB2_REMOVED_PROGRESS_ITEM, ErrorCodes_e.DB2_REMOVED_PROGRESS_ITEM.GetErrorString(id));
-				}
+				if (!mProgressItems_.TryGetValue(id, out progress) || !mProgressItemLocks_.TryGetValue(id, out itemLock))
+					return;
+				mProgressItems_.Remove(id);
 				mProgressItemLocks_.Remove(id);
+			}
+			lock (itemLock)
+			{
+				//Dereference event handlers assigned to this item.
+				progress.Dispose();
+
+				PurifierApiExtensionMethods.MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.LOW, ms_loggingmonitor.Source_e.DB, (int)ErrorCodes_e.DB2_REMOVED_PROGRESS_ITEM, ErrorCodes_e.DB2_REMOVED_PROGRESS_ITEM.GetErrorString(id));
 			}
 		}
 
