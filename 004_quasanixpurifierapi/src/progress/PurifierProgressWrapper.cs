@@ -139,7 +139,7 @@ namespace quasanix.purifier_api.progress
                     {
                         CancelledMessage = message;
                     }
-                    else if (message.ToLower().Contains(PurifierRes.IDS_CANCEL.ToLower()))
+                    else if (message != null && message.ToLower().Contains(PurifierRes.IDS_CANCEL.ToLower()))
                     {
                         CancelledMessage = message;
                     }
@@ -367,8 +367,7 @@ namespace quasanix.purifier_api.progress
         }
 
         /// <summary>
-        /// The finishing steps always use the default pump, not Pump, so an item created on a
-        /// custom pump is not completed here.
+        /// The finishing steps use Pump, so the item is completed on the pump it was created on.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -380,15 +379,15 @@ namespace quasanix.purifier_api.progress
                     // see a final state rather than just a vanished item.
                     if (disposeOfTask_)
                     {
-                        if (PurifierProgressPump.GetDefaultProgressPump().IsProgressIdValid(ProgressID))
+                        if (Pump.IsProgressIdValid(ProgressID))
                         {
                             int? currSubTask = GetProgressItemCurrentSubTask();
 
-                            PurifierProgressPump.GetDefaultProgressPump().UpdateProgress(ProgressID,
+                            Pump.UpdateProgress(ProgressID,
                                 (currSubTask.HasValue ? currSubTask.Value : 1), 100, 100, false, "", ProgressStatus.Finished);
 
-                            PurifierProgressPump.GetDefaultProgressPump().CompleteTask(ProgressID);
-                            PurifierProgressPump.GetDefaultProgressPump().RemoveProgressItem(ProgressID);
+                            Pump.CompleteTask(ProgressID);
+                            Pump.RemoveProgressItem(ProgressID);
                         }
                     }
                 }
