@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using quasanix.purifier_api.Sequence;
 using System.Text;
+using System.Globalization;
 using System.ComponentModel;
 using PurifierApiExtensionMethods;
 using System.Linq;
@@ -171,7 +172,7 @@ namespace quasanix.purifier_api.sequencetags
                 {
                     builder.Append(ErrorTag ? "etag(" : "tag(");
                 }
-                builder.AppendFormat("{0:F3},", StartMass);
+                builder.AppendFormat(CultureInfo.InvariantCulture, "{0:F3},", StartMass);
             }
             foreach (PurifierSequence seq in sequences_)
             {
@@ -179,7 +180,7 @@ namespace quasanix.purifier_api.sequencetags
             }
             if (!sequenceOnly)
             {
-                builder.AppendFormat(",{0:F3}", EndMass);
+                builder.AppendFormat(CultureInfo.InvariantCulture, ",{0:F3}", EndMass);
                 if (!mgfTag)
                 {
                     builder.Append(")");
@@ -198,10 +199,12 @@ namespace quasanix.purifier_api.sequencetags
             // Unlike SequenceTag, the masses here are converted with the fragment charge before
             // they are written.
             builder.AppendFormat(
+                CultureInfo.InvariantCulture,
                 "{0:F3},",
                 CalcMass.Convert2Charge(StartMass, this.FragmentCharge, sign));
             builder.Append(Tag(true, true));
             builder.AppendFormat(
+                CultureInfo.InvariantCulture,
                 ",{0:F3}",
                 CalcMass.Convert2Charge(EndMass, this.FragmentCharge, sign));
             return builder.ToString();
