@@ -75,6 +75,24 @@ namespace PurifierApi.Tests
         }
 
         [Test]
+        public void TagsSavedWithoutIndentingReadBackAll()
+        {
+            var tags = new ms_sequencetags();
+            tags.AddSequenceTag(makeTag(3, 785.842621));
+            tags.AddSequenceTag(makeTag(9, 1020.0000001));
+            tags.AddSequenceTag(makeTag(12, 640.5));
+
+            // The document's own text, with no whitespace between the elements.
+            var reread = new ms_sequencetags();
+            reread.ParseXML(tags.ToXML().OuterXml);
+
+            CollectionAssert.AreEqual(new[] { 3, 9, 12 }, reread.Select(t => t.PeakListID).ToArray());
+            var second = reread.First(t => t.PeakListID == 9);
+            CollectionAssert.AreEqual(new[] { 175.118952, 288.2030161 }, second.Left.Select(p => p.MoverZ).ToArray());
+            Assert.AreEqual(1022.48631, second.Right.Single().MoverZ);
+        }
+
+        [Test]
         public void DeletedTagsAreNotSaved()
         {
             var tags = new ms_sequencetags();

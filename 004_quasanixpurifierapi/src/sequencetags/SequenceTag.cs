@@ -237,9 +237,9 @@ namespace quasanix.purifier_api.sequencetags
                         PrecursorMass = reader.GetAttribute("PrecursorMass").ToDouble();
 
                         // ReadOuterXml leaves the reader past the element, so the next PeakList is
-                        // found either by a forward search or among the siblings. If a type
-                        // appears again, the later list wins.
-                        while (reader.ReadToFollowing("PeakList") || reader.ReadToNextSibling("PeakList"))
+                        // either where the reader stopped, or found by a forward search or among
+                        // the siblings. If a type appears again, the later list wins.
+                        while ((reader.NodeType == XmlNodeType.Element && reader.Name == "PeakList") || reader.ReadToFollowing("PeakList") || reader.ReadToNextSibling("PeakList"))
                         {
                             ms_sequencetag_peaklist peakList = new ms_sequencetag_peaklist();
                             peakList.ParseXML(reader.ReadOuterXml());
@@ -363,9 +363,10 @@ namespace quasanix.purifier_api.sequencetags
         {
             if (reader != null)
             {
-                // Each tag element is read whole, which moves the reader past it; the three
-                // searches then locate the next tag element from wherever the reader stopped.
-                while (reader.ReadToFollowing("SequenceTag") || reader.ReadToNextSibling("SequenceTag") || reader.ReadToDescendant("SequenceTag"))
+                // Each tag element is read whole, which moves the reader past it; the reader may
+                // already sit on the next tag element, else the three searches locate it from
+                // wherever the reader stopped.
+                while ((reader.NodeType == XmlNodeType.Element && reader.Name == "SequenceTag") || reader.ReadToFollowing("SequenceTag") || reader.ReadToNextSibling("SequenceTag") || reader.ReadToDescendant("SequenceTag"))
                 {
                     ms_sequencetag tag = new ms_sequencetag();
                     tag.ParseXML(reader.ReadOuterXml());
