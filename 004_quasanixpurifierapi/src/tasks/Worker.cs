@@ -140,16 +140,19 @@ namespace quasanix.purifier_api.tasks
         {
             get
             {
-                if (jobs_.Count == 0)
-                    return false;
-                foreach (WorkerJob job in jobs_)
+                lock (jobsLock_)
                 {
-                    // Entries stay in the queue until do_OnChanged dequeues them, so completed or
-                    // cancelled ones are still seen here and have to be ignored.
-                    if (!job.Worker.IsCompleted && !job.Worker.CancellationPending)
-                        return true;
+                    if (jobs_.Count == 0)
+                        return false;
+                    foreach (WorkerJob job in jobs_)
+                    {
+                        // Entries stay in the queue until do_OnChanged dequeues them, so completed or
+                        // cancelled ones are still seen here and have to be ignored.
+                        if (!job.Worker.IsCompleted && !job.Worker.CancellationPending)
+                            return true;
+                    }
+                    return false;
                 }
-                return false;
             }
         }
 
