@@ -331,14 +331,20 @@ namespace quasanix.purifier_api.web
                 UrlHelper.GetHTTPHelper(UrlHelper.BuildUri(MascotServer.URL).Uri, sessionId, MascotServer), sessionId
             );
 
-            // Settings, errors and the login result are updated only when the new ID passes the
-            // server check; otherwise the new session stays but the earlier settings remain.
+            // Settings for the new ID are used for the server check; errors and the login result
+            // are updated only when it passes, otherwise the new session stays but the earlier
+            // settings are restored.
+            ms_connection_settings previousSettings = connectionSettings_;
+            connectionSettings_ = getConnectionSettings();
+            connectionSettings_.setSessionID(sessionId);
             if (IsSessionValid)
             {
-                connectionSettings_ = getConnectionSettings();
-                connectionSettings_.setSessionID(sessionId);
                 ClearErrors();
                 LastLoginResultCode = ms_http_client.LoginResultCode.LOGIN_OK;
+            }
+            else
+            {
+                connectionSettings_ = previousSettings;
             }
         }
 
