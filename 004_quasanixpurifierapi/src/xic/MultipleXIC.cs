@@ -178,8 +178,8 @@ namespace quasanix.purifier_api.xic
 					try
 					{
 						// Scans are appended in whatever order they finish, so the sorts below are
-						// what put the lists in order. If the task is cancelled, the lists are
-						// left partial and then sorted.
+						// what put the lists in order. If the task is cancelled, the partial lists
+						// are dropped from the cache and an error is recorded.
 						System.Threading.Tasks.Parallel.For(1, scanCol.Count + 1, pOption, (i) =>
 						{
 							PurifierProgressPump.GetDefaultProgressPump().CancellationToken.ThrowIfCancellationRequested();
@@ -203,6 +203,11 @@ namespace quasanix.purifier_api.xic
 					}
 					catch (OperationCanceledException)
 					{
+						dsRtScans_.Remove(dataSourceID);
+						dsAllRt_.Remove(dataSourceID);
+						rtScans_ = new List<Tuple<int, double>>();
+						allRt_ = new List<double>();
+						throw;
 					}
 				}
 				else
@@ -316,7 +321,7 @@ namespace quasanix.purifier_api.xic
 			int idx = allRt_.BinarySearch(rtStart);
 
 			// If the index is negative, it represents the 'bitwise complement' of the next larger element in the array.
-			// So we need to '~' it and then add 1 to get the actual index of the next-larger element. If there's only one
+			// So we need to '~' it to get the actual index of the next-larger element. If there's only one
 			// element in the list, e.g. scan 1 in full type, then this next one will be beyond the end of the list, hence
 			// we check for that and set it back to the list end if it is out of range.
 			if (idx < 0)
@@ -330,8 +335,7 @@ namespace quasanix.purifier_api.xic
 					// When the found neighbour is not above rtStart, two steps ahead are taken.
 					if (allRt_[complIdx] >= rtStart)
 					{
-						if (complIdx + 1 < allRt_.Count)
-							return allRt_[complIdx + 1];
+						return allRt_[complIdx];
 					}
 					else if (complIdx + 2 < allRt_.Count)
 					{
