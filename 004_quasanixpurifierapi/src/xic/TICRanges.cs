@@ -85,10 +85,10 @@ namespace quasanix.purifier_api.xic
                         int scanIndex = (int) (scan as IScan5).Id;
                         double rt = scan[mdroUnits_e.mdroUnitsSeconds];
 
-                        // A scan extends the last range only when its id equals that range's end,
-                        // so a new range starts for each id that differs from the previous one.
-                        // For example, ids 5,5,6 give 5-5 and 6-6.
-                        if (panoramaRanges.Count > 0 && panoramaRanges.Last().Item2 == scanIndex)
+                        // A scan extends the last range when its id equals that range's end or the
+                        // next id, so a new range starts at each gap in the ids.
+                        // For example, ids 5,5,6,8 give 5-6 and 8-8.
+                        if (panoramaRanges.Count > 0 && (panoramaRanges.Last().Item2 == scanIndex || panoramaRanges.Last().Item2 + 1 == scanIndex))
                         // These neglect peaklists with discontinuous ranges, as masses can cross sample conditions.  
                         {
                             panoramaRanges.Last().Item2 = scanIndex;
