@@ -453,6 +453,7 @@ using quasanix.purifier.gui.Trees;
           // -1 means no single scan was found yet. Summed-scan nodes and spectrum sources are
           // processed at once as a range and leave this at -1.
           int peakListScanNo = -1;
+          bool rangeProcessed = false;
 
           // Order of lookup: the menu item's command parameter, then the first selected node of a
           // scan tree, then the focused node. A source with exactly one scan is the last fallback.
@@ -479,6 +480,7 @@ using quasanix.purifier.gui.Trees;
                 int end = ((sender as MenuItem).CommandParameter as SourceTreeSummedScanNode).SummedScan.End;
 
                 this.PeakListsManager.DoPeakDetectionPurifierApi(start, end, null, true);
+                rangeProcessed = true;
               }
             }
             else if ((sender as MenuItem).CommandParameter is ISpectrumSource)
@@ -488,6 +490,7 @@ using quasanix.purifier.gui.Trees;
               int end = selectedSpectrum.MaxScanNumber;
 
               this.PeakListsManager.DoPeakDetectionPurifierApi(start, end, null, true);
+              rangeProcessed = true;
             }
           }
           else if (ActiveTree != null)
@@ -516,6 +519,7 @@ using quasanix.purifier.gui.Trees;
                   int end = ((selection[0] as SourceTreeSummedScanNode).SummedScan.End);
 
                   this.PeakListsManager.DoPeakDetectionPurifierApi(start, end, null, true);
+                  rangeProcessed = true;
 
                 }
               }
@@ -539,13 +543,14 @@ using quasanix.purifier.gui.Trees;
                   int end = ((ActiveTree.FocusedTreeNode as SourceTreeSummedScanNode).SummedScan.End);
 
                   this.PeakListsManager.DoPeakDetectionPurifierApi(start, end, null, true);
+                  rangeProcessed = true;
                 }
               }
             }
           }
           // A source holding a single scan is processed even when nothing in the trees points at a
           // scan.
-          if (peakListScanNo == -1 && ActiveProjectDocument != null && ActiveProjectDocument.SelectedSource.ScanCount == 1)
+          if (peakListScanNo == -1 && !rangeProcessed && ActiveProjectDocument != null && ActiveProjectDocument.SelectedSource != null && ActiveProjectDocument.SelectedSource.ScanCount == 1)
           {
             peakListScanNo = ActiveProjectDocument.SelectedSource.First().MdroScanId;
           }
