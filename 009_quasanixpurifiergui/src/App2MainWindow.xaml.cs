@@ -169,7 +169,8 @@ namespace quasanix.purifier.gui
                     // before RSTPreferences is swapped, since afterwards DefaultPreferences
                     // already returns the new object and the comparison could no longer be made.
                     var loggingWasPointToDefault = false;
-                    if (LoggingPreferences == DefaultPreferences.LoggingPrefs)
+                    if (LoggingPreferences == DefaultPreferences.LoggingPrefs ||
+                        LoggingPreferences == defaultLoggingPreferences_)
                         loggingWasPointToDefault = true;
 
                     PurifierApiEnvironment.RSTPreferences = value;
@@ -181,7 +182,7 @@ namespace quasanix.purifier.gui
                     // Logging is moved onto the new defaults only when it was following the old
                     // ones; logging preferences the user set separately are left alone.
                     if (loggingWasPointToDefault)
-                        LoggingPreferences = new ExtendedLoggingPreferences(DefaultPreferences.LoggingPrefs,
+                        LoggingPreferences = defaultLoggingPreferences_ = new ExtendedLoggingPreferences(DefaultPreferences.LoggingPrefs,
                             DefaultPreferences);
                 }
             }
@@ -296,7 +297,7 @@ namespace quasanix.purifier.gui
                 if (loggingPreferences_ == null)
                 {
                     if (DefaultPreferences != null)
-                        LoggingPreferences = new ExtendedLoggingPreferences(DefaultPreferences.LoggingPrefs,
+                        LoggingPreferences = defaultLoggingPreferences_ = new ExtendedLoggingPreferences(DefaultPreferences.LoggingPrefs,
                             DefaultPreferences);
                     else LoggingPreferences = new LoggingPreferences();
                 }
@@ -330,6 +331,7 @@ namespace quasanix.purifier.gui
         }
 
         private LoggingPreferences loggingPreferences_;
+        private LoggingPreferences defaultLoggingPreferences_;
         private WaitAndTaskTimer timer_;
 
         private Search selectedSearch_;
