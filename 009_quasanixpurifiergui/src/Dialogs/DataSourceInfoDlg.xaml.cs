@@ -69,7 +69,7 @@ namespace quasanix.purifier.gui.Dialogs
             }
 
             // Starts on the source that is currently selected in the document.
-            if (RawFilesCollection.Count > 0)
+            if (RawFilesCollection.Count == 0 || document_.SelectedSource != null)
                 SelectedSource = document_.SelectedSource;
             else
                 SelectedSource = RawFilesCollection[0];
