@@ -198,7 +198,7 @@ namespace quasanix.purifier.gui.Dialogs
             PeptideNTermMods.Clear();
             pepNTermMods.CopyTo(PeptideNTermMods);
             // A saved title on the digest wins over the list's own default; if that title matches
-            // no entry the selection becomes null.
+            // no entry the list's default is selected.
             SelectedPeptideNTermMod = getDefault(PeptideNTermMods, default_, Digest.Protein.PepNTerm);
 
             Tuple<String, PurifierModification> default0_;
@@ -225,12 +225,12 @@ namespace quasanix.purifier.gui.Dialogs
 
       /// <summary>
       /// Blank defaultModName returns defaultDefault. Otherwise returns the first entry whose
-      /// Title, ListTitle or DisplayTitle equals the name, or null. Entries with a null Item2 never
+      /// Title, ListTitle or DisplayTitle equals the name, or defaultDefault. Entries with a null Item2 never
       /// match here.
       /// </summary>
       Tuple<String, PurifierModification> getDefault(IEnumerable<Tuple<String,PurifierModification>> source, Tuple<String, PurifierModification> defaultDefault, String defaultModName)
       {
-         return defaultModName.IsNullOrWhiteSpace() ? defaultDefault :  source.Where(m => m.Item2 != null && (m.Item2.Title == defaultModName || m.Item2.ListTitle == defaultModName || m.Item2.DisplayTitle == defaultModName)).FirstOrDefault();
+         return defaultModName.IsNullOrWhiteSpace() ? defaultDefault :  (source.Where(m => m.Item2 != null && (m.Item2.Title == defaultModName || m.Item2.ListTitle == defaultModName || m.Item2.DisplayTitle == defaultModName)).FirstOrDefault() ?? defaultDefault);
       }
 
       public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
@@ -255,7 +255,7 @@ namespace quasanix.purifier.gui.Dialogs
          {
             sequenceEditor_.UpdateDigest();
             // An entry whose Item2 is null stores an empty string. These lines need all four
-            // selections to be non-null, so a saved title that matched nothing throws and the page
+            // selections to be non-null; a null selection throws and the page
             // change is cancelled.
             Digest.Protein.NTerm = SelectedProteinNTermMod.Item2 != null ? SelectedProteinNTermMod.Item2.Title : String.Empty;
             Digest.Protein.CTerm = SelectedProteinCTermMod.Item2 != null ? SelectedProteinCTermMod.Item2.Title : String.Empty;

@@ -214,8 +214,8 @@ namespace quasanix.purifier.gui.Dialogs
         }
         /// <summary>
         /// Returns defaultDefault when no modification is named. Otherwise it returns the first
-        /// entry whose Title, ListTitle or DisplayTitle equals the name, or null when nothing
-        /// matches. In that case the fallback default is not used.
+        /// entry whose Title, ListTitle or DisplayTitle equals the name, or defaultDefault when
+        /// nothing matches.
         /// </summary>
         Tuple<string, PurifierModification> getDefault(IEnumerable<Tuple<string, PurifierModification>> source, Tuple<string, PurifierModification> defaultDefault, string defaultModName)
         {
@@ -228,7 +228,7 @@ namespace quasanix.purifier.gui.Dialogs
                 // Entries with a null Item2 are skipped here, so they can only be chosen through
                 // defaultDefault.
                 return source.Where(m => m.Item2 != null &&
-                        (m.Item2.Title == defaultModName || m.Item2.ListTitle == defaultModName || m.Item2.DisplayTitle == defaultModName)).FirstOrDefault();
+                        (m.Item2.Title == defaultModName || m.Item2.ListTitle == defaultModName || m.Item2.DisplayTitle == defaultModName)).FirstOrDefault() ?? defaultDefault;
             }
         }
         public event PropertyChangedEventHandler PropertyChanged;
