@@ -342,6 +342,7 @@ namespace quasanix.purifier.gui.Dialogs
                                 //Update Tabs and UI
                                 mascotPanel_.Servers = Preferences.MascotServers;
                                 blastPanel_.Servers = Preferences.BlastPrefs;
+                                msblastPanel_.Servers = Preferences.MSBlastPrefs;
                                 raisePropertyChanged("DlgTitle");
                               
 
