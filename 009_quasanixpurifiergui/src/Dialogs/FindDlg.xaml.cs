@@ -49,9 +49,9 @@ namespace quasanix.purifier.gui.Dialogs
         {
             InitializeComponent();
 
-            // The box opens with this text already filled in; the user's text replaces it through
+            // The box opens empty; the user's text replaces it through
             // the two-way binding.
-            SearchString = "Checking my property is visible";
+            SearchString = string.Empty;
             HelpProvider.SetHelpString(this, "Documents/Reference/Menus/Edit_menu.htm");
         }
 
