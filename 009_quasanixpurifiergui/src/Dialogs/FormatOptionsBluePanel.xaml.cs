@@ -890,9 +890,9 @@ namespace quasanix.purifier.gui.Dialogs
             else
             {
                 // The wizard always offers target FDR, and selects it if the settings carry any
-                // TargetFDR.
+                // TargetFDR and Percolator is off.
                 IsTargetFDRAvailable = true;
-                if(settings.TargetFDR != null)
+                if(settings.TargetFDR != null && !IsUsePercolator)
                 {
                     IsSetTargetFDR = true;
                 }
