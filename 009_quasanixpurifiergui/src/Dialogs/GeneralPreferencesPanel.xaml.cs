@@ -209,7 +209,7 @@ namespace quasanix.purifier.gui.Dialogs
             get { return selectedThreads_; }
             set
             {
-                if (selectedThreads_ != value)
+                if (value != null && selectedThreads_ != value)
                 {
                     selectedThreads_ = value;
                     MaxThread = value.Value;
