@@ -116,6 +116,7 @@ namespace quasanix.purifier.gui.Dialogs
           raisePropertyChanged("IsAuto");
           raisePropertyChanged("IsUseFunction");
           raisePropertyChanged("Scans");
+          raisePropertyChanged("Masses");
         }
       }
     }
