@@ -238,6 +238,15 @@ namespace quasanix.purifier.gui.Dialogs
                     }
                 }
 
+                if (!changed)
+                {
+                    MSBlastServer myDefault = Servers.DefaultServer;
+                    MSBlastServer orgDefault = originalPreferences_.DefaultServer;
+
+                    changed = (myDefault == null) != (orgDefault == null) ||
+                              (myDefault != null && myDefault.Server != orgDefault.Server);
+                }
+
                 this.FindParentWindow().LogMessage(String.Format("MSBLAST preferences changed? {0}", changed), msparser.ms_loggingmonitor.Level_e.FullDebug);
 
                 return changed;
