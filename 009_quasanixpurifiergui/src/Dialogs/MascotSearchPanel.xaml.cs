@@ -568,6 +568,7 @@ namespace quasanix.purifier.gui.Dialogs
                     MissedCleavages.Clear();
                     Instruments.Clear();
                     QuantitationMethods.Clear();
+                    CrosslinkingMethods.Clear();
                     AvailableFragmentToleranceUnits.Clear();
                     AvailablePeptideToleranceUnits.Clear();
 
@@ -635,8 +636,8 @@ namespace quasanix.purifier.gui.Dialogs
                         {
                             for (int i = 0; i < xlinkDat.getNumberOfMethods(); i++)
                             {
-                                // CrosslinkingMethods is never cleared above, so a second
-                                // initialisation appends the methods again.
+                                // CrosslinkingMethods is cleared above, so a second
+                                // initialisation does not append the methods again.
                                 CrosslinkingMethods.Add(xlinkDat.getMethodByNumber(i).getName());
                             }
                             Crosslinking = prefs.MascotSearchPrefs.SearchOptions.Crosslinking.IsNullOrWhiteSpace() && CrosslinkingMethods.Count > 0 ? CrosslinkingMethods[0] : prefs.MascotSearchPrefs.SearchOptions.Crosslinking;
@@ -670,8 +671,7 @@ namespace quasanix.purifier.gui.Dialogs
                     foreach (TOLERANCE t in Preferences.DefaultMascotServer.GetPeptideToleranceUnits())
                         AvailablePeptideToleranceUnits.Add(new Tuple<TOLERANCE, string>(t, t.ToDisplayString()));
                     // FirstOrDefault leaves the units null when the saved unit is not offered by
-                    // the server; ApplyChanges dereferences these units, so it needs a selection
-                    // by then.
+                    // the server; ApplyChanges then keeps the saved unit.
                     PeptideToleranceUnits = AvailablePeptideToleranceUnits.Where(u => u.Item1 == prefs.MascotSearchPrefs.SearchOptions.PeptideTolerance.GetToleranceUnits()).FirstOrDefault();
 
                     C13 = prefs.MascotSearchPrefs.SearchOptions.PepIsotopeError;
@@ -683,8 +683,9 @@ namespace quasanix.purifier.gui.Dialogs
 
                     // The validation handler is attached only after every value has been loaded,
                     // so values read from the preferences are not validated here. Each call to
-                    // MsInitialise adds the handler again, so calling it more than once makes each
-                    // change validate (and report) once per subscription.
+                    // MsInitialise removes the handler before adding it, so each change is
+                    // validated (and reported) once.
+                    this.PropertyChanged -= new PropertyChangedEventHandler(mascotSearchPanel_PropertyChanged);
                     this.PropertyChanged += new PropertyChangedEventHandler(mascotSearchPanel_PropertyChanged);
 
                     // An empty property name tells WPF that every property changed, refreshing all
@@ -799,12 +800,12 @@ namespace quasanix.purifier.gui.Dialogs
             // the preferences.
             Tolerance pepTolerance = new Tolerance();
             pepTolerance.Value = PeptideTolerance;
-            pepTolerance.SetToleranceUnits(PeptideToleranceUnits.Item1);
+            pepTolerance.SetToleranceUnits(PeptideToleranceUnits != null ? PeptideToleranceUnits.Item1 : prefs.MascotSearchPrefs.SearchOptions.PeptideTolerance.GetToleranceUnits());
             prefs.MascotSearchPrefs.SearchOptions.PeptideTolerance = pepTolerance;
             prefs.MascotSearchPrefs.SearchOptions.PepIsotopeError = C13;
             Tolerance fragTolerance = new Tolerance();
             fragTolerance.Value = FragmentTolerance;
-            fragTolerance.SetToleranceUnits(FragmentToleranceUnits.Item1);
+            fragTolerance.SetToleranceUnits(FragmentToleranceUnits != null ? FragmentToleranceUnits.Item1 : prefs.MascotSearchPrefs.SearchOptions.FragmentTolerance.GetToleranceUnits());
             prefs.MascotSearchPrefs.SearchOptions.FragmentTolerance = fragTolerance;
 
             prefs.MascotSearchPrefs.SearchOptions.SetSelectedModifications(Mods, ITMods);
