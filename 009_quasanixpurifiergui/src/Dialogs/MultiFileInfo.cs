@@ -403,12 +403,10 @@ namespace quasanix.purifier.gui.Dialogs
 
         public int GetHashCode(MultiFileInfo obj)
         {
-            // Builds one string from all the listed fields and hashes that string. Example:
-            // "Rover,a.rov,True,C:\d,C:\d\a.raw,S1,1".
-            StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("{0},{1},{2},{3},{4},{5},{6}", obj.DataFormat.FileFormat, obj.FileName, obj.IsProject, obj.Path, obj.RawFilePath, obj.SampleName, obj.SampleNumber);
-
-            return sb.ToString().GetHashCode();
+            // Equals matches Rover pairs on file location and any other pair on raw path and
+            // sample number. No field is shared by every matching pair, so every item gets the
+            // same hash and Equals decides.
+            return 0;
         }
         #endregion
     }
