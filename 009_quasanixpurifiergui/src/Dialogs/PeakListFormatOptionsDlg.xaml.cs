@@ -503,12 +503,13 @@ namespace quasanix.purifier.gui.Dialogs
                 IsUserParameters = prefs.MGFUserParams;
                 IsOutputInstrument = prefs.OutputInstrument;
 
-                // This requires mascotServer to be non-null. If it is null, the exception goes to
-                // the outer catch, and every field after this point keeps its old value.
-                if (mascotServer.ConfigFiles != null && mascotServer.ConfigFiles.TaxonomyFile != null)
+                // The instrument list is filled only when a server with configuration files is
+                // present.
+                InstrumentNames.Clear();
+                if (mascotServer != null && mascotServer.ConfigFiles != null && mascotServer.ConfigFiles.TaxonomyFile != null)
                 {
-                    // The loop only appends names and never clears them. Each call to MsInitialise
-                    // therefore adds the server's instrument names again, giving duplicates.
+                    // The list is cleared above, so each call to MsInitialise shows the server's
+                    // instrument names once.
                     for (int i = 0; i < mascotServer.ConfigFiles.FragRulesFile.getNumberOfInstruments(); i++)
                         InstrumentNames.Add(mascotServer.ConfigFiles.FragRulesFile.getInstrumentName(i));
 
@@ -523,9 +524,10 @@ namespace quasanix.purifier.gui.Dialogs
                 {
                     mdroapi.IScanExtInfo siscanextinfo = new mdroapi.ScanExtInfo();
                     
-                    // As with the instrument names, these entries are appended on every call and
-                    // never cleared. Each entry pairs the enum value with the display text that
+                    // As with the instrument names, the list is cleared and refilled on every
+                    // call. Each entry pairs the enum value with the display text that
                     // scanExtInfo returns for it. The combo box shows that text through Item2.
+                    OutputInstrumentDissTypes.Clear();
                     OutputInstrumentDissTypes.Add(createDissociationTuple(mdroapi.mdroMSCVDissociationTypes_e.mdroCollisionInducedDissociation, siscanextinfo));
                     OutputInstrumentDissTypes.Add(createDissociationTuple(mdroapi.mdroMSCVDissociationTypes_e.mdroBeamTypeCID, siscanextinfo));
                     OutputInstrumentDissTypes.Add(createDissociationTuple(mdroapi.mdroMSCVDissociationTypes_e.mdroElectronCaptureDissociation, siscanextinfo));
