@@ -378,9 +378,10 @@ namespace quasanix.purifier.gui.Dialogs
                   }
                   else
                   {
-                     // An invalid file still reaches refreshPreferences below, because newPrefs is
-                     // not null.
+                     // An invalid file is not passed on to refreshPreferences below, because
+                     // newPrefs is cleared.
                      ParentWindow.ReportError(newPrefs.GetLastErrorString());
+                     newPrefs = null;
                   }
                }
             }
@@ -739,8 +740,8 @@ namespace quasanix.purifier.gui.Dialogs
       protected virtual void Dispose(bool disposing)
       {
          // Only default mode owns workingPreferences_. In project mode it is the project's
-         // settings object and must stay alive.
-         if (disposing && IsDefaultPreferences)
+         // settings object and must stay alive, as it must when it became the application defaults.
+         if (disposing && IsDefaultPreferences && !ReferenceEquals(workingPreferences_, PurifierGUISettings.PurifierApplication.DefaultPreferences))
          {
             workingPreferences_?.Dispose();
          }
