@@ -283,7 +283,7 @@ namespace quasanix.purifier.gui.Dialogs
                                 // The setter named by the node receives one argument. When the
                                 // edited value's type differs from that parameter, it is converted
                                 // here so Invoke does not throw on a type mismatch.
-                                if (sourceobject.GetType().GetMethod(setvalue).GetParameters()[0].ParameterType != instancevalue.GetType())
+                                if (instancevalue == null || sourceobject.GetType().GetMethod(setvalue).GetParameters()[0].ParameterType != instancevalue.GetType())
                                 {
                                     Type paraType = sourceobject.GetType().GetMethod(setvalue).GetParameters()[0].ParameterType;
                                     if (paraType == typeof(string))
@@ -294,13 +294,13 @@ namespace quasanix.purifier.gui.Dialogs
                                     }
                                     else if (paraType == typeof(int))
                                     {
-                                        if (instancevalue.GetType() == typeof(double))
+                                        if (instancevalue is double)
                                         {
                                             // The cast truncates toward zero, so 2.9 becomes 2 and
                                             // -2.9 becomes -2.
                                             instancevalue = (int)((double)instancevalue);
                                         }
-                                        else if (instancevalue.GetType() == typeof(string))
+                                        else if (instancevalue is string)
                                         {
                                             // Text that does not parse as an int falls back to 0.
                                             instancevalue = (instancevalue.ToString()).ToInt(0);
