@@ -294,6 +294,7 @@ namespace quasanix.purifier.gui.Dialogs {
             set {
                 if (Search != value) {
                     search_ = value;
+                    quantMethod_ = null;
                     quantRangePanel_.Search = Search;
                     setQuantitationOptions();
                     // Snapshot taken right after setQuantitationOptions has built quantMethod_
@@ -521,7 +522,7 @@ namespace quasanix.purifier.gui.Dialogs {
             // Only PValue and Sigma carry a numeric value (see
             // PeptideThresholdTypeValueConverter); they must be at least 1E-18, so 0 is refused
             // while 1E-18 passes.
-            if (PeptideThresholdType.Item1 == PeptideThresholdType_e.PValue || PeptideThresholdType.Item1 == PeptideThresholdType_e.Sigma) {
+            if (PeptideThresholdType != null && (PeptideThresholdType.Item1 == PeptideThresholdType_e.PValue || PeptideThresholdType.Item1 == PeptideThresholdType_e.Sigma)) {
                 if (isValid && PeptideThresholdValue < 1E-18) { // must be greater than zero
                     thresholdValueTB_.Focus();
                     GUIUtils.DisplayWarningMessage(string.Format(ErrorMessagesGUI.ERR_VALUE_OUTSIDE_THRESHOLD, ">=", 1E-18), true);
@@ -589,7 +590,9 @@ namespace quasanix.purifier.gui.Dialogs {
                 // survives toggling the checkbox.
                 quantMethod_.getQuality().setIsolatedPrecursorThreshold(FractionThresholdValue.ToString());
 
-                quantMethod_.getQuality().setPepThresholdType(PeptideThresholdType.Item1.ToQualityMethodString());
+                if (PeptideThresholdType != null) {
+                    quantMethod_.getQuality().setPepThresholdType(PeptideThresholdType.Item1.ToQualityMethodString());
+                }
                 quantMethod_.getQuality().setPepThresholdValue(PeptideThresholdValue.ToString());
 
                 quantMethod_.getQuality().setTotalIntensity(IsIntensityThreshold);
