@@ -146,6 +146,9 @@ namespace quasanix.purifier.gui.Dialogs
         }
 
         List<RowColumnSelected> radioButtonStatuses_ = new List<RowColumnSelected>();
+
+        // Prefix that keeps this control's radio button groups apart from those of other grids.
+        private readonly string groupPrefix_ = System.Guid.NewGuid().ToString("N");
                                 
         /// <summary>
         /// The row names go straight into the field so that the grid is built only once, by the
@@ -233,10 +236,10 @@ namespace quasanix.purifier.gui.Dialogs
                     RowColumnSelected rs = new RowColumnSelected() { Row = i, Column = j, Selected = false};
                     radioButtonStatuses_.Add(rs);
 
-                    // Only buttons sharing a group name exclude each other. With Column grouping,
-                    // cell (2,3) joins "Group3"; with Row grouping, it joins "Group2"; with Table
-                    // grouping, every cell shares "Group".
-                    string groupName = (Grouping == GroupingType_e.Column ? "Group" + j.ToString() :
+                    // Only buttons sharing a group name exclude each other. After this control's
+                    // prefix, with Column grouping, cell (2,3) joins "Group3"; with Row grouping, it
+                    // joins "Group2"; with Table grouping, every cell shares "Group".
+                    string groupName = groupPrefix_ + (Grouping == GroupingType_e.Column ? "Group" + j.ToString() :
                                         (Grouping == GroupingType_e.Row ? "Group" + i.ToString() : "Group"));
 
                     RadioButton radioButton = new RadioButton() { GroupName = groupName, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(2) };
