@@ -178,8 +178,8 @@ namespace quasanix.purifier.gui.Dialogs
         public string Custom { get { return Purifier.TXT_CUSTOM; } }
 
         /// <summary>
-        /// Builds a copy of the current method whose components follow the list order. File indices
-        /// are 1-based, so the top row becomes file 1. Ratios and other settings come from
+        /// Builds a copy of the current method whose components follow the list order. Each row keeps
+        /// the 1-based file index of the file shown beside it. Ratios and other settings come from
         /// selectedQuantMethod_, which must already be set by msInitialise.
         /// </summary>
         internal ms_quant_method UpdatedQuantMethod
@@ -194,7 +194,7 @@ namespace quasanix.purifier.gui.Dialogs
                 {
                     var component = new ms_quant_component();
 
-                    component.setFileIndex(i);
+                    component.setFileIndex((int)(lbFiles_.Items[i - 1] as ListBoxItem).Tag);
                     component.setName((lbComponents_.Items[i - 1] as ListBoxItem).Content.ToString());
                     newQm.appendComponent(component);
                 }
@@ -362,7 +362,7 @@ namespace quasanix.purifier.gui.Dialogs
                 var component = qmToUse.GetComponents().Where(c => c.getFileIndex() == i).FirstOrDefault();
                 if (component != null)
                 {
-                    this.lbFiles_.Items.Add(new ListBoxItem() { Content = fileName, ToolTip = s.Path });
+                    this.lbFiles_.Items.Add(new ListBoxItem() { Content = fileName, ToolTip = s.Path, Tag = i });
                     this.lbComponents_.Items.Add(new ListBoxItem() { Content = component.getName(), ToolTip = component.getName() });
                 }
             }
@@ -481,6 +481,12 @@ namespace quasanix.purifier.gui.Dialogs
                                 // example C1, C2, C3 for three sources.
                                 component.setName(string.Format("C{0}", i));
                                 qm.appendComponent(component);
+                            }
+
+                            // A single source has no second component, so no default ratio is made.
+                            if (qm.getNumberOfComponents() < 2)
+                            {
+                                break;
                             }
 
                             ms_quant_ratio ratio = new ms_quant_ratio();
