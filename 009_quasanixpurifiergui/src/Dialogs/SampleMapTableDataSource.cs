@@ -278,7 +278,8 @@ namespace quasanix.purifier.gui.Dialogs
 
          IList<DataGridCellInfo> selectedCells = table_.dataGrid_.SelectedCells;
 
-         int currentSelectionIndex = 0;
+         List<int> selectedRows = selectedCells.Select( c => table_.dataGrid_.Items.IndexOf( c.Item ) ).Distinct().OrderBy( r => r ).ToList();
+         List<int> selectedColumns = selectedCells.Select( c => c.Column.DisplayIndex ).Distinct().OrderBy( c => c ).ToList();
 
          for ( int i = 0; i < data.Count; i++ )
          {
@@ -300,12 +301,11 @@ namespace quasanix.purifier.gui.Dialogs
                else
                {
                   // otherwise paste into the existing cell selection
-                  DataGridCellInfo selectedCell = selectedCells[currentSelectionIndex];
+                  DataGridCellInfo selectedCell = selectedCells.FirstOrDefault( c => table_.dataGrid_.Items.IndexOf( c.Item ) == selectedRows[i] && c.Column.DisplayIndex == selectedColumns[j] );
 
                   // set the value for the cell
-                  ( selectedCell.Item as PurifierDataTableRow )[selectedCell.Column.Header.ToString()] = rowData[j];
-
-                  currentSelectionIndex++;
+                  if ( selectedCell.Column != null )
+                     ( selectedCell.Item as PurifierDataTableRow )[selectedCell.Column.Header.ToString()] = rowData[j];
                }
             }
          }
