@@ -428,9 +428,9 @@ namespace quasanix.purifier.gui.Dialogs
 
                 AvailableModifications.Clear();
 
-                // With show-hidden on, the full list is shown, including entries already chosen;
-                // otherwise hidden entries and those already fixed or variable are left out.
-                var availList = (IsShowHidden) ? allModifications_ : allModifications_.Where(m => !m.IsHidden).Where(m => !CurrentFixedMods.Contains(m)).Where(m => !CurrentVariableMods.Contains(m));
+                // With show-hidden on, hidden entries are shown too; entries already fixed or
+                // variable are always left out.
+                var availList = allModifications_.Where(m => IsShowHidden || !m.IsHidden).Where(m => !CurrentFixedMods.Contains(m)).Where(m => !CurrentVariableMods.Contains(m));
 
                 // A new collection is assigned rather than filling the old one, so the setter
                 // raises the change notices and the button states are re-evaluated.
