@@ -148,10 +148,10 @@ namespace quasanix.purifier.gui.Dialogs
                 {
                     int sourceIx = sourceComboBox_.SelectedIndex;
                     int searchIx = searchComboBox_.SelectedIndex;
-                    // Combo positions are zero-based but projects and sub-searches are fetched by
-                    // one-based number, hence the +1; index -1 (nothing selected) asks for number
-                    // 0.
-                    IProject project = document_.ProjectManager.GetProject( sourceIx + 1 );
+                    // The combo lists only projects with sub-searches, so the project is found by its
+                    // listed position; sub-searches are fetched by one-based number, hence the +1.
+                    // Index -1 (nothing selected) asks for project number 0.
+                    IProject project = getListedProject( sourceIx );
                     var subProject = project.GetSubSearch( searchIx + 1 );
                     return subProject.GetSearchParameters();
                 }
@@ -218,7 +218,7 @@ namespace quasanix.purifier.gui.Dialogs
                     // Cleared before refilling so titles from the previously chosen source never
                     // linger.
                     SearchTitles.Clear();
-                    IProject project = document_.ProjectManager.GetProject( sourceIx + 1 );
+                    IProject project = getListedProject( sourceIx );
                     if ( project.GetSubSearchesCount() > 0 )
                     {
                         for ( int i = 1; i <= project.GetSubSearchesCount(); i++ )
@@ -249,6 +249,23 @@ namespace quasanix.purifier.gui.Dialogs
             {
                 PropertyChanged( this, new PropertyChangedEventArgs( property ) );
             }
+        }
+
+
+        /// <summary>
+        /// Maps a source combo position to its project, skipping projects without sub-searches.
+        /// </summary>
+        private IProject getListedProject( int comboIx )
+        {
+            int listed = -1;
+            foreach ( IProject franklinProject in document_.ProjectManager.Projects )
+            {
+                if ( ( (Project)franklinProject ).HasSubSearches && ++listed == comboIx )
+                {
+                    return franklinProject;
+                }
+            }
+            return document_.ProjectManager.GetProject( comboIx + 1 );
         }
 
 
