@@ -566,7 +566,7 @@ namespace quasanix.purifier.gui.Dialogs
                 // residue after reformatting.
                 inserting_ = true;
                 guardian.InsertTextInRun( text );
-                inserting_ = true;
+                inserting_ = false;
             }
             e.Handled = true;
         }
