@@ -404,6 +404,8 @@ namespace quasanix.purifier.gui.Dialogs
 					{
 						browser_.Navigate(url);
 					}
+
+					navigated = true;
 				}
 			}
 			finally
