@@ -474,6 +474,7 @@ namespace quasanix.purifier.gui.Dialogs
                 Mods.Clear();
                 ITMods.Clear();
                 Enzymes.Clear();
+                MissedCleavages.Clear();
                 Instruments.Clear();
                 AvailablePeptideToleranceUnits.Clear();
                 AvailableFragmentToleranceUnits.Clear();
