@@ -278,6 +278,15 @@ namespace quasanix.purifier.gui.Dialogs
                     }
                 }
 
+                // Has a different default server been chosen?
+                if ( !changed )
+                {
+                    BlastServer default1 = this.Servers.DefaultServer, default2 = this.originalPreferences_.DefaultServer;
+                    if ( ( default1 == null ) != ( default2 == null ) ||
+                         ( default1 != null && default1.Server != default2.Server ) )
+                        changed = true;
+                }
+
                 // Every read of IsChanged logs its result at debug level, so reading it is not
                 // free of side effects.
                 this.FindParentWindow().LogMessage( string.Format( "BLAST preferences changed? {0}", changed ), msparser.ms_loggingmonitor.Level_e.DEBUG );
