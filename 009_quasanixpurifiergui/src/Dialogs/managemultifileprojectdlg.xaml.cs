@@ -561,7 +561,7 @@ namespace quasanix.purifier.gui.Dialogs
 				{
 					// Only rows that came from the open project are remembered, so that re-adding
 					// the same project restores the original entry.
-					if (info.IsProject && info.Source != null)
+					if (info.Source != null)
 					{
 						toRemoveFromExisting_.Add(info);
 					}
