@@ -29,6 +29,7 @@ namespace quasanix.purifier.gui.Graphs
 		private int numDeciTable_ = 0;
 		private double fontSize_ = 0;
 		private double rmsError_ = 0;
+		private int rmsCount_ = 0;
 		#endregion
 
 		#region event handlers
@@ -41,15 +42,13 @@ namespace quasanix.purifier.gui.Graphs
 		{
 			get
 			{
-				// Points added without a usable mass or delta still count towards the divisor, so
-				// the root-mean-square value comes out lower than the error of the points that
-				// carry one.
+				// Only points that added a term to the sum count towards the divisor.
 				if (graphSeries_ != null && (graphSeries_.Points != null) && (graphSeries_.Points.Count > 0) && (rmsError_ > 0))
 				{
 					// rmsError_ holds the sum of squared ppm errors, so this is the root of their
 					// mean, cut down to an int. For example, errors of 3 and 4 ppm sum to 25; 25/2
 					// = 12.5, root 3.54, shown as 3.
-					return ((int)Math.Sqrt(rmsError_/graphSeries_.Points.Count));
+					return ((int)Math.Sqrt(rmsError_/rmsCount_));
 				}
 
 				return 0;
@@ -170,6 +169,7 @@ namespace quasanix.purifier.gui.Graphs
 			// from data that is gone.
 			graphSeries_.Points.Clear();
 			rmsError_ = 0;
+			rmsCount_ = 0;
 			raisePropertyChanged("RMSErrorText");
 		}
 
@@ -190,6 +190,7 @@ namespace quasanix.purifier.gui.Graphs
 			// The sum always uses ppm, whatever units the plot shows. A zero Mass gives an
 			// infinite or NaN term.
 			rmsError_ += Math.Pow(data.DeltaDa*1e6/data.Mass, 2);
+			rmsCount_++;
 			raisePropertyChanged("RMSErrorText");
 		}
 
@@ -205,10 +206,11 @@ namespace quasanix.purifier.gui.Graphs
 			}
 
 			// Entries that have no delta or no observed mass are still plotted but add nothing to
-			// the sum, though they still count in the divisor of RMSError.
+			// the sum, nor to the divisor of RMSError.
 			if (data.Delta.HasValue && data.Observed.HasValue)
 			{
 				rmsError_ += Math.Pow(data.Delta.Value*1e6/data.Observed.Value, 2);
+				rmsCount_++;
 				raisePropertyChanged("RMSErrorText");
 			}			
 		}
