@@ -185,7 +185,7 @@ namespace quasanix.purifier.gui.Lib
             var extension = string.Format(".{0}.opt", format.GetDataFormatAsString());
             // Goes through AlphaFS Directory, so long paths are accepted. A missing directory
             // throws instead of returning an empty array.
-            return Directory.GetFiles(dir, string.Format("*.{0}", extension));
+            return Directory.GetFiles(dir, string.Format("*{0}", extension));
         }
 
         /// <summary>
