@@ -208,7 +208,7 @@ namespace quasanix.purifier.gui.Lib
                     // A tag's query string may start with a dash. When the text so far already
                     // ends in one, that leading character is dropped so two tags share a single
                     // separator instead of producing a doubled dash.
-                    if (sb.Length > 0 && sb.ToString().EndsWith("-"))
+                    if (sb.Length > 0 && sb.ToString().EndsWith("-") && s.StartsWith("-"))
                     {
                         // trim any preceeding - so that the next - isn't read as a dash
                         s = s.Substring(1);
