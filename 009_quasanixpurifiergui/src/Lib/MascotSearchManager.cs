@@ -508,9 +508,12 @@ namespace quasanix.purifier.gui.Lib
                                 if (manager.TryFindExistingSearch(out merged, searchResults))
                                 {
                                     progress.UpdateProgress(2, 95, 98, false, "", ProgressStatus.Age);
-                                    application.ExplorerTreesManager.ActiveTree = application.ExplorerTreesManager.SearchResultsTree;
-                                    application.ExplorerTreesManager.SearchResultsTree.SelectNode(
-                                        application.ExplorerTreesManager.SearchResultsTree.GetSearchTreeNode(merged));
+                                    application.GetDispatcher().BeginInvoke(new Action(() =>
+                                    {
+                                        application.ExplorerTreesManager.ActiveTree = application.ExplorerTreesManager.SearchResultsTree;
+                                        application.ExplorerTreesManager.SearchResultsTree.SelectNode(
+                                            application.ExplorerTreesManager.SearchResultsTree.GetSearchTreeNode(merged));
+                                    }), DispatcherPriority.Render);
                                 }
                                 else
                                 {
