@@ -753,7 +753,7 @@ namespace quasanix.purifier.gui.Lib
         /// </summary>
         private static bool validateIsotopeCorrection(PurifierTreeViewItem item, object value, object oldValue = null)
         {
-            var valueNumber = value.ToString().ToDouble(0);
+            var valueNumber = value == null ? 0 : value.ToString().ToDouble(0);
             var isValueIncreaded = false;
             // Value and old value are both needed to tell whether the edit raised or lowered the
             // number; when either is null the edit counts as not increased.
@@ -769,7 +769,7 @@ namespace quasanix.purifier.gui.Lib
             var root = (item.Parent as PurifierTreeViewItem).Parent as PurifierTreeViewItem;
             var theCorrection = item.GetDynamicFieldValue<ms_quant_correction>(QuantitationMethodTree.ItemDynamicFields_e.SourceObject.GetFieldName());
 
-            var sum = Double.Parse(value.ToString());
+            var sum = value == null ? 0 : Double.Parse(value.ToString());
             var otherItems = root.AsDepthFirst().OfType<PurifierTreeViewItem>()
                 .Where(n => n.IsDynamicFieldPresent(QuantitationMethodTree.ItemDynamicFields_e.SourceObject.GetFieldName()))
                 .Where(n => n.GetDynamicFieldValue<object>(QuantitationMethodTree.ItemDynamicFields_e.SourceObject.GetFieldName()).GetType() == typeof(ms_quant_correction))
