@@ -297,6 +297,8 @@ namespace quasanix.purifier.gui.Lib
 
                     IProjectManager manager = document.ProjectManager;
 
+                    this.bass_ = 0;
+
                     // The aggregating progress has one child slot per project. The string array
                     // names the tasks whose messages get redirected into that aggregate view.
                     this.progress_ = new ProcessIDMRedirectingProgressWrapper(manager.GetNumberOfProjects(), TaskNames.TASK_PEAKDETECTION, "", true, manager.IsIndependentMultifile,
