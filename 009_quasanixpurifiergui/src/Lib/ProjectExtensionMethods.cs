@@ -107,7 +107,7 @@ namespace quasanix.purifier.gui.Lib
 				var pklOptions0 = project.PeakLists.PeakListFormatOptions;
 				project.PeakLists.PeakListFormatOptions = pklOptions as PeakListFormatOptions;
 				string pklFilename = file.IsNullOrWhiteSpace() // Locate the pkl file in the project cache folder
-					? Path.Combine(project.ProjectCachePath, project.PeakLists.GetCacheFileName(mdroPeakListFormat_e.mdroPeakListFormatMGF))
+					? Path.Combine(project.ProjectCachePath, project.PeakLists.GetCacheFileName(format))
 					: file;
 				project.PeakLists.PeakListFormatOptions = pklOptions0;
 				GUIProjectDocument projDoc = application.GetProjectDocument(project.ProjectManager);
