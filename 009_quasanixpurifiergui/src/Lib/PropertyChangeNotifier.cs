@@ -184,11 +184,12 @@ namespace quasanix.purifier.gui.Lib
                     // ClearDynamicFields is called through this wrapper, so it has to run before
                     // _fields is set to null below.
                     ClearDynamicFields();
+                    _fields.DynamicPropertyChanged -= _fields_DynamicPropertyChanged;
                 }
 
                 DynamicPropertyChanged = null;
                 // After this, any IDynamicFields member throws NullReferenceException. The handler
-                // subscribed on the store is not removed here.
+                // subscribed on the store is removed above when disposing.
                 _fields = null;
             }
             // Set on every path, so a second Dispose or the finalizer does nothing.
