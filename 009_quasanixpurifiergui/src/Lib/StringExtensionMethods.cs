@@ -79,7 +79,7 @@ namespace quasanix.purifier.gui.Lib
 
             // Replace removes every occurrence of the volume and file name, not just the leading
             // and trailing ones.
-            szTemp = lpszCanon.Replace(vol, "").Replace(filename, "");
+            szTemp = filename.Length == 0 ? lpszCanon.Replace(vol, "") : lpszCanon.Replace(vol, "").Replace(filename, "");
 
             //delete the volume name and file name from the string, and split the remaining
             //string into it's constituent directories
