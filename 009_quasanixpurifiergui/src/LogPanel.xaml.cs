@@ -359,7 +359,8 @@ namespace quasanix.purifier.gui
                         // If the box does not end in a newline, one is added first so the missed
                         // text starts on its own line.
                         if (sbMissedText.Length == 0 &&
-                            !logText_.Text.EndsWith("\n"))
+                            !logText_.Dispatcher.Invoke(new Func<bool>(
+                                () => logText_.Text.EndsWith("\n"))))
                         {
                             sbMissedText.AppendLine();
                         }
