@@ -1259,6 +1259,8 @@ namespace quasanix.purifier.gui.Menus
                     RaisePropertyChanged("IsAutoRangeYEnabled");
                     RaisePropertyChanged("IsLockMassRangeEnabled");
                     RaisePropertyChanged("IsQuantitationTableFormatEnabled");
+                    RaisePropertyChanged("IsSearchResultsTabEnabled");
+                    RaisePropertyChanged("IsZoomBackEnabled");
                 }
             }
         }
@@ -1661,8 +1663,8 @@ namespace quasanix.purifier.gui.Menus
                     {
                         GUIProjectDocument doc = scanAxWrapper.ProjectDocument;
                         // The wrapper may have no document of its own, in which case the active
-                        // project's preferences are read instead. The setters below do not use
-                        // this fallback.
+                        // project's preferences are read instead. The setters below use the
+                        // same fallback.
                         if (doc == null)
                         {
                             doc = parentWindow.ActiveProjectDocument;
@@ -1693,7 +1695,7 @@ namespace quasanix.purifier.gui.Menus
                 {
                     if (parentWindow.GetScanViewWrapper(currentScanViewControl) is ScanViewAxWrapper scanAxWrapper)
                     {
-                        GUIProjectDocument doc = scanAxWrapper.ProjectDocument;
+                        GUIProjectDocument doc = scanAxWrapper.ProjectDocument ?? parentWindow.ActiveProjectDocument;
                         if (scanAxWrapper is ScanViewerPane)
                         {
                             doc.ProjectManager.DistillerData.ScanPrefs.AutoArrange = value;
@@ -1740,7 +1742,7 @@ namespace quasanix.purifier.gui.Menus
                 {
                     if (parentWindow.GetScanViewWrapper(currentScanViewControl) is ScanViewAxWrapper scanAxWrapper)
                     {
-                        GUIProjectDocument doc = scanAxWrapper.ProjectDocument;
+                        GUIProjectDocument doc = scanAxWrapper.ProjectDocument ?? parentWindow.ActiveProjectDocument;
                         if (scanAxWrapper is ScanViewerPane)
                         {
                             // The draw method is a two-way choice. Unchecking Line stores Solid,
@@ -1797,7 +1799,7 @@ namespace quasanix.purifier.gui.Menus
                 {
                     if (parentWindow.GetScanViewWrapper(currentScanViewControl) is ScanViewAxWrapper scanAxWrapper)
                     {
-                        GUIProjectDocument doc = scanAxWrapper.ProjectDocument;
+                        GUIProjectDocument doc = scanAxWrapper.ProjectDocument ?? parentWindow.ActiveProjectDocument;
                         if (scanAxWrapper is ScanViewerPane)
                         {
                             doc.ProjectManager.DistillerData.ScanPrefs.DrawMethod = (value) ? (short)ScanViewLib.DrawMethods.Solid : (short)ScanViewLib.DrawMethods.Line;
@@ -2515,7 +2517,7 @@ namespace quasanix.purifier.gui.Menus
                     // Home spectrum is only available when the active MDI item holds a scan view
                     // control, and that control then becomes the current scan view.
                     IsHomeSpectrumEnabled = (app.ActiveMDIItem.TryGetScanViewAxControl(out ScanViewAx.ScanViewAxControl svc));
-                    if (IsHomeSpectrumEnabled)
+                    if (homeSpectrumEnabled_)
                     {
                         currentScanViewControl = svc;
                     }
