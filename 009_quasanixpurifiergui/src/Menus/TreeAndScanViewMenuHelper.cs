@@ -363,10 +363,12 @@ namespace quasanix.purifier.gui.Menus
         // The cursor is moved to zero and then to the scan id so the second assignment is always a
         // real change. If the cursor is already at that id, a direct set could be ignored and the
         // cursor would not be redrawn.
-        purifierTic.ScanViewerTic.CursorPos = 0;
-        // This assumes CurrentScan was non-null before the toggle. With no current scan, this line
-        // throws, and the finally block still clears the suppression flag.
-        purifierTic.ScanViewerTic.CursorPos = scan.MdroScanId;
+        if (scan != null)
+        {
+          purifierTic.ScanViewerTic.CursorPos = 0;
+          // The cursor is only moved when a scan was current before the toggle.
+          purifierTic.ScanViewerTic.CursorPos = scan.MdroScanId;
+        }
         purifierTic.ScanViewerTic.Invalidate();
       }
       finally
