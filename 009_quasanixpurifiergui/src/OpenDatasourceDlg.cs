@@ -535,6 +535,7 @@ namespace quasanix.purifier.gui
                     {
                         if (!(await getDatasetHeader(fileName, jobid)))
                         {
+                            cts.Token.ThrowIfCancellationRequested();
                             header_.Clear();
                         }
                     }
@@ -561,6 +562,7 @@ namespace quasanix.purifier.gui
                                 }
                                 else
                                 {
+                                    cts.Token.ThrowIfCancellationRequested();
                                     header_.Clear();
                                 }
                             }
@@ -584,6 +586,7 @@ namespace quasanix.purifier.gui
                             }
                             else
                             {
+                                cts.Token.ThrowIfCancellationRequested();
                                 header_.Clear();
                             }
                        
