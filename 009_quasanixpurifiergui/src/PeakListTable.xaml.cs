@@ -361,9 +361,9 @@ namespace quasanix.purifier.gui
                 //if com exceptions i.e RPC errors then likely peaklist is from a peak jockey and not mascot 
                 //they can feed in peaks with invalid 'charge' (-1) results in com exception using default maxcharge
             }
-            // Reached when the list is empty or the scan threw a COMException before any charge
-            // was read.
-            if (!chargeState.HasValue)
+            // Reached when the list is empty or the scan threw a COMException, possibly after
+            // some low charges were read, so at least six charges are still offered.
+            if (!chargeState.HasValue || chargeState.Value < 6)
             {
                 chargeState = 6;
             }
