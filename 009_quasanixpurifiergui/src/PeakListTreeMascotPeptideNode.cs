@@ -169,13 +169,13 @@ namespace quasanix.purifier.gui
     // ISpectrumSource
     public Spectrum ToSpectrum()
     {
-      return SummedScanNode.ToSpectrum();
+      return SummedScanNode != null ? SummedScanNode.ToSpectrum() : null;
     }
     
     // ISpectrumSource
     public ISource GetSource()
     {
-      return SummedScanNode.GetSource();
+      return SummedScanNode != null ? SummedScanNode.GetSource() : null;
     }
 
     // IPeptideSource

@@ -195,12 +195,12 @@ namespace quasanix.purifier.gui
 
     public Spectrum ToSpectrum()
     {
-      return SummedScanNode.ToSpectrum();
+      return SummedScanNode != null ? SummedScanNode.ToSpectrum() : null;
     }
     
     public ISource GetSource()
     {
-      return SummedScanNode.GetSource();
+      return SummedScanNode != null ? SummedScanNode.GetSource() : null;
     }
 
     public IPurifierProtein ToProtein()
