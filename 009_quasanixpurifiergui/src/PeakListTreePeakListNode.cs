@@ -485,7 +485,7 @@ namespace quasanix.purifier.gui
                 pmfPkl = 1;
             }
             if (proteinsFound.HasValue && proteinsFound.Value
-                && !peptidesFound.Value
+                && !(peptidesFound.HasValue && peptidesFound.Value)
                 && pmfPkl.HasValue
                 && pmfPkl.Value == this.PeakListIndex)
             {
