@@ -107,15 +107,25 @@ namespace quasanix.purifier.gui
 
                 // The application stays disabled while the count is read, so no input reaches it
                 // until the check ends.
-                await Task.Run(delegate
+                try
                 {
-                  // Reading Count can trigger the lazy load, so it is done off the UI thread.
-                  int count = project.PeakLists.Count; // read lazy loaded properties on a background thread
-                  havePeaklists = count > 0;
-                });
-
-                if (wasEnabled)
-                  PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+                  await Task.Run(delegate
+                  {
+                    // Reading Count can trigger the lazy load, so it is done off the UI thread.
+                    int count = project.PeakLists.Count; // read lazy loaded properties on a background thread
+                    havePeaklists = count > 0;
+                  });
+                }
+                catch (Exception)
+                {
+                  // The load job below reads the peak lists again and reports any error itself.
+                  havePeaklists = true;
+                }
+                finally
+                {
+                  if (wasEnabled)
+                    PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+                }
 
                 // Returning here leaves the node with no children and queues no work.
                 if (!havePeaklists)
