@@ -269,17 +269,28 @@ namespace quasanix.purifier.gui
                             PurifierGUISettings.PurifierApplication.SetIsEnabled(false);
                         }
 
-                        // Prepare for load peak lists operation.
-                        await Task.Run(() =>
+                        try
                         {
-                            var n = Project.PeakLists.Count;
-                            havePeaklists = n > 0;
+                            // Prepare for load peak lists operation.
+                            await Task.Run(() =>
+                            {
+                                var n = Project.PeakLists.Count;
+                                havePeaklists = n > 0;
 
-                        }).ConfigureAwait(true);
-
-                        if (wasEnabled)
+                            }).ConfigureAwait(true);
+                        }
+                        catch (Exception)
                         {
-                            PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+                            // The load job below reads the peak lists again and reports any
+                            // error itself.
+                            havePeaklists = true;
+                        }
+                        finally
+                        {
+                            if (wasEnabled)
+                            {
+                                PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+                            }
                         }
 
                         // No peak lists after loading means nothing to populate, so no worker is
