@@ -145,7 +145,16 @@ namespace quasanix.purifier.gui
     public override void DoExpandNode(events.TreeNodeExpansionEventArgs args)
     {
       // Children are built once. Later expansions reuse them.
-      if (NodesCount > 0)
+      bool childrenBuilt = false;
+      foreach (IPurifierTreeNode node in GetNodes())
+      {
+        if (!(node is PeakListTreeProteinViewNode))
+        {
+          childrenBuilt = true;
+          break;
+        }
+      }
+      if (childrenBuilt)
       {
         return;
       }
