@@ -170,9 +170,9 @@ namespace quasanix.purifier.gui
 
     public PeakList ToPeakList()
     {
-      // Unlike the methods around it, this does not check for a missing project document node
+      // Like the methods around it, this checks for a missing project document node
       // first.
-      if (GetProjectDocumentNode().ProjectDocument.IsClosed)
+      if (GetProjectDocumentNode() == null || GetProjectDocumentNode().ProjectDocument.IsClosed)
       {
         return null;
       }
