@@ -45,13 +45,20 @@ namespace quasanix.purifier.gui
             {
                 if (node is PrecursorTreeProjectManagerNode)
                 {
-                    if ((projectManagerNode_.ProjectDocument.SelectedSource != null &&
+                    if (projectManagerNode_.ProjectDocument.SelectedSource != null &&
                          (node as PrecursorTreeProjectManagerNode).Source ==
-                         projectManagerNode_.ProjectDocument.SelectedSource) ||
-                        (node as PrecursorTreeProjectManagerNode).Source.IsLoaded)
+                         projectManagerNode_.ProjectDocument.SelectedSource)
                     {
                         return node as PrecursorTreeProjectManagerNode;
                     }
+                }
+            }
+            foreach (var node in GetNodes())
+            {
+                if (node is PrecursorTreeProjectManagerNode &&
+                    (node as PrecursorTreeProjectManagerNode).Source.IsLoaded)
+                {
+                    return node as PrecursorTreeProjectManagerNode;
                 }
             }
             return null;
