@@ -362,13 +362,13 @@ namespace quasanix.purifier.gui.Printing
             Grid.SetColumn(data, 0);
             Grid.SetColumnSpan(data, 2);
 
-            // The element is captured at 320 dpi into a bitmap the size of the page, and then
-            // resampled down to the unscaled page size.
+            // The 10x element is captured at 32 dpi, which is the unscaled page at 320 dpi, into a
+            // bitmap that covers the whole scaled page, and then resampled down to the page size.
             RenderTargetBitmap bitmaptemp = new RenderTargetBitmap(
-                (int)pageWidth,
-                (int)pageHeight,
-                320,
-                320,
+                (int)(scaledPageWidth * 32 / 96),
+                (int)(scaledPageHeight * 32 / 96),
+                32,
+                32,
                 PixelFormats.Pbgra32);
             bitmaptemp.Render(element);
             Image img = new Image();
@@ -413,8 +413,8 @@ namespace quasanix.purifier.gui.Printing
 
 
         /// <summary>
-        /// Draws source into a width x height bitmap at 320 dpi with high-quality scaling, leaving
-        /// a margin-pixel border on every side. For example, 100x50 with margin 1 gives a 98x48
+        /// Draws source into a bitmap of width x height units at 320 dpi with high-quality scaling,
+        /// leaving a margin-unit border on every side. For example, 100x50 with margin 1 gives a 98x48
         /// image rect.
         /// </summary>
         private static BitmapFrame createResizedImage(ImageSource source, int width, int height, int margin)
@@ -430,7 +430,7 @@ namespace quasanix.purifier.gui.Printing
                 drawingContext.DrawDrawing(group);
 
             var resizedImage = new RenderTargetBitmap(
-                width, height,             // Resized dimensions
+                width * 320 / 96, height * 320 / 96, // Resized dimensions, in pixels at 320 dpi
                 320, 320,
                 PixelFormats.Default);  // Default pixel format
             resizedImage.Render(drawingVisual);
