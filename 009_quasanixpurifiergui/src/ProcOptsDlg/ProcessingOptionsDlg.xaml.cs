@@ -356,13 +356,13 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 			try
 			{
 				// applyChanges writes the panel values into procOpts_ so they can be saved. The
-				// field is then reset to the untouched copy, so saving alone does not commit edits
-				// to the options the caller reads. The field is assigned directly, so the panels
-				// are not rebound.
+				// field's values are then restored from the untouched copy, so saving alone does not
+				// commit edits to the options the caller reads. The same instance is kept, so the
+				// panels stay bound to it.
 				mdroapi.IProcessingOptions2 savedOptions = (ProcessingOptions as mdroapi.IProcessingOptions2).Copy();
 				if (!applyChanges())
 				{
-					procOpts_ = savedOptions;
+					restoreProcessingOptions(savedOptions);
 					return;
 				}
 
@@ -371,7 +371,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 					ProcessingOptions.SaveToFile(OptFilename);
 				}
 
-				procOpts_ = savedOptions;
+				restoreProcessingOptions(savedOptions);
 			}
 			catch (Exception exception)
 			{
@@ -385,7 +385,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 			mdroapi.IProcessingOptions2 savedOptions = (ProcessingOptions as mdroapi.IProcessingOptions2).Copy();
 			if (!applyChanges())
 			{
-				procOpts_ = savedOptions;
+				restoreProcessingOptions(savedOptions);
 				return;
 			}
 
@@ -422,12 +422,20 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 						}
 					}
 
-					ProcessingOptions.SaveToFile(fileName);
-					OptFilename = fileName;
+					try
+					{
+						ProcessingOptions.SaveToFile(fileName);
+						OptFilename = fileName;
+					}
+					catch (Exception exception)
+					{
+						PurifierGUISettings.PurifierApplication.LogMessage(exception.Message, ms_loggingmonitor.Level_e.Error);
+						GUIUtils.ReportException(exception, ms_loggingmonitor.Source_e.GUI, true);
+					}
 				}
 			}
 
-			procOpts_ = savedOptions;
+			restoreProcessingOptions(savedOptions);
 		}
 
 		private void ok__Click(object sender, RoutedEventArgs e)
@@ -458,7 +466,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 			// The pages are checked in this order and the check stops at the first failure.
 			// errorElement therefore refers to the failing page's control.
 			if (!msProcessingOptionsPanel_.ValidatePage(out errorElement)
-				|| !msmsPeakPickingOptionsPanel_.ValidatePage(out errorElement) || !timeDomainOptionsPanel_.ValidatePage(out errorElement) || !msPeakPickingOptionsPanel_.ValidatePage(out errorElement) || !msmsPeakPickingOptionsPanel_.ValidatePage(out errorElement))
+				|| !msmsProcessingOptionsPanel_.ValidatePage(out errorElement) || !timeDomainOptionsPanel_.ValidatePage(out errorElement) || !msPeakPickingOptionsPanel_.ValidatePage(out errorElement) || !msmsPeakPickingOptionsPanel_.ValidatePage(out errorElement))
 			{
 				errorElement.Dispatcher.BeginInvoke(new Action(
 				 () =>
@@ -483,6 +491,15 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 			msmsPeakPickingOptionsPanel_.ApplyChanges();
 
 			return true;
+		}
+
+		private void restoreProcessingOptions(mdroapi.IProcessingOptions2 savedOptions)
+		{
+			using (var tmpFile = new TemporaryFile(".tmp"))
+			{
+				savedOptions.SaveToFile(tmpFile.FilePath);
+				procOpts_.LoadFromFile(tmpFile.FilePath);
+			}
 		}
 
 		private void load__Click(object sender, RoutedEventArgs e)
@@ -525,7 +542,16 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 						}
 						else
 						{
-							options.LoadFromFile(fileName);
+							try
+							{
+								options.LoadFromFile(fileName);
+							}
+							catch (Exception ex)
+							{
+								PurifierGUISettings.PurifierApplication.LogMessage(ex.Message, ms_loggingmonitor.Level_e.Error);
+								GUIUtils.ReportException(ex, ms_loggingmonitor.Source_e.GUI, true);
+								return;
+							}
 							// This is applied only to options read from an options file, not to
 							// those extracted from a project.
 							options.EnsureIonMobilityGroupingTol(0.026);
