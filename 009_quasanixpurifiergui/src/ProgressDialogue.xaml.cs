@@ -814,7 +814,7 @@ namespace quasanix.purifier.gui
                     }
                     // TotalProgress is fed only while the total grid is shown. Its setter records
                     // timings for the estimate, which are meaningless otherwise.
-                    if (totalStatusGrid_.Visibility == Visibility.Visible)
+                    if ((bool)Dispatcher.Invoke(new Func<bool>(() => totalStatusGrid_.Visibility == Visibility.Visible)))
                     {
                         TotalProgress = args.TotalPercentageComplete;
                     }
@@ -1111,7 +1111,7 @@ namespace quasanix.purifier.gui
         {
             // With Cancel hidden or disabled, only a requested close may pass. Otherwise the user
             // is asked, and a Yes also sends the cancel request.
-            if ((Cancel.Visibility == System.Windows.Visibility.Hidden) || !Cancel.IsEnabled)
+            if ((Cancel.Visibility == System.Windows.Visibility.Hidden) || (Cancel.Visibility == System.Windows.Visibility.Collapsed) || !Cancel.IsEnabled)
             {
                 if (!isCloseRequested)
                 {
