@@ -162,8 +162,8 @@ namespace quasanix.purifier.gui
 
                                     // The first family member after the hit's own protein is at
                                     // index 1. If it is null the hit has no family, and family
-                                    // becomes 0. The walk then advances from 0, which hands back
-                                    // the hit protein itself, to 1.
+                                    // becomes 0. The walk then stops after the hit protein itself,
+                                    // since index 0 would hand it back again.
                                     int family
                                         = summary.getNextFamilyProtein(ih, 1)
                                           == null
@@ -211,7 +211,9 @@ namespace quasanix.purifier.gui
                                         // then advances it. The walk ends when the parser returns
                                         // null.
                                         protein
-                                            = summary.getNextFamilyProtein(ih, family++);
+                                            = family == 0
+                                                  ? null
+                                                  : summary.getNextFamilyProtein(ih, family++);
                                     }
                                 }
                             }
