@@ -102,6 +102,7 @@ namespace quasanix.purifier.gui
                                 }
                                 if (currentSearch_.QuantitationResults != null)
                                     currentSearch_.QuantitationResults.PropertyChanged -= quantitationResults_PropertyChanged;
+                                currentSearch_.PropertyChanged -= currentSearch__PropertyChanged;
                             }
 
                             if (value != null)
@@ -228,11 +229,12 @@ namespace quasanix.purifier.gui
                             gridControl_.Columns.Add(mass);
                             remainingTableWidth -= gridControl_.Columns.Last().Width.Value;
 
-                            // The search's own PropertyChanged is attached here on every rebuild
-                            // but never detached in this class. The results handler, in contrast,
-                            // was detached above, so it stays single.
+                            // The search's own PropertyChanged is detached and then attached here
+                            // on every rebuild, so it stays single, as does the results handler
+                            // detached above.
                             if (currentSearch_ != null && currentSearch_.Loaded && !currentSearch_.IsDelete)
                             {
+                                currentSearch_.PropertyChanged -= currentSearch__PropertyChanged;
                                 currentSearch_.PropertyChanged += currentSearch__PropertyChanged;
                                 if (currentSearch_.QuantitationResults != null)
                                     currentSearch_.QuantitationResults.PropertyChanged += quantitationResults_PropertyChanged;
@@ -909,8 +911,10 @@ namespace quasanix.purifier.gui
                     if ((sender as GUIProjectDocument).IsClosed)
                     {
                         SelectedProtein = null;
-                        // Only the field is cleared. The grid and its rows are left as they are,
-                        // and the project document unsubscribes itself.
+                        // The field is cleared and the search handler detached. The grid and its
+                        // rows are left as they are, and the project document unsubscribes itself.
+                        if (currentSearch_ != null)
+                            currentSearch_.PropertyChanged -= currentSearch__PropertyChanged;
                         currentSearch_ = null;
                         (sender as GUIProjectDocument).PropertyChanged -= projectDocument_PropertyChanged;
                     }
