@@ -399,9 +399,9 @@ namespace quasanix.purifier.gui {
                         string rovSettingsPath = (dlg.IsOptFileComboEnabled) ? (dlg.RovSettingsImportPath) : (String.Empty);
 
                         IProjectFileDefinition[] definitions = dlg.Files.Where(f => f.IsValid).ToArray();
-                        // Here SelectedOptFile is read without a null check and the first spectrum
-                        // index is fixed at 1, unlike the memory efficient branch.
-                        AddNewProject(IProjectManagerFactory.CreateNewProjectDefinition(dlg.ProjectFile, XmlSchemaPath, dlg.SelectedOptFile.Item1, false, 1, rovSettingsPath, definitions));
+                        // Here the first spectrum index is fixed at 1, unlike the memory efficient
+                        // branch.
+                        AddNewProject(IProjectManagerFactory.CreateNewProjectDefinition(dlg.ProjectFile, XmlSchemaPath, (dlg.SelectedOptFile != null) ? (dlg.SelectedOptFile.Item1) : (String.Empty), false, 1, rovSettingsPath, definitions));
                     }
                 }
             }
