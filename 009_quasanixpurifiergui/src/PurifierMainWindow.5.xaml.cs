@@ -544,7 +544,13 @@ namespace quasanix.purifier.gui
                             // active.
                             if (result == MessageBoxResult.Cancel)
                             {
-                                if (ActiveProjectDocument != currentDoc && currentDoc.IsLoaded) SwitchProjectDocument(currentDoc, true);
+                                foreach (GUIProjectDocument c in list)
+                                {
+                                    ProjectDocuments.Remove(c);
+                                    aProjectManagers_.Remove(c.ProjectManager);
+                                }
+                                if (currentDoc != null && !list.Contains(currentDoc) && ActiveProjectDocument != currentDoc && currentDoc.IsLoaded) SwitchProjectDocument(currentDoc, true);
+                                UpdateTitle();
                                 return;
                             }
                             else if (result == MessageBoxResult.Yes)
