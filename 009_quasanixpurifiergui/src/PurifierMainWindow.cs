@@ -144,7 +144,7 @@ namespace quasanix.purifier.gui
         /// </summary>
         private bool ShouldUpdateExplorerTree(GUIProjectDocument d)
         {
-            return d.ProjectManager != null && !d.IsClosed && !d.IsClosing && d != ActiveProjectManager;
+            return d.ProjectManager != null && !d.IsClosed && !d.IsClosing && d != ActiveProjectDocument;
         }
 
         /// <summary>
@@ -379,6 +379,7 @@ namespace quasanix.purifier.gui
                                                     {
                                                         // Declining to choose a configuration source stops
                                                         // the load. The outer finally re-enables the window.
+                                                        manager.Dispose();
                                                         return;
                                                     }
                                                 }
