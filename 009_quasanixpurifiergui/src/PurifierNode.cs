@@ -537,9 +537,8 @@ namespace quasanix.purifier.gui
         {
             if (Parent != null && Parent is IPurifierTreeNode)
             {
-                // Convert.ChangeType needs Parent to implement IConvertible unless it is already
-                // typeof(T).
-                if (Parent is T) return (T)Convert.ChangeType(Parent, typeof(T));
+                // Parent is cast directly once it is known to be a T.
+                if (Parent is T) return (T)(object)Parent;
                 return (Parent as IPurifierTreeNode).FindFirstParentNodeOfType<T>();
             }
             return default(T);
