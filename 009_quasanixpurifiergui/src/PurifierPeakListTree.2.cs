@@ -860,9 +860,9 @@ namespace quasanix.purifier.gui
 
                     IPurifierTreeNode scanNode;
 
-                    // Assumes the focused node has a parent. A focused root node would throw a
-                    // null reference here.
-                    foreach (IPurifierTreeNode node1 in FocusedTreeNode.ParentNode.GetNodes())
+                    // Walks the focused node's siblings. A focused root node has no parent, so
+                    // there are no siblings to walk.
+                    foreach (IPurifierTreeNode node1 in (FocusedTreeNode.ParentNode != null ? FocusedTreeNode.ParentNode.GetNodes() : Enumerable.Empty<IPurifierTreeNode>()))
                     {
                         if (node1 is PeakListTreeSummedScanNode && ((PeakListTreeSummedScanNode)node1).SummedScan.GetSummedScanSourceTreeId() == summed.GetSummedScanSourceTreeId())
                         {
