@@ -861,13 +861,15 @@ namespace quasanix.purifier.gui
 
                     IPurifierTreeNode scanNode;
 
-                    // Assumes the focused node has a parent. A focused root node would throw a
-                    // null reference here.
-                    foreach (IPurifierTreeNode node1 in FocusedTreeNode.ParentNode.GetNodes())
+                    // A focused root node has no parent, so the sibling check is skipped for it.
+                    if (FocusedTreeNode.ParentNode != null)
                     {
-                        if (node1 is PeakListTreeSummedScanNode && ((PeakListTreeSummedScanNode)node1).SummedScan.GetSummedScanSourceTreeId() == summed.GetSummedScanSourceTreeId())
+                        foreach (IPurifierTreeNode node1 in FocusedTreeNode.ParentNode.GetNodes())
                         {
-                            return;
+                            if (node1 is PeakListTreeSummedScanNode && ((PeakListTreeSummedScanNode)node1).SummedScan.GetSummedScanSourceTreeId() == summed.GetSummedScanSourceTreeId())
+                            {
+                                return;
+                            }
                         }
                     }
 
