@@ -229,12 +229,12 @@ namespace quasanix.purifier.gui
                 {
                     return value;
                 }
-                else if (value is String)
+                else if (value is String && (value as String).Length > 0)
                 {
                     // Drops the last character, the sign, before parsing. For example, "3-" parses
                     // "3" and then becomes -3.
                     int chargeState = (value as String).Substring(0, (value as String).Length - 1).ToInt();
-                    if ((value as string).EndsWith("-"))
+                    if ((value as string).EndsWith("-") && chargeState > 0)
                     {
                         chargeState *= -1;
                     }
