@@ -10,14 +10,14 @@ namespace RoverLibLib
 	/// </summary>
 	[
 	ComImport,
+	InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
 	Guid("14B9B333-4A97-43FD-8703-50799A9AEEB6")
 	]
 public interface IRoverSequence
 	{
 		/// <summary>
-		/// Without an InterfaceType attribute, a ComImport interface is treated as dual, so member
-		/// order fixes the vtable slots and each DispId must match the server's. Reordering members
-		/// or changing an ID breaks calls on the existing component.
+		/// Declared as IDispatch-only, so calls are dispatched by DispId and each DispId must match
+		/// the server's. Changing an ID breaks calls on the existing component.
 		/// </summary>
 		[DispId(1)]
 		int	Count{get;}
@@ -75,6 +75,7 @@ public interface IRoverSequence
 	/// </summary>
 	[
 	ComImport,
+	InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
 	Guid("39FD07F1-0A69-4D16-B78C-80EA34A6267C")
 	]
 public interface IRoverSequenceTag
@@ -100,6 +101,7 @@ public interface IRoverSequenceTag
 	/// </summary>
 	[
 	ComImport,
+	InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
 	Guid("B5C67EFC-7F13-4447-9EB0-7FFD3DADF5C4")
 	]
 public interface IRoverSeqTagSegment
@@ -158,6 +160,7 @@ public interface IRoverMassMark
 	/// </summary>
 	[
 	ComImport,
+	InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
 	Guid("87CDCC0B-68E9-47A6-B309-9711C266CDBE")
 	]
 public interface IRoverMassMarkMgr
