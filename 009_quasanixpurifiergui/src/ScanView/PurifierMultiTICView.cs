@@ -323,9 +323,9 @@ namespace quasanix.purifier.gui.ScanView
             ScanViewerTic.set_EnableFeature(Features.VariableTickerFeature, false);
             ScanViewerTic.set_EnableFeature(Features.GroupZoomFeature, true);
             ScanViewerTic.OverLay = IsOverlayed;
-            // This gives -1 if the source is not listed. In single-source mode it is the list
-            // position, not the pane number.
-            ScanViewerTic.ActivePane = displayedSources_.IndexOf(source);
+            // This gives -1 if the source is not listed. In single-source mode, or with XICs, the
+            // source's pane is pane 0.
+            ScanViewerTic.ActivePane = (displayIndex_ > -1 || ProjectDocument.HasXICs) ? 0 : displayedSources_.IndexOf(source);
 
             // The old region is kept only when the caller asks for it and both ends are positive.
             if (keepRange && rangeStart > 0.0 && rangeEnd > 0.0)
@@ -609,7 +609,7 @@ namespace quasanix.purifier.gui.ScanView
             if (DisplayTICIndex > -1) // forcing TIC overlays AND only showing one 
                 return;
 
-            if (isSourcePane(ScanViewerTic.ActivePane))
+            if (!ProjectDocument.HasXICs && isSourcePane(ScanViewerTic.ActivePane))
             {
                 // The active pane is used as an index into displayedSources_. This is correct only
                 // when panes were created for every source in order.
