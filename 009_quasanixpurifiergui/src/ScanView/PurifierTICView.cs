@@ -422,7 +422,7 @@ namespace quasanix.purifier.gui.ScanView
 
             // must show TIC if has no XICs
             if (!showTIC)
-                if (!ProjectDocument.HasXICs)
+                if (ProjectDocument == null || !ProjectDocument.HasXICs)
                     showTIC = true;
 
             if (showTIC)
@@ -430,7 +430,7 @@ namespace quasanix.purifier.gui.ScanView
                 // A view region with both ends negative appears to mean that nothing has been
                 // shown yet. In that case the explorer selection is synced to the document's
                 // source before the view is rebuilt.
-                if (start < 0 && end < 0)
+                if (start < 0 && end < 0 && ProjectDocument != null)
                     PurifierGUISettings.PurifierApplication.ExplorerTreesManager.SelectedSource = ProjectDocument.SelectedSource;
 
                 var tempSource = currentSource_;
@@ -449,7 +449,7 @@ namespace quasanix.purifier.gui.ScanView
                 ScanViewerTic.DeleteAllPanes();
             }
 
-            if (ProjectDocument.HasXICs)
+            if (ProjectDocument != null && ProjectDocument.HasXICs)
                 ProjectDocument.XICManager.RefreshXICs();
 
             // The view region captured before the rebuild is restored, so a refresh does not lose
@@ -587,7 +587,7 @@ namespace quasanix.purifier.gui.ScanView
                     // Without the TIC and without XICs, the TIC is forced on, mirroring
                     // RefreshView.
                     if (!showTIC)
-                        if (!ProjectDocument.HasXICs)
+                        if (ProjectDocument == null || !ProjectDocument.HasXICs)
                             showTIC = true;
 
                     if (!showTIC)
@@ -605,6 +605,8 @@ namespace quasanix.purifier.gui.ScanView
                     double currentStart, currentEnd;
                     ScanViewerTic.GetViewRegion(out currentStart, out currentEnd);
 
+                    ProjectManager = source.Project.ProjectManager;
+
                     if (!keepPanes)
                     {
                         numpanes_ = 0;
@@ -614,8 +616,6 @@ namespace quasanix.purifier.gui.ScanView
                         ++numpanes_;
                         ScanViewer.RequestRefresh();
                     }
-
-                    ProjectManager = source.Project.ProjectManager;
 
                     //if we are no-longer in the context of a quantitation match which used this currentpeaklist dynamic
                     //field, we need to delete it
