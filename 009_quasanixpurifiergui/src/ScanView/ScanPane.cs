@@ -699,15 +699,16 @@ namespace quasanix.purifier.gui.ScanView
 
             this.MSMSFragmentation.Peptide = peptide;
 
-            // A failed calculation leaves fragmentationGlue_ as it was. Nothing new is drawn for
-            // this peptide, but an older glue may be drawn again below.
+            // A failed calculation is logged and clears fragmentationGlue_, so nothing is drawn
+            // for this peptide.
             try
             {
                 this.fragmentationGlue_ = this.MSMSFragmentation.Calculate(peakList);
             }
-            catch
+            catch (Exception ex)
             {
-                //no op
+                this.fragmentationGlue_ = null;
+                PurifierApiEnvironment.LoggingMonitor.LogException(ex, ms_loggingmonitor.Source_e.ls_GUI, PurifierApiEnvironment.IsLogExceptionStackTrace);
             }
             if (fragmentationGlue_ != null)
             {
