@@ -387,8 +387,7 @@ namespace quasanix.purifier.gui.ScanView
                 PurifierGUISettings.PurifierApplication.ApplicationMainWindow.Focus();
 
                 ScanViewAxWrapper ScanView = null;
-                // The panel is expected to belong to a registered wrapper, because ScanView is
-                // used below without a null check.
+                // A panel without a registered wrapper uses its own size to place the cursor.
                 foreach (IProjectManager pm in scanViewers_.Keys)
                 {
                     ScanView = scanViewers_[pm].Where(s => s.LayoutPanel == panel).FirstOrDefault();
@@ -401,7 +400,7 @@ namespace quasanix.purifier.gui.ScanView
                 // (300, 350).
                 Point p = panel.PointToScreen(new Point(0, 0));
                 System.Drawing.Point cursorPos = new System.Drawing.Point(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
-                System.Windows.Forms.Cursor.Position = new System.Drawing.Point((int)p.X + ScanView.ScanViewer.Width / 2, (int)p.Y + ScanView.ScanViewer.Height / 2);
+                System.Windows.Forms.Cursor.Position = new System.Drawing.Point((int)p.X + (ScanView != null ? ScanView.ScanViewer.Width : (int)panel.ActualWidth) / 2, (int)p.Y + (ScanView != null ? ScanView.ScanViewer.Height : (int)panel.ActualHeight) / 2);
                 // The original cursor position is restored at ContextIdle priority, after the
                 // pending layout and input work, so the control sees the move first.
                 PurifierGUISettings.PurifierApplication.GetDispatcher().BeginInvoke(new Action(() => System.Windows.Forms.Cursor.Position = cursorPos), System.Windows.Threading.DispatcherPriority.ContextIdle);
