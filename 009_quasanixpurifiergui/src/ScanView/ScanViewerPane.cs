@@ -1120,7 +1120,7 @@ namespace quasanix.purifier.gui.ScanView
                         }
                         try
                         {
-                            var roverLibMgr = this.GetRoverLibManagersForPane(newPane + 1);
+                            var roverLibMgr = this.mRoverLibManagers_ == null ? null : this.mRoverLibManagers_.Where(m => m.Pane == newPane + 1).FirstOrDefault<ScanPane>();
                             if (roverLibMgr != null)
                             {
                                 roverLibMgr.Pane = newPane;
@@ -1596,6 +1596,11 @@ namespace quasanix.purifier.gui.ScanView
             {
                 if (disposing)
                 {
+                    var doc = this.ProjectDocument;
+                    if (doc != null)
+                    {
+                        doc.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(this.ProjectDocument_PropertyChanged);
+                    }
                     // The control's spectrum, digest and fragment managers are detached and its
                     // panes removed before it is disposed.
                     if (this.scanViewAx_ != null)
