@@ -430,8 +430,14 @@ namespace quasanix.purifier.gui.Toolkits
 					{
 						// XICs from the toolbar are calculated on another thread on MDRO_NT
 						PurifierGUISettings.PurifierApplication.SetIsEnabled(false);
-						await Task.Factory.StartNew(calculate).ConfigureAwait(continueOnCapturedContext: true);
-						PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+						try
+						{
+							await Task.Factory.StartNew(calculate).ConfigureAwait(continueOnCapturedContext: true);
+						}
+						finally
+						{
+							PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+						}
 					}
 				}
 				else
@@ -502,6 +508,13 @@ namespace quasanix.purifier.gui.Toolkits
 						return;
 					}
 
+					//Check its not a multiproject with IDM search planes
+					if (document.ProjectManager.ProjectType == QuantlibProject.PRJ_TYPE.IDM_REPLICATE_QUANT && document.LoadedSearch.QuantitationMethod.IsReplicate())
+					{
+						PurifierGUISettings.PurifierApplication.ReportError(ErrorMessagesGUI.ERR_REPLICATE_IDM_ONLY);
+						return;
+					}
+
 					using (new WaitCursor())
 					{
 						//  Delete existing Quantitation Results
@@ -533,13 +546,6 @@ namespace quasanix.purifier.gui.Toolkits
 						if (!document.ProjectManager.IsValid)
 						{
 							document.ProjectManager.clearAllErrors();
-						}
-
-						//Check its not a multiproject with IDM search planes
-						if (document.ProjectManager.ProjectType == QuantlibProject.PRJ_TYPE.IDM_REPLICATE_QUANT && document.LoadedSearch.QuantitationMethod.IsReplicate())
-						{
-							PurifierGUISettings.PurifierApplication.ReportError(ErrorMessagesGUI.ERR_REPLICATE_IDM_ONLY);
-							return;
 						}
 
 						//  All these parameters are passed to the quantitation worker
@@ -1383,10 +1389,13 @@ namespace quasanix.purifier.gui.Toolkits
 				match.Search.ProjectManager.Distiller.ProcessingOptions = dppprocessingOptions;
 				IPeakListCollection2 peakListCollection = doSppDppPeakDetection(
 					 (oneSpectrum as ISpectrum3).Scans, match.Search.ProjectManager.Distiller);
-				// Peak list collections are indexed from 1. Unlike the other paths, there is no
-				// null or empty check here.
-				IPeak peak = peakListCollection[1].Peaks.GetLargest(selectedComponent.MzCalc,
+				// Peak list collections are indexed from 1.
+				IPeak peak = null;
+				if (peakListCollection != null && peakListCollection.Count > 0)
+				{
+					peak = peakListCollection[1].Peaks.GetLargest(selectedComponent.MzCalc,
 					 match.QuantMatch.getChargeState(), match.GetSearchTolMZ());
+				}
 
 			//----------------------------------------------------------------------------------
 			// where the peaks are fitted, use the fit so we provide a smoother area,
@@ -1599,8 +1608,11 @@ namespace quasanix.purifier.gui.Toolkits
 								}
 							}
 						}
-						// If nothing matched, qmatch is null here.
-						comps = qmatch.getChargeStateData();
+						// If nothing matched, qmatch is null here and the consolidated data is kept.
+						if (qmatch != null)
+						{
+							comps = qmatch.getChargeStateData();
+						}
 				  }
 				}
 				finally
@@ -1667,12 +1679,17 @@ namespace quasanix.purifier.gui.Toolkits
 			List<double> perfectPeakMatrix = new List<double>();
 			// Collect the leading run of non-zero first-column values; the first zero row ends the
 			// run, so entries after a gap are never modelled here. The loop's final index is kept,
-			// and mz[index - 1] later marks the last modelled position, which assumes at least one
-			// non-zero row was found.
+			// and mz[index - 1] later marks the last modelled position, so a matrix whose first row
+			// is zero returns early below.
 			for (; index < mtx.GetRows() &&
 							mtx.Get((uint)(index), 0) != 0; index++)
 			{
 				perfectPeakMatrix.Add(mtx.Get((uint)(index), 0));
+			}
+
+			if (perfectPeakMatrix.Count == 0)
+			{
+				return new Tuple<List<PurifierXYTrace>, IPeakListCollection2>(traces, null);
 			}
 
 			// 2.35 is the ratio of a Gaussian's full width at half maximum to its sigma, so this
@@ -1719,9 +1736,14 @@ namespace quasanix.purifier.gui.Toolkits
 				//  Get full data on distiller fit precursors
 				match.Search.ProjectManager.Distiller.Features = dppFeatures;
 				match.Search.ProjectManager.Distiller.ProcessingOptions = dppprocessingOptions;
-				IPeak peak = (doSppDppPeakDetection(
-					 (oneSpectrum as ISpectrum3).Scans, match.Search.ProjectManager.Distiller)[1].Peaks).GetLargest(
+				IPeakListCollection2 peakListCollection = doSppDppPeakDetection(
+					 (oneSpectrum as ISpectrum3).Scans, match.Search.ProjectManager.Distiller);
+				IPeak peak = null;
+				if (peakListCollection != null && peakListCollection.Count > 0)
+				{
+					peak = peakListCollection[1].Peaks.GetLargest(
 					 selectedComponent.MzCalc, match.QuantMatch.getChargeState(), match.GetSearchTolMZ());
+				}
 
 				if (peak != null)
 				{
@@ -2382,8 +2404,8 @@ namespace quasanix.purifier.gui.Toolkits
 						PurifierApiExtensionMethods.MsParserExtensionMethods.LogException(PurifierGUISettings.PurifierApplication.LoggingMonitor, e,
 								ms_loggingmonitor.Source_e.FRAMEWORK, PurifierApiEnvironment.IsLogExceptionStackTrace);
 
-						// On exception, return whatever was assigned, possibly null; callers such
-						// as the average DPP path index the result directly.
+						// On exception, return whatever was assigned, possibly null; callers check
+						// for null or empty before indexing the result.
 						return peakList;
 					}
 				}
