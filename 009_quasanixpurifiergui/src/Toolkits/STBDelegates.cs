@@ -1365,7 +1365,7 @@ namespace quasanix.purifier.gui.Toolkits
                             hasQuantDataChanges = false;
                         }
 
-                        if (hasQuantDataChanges == true && oldQM != null && document.ProjectManager.LoadedSearch.QuantitationResults.Loaded == true)
+                        if (hasQuantDataChanges == true && oldQM != null && document.ProjectManager.LoadedSearch.QuantitationResults != null && document.ProjectManager.LoadedSearch.QuantitationResults.Loaded == true)
                         {
                             document.ProjectManager.LoadedSearch.StoreExistingQuantDetails(oldQM, 
                                 MsParserExtensionMethods.DoChangesRequireLFQTimeAlignment(oldQM, newQM, document.ProjectManager.LoadedSearch.SearchDisplaySettings, fod.BlueOptions, 
@@ -1892,7 +1892,7 @@ namespace quasanix.purifier.gui.Toolkits
 
                             // The loop starts at the project shown in the GUI and then moves to
                             // the lowest-numbered project not yet processed. It ends only when
-                            // every project has a successful run recorded in processedProjects.
+                            // every project is recorded in processedProjects.
                             while (!isFirstTimeAll)
                             {
                                 using (var progress = new quasanix.purifier_api.progress.PurifierProgressWrapper(1000, quasanix.purifier_api.tasks.TaskNames.TASK_DENOVO_PEAKLISTS, true))
@@ -1900,6 +1900,16 @@ namespace quasanix.purifier.gui.Toolkits
                                     // Otherwise there will be discrepancies between the project tiled panel on a following search load stage
                                     if (!document.ProjectManager.GetProject(iProjectIndex).HasPeaklists)
                                     {
+                                        processedProjects[document.ProjectManager.GetProject(iProjectIndex)] = true;
+                                        isFirstTimeAll = processedProjects.Count == document.ProjectManager.GetNumberOfProjects();
+                                        for (int remainingProject = 1; remainingProject <= document.ProjectManager.GetNumberOfProjects(); remainingProject++)
+                                        {
+                                            if (!processedProjects.ContainsKey(document.ProjectManager.GetProject(remainingProject)))
+                                            {
+                                                iProjectIndex = remainingProject;
+                                                break;
+                                            }
+                                        }
                                         continue;
                                     }
 
@@ -2346,6 +2356,16 @@ namespace quasanix.purifier.gui.Toolkits
                                     // Otherwise there will be discrepancies between the project tiled panel on a following search load stage
                                     if (!document.ProjectManager.GetProject(iProjectIndex).HasPeaklists)
                                     {
+                                        processedProjects[document.ProjectManager.GetProject(iProjectIndex)] = true;
+                                        isFirstTimeAll = processedProjects.Count == document.ProjectManager.GetNumberOfProjects();
+                                        for (int remainingProject = 1; remainingProject <= document.ProjectManager.GetNumberOfProjects(); remainingProject++)
+                                        {
+                                            if (!processedProjects.ContainsKey(document.ProjectManager.GetProject(remainingProject)))
+                                            {
+                                                iProjectIndex = remainingProject;
+                                                break;
+                                            }
+                                        }
                                         continue;
                                     }
 
