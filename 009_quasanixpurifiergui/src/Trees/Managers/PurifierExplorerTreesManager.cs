@@ -1705,17 +1705,23 @@ namespace quasanix.purifier.gui.Trees.Managers
                                     // help the MDRO PO out by running this in a spearate thread whilst waiting for the raw file to load up
                                     if (PurifierApiEnvironment.IsMDRONTA == true)
                                     {
-                                        // Unlike the other branches, this one has no finally
-                                        // block, so an exception raised while loading leaves the
-                                        // application disabled.
+                                        // As in the other branches, the finally block re-enables
+                                        // the application even when an exception is raised while
+                                        // loading.
                                         PurifierGUISettings.PurifierApplication.SetIsEnabled(false);
-                                        // Update the source
-                                        // load the source in a seperate task thread so the application can listen for other stuff whilst it is waiting to load
-                                        await System.Threading.Tasks.Task.Factory.StartNew(() =>
+                                        try
                                         {
-                                            project.Sources.First().IsLoaded = true;
-                                        });
-                                        PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+                                            // Update the source
+                                            // load the source in a seperate task thread so the application can listen for other stuff whilst it is waiting to load
+                                            await System.Threading.Tasks.Task.Factory.StartNew(() =>
+                                            {
+                                                project.Sources.First().IsLoaded = true;
+                                            });
+                                        }
+                                        finally
+                                        {
+                                            PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
+                                        }
                                     }
                                     else
                                     {
