@@ -170,14 +170,19 @@ namespace quasanix.purifier.gui.Trees
 
                     try
                     {
-                        if (Application.GetProjectDocument(Project.ProjectManager).IsClosed)
+                        if ((Project == null) || Application.GetProjectDocument(Project.ProjectManager).IsClosed)
                         {
                             return null;
                         }
                         // With several sources, the source id of the first scan (scans are
                         // one-based) picks the matching source; if no source id matches, source_
                         // stays null and the search repeats on the next read.
-                        int relevant_id = ((PeakList.Scans[1] as mdroapi.IScan3)).SourceId;
+                        PeakList pl = PeakList;
+                        if (pl == null)
+                        {
+                            return null;
+                        }
+                        int relevant_id = ((pl.Scans[1] as mdroapi.IScan3)).SourceId;
                         foreach (ISource s in Project.Sources)
                         {
                             Source src = (Source)s;
@@ -208,12 +213,16 @@ namespace quasanix.purifier.gui.Trees
                 int rtMin;
                 int rtMax;
 
-                if (Application.GetProjectDocument(Project.ProjectManager).IsClosed)
+                if ((Project == null) || Application.GetProjectDocument(Project.ProjectManager).IsClosed)
                 {
                     return null;
                 }
                 if (summedScan_ == null)
                 {
+                    if (PeakList == null)
+                    {
+                        return null;
+                    }
                     // rtMin and rtMax are assigned here but not read anywhere in this getter.
                     rtMin = PeakList.Scans[1].Id;
                     rtMax = PeakList.Scans[PeakList.Scans.Count].Id;
