@@ -138,7 +138,8 @@ namespace quasanix.purifier.gui.Trees
 
         public override object GetTooltip()
         {
-            return sourceTreeProjectManagerNode.GetTooltip();
+            SourceTreeProjectManagerNode sourceNode = sourceTreeProjectManagerNode;
+            return sourceNode != null ? sourceNode.GetTooltip() : base.GetTooltip();
         }
 
         public override bool IsNodeFromProjectManager(IProjectManager manager)
@@ -148,9 +149,9 @@ namespace quasanix.purifier.gui.Trees
 
         public override string GetNodeId()
         {
-            // The ID depends on the cached source node. If it was never resolved, this throws
-            // NullReferenceException.
-            return string.Format("{0}_{1}", "calculator", sourceTreeProjectManagerNode_.GetNodeId());
+            // The ID depends on the source node, which is looked up here if needed. If it still
+            // cannot be found, this throws NullReferenceException.
+            return string.Format("{0}_{1}", "calculator", sourceTreeProjectManagerNode.GetNodeId());
         }
 
         #endregion
