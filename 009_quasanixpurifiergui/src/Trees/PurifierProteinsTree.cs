@@ -743,7 +743,7 @@ namespace quasanix.purifier.gui.Trees
                             node
                             .GetNodes()
                             .Where(n => n is IPeptideSource)
-                            .Where(n => (n as IPeptideSource).ToPeptide() == peptide || (node as IPeptideSource).ToPeptide().Query == peptide.Query)
+                            .Where(n => (n as IPeptideSource).ToPeptide() == peptide || (n as IPeptideSource).ToPeptide().Query == peptide.Query)
                             .FirstOrDefault();
 
                         if (innerNode2 != null)
