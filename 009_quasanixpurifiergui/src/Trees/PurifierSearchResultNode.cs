@@ -252,15 +252,16 @@ namespace quasanix.purifier.gui.Trees {
             lock_ = new Object();
             projectManager_ = manager;
             MultiFileMasterSearch = masterSearch;
-            // The merged result may be null. SearchResult is guarded below, but the title
-            // assignment that follows is not.
+            // The merged result may be null. SearchResult and the title assignment that follows
+            // are both guarded.
             PurifierSearchResult = manager.GetMergedSearchResult(masterSearch);
             if (PurifierSearchResult != null)
                 SearchResult = PurifierSearchResult.DataSearch;
 
             SearchIndex = masterSearch.getId();
             ImageId = 12;
-            this[0] = PurifierSearchResult.Title;
+            if (PurifierSearchResult != null)
+                this[0] = PurifierSearchResult.Title;
             // Subsearch indexes are 1-based. Subsearches with a blank task id get no child node.
             for(int counter = 1; counter <= masterSearch.getNumSubsearches(); counter++) {
                 PurifierSubsearch subsearch = masterSearch.GetSubSearch(counter);
