@@ -144,7 +144,7 @@ namespace quasanix.purifier_api.distillerdata
         /// Constructor.
         /// </summary>
         /// <param name="source">The source to copy from.</param>
-        internal Preferences(Preferences source)
+        internal Preferences(Preferences source) : this()
         {
             // Only the first six sections are copied. MascotSearchPrefs, MascotServers and the
             // other sections start with their default values.
@@ -154,16 +154,6 @@ namespace quasanix.purifier_api.distillerdata
             FragmentationPrefs = new FragmentationPreferences(source.FragmentationPrefs);
             DigestPrefs = new DigestPreferences(source.DigestPrefs);
             PeakListPrefs = new PeakListFormatPreferences(source.PeakListPrefs);
-            MascotSearchPrefs = new MascotSearchPreferences();
-            ProcessingOptionsPrefs = new ProcessingOptions();
-            MassDeltaPrefs = new MassDeltaOptions();
-            TicPrefs = new TicOptions();
-            ScanPrefs = new ScanOptions();
-            BlastPrefs = new BlastServerOptions();
-            MSBlastPrefs = new MSBlastServerOptions();
-            GlobalPrefs = new GlobalOptions();
-            QuantTablePrefs = new QuantitationTableOptions();
-            MascotServers = new MascotServers();
         }
 
         /// <summary>
