@@ -93,29 +93,37 @@ namespace PurifierApi.Tests
             return lines.SkipWhile(l => !l.StartsWith("PeakListIndex,")).ToArray();
         }
 
-        [Test]
-        public void Denovo_SequencesEachPeakListOfTheProject()
-        {
-            double start = 300.15;
-            string ladder = string.Join("", new[] { 250.0, start, start + S, start + S + E, start + S + E + F, start + S + E + F + W }
+        /// <summary>Peak list 1: precursor 700, 2+, a noise peak then the S, E, F, W ladder from 300.15.</summary>
+        private static readonly string LadderList = "LIST\t2\tScan 7\nPRECURSOR\t700\t2\n" + string.Join("",
+            new[] { 250.0, 300.15, 300.15 + S, 300.15 + S + E, 300.15 + S + E + F, 300.15 + S + E + F + W }
                 .Select(mz => "PEAK\t" + mz.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t100\t1\t0\n"));
-            var manager = open(StandInProject.Make(Path.Combine(dir_, "run.rov")), "LIST\t2\tScan 7\nPRECURSOR\t700\t2\n" + ladder);
-            var project = (Project)manager.GetProject(1);
 
-            // /denovo checks the search licence, and sets up its engines from the server's
-            // configuration after the engine's own licence handshake; both refuse here, so this
-            // begins behind them, with an engine set to a 0.02 Da ion tolerance, where the step
-            // fills a query from the peak list and keeps the engine's solutions in the project.
+        /// <summary>Sequences the project's peak list 1 with an engine set to a 0.02 Da ion tolerance.</summary>
+        private static void sequenceFirstPeakList(Project project)
+        {
             var engine = new DenovoEngine();
             Assert.IsTrue(engine.setSearchParams(0, 1.0, TOL_UNITS.Da, 0.02, TOL_UNITS.Da,
                 "", "", "", "", "", ENZYME_APPLY_TYPE.ENZYME_APPLY_NONE, 0), engine.getLastErrorString());
-            project.DenovoSearch = new DeNovoSearch(project);
             project.PeakLists.LoadPeaklists();
             var peakList = project.PeakLists[1];
             DenovoQuery query = null;
             peakList.PrepareDenovoQuery(engine, ref query);
             engine.putQuery(query);
             Assert.IsTrue(project.DenovoSearch.AddNewSolutions(engine, query, peakList.Index, query.getMoverZ()));
+        }
+
+        [Test]
+        public void Denovo_SequencesEachPeakListOfTheProject()
+        {
+            var manager = open(StandInProject.Make(Path.Combine(dir_, "run.rov")), LadderList);
+            var project = (Project)manager.GetProject(1);
+
+            // /denovo checks the search licence, and sets up its engines from the server's
+            // configuration after the engine's own licence handshake; both refuse here, so this
+            // begins behind them, with an engine set to a 0.02 Da ion tolerance, where the step
+            // fills a query from the peak list and keeps the engine's solutions in the project.
+            project.DenovoSearch = new DeNovoSearch(project);
+            sequenceFirstPeakList(project);
 
             // The ladder S, E, F, W between peaks 2 and 6 is found; peak 1 is noise.
             Assert.That(exportRows(manager), Has.Member("1,\"Scan 7\",2,700.000,80,\"no\",\"SEFW\",\"SEFW\""));
@@ -126,25 +134,13 @@ namespace PurifierApi.Tests
         {
             // Peak list 1 already holds a set for precursor 400.25; the engine now sequences its
             // precursor at 700.
-            double start = 300.15;
-            string ladder = string.Join("", new[] { 250.0, start, start + S, start + S + E, start + S + E + F, start + S + E + F + W }
-                .Select(mz => "PEAK\t" + mz.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\t100\t1\t0\n"));
             string rov = StandInProject.Make(Path.Combine(dir_, "run.rov"),
                 (mdroProjectStm_e.mdroProjectStmRover, 1, string.Format(ResultsXml, DistillerNamespaces.DENOVO_XMLNS)));
-            var manager = open(rov, "LIST\t2\tScan 7\nPRECURSOR\t700\t2\n" + ladder +
+            var manager = open(rov, LadderList +
                 "LIST\t2\tScan 20\nPRECURSOR\t612.3\t2,3\nPEAK\t200.1\t5\t1\t0\n");
             var project = (Project)manager.GetProject(1);
             Assert.IsNotNull(project.DenovoSearch.DeNovoResults);
-
-            var engine = new DenovoEngine();
-            Assert.IsTrue(engine.setSearchParams(0, 1.0, TOL_UNITS.Da, 0.02, TOL_UNITS.Da,
-                "", "", "", "", "", ENZYME_APPLY_TYPE.ENZYME_APPLY_NONE, 0), engine.getLastErrorString());
-            project.PeakLists.LoadPeaklists();
-            var peakList = project.PeakLists[1];
-            DenovoQuery query = null;
-            peakList.PrepareDenovoQuery(engine, ref query);
-            engine.putQuery(query);
-            Assert.IsTrue(project.DenovoSearch.AddNewSolutions(engine, query, peakList.Index, query.getMoverZ()));
+            sequenceFirstPeakList(project);
 
             string[] rows = exportRows(manager);
             Assert.That(rows, Has.Member("1,\"Scan 7\",2,700.000,80,\"no\",\"SEFW\",\"SEFW\""));
