@@ -82,8 +82,7 @@ namespace quasanix.purifier.gui.Trees
                     }
                 }
             }
-            // A project node built here is never added to the tree, so the child added below
-            // attaches to a parent that is not shown.
+            // A project node built here is added to the tree before the child is attached below.
             if (!managerNodeExists && sourceTree_ != null)
             {
                 foreach (var node in sourceTree_.GetNodes())
@@ -92,6 +91,7 @@ namespace quasanix.purifier.gui.Trees
                     if (node is SourceTreeProjectManagerNode && node1.ProjectManager.Equals(sourceTree_.ActiveProjectManager))
                     {
                         pmNode = new PurifierSearchResultsTreeProjectManagerNode(node1);
+                        AddNode(pmNode);
                         break;
                     }
                 }
@@ -165,6 +165,7 @@ namespace quasanix.purifier.gui.Trees
                     if (node is SourceTreeProjectManagerNode && node1.ProjectManager.Equals(search.ProjectManager))
                     {
                         pmNode = new PurifierSearchResultsTreeProjectManagerNode(node1);
+                        AddNode(pmNode);
                         break;
                     }
                 }
@@ -227,6 +228,7 @@ namespace quasanix.purifier.gui.Trees
                         if (node is SourceTreeProjectManagerNode && node1.ProjectManager.Equals(newMergedSearch.ProjectManager))
                         {
                             pmNode = new PurifierSearchResultsTreeProjectManagerNode(node1);
+                            AddNode(pmNode);
                             break;
                         }
                     }
@@ -353,12 +355,15 @@ namespace quasanix.purifier.gui.Trees
             // Create new parent node for this project manager if necessary
             if (!projectNodeExists && sourceTree_ != null)
             {
-                // The new parent is taken from the source tree's active document, which is not
-                // checked against the manager passed in.
-                var source = sourceTree_.ActiveProjectDocument.SourceTreeProjectManagerNode;
-                if (source != null)
+                // The new parent is taken from the source tree's node for the manager passed in.
+                foreach (var node in sourceTree_.GetNodes())
                 {
-                    pmNode = new PurifierSearchResultsTreeProjectManagerNode(source);
+                    var source = node as SourceTreeProjectManagerNode;
+                    if (source != null && source.ProjectManager.Equals(manager))
+                    {
+                        pmNode = new PurifierSearchResultsTreeProjectManagerNode(source);
+                        break;
+                    }
                 }
             }
 
@@ -409,7 +414,7 @@ namespace quasanix.purifier.gui.Trees
                 Update();
                 // Focus is restored through the tree manager by path after layout, because the old
                 // focused node may no longer exist.
-                if (!pathToFocusedNode.IsNullOrWhiteSpace())
+                if (!pathToFocusedNode.IsNullOrWhiteSpace() && Application != null)
                 {
                     Application.ExplorerTreesManager.SelectNode(pathToFocusedNode, TreeType_e.Searches, manager);
                 }
