@@ -270,9 +270,9 @@ namespace quasanix.purifier.gui.Trees {
             }
             this[0] = string.Format(Purifier.TXT_SEARCH_PROGRESS, 0);
             // When the worker has no progress job id yet, this waits for its ProgressJobId change
-            // and attaches the progress handler then.
+            // and attaches the progress handler then; a set id is attached at once the same way.
             if(worker.IsProgressJobIdSet)
-                this.progressId_ = worker.ProgressJobId;
+                this.reconnectionWorker_PropertyChanged(worker, new PropertyChangedEventArgs("ProgressJobId"));
             else
                 worker.PropertyChanged += this.reconnectionWorker_PropertyChanged;
         }
