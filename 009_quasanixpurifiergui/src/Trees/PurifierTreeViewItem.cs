@@ -463,7 +463,7 @@ namespace quasanix.purifier.gui.Trees
                         if (combobox_ != null)
                         {
                             retVal = combobox_.SelectedValue;
-                            if (!valuePath_.IsNullOrWhiteSpace())
+                            if (retVal != null && !valuePath_.IsNullOrWhiteSpace())
                             {
                                 // Reads the property named by valuePath from the selected object
                                 // through reflection.
@@ -528,7 +528,7 @@ namespace quasanix.purifier.gui.Trees
                     {
                         // Both sides are compared as strings, so null and an empty string count as
                         // equal, and 5 equals 5.0 only if they print the same.
-                        return (string.Concat(originalValue_.GetType().GetProperty(valuePath_).GetValue(originalValue_)) != string.Concat(Value));
+                        return (string.Concat(originalValue_ == null ? null : originalValue_.GetType().GetProperty(valuePath_).GetValue(originalValue_)) != string.Concat(Value));
                     }
                     return (string.Concat(originalValue_) != string.Concat(Value));
                 }
