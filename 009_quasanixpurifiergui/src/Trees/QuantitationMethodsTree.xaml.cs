@@ -16,7 +16,8 @@ namespace quasanix.purifier.gui.Trees
         /// Defines a dependency property that indicates a document associated with this tree.
         /// </summary>
         public static readonly DependencyProperty DocumentProperty =
-            DependencyProperty.Register("Document", typeof(Lib.GUIProjectDocument), typeof(QuantitationMethodsTree));
+            DependencyProperty.Register("Document", typeof(Lib.GUIProjectDocument), typeof(QuantitationMethodsTree),
+                new PropertyMetadata(null, (d, e) => ((QuantitationMethodsTree)d).msInitialise()));
 
         /// <summary>
         /// Description of the method chosen in the tree. It is empty when nothing or a group
@@ -68,8 +69,8 @@ namespace quasanix.purifier.gui.Trees
             set
             {
                 SetValue(DocumentProperty, value);
-                // The tree is rebuilt only when this setter is called. A value that reaches the
-                // dependency property another way does not rebuild it.
+                // The property callback rebuilds the tree whenever the value changes by any route.
+                // This setter also rebuilds it when the same value is set again.
                 msInitialise();
                 if (PropertyChanged != null)
                 {
