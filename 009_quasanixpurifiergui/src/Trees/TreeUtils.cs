@@ -375,7 +375,8 @@ namespace quasanix.purifier.gui.Trees
                 }
             }
 
-            if (worker.CancellationPending)
+            if (worker.CancellationPending
+                || PurifierProgressPump.GetDefaultProgressPump().CancellationToken.IsCancellationRequested)
             {
                 // It's better to remove any nodes that have been added already.
                 // The user can always expand the node again.
