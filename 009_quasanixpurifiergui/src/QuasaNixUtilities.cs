@@ -212,9 +212,8 @@ namespace quasanix.purifier.gui
                     // A charge of 0 is shown as "Mr", not as a signed number.
                     return "Mr";
                 }
-                // The sign follows the number, for example 2 becomes "2+". For a negative value
-                // the formatted number already carries its minus sign, so -2 becomes "-2-".
-                return String.Format("{0}{1}", value, ((int)value) > 0 ? "+" : "-");
+                // The sign follows the number, for example 2 becomes "2+" and -2 becomes "2-".
+                return String.Format("{0}{1}", Math.Abs((int)value), ((int)value) > 0 ? "+" : "-");
             }
 
             return value;

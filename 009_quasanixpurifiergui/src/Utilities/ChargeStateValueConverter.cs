@@ -42,11 +42,12 @@ namespace quasanix.purifier.gui.Utilities
                             plus = false;
                         }
 
-                        // Only a trailing '+' is parsed, so "2+" gives 2; "3-", "0" and other text
-                        // give null.
-                        if (plus.HasValue && plus.Value)
+                        // A trailing '+' or '-' is parsed, so "2+" gives 2 and "3-" gives -3; "0" and
+                        // other text give null.
+                        if (plus.HasValue)
                         {
-                            return s.Substring(0, s.Length - 1).ToInt();
+                            int n = s.Substring(0, s.Length - 1).ToInt();
+                            return plus.Value ? n : -n;
                         }
                     }
                 }
@@ -67,9 +68,9 @@ namespace quasanix.purifier.gui.Utilities
             {
                 int? i = (int?)value;
 
-                // Sign comes from the number: -3 gives "-3-", 0 gives "0+".
+                // Sign comes from the number: -3 gives "3-", 0 gives "0+".
                 return i.HasValue
-                            ? string.Format("{0}{1}", i, i < 0 ? "-" : "+")
+                            ? string.Format("{0}{1}", Math.Abs(i.Value), i < 0 ? "-" : "+")
                             : NoChargeState;
             }
             else if (value is int)
