@@ -196,11 +196,13 @@ namespace quasanix.purifier.gui.Utilities
                 if (presenter == null)
                 {
                     // If the cells presenter is still missing after scrolling, presenter is null
-                    // and the next line throws.
+                    // and no cell is returned.
                     grid.ScrollIntoView(row, grid.Columns[column]);
                     presenter = GetVisualChild<System.Windows.Controls.Primitives.DataGridCellsPresenter>(row);
                 }
 
+                if (presenter == null)
+                    return null;
                 System.Windows.Controls.DataGridCell cell = (System.Windows.Controls.DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
                 return cell;
             }
@@ -303,9 +305,12 @@ namespace quasanix.purifier.gui.Utilities
 				BitmapEncoder enc = new BmpBitmapEncoder();
 				enc.Frames.Add(BitmapFrame.Create(bitmapsource));
 				enc.Save(outStream);
-				// The bitmap is read from the stream inside the using block; GDI+ may read from it
-				// lazily, so the result can depend on a stream that is already disposed.
-				return new Bitmap(outStream);
+				// The bitmap is read from the stream inside the using block and copied, so the
+				// result does not depend on the stream once it is disposed.
+				using (Bitmap streamed = new Bitmap(outStream))
+				{
+					return new Bitmap(streamed);
+				}
 			}
 		}
 
@@ -402,8 +407,17 @@ namespace quasanix.purifier.gui.Utilities
                 NativeMethods.PrintWindow(control.Handle, gfx.GetHdc(), 0);
                 gfx.ReleaseHdc();
                 gfx.Flush();
-                // The HBITMAP from GetHbitmap is never deleted here, unlike in ToBitmapSource.
-                BitmapSource src = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                // The HBITMAP from GetHbitmap is deleted after conversion, as in ToBitmapSource.
+                IntPtr hBitmap = bmp.GetHbitmap();
+                BitmapSource src;
+                try
+                {
+                    src = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    NativeMethods.DeleteObject(hBitmap);
+                }
                 src.Freeze();
                 bmp.Dispose();
                 bmp = null;
@@ -531,8 +545,11 @@ namespace quasanix.purifier.gui.Utilities
         {
             if (guiItem != null && guiItem.Content != null && guiItem.Content is WindowsFormsHost)
             {
-                // A host with no child or zero size gives a null image to SetImage.
-                System.Windows.Clipboard.SetImage(GetScreenInt(guiItem.Content as WindowsFormsHost));
+                // A host with no child or zero size gives a null image, so nothing is copied.
+                BitmapSource image = GetScreenInt(guiItem.Content as WindowsFormsHost);
+                if (image == null)
+                    return false;
+                System.Windows.Clipboard.SetImage(image);
                 return true;
             }
             return false;
