@@ -267,7 +267,7 @@ namespace quasanix.purifier.gui.Utilities
                 log_.ClearLog();
             }
 
-            if (panel_.IsClosed && dxMenuShowLog_.IsChecked == true)
+            if (panel_.IsClosed && dxMenuShowLog_ != null && dxMenuShowLog_.IsChecked == true)
             {
                 // Flag must be set before IsChecked changes, because the change raises
                 // CheckedChanged at once.
