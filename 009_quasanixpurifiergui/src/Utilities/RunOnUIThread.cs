@@ -200,6 +200,11 @@ namespace quasanix.purifier.gui.Utilities
                 runOnUiThread.Start();
                 while (!runOnUiThread.IsFinished)
                 {
+                    //this is to prevent hanging
+                    if (PurifierApiEnvironment.IsShuttingDown)
+                    {
+                        throw ErrorCodes_e.ERR_SHUTDOWN.GenerateException();
+                    }
                     Task.Delay(100).Wait();
                 }
                 runOnUiThread.Join();
