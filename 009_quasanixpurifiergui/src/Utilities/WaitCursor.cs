@@ -78,8 +78,8 @@ namespace quasanix.purifier.gui.Utilities
                 return;
             }
 
-            // Unlike the constructor, any STA thread is taken as a valid caller here.
-            if (GUIUtils.IsUIThread || System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA)
+            // Unlike the constructor, any STA thread is taken as a valid caller here when no application is given.
+            if (GUIUtils.IsUIThread || (application_ == null && System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA))
             {
                 pauseWaitSTA();
             }
@@ -108,7 +108,7 @@ namespace quasanix.purifier.gui.Utilities
                 return;
             }
 
-            if (GUIUtils.IsUIThread || System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA)
+            if (GUIUtils.IsUIThread || (application_ == null && System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA))
             {
                 unpauseWaitSTA();
             }
@@ -227,7 +227,7 @@ namespace quasanix.purifier.gui.Utilities
 
             // When the cursor was set through a helper STA thread, the restore also runs on a
             // separate STA thread, not the thread that set it.
-            if (GUIUtils.IsUIThread || System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA)
+            if (GUIUtils.IsUIThread || (application_ == null && System.Threading.Thread.CurrentThread.GetApartmentState() == System.Threading.ApartmentState.STA))
             {
                 disposeSTA();
             }
