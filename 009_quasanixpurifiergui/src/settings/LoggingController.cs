@@ -320,7 +320,7 @@ namespace quasanix.purifier.gui.settings
             bool warnMdro = false;
             if (sender == LoggingPreferences)
             {
-                string propertyName = e.PropertyName;
+                string propertyName = e.PropertyName ?? string.Empty;
                 // An empty or null property name means every setting below is applied again.
                 bool allProperties = propertyName.IsNullOrWhiteSpace();
                 // The non-short-circuit | evaluates both sides, but the result is the same as with
