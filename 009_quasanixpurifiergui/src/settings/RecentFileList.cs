@@ -581,7 +581,7 @@ namespace quasanix.purifier.gui.settings
 					// may still exist.
 					if (file.FileType != FileTypes.FileType_e.Rover && file.FileType != FileTypes.FileType_e.None)
 					{
-						if (!Alphaleonis.Win32.Filesystem.File.Exists(file.ProcessingOptions))
+						if (!file.ProcessingOptions.IsNullOrWhiteSpace() && !Alphaleonis.Win32.Filesystem.File.Exists(file.ProcessingOptions))
 						{
 							PurifierGUISettings.PurifierApplication.ReportError(EnumerationExtensions.GetErrorString(ErrorCodes_e.JerichoFilenameNotPresent, file.ProcessingOptions));
 							return;
