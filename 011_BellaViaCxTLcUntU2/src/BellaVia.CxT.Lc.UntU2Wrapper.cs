@@ -800,6 +800,7 @@ namespace BellaVia.CxT.Lc.UntU2
     //smart pointer to control reference count for data access wrapper object
     private UvDataWrapper m_pUvDataWrapper;
     private int m_NumberOfSpectra;
+    private bool m_Disposed;
     #endregion
 
     public virtual int NumberOfSpectra
@@ -846,9 +847,10 @@ namespace BellaVia.CxT.Lc.UntU2
     protected virtual void Dispose(bool disposing)
     {
       //do not clean up managed objects, just call release ref
-      if (disposing)
+      if (disposing && !m_Disposed)
       {
          //Dispose unmanaged resources
+          m_Disposed = true;
           m_pUvDataWrapper.ReleaseRef();
       }
     }

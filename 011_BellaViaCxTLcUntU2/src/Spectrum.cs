@@ -41,6 +41,7 @@ namespace BellaVia.CxT.Lc.UntU2
         // ----  Members  ----
         private int m_SpecIndex;
         private UvDataWrapper m_pUvDataWrapper;
+        private bool m_Disposed;
         #endregion
 
         #region IDisposable Members
@@ -53,9 +54,10 @@ namespace BellaVia.CxT.Lc.UntU2
         protected virtual void Dispose(bool disposing)
         {
             //do not clean up managed objects, just call release ref
-            if (disposing)
+            if (disposing && !m_Disposed)
             {
               //Dispose managed resources
+              m_Disposed = true;
               m_pUvDataWrapper.ReleaseRef();
             }
         }

@@ -169,6 +169,28 @@ namespace BellaVia.Tests
         }
 
         [Test]
+        public void SpectrumDisposedTwice_ReleasesItsReferenceOnce()
+        {
+            using (SampleFolder sample = new SampleFolder())
+            {
+                sample.Unt("trace 261 step 0 1 1").U2(new[] { "U2 512", "Wavelength 200 1 2" }, "1000 1 1", "2000 2 2");
+
+                ISpectrum second;
+                using (IAnalysis analysis = Open(sample))
+                {
+                    ISpectrumCollection spectra = analysis.GetSpectrumCollection(0);
+                    IDisposable first = (IDisposable)spectra[0];
+                    second = spectra[1];
+                    first.Dispose();
+                    first.Dispose();
+                    ((IDisposable)spectra).Dispose();
+                }
+                // the second spectrum still holds its own reference, so the file stays open for it
+                Assert.That(second.Intensity, Is.EqualTo(new[] { 2.0, 2.0 }));
+            }
+        }
+
+        [Test]
         public void TwoHssFiles_AreRefused()
         {
             using (SampleFolder sample = new SampleFolder())
