@@ -2,7 +2,7 @@ namespace mdroapi {
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
-#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
+#if false // repeat: built from quasanix.purifier_api/src/mdroapi/mdropsm.cs (the fuller copy)
     /// <summary>
     /// Signature of the engine's progress callback. sPercentComplete is a short, and bFinished is
     /// passed on its own, so the callback can't treat 100 percent as the end. lContextId is the
@@ -40,7 +40,7 @@ namespace mdroapi {
         mdroChargeSourceSurveyScan = 1, 
     }
 
-#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
+#if false // repeat: built from quasanix.purifier_api/src/mdroapi/mdropsm.cs (the fuller copy)
     [GuidAttribute("659E27B3-33A1-4A55-B1A4-3067512F5BE2")]
     [TypeIdentifierAttribute("5fed64a1-38ff-4829-9df1-57a8ce59b43a", "mdroapi.mdroDataSourceFormat_e")]
     public enum mdroDataSourceFormat_e {
@@ -103,7 +103,7 @@ namespace mdroapi {
         mdroIsotopeEnvelopeFixedRelIntensity = 1, 
     }
 
-#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
+#if false // repeat: built from quasanix.purifier_api/src/mdroapi/mdropsm.cs (the fuller copy)
     [GuidAttribute("69F21CA9-C13A-4BBE-BB6B-156C24556C3D")]
     [TypeIdentifierAttribute("5fed64a1-38ff-4829-9df1-57a8ce59b43a", "mdroapi.mdroMSCVDissociationTypes_e")]
     public enum mdroMSCVDissociationTypes_e {
@@ -376,7 +376,7 @@ namespace mdroapi {
         }
     }
 
-#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
+#if false // repeat: built from quasanix.purifier_api/src/mdroapi/mdropsm.cs (the fuller copy)
     [ComImportAttribute()]
     [GuidAttribute("BD1C5086-C51B-4A38-A86E-D010EC7D17EE")]
     [TypeIdentifierAttribute()]
@@ -438,7 +438,7 @@ namespace mdroapi {
         }
     }
 
-#if false // repeat: built from 004_quasanixpurifierapi/src/mdroapi/mdropsm.cs (the fuller copy)
+#if false // repeat: built from quasanix.purifier_api/src/mdroapi/mdropsm.cs (the fuller copy)
     [ComImportAttribute()]
     [GuidAttribute("A7059506-F251-4442-A203-F87497CB00C5")]
     [TypeIdentifierAttribute()]
