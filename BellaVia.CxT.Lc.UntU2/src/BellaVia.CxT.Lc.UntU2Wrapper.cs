@@ -356,8 +356,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       CheckOpen();
       // Returns a copy of the list, so callers cannot change the stored declarations.
-      ITraceDeclaration[] retVal = m_pListTraceDecl.ToArray();
-      return retVal;
+      return m_pListTraceDecl.ToArray();
     }
 
     public virtual void Refresh()
@@ -807,8 +806,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_NumberOfSpectra;
-        return retVal;
+        return m_NumberOfSpectra;
       }
     }
 
@@ -818,8 +816,7 @@ namespace BellaVia.CxT.Lc.UntU2
       {
         // Each access builds a new Spectrum that holds its own reference; the caller must dispose
         // it, or the UV file stays open.
-        ISpectrum retVal = new Spectrum(index, m_pUvDataWrapper);
-        return retVal;
+        return new Spectrum(index, m_pUvDataWrapper);
       }
     }
 
@@ -884,24 +881,21 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        string retVal = m_pDescription;
-        return retVal;
+        return m_pDescription;
       }
     }
     public virtual string Instrument
     {
       get
       {
-        string retVal = m_pInstrument;
-        return retVal;
+        return m_pInstrument;
       }
     }
     public virtual string InstrumentId
     {
       get
       {
-        string retVal = m_pInstrumentId;
-        return retVal;
+        return m_pInstrumentId;
       }
     }
     #endregion
@@ -911,8 +905,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_SpecCollId;
-        return retVal;
+        return m_SpecCollId;
       }
     }
 
@@ -920,8 +913,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        double retVal = m_TimeOffset;
-        return retVal;
+        return m_TimeOffset;
       }
     }
     #endregion
@@ -1157,16 +1149,14 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_Column;
-        return retVal;
+        return m_Column;
       }
     }
     public virtual string Description
     {
       get
       {
-        string retVal = m_Description;
-        return retVal;
+        return m_Description;
       }
     }
     public virtual string Instrument
@@ -1192,8 +1182,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        double retVal = m_TimeOffset;
-        return retVal;
+        return m_TimeOffset;
       }
     }
 
@@ -1201,8 +1190,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_TraceId;
-        return retVal;
+        return m_TraceId;
       }
     }
     #endregion
@@ -1267,16 +1255,14 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_Pump;
-        return retVal;
+        return m_Pump;
       }
     }
     public virtual string Description
     {
       get
       {
-        string retVal = m_Description;
-        return retVal;
+        return m_Description;
       }
     }
     public virtual string Instrument
@@ -1303,8 +1289,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        double retVal = m_TimeOffset;
-        return retVal;
+        return m_TimeOffset;
       }
     }
 
@@ -1312,8 +1297,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_TraceId;
-        return retVal;
+        return m_TraceId;
       }
     }
     #endregion
@@ -1394,8 +1378,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        string retVal = m_Description;
-        return retVal;
+        return m_Description;
       }
     }
     public virtual string Instrument
@@ -1422,8 +1405,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        double retVal = m_TimeOffset;
-        return retVal;
+        return m_TimeOffset;
       }
     }
 
@@ -1431,8 +1413,7 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       get
       {
-        int retVal = m_TraceId;
-        return retVal;
+        return m_TraceId;
       }
     }
     #endregion

@@ -12,8 +12,7 @@ namespace BellaVia.CxT.Lc.UntU2
         {
             get 
             {
-                Double[] retVal = m_pUvDataWrapper.GetSpectrumData(m_SpecIndex);
-                return retVal;
+                return m_pUvDataWrapper.GetSpectrumData(m_SpecIndex);
             }
         }
         public virtual Double Time
@@ -21,8 +20,7 @@ namespace BellaVia.CxT.Lc.UntU2
             get
             {
                 // times are stored in milliseconds, converted to seconds here
-                Double retVal = m_pUvDataWrapper.GetSpectrumTime(m_SpecIndex) * 0.001;
-                return retVal;
+                return m_pUvDataWrapper.GetSpectrumTime(m_SpecIndex) * 0.001;
             }
         }
         #endregion
