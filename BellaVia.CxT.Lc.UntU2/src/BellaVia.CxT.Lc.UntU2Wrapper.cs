@@ -85,7 +85,7 @@ namespace BellaVia.CxT.Lc.UntU2
       {
         // Here the index is the stored index, already shifted past an ignored first spectrum.
         // Example: start 100, delta 50, index 3 gives 100 + 50 * 3 = 250.
-        retValue = (double)m_StartRT + (double)m_DeltaRT * index;
+        retValue = m_StartRT + m_DeltaRT * index;
       }
       else
       {

@@ -64,7 +64,7 @@ namespace quasanix.purifier.console
         /// <summary>
         /// A value of -1 means no task_id was given.
         /// </summary>
-        private long task_id_ = (long)-1;
+        private long task_id_ = -1;
         private int loglevel_ = 1;
         private int denovoStart_ = -1;
         private int denovoEnd_ = -1;
