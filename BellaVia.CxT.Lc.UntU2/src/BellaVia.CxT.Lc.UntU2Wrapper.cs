@@ -444,12 +444,12 @@ namespace BellaVia.CxT.Lc.UntU2
     {
       string u2Path = null;
       string[] pHssFiles;
-      string sHssPath;
+      string sSampleInfoPath;
       string dir;
 
       System.IO.FileInfo u2Info = null;
 
-      sHssPath = null;
+      sSampleInfoPath = null;
       dir = null;
       pHssFiles = null;
 
@@ -486,10 +486,10 @@ namespace BellaVia.CxT.Lc.UntU2
       dir = System.IO.Path.GetDirectoryName(sPath);
       // sampleinfo.xml is looked up only in the folder of the trace file. The path is stored only
       // if the file exists; otherwise it stays null.
-      sHssPath = System.IO.Path.Combine(dir, s_SampleInfoFilename);
-      if (System.IO.File.Exists(sHssPath))
+      sSampleInfoPath = System.IO.Path.Combine(dir, s_SampleInfoFilename);
+      if (System.IO.File.Exists(sSampleInfoPath))
       {
-        m_SampleInfoPath = sHssPath;
+        m_SampleInfoPath = sSampleInfoPath;
       }
 
       // search for *.hss .... if we find one, we'll store the path
