@@ -86,13 +86,13 @@ namespace Ex_Csharp
                     // The loop variable is the concrete SpectrumSourceDeclaration, so each array
                     // element is cast from the interface; an element of another implementing type
                     // would throw InvalidCastException.
-                    foreach (SpectrumSourceDeclaration spectrum in spectrumSources)
+                    foreach (SpectrumSourceDeclaration spectrumSource in spectrumSources)
                     {
-                        Console.WriteLine("Collection-ID: {0}", spectrum.SpectrumCollectionId);
-                        Console.WriteLine("Instrument: {0} - {1}", spectrum.InstrumentId, spectrum.Instrument);
-                        Console.WriteLine("Description: {0}", spectrum.Description);
-                        Console.WriteLine("TimeOffset: {0}", spectrum.TimeOffset);
-                        DumpSpectra(analysis, spectrum.SpectrumCollectionId);
+                        Console.WriteLine("Collection-ID: {0}", spectrumSource.SpectrumCollectionId);
+                        Console.WriteLine("Instrument: {0} - {1}", spectrumSource.InstrumentId, spectrumSource.Instrument);
+                        Console.WriteLine("Description: {0}", spectrumSource.Description);
+                        Console.WriteLine("TimeOffset: {0}", spectrumSource.TimeOffset);
+                        DumpSpectra(analysis, spectrumSource.SpectrumCollectionId);
                         Console.WriteLine();
                     }
                 }
@@ -107,12 +107,12 @@ namespace Ex_Csharp
         }
 
         /// <summary>
-        /// Prints every spectrum of collection p with at most its first ten intensities; a null or
-        /// empty collection prints a single notice.
+        /// Prints every spectrum of collection spectrumCollectionId with at most its first ten
+        /// intensities; a null or empty collection prints a single notice.
         /// </summary>
-        private void DumpSpectra(IAnalysis analysis, int p)
+        private void DumpSpectra(IAnalysis analysis, int spectrumCollectionId)
         {
-            ISpectrumCollection coll = analysis.GetSpectrumCollection(p);
+            ISpectrumCollection coll = analysis.GetSpectrumCollection(spectrumCollectionId);
             if( (coll == null)||coll.NumberOfSpectra == 0 )
             {
                 Console.WriteLine("No spectra!");
@@ -138,11 +138,11 @@ namespace Ex_Csharp
         }
 
         /// <summary>
-        /// Prints up to ten time/value pairs of trace p, pairing entries by index.
+        /// Prints up to ten time/value pairs of trace traceId, pairing entries by index.
         /// </summary>
-        private void DumpTraceValues(IAnalysis analysis, int p)
+        private void DumpTraceValues(IAnalysis analysis, int traceId)
         {
-            ITraceDataCollection traceValues = analysis.GetTraceDataCollection(p);
+            ITraceDataCollection traceValues = analysis.GetTraceDataCollection(traceId);
             Console.WriteLine("Time/Values:");
             
             if (traceValues == null || traceValues.Values.Length == 0 || traceValues.Times.Length == 0)
