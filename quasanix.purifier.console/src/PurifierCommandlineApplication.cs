@@ -350,12 +350,12 @@ namespace quasanix.purifier.console
                         // The count check fails whenever the loop broke early, so a partial set of
                         // searches is never merged.
                         if (searches.Count == purifierManager_.GetNumberOfProjects() &&
-                            purifierManager_.Multiproject.AddNewMergedSearch(searches, commonSearchParameters, wrapper, out Search tmergedSearch, 1, false))
+                            purifierManager_.Multiproject.AddNewMergedSearch(searches, commonSearchParameters, wrapper, out Search mergedSearch, 1, false))
                         {
                             // The merged search becomes the loaded search only if it is not
                             // already loaded.
-                            if (!tmergedSearch.Loaded)
-                                purifierManager_.LoadedSearch = tmergedSearch;
+                            if (!mergedSearch.Loaded)
+                                purifierManager_.LoadedSearch = mergedSearch;
                         }
                     }
                     // End check for same search parameters
