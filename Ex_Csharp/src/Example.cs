@@ -128,8 +128,7 @@ namespace Ex_Csharp
                     // 500 prints 10, each followed by a comma.
                     for( int j = 0; j < 10 && j < spec.Intensity.Length; j++ )
                     {
-                        double d = spec.Intensity[j];
-                        Console.Write("{0}, ", d.ToString());
+                        Console.Write("{0}, ", spec.Intensity[j].ToString());
                     }
                     Console.Write("...");
                     Console.WriteLine();

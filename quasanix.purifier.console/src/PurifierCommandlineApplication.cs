@@ -81,8 +81,7 @@ namespace quasanix.purifier.console
         {
             get
             {
-                WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-                return principal.IsInRole(WindowsBuiltInRole.Administrator);
+                return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
             }
         }
 
@@ -243,8 +242,7 @@ namespace quasanix.purifier.console
 				{
 					// Without /s, the preferences path comes from the default settings. It is only
 					// applied later if it is non-blank and the file exists.
-					string defaultPreferencesFile = PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.RstFileLocation);
-					preferencesFile_ = defaultPreferencesFile;
+					preferencesFile_ = PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.RstFileLocation);
 				}
 			}
 
