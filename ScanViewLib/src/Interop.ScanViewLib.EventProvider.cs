@@ -50,7 +50,7 @@ namespace ScanViewLib {
             // If the container has no connection point for this ID, the call fails and nothing
             // below runs. m_ConnectionPoint then stays null, and the next add_ tries Init again.
             m_ConnectionPointContainer.FindConnectionPoint(ref _IID__IScanViewerEvents, out connectionPoint);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)connectionPoint;
+            m_ConnectionPoint = connectionPoint;
             // A fresh list is made on every Init, so no sink records carry over from an earlier
             // connection point.
             m_aEventSinkHelpers = new System.Collections.ArrayList();
