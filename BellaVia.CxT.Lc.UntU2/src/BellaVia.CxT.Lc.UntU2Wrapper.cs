@@ -1001,13 +1001,13 @@ namespace BellaVia.CxT.Lc.UntU2
      {
        uint size = (uint)(m_arrTimes.Length - 1);
 
-       double[] pData = new double[size];
+       double[] pTimes = new double[size];
        double[] pValues = new double[size];
 
-       Array.Copy(m_arrTimes, 1, pData, 0, (int)size);
+       Array.Copy(m_arrTimes, 1, pTimes, 0, (int)size);
        Array.Copy(m_arrValues, 1, pValues, 0, (int)size);
 
-       m_arrTimes = pData;
+       m_arrTimes = pTimes;
        m_arrValues = pValues;
      }
    }
