@@ -107,7 +107,7 @@ namespace quasanix.purifier.console
                 if (lastErrorMessage_ != null)
                     return lastErrorMessage_.Item1;
 
-                return 0;
+                return (int)ErrorCodes_e.NO_ERROR;
             }
         }
 
@@ -117,7 +117,7 @@ namespace quasanix.purifier.console
             {
                 // Gated on ErrorCode rather than on a null check, so a tuple whose code is 0 still
                 // reports no message.
-                if (ErrorCode != 0)
+                if (ErrorCode != (int)ErrorCodes_e.NO_ERROR)
                     return lastErrorMessage_.Item2;
 
                 return null;
@@ -469,7 +469,7 @@ namespace quasanix.purifier.console
             try
             {
                 // A setup failure from the constructor stops all work; it is only logged here.
-                if (ErrorCode != 0)
+                if (ErrorCode != (int)ErrorCodes_e.NO_ERROR)
                 {
                     ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.critical, ms_loggingmonitor.Source_e.purifier_api_libraries, ErrorCode, "invalid: " + ErrorMessage);
                     return;
@@ -1254,7 +1254,7 @@ namespace quasanix.purifier.console
         /// </summary>
         private void writeLastErrorToFile()
         {
-            if (ErrorCode != 0)
+            if (ErrorCode != (int)ErrorCodes_e.NO_ERROR)
             {
                 if (cmd_.IsErrorFile && !File.Exists(cmd_.ErrorFile)
                 && (cmd_.LogLevel & (int)ms_loggingmonitor.Level_e.critical) > 0)
@@ -1415,7 +1415,7 @@ namespace quasanix.purifier.console
 
 				application.doWork();
 
-				if (application.ErrorCode != 0)
+				if (application.ErrorCode != (int)ErrorCodes_e.NO_ERROR)
 				{
 					application.writeLastErrorToFile();
 				}
