@@ -1370,17 +1370,17 @@ namespace quasanix.purifier.console
 
 				foreach (ReportScript report in reportScripts)
 				{
-                    bool check = false;
+                    bool isListed = false;
                     if (string.IsNullOrWhiteSpace(lcProtocol))
                     {
-                        check = true;
+                        isListed = true;
                     }
                     else
                     {
-                        check = report.IsProtocolSupported(lcProtocol);
+                        isListed = report.IsProtocolSupported(lcProtocol);
                     }
 
-                    if (check)
+                    if (isListed)
 					{
 						// Prints a comma-separated list of report file names without directories.
 						list.AppendFormat("{0}{1}", list.Length > 0 ? "," : "", Path.GetFileName(report.Path));
