@@ -13,8 +13,8 @@ namespace Ex_Csharp
                 Usage();
             else
             {
-                Example examples = new Example();
-                examples.Extract(args[0]);
+                Example example = new Example();
+                example.Extract(args[0]);
             }
         }
 
