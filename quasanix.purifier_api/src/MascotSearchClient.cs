@@ -42,7 +42,7 @@ namespace quasanix.purifier_api
         private bool cancelled_ = false;
         internal const string DistillerIntermediateFile = "_DISTILLER_INTERMEDIATE_FILE";
 
-        private bool disableBugFix12749_ = false;
+        private bool writeMgfHeadersBeforeSearch_ = false;
 
         public string CurrentTaskId
         {
@@ -514,7 +514,7 @@ namespace quasanix.purifier_api
             List<string> popFiles = new List<string>();
             List<int> searchids = new List<int>();
 
-            if (disableBugFix12749_)
+            if (writeMgfHeadersBeforeSearch_)
             {
                 searchArguments.WriteMGFHeaders(peaklistFiles);
             }

@@ -200,8 +200,8 @@ namespace quasanix.purifier_api
 				// scan has failed to return a precursor id, later MS2 and SRM scans skip the
 				// precursor lookup altogether and report no precursor.
 				if (mayHavePrecursor_ &&
-					this.EnableWorkaround10948() &&
-				    Source.IsDynamicFieldPresent(Workaround10948))
+					this.EnableSrmPrecursorWorkaround() &&
+				    Source.IsDynamicFieldPresent(SrmPrecursorWorkaround))
 				{
 					// Normally, we assume an MS1 or MS2 scan will have a precursor.
 					// However, that might not be the case. For example, if this is an FT isolation
@@ -211,7 +211,7 @@ namespace quasanix.purifier_api
 					// even when reporting SRM scans is disabled.
 
 					bool precursorIdNotFound = false;
-					if (Source.GetDynamicFieldValue<bool>(Workaround10948, ref precursorIdNotFound) && precursorIdNotFound)
+					if (Source.GetDynamicFieldValue<bool>(SrmPrecursorWorkaround, ref precursorIdNotFound) && precursorIdNotFound)
 					{
 						if ((mdroScanClass_e.mdroScanClassNormal == this.TypeClass && 2 == this.TypeMsLevel) ||
 							mdroScanClass_e.mdroScanClassSRM == this.TypeClass)
@@ -240,10 +240,10 @@ namespace quasanix.purifier_api
 						if ((mdroScanClass_e.mdroScanClassNormal == this.TypeClass && 2 == this.TypeMsLevel) ||
 							mdroScanClass_e.mdroScanClassSRM == this.TypeClass)
 						{
-							if (this.EnableWorkaround10948() &&
-							    !Source.IsDynamicFieldPresent(Workaround10948))
+							if (this.EnableSrmPrecursorWorkaround() &&
+							    !Source.IsDynamicFieldPresent(SrmPrecursorWorkaround))
 							{
-								Source.SetDynamicFieldValue(Workaround10948, true);
+								Source.SetDynamicFieldValue(SrmPrecursorWorkaround, true);
 							}
 						}
 
@@ -911,7 +911,7 @@ namespace quasanix.purifier_api
 		/// <summary>
 		/// The key is used both as a dynamic field on Source and as the name of the enabling check.
 		/// </summary>
-		internal static string Workaround10948 = "Workaround.10948";
+		internal static string SrmPrecursorWorkaround = "Workaround.10948";
 
 		// Lazy evaluation.
 		int? precursorId_;

@@ -2805,16 +2805,16 @@ namespace PurifierApiExtensionMethods
         /// Internal convenience method to get the value for enabling NTA for DIA files
         /// </summary>
         /// <returns>true if should enable it</returns>
-        internal static bool EnableWorkaround10948(this Scan scan)
+        internal static bool EnableSrmPrecursorWorkaround(this Scan scan)
         {
             //Cache the workaround if it is already available
             if (scan != null)
             {
                 // A stored decision is reused so the scan check runs once per source.
-                if (scan.Source.IsDynamicFieldPresent(Scan.Workaround10948))
+                if (scan.Source.IsDynamicFieldPresent(Scan.SrmPrecursorWorkaround))
                 {
                     bool bVal = false;
-                    scan.Source.GetDynamicFieldValue<bool>(Scan.Workaround10948, ref bVal);//doing the workaround is a value of Workaround10948
+                    scan.Source.GetDynamicFieldValue<bool>(Scan.SrmPrecursorWorkaround, ref bVal);//doing the workaround is a value of SrmPrecursorWorkaround
                     return bVal; //bug is present in this version of mdro, do the workaround
                 }
 
@@ -2856,9 +2856,9 @@ namespace PurifierApiExtensionMethods
                     !bHasSRM)
                 {
 
-                    if (!scan.Source.IsDynamicFieldPresent(Scan.Workaround10948))
+                    if (!scan.Source.IsDynamicFieldPresent(Scan.SrmPrecursorWorkaround))
                     {
-                        scan.Source.SetDynamicFieldValue<bool>(Scan.Workaround10948, false); //one shot check so for IDA (NTA) the SIM and SRM scans types will count as SIM and not SRM
+                        scan.Source.SetDynamicFieldValue<bool>(Scan.SrmPrecursorWorkaround, false); //one shot check so for IDA (NTA) the SIM and SRM scans types will count as SIM and not SRM
                     }
 
                     return false;
