@@ -1247,9 +1247,9 @@ namespace quasanix.purifier_api.distillerdata
                      configFiles = new MascotConfigFiles(ProjectManager);
                      // A result of 0 is treated as cancelled, and only a non-cancelled fetch is
                      // stored on ProjectManager for reuse.
-                     var cancelled = configFiles.GetParams(3, false, true, null);
+                     var loadedFrom = configFiles.GetParams(3, false, true, null);
 
-                     if ((int)cancelled == 0)
+                     if ((int)loadedFrom == 0)
                      {
                         bRet = false;
                      }

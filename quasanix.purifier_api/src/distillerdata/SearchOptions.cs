@@ -23,7 +23,7 @@ namespace quasanix.purifier_api.distillerdata
 
         private Tolerance pepTol_;
         private Tolerance fragTol_;
-        private bool singlyChanged_;
+        private bool singlyCharged_;
         private bool charge2Plus_;
         private bool charge3Plus_;
         /// <summary>
@@ -50,12 +50,12 @@ namespace quasanix.purifier_api.distillerdata
         /// </summary>
         public bool IsSinglyCharged
         {
-            get { return this.singlyChanged_; }
+            get { return this.singlyCharged_; }
             private set
             {
-                if (this.singlyChanged_ != value)
+                if (this.singlyCharged_ != value)
                 {
-                    this.singlyChanged_ = value;
+                    this.singlyCharged_ = value;
                     this.RaisePropertyChanged("IsSinglyCharged");
                 }
             }

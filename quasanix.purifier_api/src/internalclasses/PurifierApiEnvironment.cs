@@ -718,14 +718,14 @@ namespace quasanix.purifier_api.internalclasses
 
             // Both markers need a leading space, so they only match after an earlier token. A
             // value that starts with "WIN..." is not matched.
-            bool flag = layers.Contains(" WIN") || layers.Contains(" VISTA");
-            if(flag)
+            bool inCompatibilityMode = layers.Contains(" WIN") || layers.Contains(" VISTA");
+            if(inCompatibilityMode)
             {
                 registryLocation = key;
-                return flag;
+                return inCompatibilityMode;
             }
             registryLocation = null;
-            return flag;
+            return inCompatibilityMode;
         }
 
         private static Nullable<bool> gui_;

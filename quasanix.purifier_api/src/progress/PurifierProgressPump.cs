@@ -875,10 +875,10 @@ namespace quasanix.purifier_api.progress
 				else
 				{
 					//Share of the total progress for each subtask
-					double halfProgressValue = 100.0 / taskCount_;
+					double subtaskShare = 100.0 / taskCount_;
 
 					//Work out the total progress which is an increment of an increment plus the increment of the subtask
-					double partialProgressValue = ((currentSubTaskId_ - 1) * halfProgressValue) + ((halfProgressValue / 100) * sPercentComplete);
+					double partialProgressValue = ((currentSubTaskId_ - 1) * subtaskShare) + ((subtaskShare / 100) * sPercentComplete);
 
 					// Each subtask gets an equal share of 100 percent; with 4 subtasks and subtask
 					// 3 at 50 percent the total is 2 * 25 + 0.25 * 50 = 62.5, cast down to 62.

@@ -268,7 +268,7 @@ namespace quasanix.purifier_api.tasks
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="PropertyChangedEventArgs"/> instance containing the event data.</param>
-        private void worker_PropertyChanged1(object sender, PropertyChangedEventArgs e)
+        private void runningWorker_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // This handler serves the jobs that run immediately; it only removes them from the
             // running list and never starts queued work.
@@ -310,7 +310,7 @@ namespace quasanix.purifier_api.tasks
                         // The job is added and its handler attached under the lock before the run,
                         // so a job that completes at once still finds itself in the list.
                         runningJobs_.Add(job);
-                        job.Worker.PropertyChanged += new PropertyChangedEventHandler(worker_PropertyChanged1);
+                        job.Worker.PropertyChanged += new PropertyChangedEventHandler(runningWorker_PropertyChanged);
                     }
                     // This runs synchronously on the caller's thread, so QueueWorker returns only
                     // after the job has finished.
@@ -320,7 +320,7 @@ namespace quasanix.purifier_api.tasks
                     lock (runningJobsLock_)
                     {
                         runningJobs_.Add(job);
-                        job.Worker.PropertyChanged += new PropertyChangedEventHandler(worker_PropertyChanged1);
+                        job.Worker.PropertyChanged += new PropertyChangedEventHandler(runningWorker_PropertyChanged);
                     }
                     System.Threading.Thread thread = new System.Threading.Thread(() => job.RunJob());
                     thread.SetApartmentState(System.Threading.ApartmentState.MTA);
@@ -330,7 +330,7 @@ namespace quasanix.purifier_api.tasks
                     lock (runningJobsLock_)
                     {
                         runningJobs_.Add(job);
-                        job.Worker.PropertyChanged += new PropertyChangedEventHandler(worker_PropertyChanged1);
+                        job.Worker.PropertyChanged += new PropertyChangedEventHandler(runningWorker_PropertyChanged);
                     }
                     thread = new System.Threading.Thread(() => job.RunJob());
                     thread.SetApartmentState(System.Threading.ApartmentState.STA);
