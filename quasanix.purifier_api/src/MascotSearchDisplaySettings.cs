@@ -64,7 +64,7 @@ namespace quasanix.purifier_api
         private double signThreshold_ = 0.05d;
         private bool samesets_ = true;
         public bool familySamesets_ = true;
-        private bool specifyRemoveChemericDupes_ = true;
+        private bool specifyRemoveChimericDupes_ = true;
 
         public bool IsProteinSummary { get; set; }
 
@@ -88,7 +88,7 @@ namespace quasanix.purifier_api
         {
             get
             {
-                return specifyRemoveChemericDupes_;
+                return specifyRemoveChimericDupes_;
             }
         }
 
@@ -418,7 +418,7 @@ namespace quasanix.purifier_api
             ReportNumberHits = settings.ReportNumberHits;
             ShowSubsets = settings.ShowSubsets;
             SignificanceThreshold = settings.SignificanceThreshold;
-            specifyRemoveChemericDupes_ = settings.IsSpecifyRemoveChimericDupes;
+            specifyRemoveChimericDupes_ = settings.IsSpecifyRemoveChimericDupes;
             IsLoadUnassigned = settings.IsLoadUnassigned;
             IsShowSamesets = settings.IsShowSamesets;
             IsFamilyShowSamesets = settings.IsFamilyShowSamesets;
@@ -527,7 +527,7 @@ namespace quasanix.purifier_api
                 {
                     index = false;
                 }
-                specifyRemoveChemericDupes_ = index;
+                specifyRemoveChimericDupes_ = index;
             }
             if (useQuantMethod)
             {
@@ -653,7 +653,7 @@ namespace quasanix.purifier_api
         public void UpdateChimericDupes(Search search)
         {
             if (search != null)
-                specifyRemoveChemericDupes_ = search.ProjectManager.DistillerData.PeakListPrefs.MultiplePrecursors;
+                specifyRemoveChimericDupes_ = search.ProjectManager.DistillerData.PeakListPrefs.MultiplePrecursors;
         }
 
         private bool? searchHasNoSL_;
@@ -748,7 +748,7 @@ namespace quasanix.purifier_api
                 ReportNumberHits == settings.ReportNumberHits &&
                 ShowSubsets == settings.ShowSubsets &&
                 SignificanceThreshold == settings.SignificanceThreshold &&
-                specifyRemoveChemericDupes_ == settings.IsSpecifyRemoveChimericDupes &&
+                specifyRemoveChimericDupes_ == settings.IsSpecifyRemoveChimericDupes &&
                 IsLoadUnassigned == settings.IsLoadUnassigned &&
                 IsShowSamesets == settings.IsShowSamesets &&
                 IsFamilyShowSamesets == settings.IsFamilyShowSamesets &&

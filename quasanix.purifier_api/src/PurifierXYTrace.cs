@@ -119,7 +119,7 @@ namespace quasanix.purifier_api
             return (y2 - y1) / (x2 - x1);
         }
 
-        private double yIntecept(double gradient, double x, double y)
+        private double yIntercept(double gradient, double x, double y)
         {
             return y - (gradient * x);
         }

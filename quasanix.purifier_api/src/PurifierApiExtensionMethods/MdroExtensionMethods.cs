@@ -1994,7 +1994,7 @@ namespace PurifierApiExtensionMethods
         /// Release control of an MDRO Project.  Expected controller errors are ignored, because if the project is opened in read only mode this will cause an exception.
         /// </summary>
         /// <param name="project">The project</param>
-        internal static bool ReliquishControl(this mdroapi.IMDROProject project)
+        internal static bool RelinquishControl(this mdroapi.IMDROProject project)
         {
             try
             {

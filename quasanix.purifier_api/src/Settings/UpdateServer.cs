@@ -23,7 +23,7 @@ namespace quasanix.purifier_api.Settings
         /// <summary>
         /// Enum for update interval indexes (must order corectly with updateIntervals_).
         /// </summary>
-        private enum UpdateInvervalIndexes_e
+        private enum UpdateIntervalIndexes_e
         {
             /// <summary>
             /// Values are indexes into updateIntervals_, so each member must keep the position of
@@ -212,19 +212,19 @@ namespace quasanix.purifier_api.Settings
                 int indexIntervalText = UpdateIntervalCV.IndexOf(UpdateCheckInterval);
                 if (indexIntervalText > -1)
                 {
-                    switch ((UpdateInvervalIndexes_e)indexIntervalText)
+                    switch ((UpdateIntervalIndexes_e)indexIntervalText)
                     {
-                        case UpdateInvervalIndexes_e.OneDay:
+                        case UpdateIntervalIndexes_e.OneDay:
                             return 1;
-                        case UpdateInvervalIndexes_e.ThreeDays:
+                        case UpdateIntervalIndexes_e.ThreeDays:
                             return 3;
-                        case UpdateInvervalIndexes_e.TenDays:
+                        case UpdateIntervalIndexes_e.TenDays:
                             return 10;
-                        case UpdateInvervalIndexes_e.OneMonth:
+                        case UpdateIntervalIndexes_e.OneMonth:
                             // Months are treated as fixed day counts: "1 month" is 30 days and "3
                             // months" is 91 days, so the calendar month length is ignored.
                             return 30;
-                        case UpdateInvervalIndexes_e.ThreeMonths:
+                        case UpdateIntervalIndexes_e.ThreeMonths:
                             return 91;
                         // "Never" lands here and gives null, which GetNextCheckDate and CheckNow
                         // read as never checking.
@@ -288,7 +288,7 @@ namespace quasanix.purifier_api.Settings
 
             // When no interval is stored the default is "3 months", taken by index so it stays in
             // step with the enum.
-            UpdateCheckInterval = RegistryHelper.ReadString("Update", "Interval", updateIntervals_[(int)UpdateInvervalIndexes_e.ThreeMonths]);
+            UpdateCheckInterval = RegistryHelper.ReadString("Update", "Interval", updateIntervals_[(int)UpdateIntervalIndexes_e.ThreeMonths]);
             
             // On a first run with no stored date, the creation time of the running assembly stands
             // in as the last check, so the first check falls one interval after install.

@@ -18,7 +18,7 @@ namespace quasanix.purifier_api.distillerdata
         private int clrText_;
         private int drawMethod_;
         private int clrBackground_;
-        private bool autoArrage_;
+        private bool autoArrange_;
         private int clrGrid_;
         private int maxCharge_;
         private int chargeTicks_;
@@ -91,12 +91,12 @@ namespace quasanix.purifier_api.distillerdata
         }
         public bool AutoArrange
         {
-            get { return autoArrage_; }
+            get { return autoArrange_; }
             set
             {
-                if (autoArrage_ != value)
+                if (autoArrange_ != value)
                 {
-                    autoArrage_ = value;
+                    autoArrange_ = value;
                     RaisePropertyChanged("AutoArrange");
                 }
             }

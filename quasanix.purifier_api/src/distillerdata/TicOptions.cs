@@ -21,7 +21,7 @@ namespace quasanix.purifier_api.distillerdata
         private int clrText_;          
         private int drawMethod_;       
         private int clrBackground_;    
-        private bool autoArrage_;       
+        private bool autoArrange_;       
         private int clrGrid_;          
         private int cursorStyle_;      
         private int clrCursor_;        
@@ -92,12 +92,12 @@ namespace quasanix.purifier_api.distillerdata
         }
         public bool AutoArrange
         {
-            get { return autoArrage_; }
+            get { return autoArrange_; }
             set
             {
-                if (autoArrage_ != value)
+                if (autoArrange_ != value)
                 {
-                    autoArrage_ = value;
+                    autoArrange_ = value;
                     RaisePropertyChanged("AutoArrange");
                 }
             }
