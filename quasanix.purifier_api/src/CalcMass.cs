@@ -9,7 +9,7 @@ namespace quasanix.purifier_api
     {
         public static double CalcRelMassFromMZ(double mz, int charge)
         {
-            double z = (double)charge;
+            double z = charge;
             // Negative ions add a proton mass back, positive ones remove it; a charge of zero
             // gives a mass of zero.
             if (charge < 0)
@@ -20,7 +20,7 @@ namespace quasanix.purifier_api
 
         public static double CalcMzFromRelMass(double mr, int charge)
         {
-            double z = (double)charge;
+            double z = charge;
             if (charge < 0)
                 return mr / -z - (double)1.00727641;
             else

@@ -36,7 +36,7 @@ namespace quasanix.purifier_api
                     Source.Distiller.ProcessingOptions = temp;
                     try
                     {
-                        spectrum_ = Source.Distiller.CreateSpectrum(Source.MdroScanCollection.Subset(MinScanNumber, MaxScanNumber)) as mdroapi.Spectrum;
+                        spectrum_ = Source.Distiller.CreateSpectrum(Source.MdroScanCollection.Subset(MinScanNumber, MaxScanNumber));
                     }
                     finally
                     {

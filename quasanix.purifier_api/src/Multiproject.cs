@@ -573,14 +573,14 @@ namespace quasanix.purifier_api
             }
             catch (System.Runtime.InteropServices.COMException exc)
             {
-                ((ErrorHandler)ProjectManager).addError(ErrorCodes_e.ERR_MDRO_FATAL_ERROR, exc.Message, exc.HResult);
+                ProjectManager.addError(ErrorCodes_e.ERR_MDRO_FATAL_ERROR, exc.Message, exc.HResult);
                 ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.loggingLevel_Critical, ms_loggingmonitor.Source_e.source_mdtestapp, ProjectManager.getLastError(), exc.StackTrace, 0);
                 return false;
             }
             catch (Exception exc)
             {
                 PurifierApiInternalException e = new PurifierApiInternalException(exc);
-                ((ErrorHandler)ProjectManager).addError(e.ErrorCode, e.InnerException.Message, e.InnerException.GetType().Name, e.InnerException.HResult);
+                ProjectManager.addError(e.ErrorCode, e.InnerException.Message, e.InnerException.GetType().Name, e.InnerException.HResult);
                 ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.loggingLevel_Critical, ms_loggingmonitor.Source_e.source_mdtestapp, ProjectManager.getLastError(), exc.StackTrace, 0);
                 return false;
             }
@@ -630,7 +630,7 @@ namespace quasanix.purifier_api
             catch (Exception exc)
             {
                 PurifierApiInternalException exception = new PurifierApiInternalException(exc);
-                ((ErrorHandler)ProjectManager).addError(exception.ErrorCode, exception.InnerException.Message + "\n" + exception.InnerException.StackTrace, exception.InnerException.GetType().Name, exception.InnerException.HResult);
+                ProjectManager.addError(exception.ErrorCode, exception.InnerException.Message + "\n" + exception.InnerException.StackTrace, exception.InnerException.GetType().Name, exception.InnerException.HResult);
                 PurifierApiEnvironment.LoggingMonitor.LogException(exception, ms_loggingmonitor.Source_e.source_purifierapi, PurifierApiEnvironment.IsLogExceptionStackTrace);
                 return false;
             }
@@ -1022,7 +1022,7 @@ namespace quasanix.purifier_api
             IsValid = (DistillerMasterProject.loadXmlStream(projectManager.XmlSchemaPath, stream) && DistillerMasterProject.isValid());
             if (!IsValid)
             {
-                ((ErrorHandler)projectManager).addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, DistillerMasterProject.getLastErrorString(), DistillerMasterProject.getLastError());
+                projectManager.addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, DistillerMasterProject.getLastErrorString(), DistillerMasterProject.getLastError());
             }
             else if (DistillerMasterProject is PurifierMasterProject)
             {

@@ -257,7 +257,7 @@ namespace quasanix.purifier_api
                 }
 
                 // Only .rov files count; other file types do not make this true.
-                return (this as IEnumerable<IProjectFileDefinition>).Where(f => f.IsRovProjectFile).Count() > 0;
+                return this.Where(f => f.IsRovProjectFile).Count() > 0;
                
             }
         }

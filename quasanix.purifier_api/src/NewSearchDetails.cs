@@ -234,7 +234,7 @@ namespace quasanix.purifier_api
                 {
                     decompressedFiles_.Clear();
                 }
-                ((errors.ErrorHandler)ProjectManager).addError(exception.ErrorCode, exception.Message);
+                ProjectManager.addError(exception.ErrorCode, exception.Message);
                 MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), exception, ms_loggingmonitor.Source_e.SOURCE_PARSER, internalclasses.PurifierApiEnvironment.IsLogExceptionStackTrace);
             }
             catch (Exception exception)
@@ -246,7 +246,7 @@ namespace quasanix.purifier_api
                     decompressedFiles_.Clear();
                 }
                 PurifierApiInternalException exAsPurifierException = new PurifierApiInternalException(exception);
-                ((errors.ErrorHandler)ProjectManager).addError(exAsPurifierException.ErrorCode, exAsPurifierException.Message);
+                ProjectManager.addError(exAsPurifierException.ErrorCode, exAsPurifierException.Message);
                 MsParserExtensionMethods.LogException(ms_loggingmonitor.getDefaultMonitor(), exAsPurifierException, ms_loggingmonitor.Source_e.SOURCE_PARSER, internalclasses.PurifierApiEnvironment.IsLogExceptionStackTrace);
             }
         }

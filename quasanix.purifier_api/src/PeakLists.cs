@@ -371,7 +371,7 @@ namespace quasanix.purifier_api
             {
                 mdroapi.IPeakListCollection5 collection = new mdroapi.PeakListCollection();
 
-                mdroapi.CompositeMonitor monitors = this.Project.ProjectManager.MdroCompositeMonitor as mdroapi.CompositeMonitor;
+                mdroapi.CompositeMonitor monitors = this.Project.ProjectManager.MdroCompositeMonitor;
 
                 monitors = new mdroapi.CompositeMonitor();
                 monitors.LogMonitor = new mdroapi.Monitor();
@@ -436,7 +436,7 @@ namespace quasanix.purifier_api
                 {
                     peakLists_ = new mdroapi.PeakListCollection();
 
-                    var monitors = Project.ProjectManager.MdroCompositeMonitor as mdroapi.CompositeMonitor;
+                    var monitors = Project.ProjectManager.MdroCompositeMonitor;
 
                     monitors = new mdroapi.CompositeMonitor();
                     monitors.LogMonitor = new mdroapi.Monitor();
@@ -477,7 +477,7 @@ namespace quasanix.purifier_api
                         mdroapi.IMDROProjectIOStream peakListStream = null;
                         try
                         {
-                            peakListStream = (mdroapi.IMDROProjectIOStream)Project.MdroProject.OpenStream(1, mdroapi.mdroProjectStm_e.mdroProjectStmPeakLists);
+                            peakListStream = Project.MdroProject.OpenStream(1, mdroapi.mdroProjectStm_e.mdroProjectStmPeakLists);
                             using (new PurifierMdroProgressPump(Project.ProjectManager.ProgressPump, monitors.ProgressMonitor, TaskNames.TASK_LOADPEAKLISTS, false, IncrementType.WORK, false, true, false, true, false))
                             {
                                 // Loading from the project marks every source as loaded, not only
@@ -587,7 +587,7 @@ namespace quasanix.purifier_api
                     }
                     else if (Project.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmPeakLists))
                     {
-                        var peakListStream = (mdroapi.IMDROProjectIOStream)Project.MdroProject.OpenStream(1, mdroapi.mdroProjectStm_e.mdroProjectStmPeakLists);
+                        var peakListStream = Project.MdroProject.OpenStream(1, mdroapi.mdroProjectStm_e.mdroProjectStmPeakLists);
 
                         try
                         {

@@ -101,7 +101,7 @@ namespace quasanix.purifier_api
 
                 // Each subtask is an equal share, so with 4 subtasks this step covers 25 points;
                 // zero subtasks would make this infinite.
-                double percentageProportion = (100.0 / (double)numberOfSubTasks);
+                double percentageProportion = (100.0 / numberOfSubTasks);
 
                 bool assign = false;
 

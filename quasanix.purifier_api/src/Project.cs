@@ -830,7 +830,7 @@ namespace quasanix.purifier_api
                 // An even share of 100 per job, truncated to a short. For example, 7 jobs gives
                 // 100/7, which is 14 per step, so the total can fall short of 100 and the last
                 // updates may not reach exactly 100.
-                short step = (short)(100.0 / (double)jobcount);
+                short step = (short)(100.0 / jobcount);
 
                 // In multi-file mode the first source may be unloaded. It is loaded silently for
                 // the save and returned to unloaded in the finally block, so memory use is the
@@ -1512,7 +1512,7 @@ namespace quasanix.purifier_api
                 {
                     if (loadDataSources)
                     {
-                        ((IDataSourceCollection2)MdroDataSourceCollection).DoOpenColln((IDataSourceSpecCollection)MdroDataSourceSpecCollection, true);
+                        ((IDataSourceCollection2)MdroDataSourceCollection).DoOpenColln(MdroDataSourceSpecCollection, true);
                     }
                 }
                 catch (COMException ce)
@@ -1630,7 +1630,7 @@ namespace quasanix.purifier_api
                 {
                     try
                     {
-                        ((IDataSourceCollection2)MdroDataSourceCollection).DoOpenColln((IDataSourceSpecCollection)MdroDataSourceSpecCollection, true);
+                        ((IDataSourceCollection2)MdroDataSourceCollection).DoOpenColln(MdroDataSourceSpecCollection, true);
                     }
                     catch (COMException ce)
                     {

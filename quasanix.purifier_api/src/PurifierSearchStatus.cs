@@ -580,7 +580,7 @@ namespace quasanix.purifier_api
             catch (Exception e)
             {
                 var ex = new PurifierApiInternalException(e);
-                ((ErrorHandler)manager).addError(ex.ErrorCode, ex.InnerException.Message + "\n" + ex.InnerException.StackTrace, ex.InnerException.GetType().Name, ex.InnerException.HResult);
+                manager.addError(ex.ErrorCode, ex.InnerException.Message + "\n" + ex.InnerException.StackTrace, ex.InnerException.GetType().Name, ex.InnerException.HResult);
                 return false;
             }
             finally

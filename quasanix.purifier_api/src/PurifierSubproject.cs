@@ -593,7 +593,7 @@
                       // deletion.
                       if (!havePeakList_ && (sender as IProject).PeakLists != null && !(sender as IProject).PeakLists.IsDelete)
                       {
-                          if (((IMDROProjectStreamHelper)(sender as IProject)).DoesStreamExist(mdroProjectStm_e.mdroProjectStmPeakLists, 0L))
+                          if ((sender as IProject).DoesStreamExist(mdroProjectStm_e.mdroProjectStmPeakLists, 0L))
                               havePeakList_ = true;
                       }
                       // Gaining peak lists turns a raw sub-project into a project one, so its
@@ -608,7 +608,7 @@
                       {
                           if (id_ != proj.Index)
                           {
-                              id_ = (int)proj.Index;
+                              id_ = proj.Index;
                           }
 
                           var projTitle = proj.Title.IsNullOrWhiteSpace() ? "" : proj.Title;

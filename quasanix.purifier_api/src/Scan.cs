@@ -750,7 +750,7 @@ namespace quasanix.purifier_api
 					{
 						// A label without IScanLabel2 has no well, so an empty string is returned,
 						// the same as when the source has no well labels.
-						mdroapi.IScanLabel2 scanLabel2 = MdroScan.Label as mdroapi.IScanLabel2;
+						mdroapi.IScanLabel2 scanLabel2 = MdroScan.Label;
 						return scanLabel2 != null ? scanLabel2.Well : "";
 					}
 					catch

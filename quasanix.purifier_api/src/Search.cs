@@ -1350,12 +1350,12 @@ namespace quasanix.purifier_api
                 }
                 else if (ProjectManager.IsIndependentMultifile)
                 {
-                    proj = ProjectManager.Multiproject.MdroProject as mdroapi.MDROProject;
+                    proj = ProjectManager.Multiproject.MdroProject;
                 }
                 else
                 {
                     // In a single-file project, the first project holds the streams.
-                    proj = ProjectManager.Projects.First().MdroProject as mdroapi.MDROProject;
+                    proj = ProjectManager.Projects.First().MdroProject;
                 }
 
                 return proj;
@@ -2025,11 +2025,11 @@ namespace quasanix.purifier_api
                             mdroapi.MDROProject proj = null;
                             if (this.ProjectManager.Multiproject != null)
                             {
-                                proj = ProjectManager.Multiproject.MdroProject as mdroapi.MDROProject;
+                                proj = ProjectManager.Multiproject.MdroProject;
                             }
                             else
                             {
-                                proj = ProjectManager.Projects.First().MdroProject as mdroapi.MDROProject;
+                                proj = ProjectManager.Projects.First().MdroProject;
                             }
 
                             if (proj != null) // this should already be the case but check for safety sake.
@@ -3577,7 +3577,7 @@ namespace quasanix.purifier_api
                         // lists are not in use.
                         if (charge.Contains(",") || charge.Contains("and") || charge.Contains("or"))
                         {
-                            progress.UpdateProgress(1, (short)100, (short)100, false, "", ProgressStatus.RunningNoCancel);
+                            progress.UpdateProgress(1, 100, 100, false, "", ProgressStatus.RunningNoCancel);
                             return false;
                         }
                     }
@@ -4413,7 +4413,7 @@ namespace quasanix.purifier_api
                             ok = Mascotresfile.isValid();
                             if (!ok)
                             {
-                                addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, new object[] { Mascotresfile.getLastErrorString(), (object)Mascotresfile.getLastError() });
+                                addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, new object[] { Mascotresfile.getLastErrorString(), Mascotresfile.getLastError() });
                                 break;
                             }
                         }
@@ -4425,7 +4425,7 @@ namespace quasanix.purifier_api
                             if (ok && check == 0)
                             {
                                 ok = false;
-                                addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, new object[] { Mascotresfile.getLastErrorString(), (object)Mascotresfile.getLastError() });
+                                addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, new object[] { Mascotresfile.getLastErrorString(), Mascotresfile.getLastError() });
                                 break;
                             }
                         }
@@ -4456,7 +4456,7 @@ namespace quasanix.purifier_api
 
                     if (Mascotresfile != null && !Mascotresfile.isValid())
                     {
-                        addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, new object[] { Mascotresfile.getLastErrorString(), (object)Mascotresfile.getLastError() });
+                        addError(ErrorCodes_e.ERR_MSPARSER_FATAL_ERROR, new object[] { Mascotresfile.getLastErrorString(), Mascotresfile.getLastError() });
                         ok = false;
                         Mascotresfile.Dispose();
                         Mascotresfile = null;
@@ -5031,7 +5031,7 @@ namespace quasanix.purifier_api
                                 ErrorCodes_e.ERR_STREAM_SAVE_FAILED.LogMessage(ms_loggingmonitor.Source_e.CONTEXT_API, "quantitation", project.Path);
                                 MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(),
                                     ms_loggingmonitor.Level_e.ERROR,
-                                    ms_loggingmonitor.Source_e.CONTEXT_API, (int)getLastError(),
+                                    ms_loggingmonitor.Source_e.CONTEXT_API, getLastError(),
                                     getLastErrorString());
                                 return false;
                             }
@@ -5042,7 +5042,7 @@ namespace quasanix.purifier_api
                 }
                 catch (System.Runtime.InteropServices.COMException e)
                 {
-                    errorHandler_.addError(ErrorCodes_e.ERR_MDRO_FATAL_ERROR, new object[] { e.Message, (object)e.HResult });
+                    errorHandler_.addError(ErrorCodes_e.ERR_MDRO_FATAL_ERROR, new object[] { e.Message, e.HResult });
                     MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(),
                                     ms_loggingmonitor.Level_e.ERROR, ms_loggingmonitor.Source_e.CONTEXT_PARSER, errorHandler_.getLastError(),
                                     e.StackTrace);

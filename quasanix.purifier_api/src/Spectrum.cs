@@ -69,7 +69,7 @@ namespace quasanix.purifier_api
                 {
                     // Built lazily on first access, so constructing a Spectrum from a scan range
                     // costs nothing until data is needed.
-                    spectrum_ = Source.Distiller.CreateSpectrum(Source.MdroScanCollection.Subset(MinScanNumber, MaxScanNumber)) as mdroapi.Spectrum;
+                    spectrum_ = Source.Distiller.CreateSpectrum(Source.MdroScanCollection.Subset(MinScanNumber, MaxScanNumber));
                 }
                 return spectrum_;
             }

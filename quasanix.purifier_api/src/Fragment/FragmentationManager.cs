@@ -47,7 +47,7 @@ namespace quasanix.purifier_api.Fragment
     {
       // The list enumerator is boxed and cast; enumeration fails if the list changes while
       // iterating.
-      return (IEnumerator<FragmentationGlue>)fragmentations_.GetEnumerator();
+      return fragmentations_.GetEnumerator();
     }
 
     #endregion
@@ -56,7 +56,7 @@ namespace quasanix.purifier_api.Fragment
 
     IEnumerator IEnumerable.GetEnumerator()
     {
-      return (IEnumerator)fragmentations_.GetEnumerator();
+      return fragmentations_.GetEnumerator();
     }
 
     #endregion

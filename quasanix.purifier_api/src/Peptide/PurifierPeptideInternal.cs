@@ -285,7 +285,7 @@ namespace quasanix.purifier_api.Peptide
                             // A modified residue needs a modified candidate whose neutral loss
                             // index equals the requested one; unmodified candidates are skipped
                             // for it.
-                            if (ma.IsModified && (neutralLoss == (Int32)ma.NeutralLossIndex))
+                            if (ma.IsModified && (neutralLoss == ma.NeutralLossIndex))
                             {
                                 // There might be multiple mods that alter on the residue name based on the moification
                                 // specific neutral loss

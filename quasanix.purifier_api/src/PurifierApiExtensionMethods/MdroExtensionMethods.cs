@@ -1390,7 +1390,7 @@ namespace PurifierApiExtensionMethods
                 // query.
                 if (peak.Ignore == false)
                 {
-                    query.addPeak(peak.MZRatio, (int)peak.Charge, peak.Area, i);
+                    query.addPeak(peak.MZRatio, peak.Charge, peak.Area, i);
                     if (logPeaks)
                     {
                         EnumerationExtensions.LogMessage(ErrorCodes_e.DB3_LOG_DENOVO_PEAK, ms_loggingmonitor.Source_e.LSOURCE_MDRO_PARSER_MS, peak.Mr, peak.Area);
@@ -1737,7 +1737,7 @@ namespace PurifierApiExtensionMethods
             mdroapi.MDROProject project = null;
             try
             {
-                project = manager.Open(rovFilePath) as mdroapi.MDROProject;
+                project = manager.Open(rovFilePath);
                 // A project that fails to load returns null options. The project is always closed,
                 // even when an exception is thrown.
                 if (project.LoadProcessingOptions(out options) == false)
@@ -1766,7 +1766,7 @@ namespace PurifierApiExtensionMethods
             options = new mdroapi.ProcessingOptions();
             try
             {
-                mdroapi.IMDROProjectIOStream stream = (mdroapi.IMDROProjectIOStream)mdroProject.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmProcOpts);
+                mdroapi.IMDROProjectIOStream stream = mdroProject.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmProcOpts);
                 options.LoadFromStream(stream);
                 // The ion mobility grouping tolerance is adjusted after the load, so an
                 // engine-default value is replaced before the options are used.
@@ -1792,7 +1792,7 @@ namespace PurifierApiExtensionMethods
             {
                 // The engine default is read from a newly created ProcessingOptions. Only an exact
                 // match is replaced with defaultValue, so any value the user set is kept.
-                double defValue = (((new mdroapi.ProcessingOptions()) as mdroapi.ProcessingOptions).TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol;
+                double defValue = ((new mdroapi.ProcessingOptions()).TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol;
                 if (((options as mdroapi.ProcessingOptions)?.TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol == defValue)
                 {
                     ((options as mdroapi.ProcessingOptions)?.TimeDomain as mdroapi.ITimeDomainOptions4).PrecursorIonMobilityGroupTol = defaultValue;
@@ -1812,7 +1812,7 @@ namespace PurifierApiExtensionMethods
             distillerData = new DistillerData2(manager, null);
             try
             {
-                mdroapi.IMDROProjectIOStream stream = (mdroapi.IMDROProjectIOStream)mdroProject.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmRover);
+                mdroapi.IMDROProjectIOStream stream = mdroProject.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmRover);
                 MdroTextStream textStream = new MdroTextStream(stream);
                 bool ret = distillerData.loadXmlStream(manager.XmlSchemaPath, textStream) && distillerData.isValid();
                 stream.Close();
@@ -1856,11 +1856,11 @@ namespace PurifierApiExtensionMethods
                 mdroapi.IMDROProjectIOStream stream = null;
                 if (segment > 0)
                 {
-                    stream = (mdroapi.IMDROProjectIOStream)project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, streamId, segment);
+                    stream = project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, streamId, segment);
                 }
                 else
                 {
-                    stream = (mdroapi.IMDROProjectIOStream)project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, streamId);
+                    stream = project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, streamId);
                 }
                 if (stream != null)
                 {
@@ -1895,7 +1895,7 @@ namespace PurifierApiExtensionMethods
                     if (project.DoesStreamExist(streamId, segment))
                     {
                         mdroapi.IMDROProjectIOStream stream = null;
-                        stream = (mdroapi.IMDROProjectIOStream)project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, streamId, segment);
+                        stream = project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, streamId, segment);
                         stream.SaveToFile(path, true);
                         stream.Close();
                     }
@@ -1929,7 +1929,7 @@ namespace PurifierApiExtensionMethods
             {
                 // Opening segment 2 of the Rover stream is the test. Any exception means the
                 // project is not an independent multifile project.
-                stream = (mdroapi.IMDROProjectIOStream)project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmRover, 2);
+                stream = project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeRover, mdroapi.mdroProjectStm_e.mdroProjectStmRover, 2);
             }
             catch
             {
@@ -2035,7 +2035,7 @@ namespace PurifierApiExtensionMethods
             mdroapi.MDROProject pk = null;
             try
             {
-                pk = manager.Open(path) as mdroapi.MDROProject;
+                pk = manager.Open(path);
                 return pk != null && pk.IsOpen;
             }
             catch (COMException comexp)
@@ -2184,7 +2184,7 @@ namespace PurifierApiExtensionMethods
                 {
                     project.DeleteStream(mdroapi.mdroProjectStm_e.mdroProjectStmProcOpts);
                 }
-                stream = (mdroapi.IMDROProjectIOStream)project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeEdit, mdroapi.mdroProjectStm_e.mdroProjectStmProcOpts);
+                stream = project.OpenStream(mdroapi.mdroProjectMode_e.mdroProjectModeEdit, mdroapi.mdroProjectStm_e.mdroProjectStmProcOpts);
                 options.SaveToStream(stream);
                 stream.Close();
                 stream = null;

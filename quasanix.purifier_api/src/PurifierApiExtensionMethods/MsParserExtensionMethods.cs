@@ -1595,7 +1595,7 @@ namespace PurifierApiExtensionMethods
                                     // inclusive. A protein is rejected if any database holds it as
                                     // a non-quantitation protein or with zero quantitation
                                     // peptides.
-                                    for (int j = 1; j <= (int) currentResults.Search.DatabaseNames.Count; j++)
+                                    for (int j = 1; j <= currentResults.Search.DatabaseNames.Count; j++)
                                     {
                                         var p = currentResults.Search.ProteinsManager.GetProtein(protein.getAccession(), j);
                                         if (p != null)

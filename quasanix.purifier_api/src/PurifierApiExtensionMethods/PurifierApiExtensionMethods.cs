@@ -1113,7 +1113,7 @@ namespace PurifierApiExtensionMethods
         {
             if (!pm.IsIndependentMultifile)
             {
-                ((ErrorHandler)pm).addError(ErrorCodes_e.ERR_FATAL, pm.Title + " is not an independent multifile project");
+                pm.addError(ErrorCodes_e.ERR_FATAL, pm.Title + " is not an independent multifile project");
                 return false;
             }
             else if (pm is ProjectManager)
@@ -1122,7 +1122,7 @@ namespace PurifierApiExtensionMethods
             }
             else
             {
-                ((ErrorHandler)pm).addError(ErrorCodes_e.ERR_FATAL, "Unrecognised ProjectManager implementation");
+                pm.addError(ErrorCodes_e.ERR_FATAL, "Unrecognised ProjectManager implementation");
                 return false;
             }
         }
@@ -1137,7 +1137,7 @@ namespace PurifierApiExtensionMethods
         {
             if (!pm.IsIndependentMultifile)
             {
-                ((ErrorHandler)pm).addError(ErrorCodes_e.ERR_FATAL, pm.Title + " is not an independent multifile project");
+                pm.addError(ErrorCodes_e.ERR_FATAL, pm.Title + " is not an independent multifile project");
                 return false;
             }
             else if (pm is ProjectManager)
@@ -1146,7 +1146,7 @@ namespace PurifierApiExtensionMethods
             }
             else
             {
-                ((ErrorHandler)pm).addError(ErrorCodes_e.ERR_FATAL, "Unrecognised ProjectManager implementation");
+                pm.addError(ErrorCodes_e.ERR_FATAL, "Unrecognised ProjectManager implementation");
                 return false;
             }
         }
@@ -1161,7 +1161,7 @@ namespace PurifierApiExtensionMethods
         {
             if (!pm.IsIndependentMultifile)
             {
-                ((ErrorHandler)pm).addError(ErrorCodes_e.ERR_FATAL, pm.Title + " is not an independent multifile project");
+                pm.addError(ErrorCodes_e.ERR_FATAL, pm.Title + " is not an independent multifile project");
                 return false;
             }
             else if (pm is ProjectManager)
@@ -1170,7 +1170,7 @@ namespace PurifierApiExtensionMethods
             }
             else
             {
-                ((ErrorHandler)pm).addError(ErrorCodes_e.ERR_FATAL, "Unrecognised ProjectManager implementation");
+                pm.addError(ErrorCodes_e.ERR_FATAL, "Unrecognised ProjectManager implementation");
                 return false;
             }
         }
@@ -1698,7 +1698,7 @@ namespace PurifierApiExtensionMethods
                 ms_loggingmonitor.getDefaultMonitor().LogException(e);
                 // Any failure is logged, recorded on the manager and reported as false.
                 PurifierApiInternalException ee = e.ToPurifierException();
-                ((ErrorHandler)manager).addError(ee.ErrorCode, ee.Message);
+                manager.addError(ee.ErrorCode, ee.Message);
                 return false;
             }
         }
@@ -3346,7 +3346,7 @@ namespace PurifierApiExtensionMethods
                 {
                     PurifierApiEnvironment.LoggingMonitor.LogException(e);
                     PurifierApiInternalException pe = e.ToPurifierException();
-                    ((ErrorHandler)multi.ProjectManager).addError(pe.ErrorCode, pe.Message);
+                    multi.ProjectManager.addError(pe.ErrorCode, pe.Message);
                     exception = true;
                 }
             };

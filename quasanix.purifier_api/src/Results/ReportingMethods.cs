@@ -704,7 +704,7 @@ namespace quasanix.purifier_api.Results
                 // Any failure while building or writing is recorded on the manager as an error and
                 // reported as false instead of being thrown.
                 var purifierException = ex.ToPurifierException();
-                ((ErrorHandler)manager).addError(purifierException.ErrorCode, purifierException.Message);
+                manager.addError(purifierException.ErrorCode, purifierException.Message);
                 return false;
             }
         }

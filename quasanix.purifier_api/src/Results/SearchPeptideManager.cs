@@ -936,7 +936,7 @@ namespace quasanix.purifier_api.Results
                     string data = mascotResfile.getSectionValueStr(ms_mascotresfile.section.header, "_distillerpeaklistindex");
                     if (!data.IsNullOrWhiteSpace() && data.ToInt(-1) > -1)
                     {
-                        int value = (int)data.ToInt();
+                        int value = data.ToInt();
                         queryToIndex[1] = new StructPair<int, int>(1, value);
                         indexToQuery.Add(queryToIndex[1], 1);
 
@@ -947,7 +947,7 @@ namespace quasanix.purifier_api.Results
                     data = mascotResfile.getSectionValueStr(ms_mascotresfile.section.header, "COM").ExtractFromEnd("\\", ":");
                     if (!data.IsNullOrWhiteSpace() && data.IsNumeric())
                     {
-                        int value = (int)data.ToInt();
+                        int value = data.ToInt();
                         queryToIndex[1] = new StructPair<int, int>(1, value);
                         indexToQuery.Add(queryToIndex[1], 1);
 
@@ -964,7 +964,7 @@ namespace quasanix.purifier_api.Results
                             // ": " is left to the general indexing below.
                             data = data.Substring(0, data.IndexOf(": "));
 
-                            int value = (int)data.ToInt();
+                            int value = data.ToInt();
 
                             int fileIndex = 1;
                             if (isMultiFile)

@@ -70,7 +70,7 @@ namespace quasanix.purifier_api.Results
                     //The overall intention is to get to the user more quickly for higher level 
                     //summaries of information, and producer smaller output files before larger
                     //and this is reflected in the execution order of the following functions
-                    using (PurifierProgressWrapper progress = new PurifierProgressWrapper(4, "ExportStatsReport".ToResourceMessage(), true, true) as PurifierProgressWrapper)
+                    using (PurifierProgressWrapper progress = new PurifierProgressWrapper(4, "ExportStatsReport".ToResourceMessage(), true, true))
                     {
                         //[0 - 25 %] - Generate the file that tells the user which search file was 
                         //given to which number.

@@ -238,7 +238,7 @@ namespace quasanix.purifier_api.Utils
                 // A failure is recorded on the manager and logged, then the same rollback as above
                 // runs.
                 PurifierApiInternalException e2 = new PurifierApiInternalException(e);
-                ((ErrorHandler)manager).addError(e2.ErrorCode, e2.Message);
+                manager.addError(e2.ErrorCode, e2.Message);
 
                 manager.getLoggingMonitor().LogException(e, ms_loggingmonitor.Source_e.PURIFIER, PurifierApiEnvironment.IsLogExceptionStackTrace);
                 

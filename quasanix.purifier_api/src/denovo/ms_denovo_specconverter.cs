@@ -335,7 +335,7 @@ namespace quasanix.purifier_api.denovo
           // so any non-digit works.
           for ( ; pos < len; pos++)
           {
-            c = denovoSpec[(int)pos];
+            c = denovoSpec[pos];
             if (!Char.IsDigit(c))
               break;
 
@@ -344,7 +344,7 @@ namespace quasanix.purifier_api.denovo
           pos++;
           for (; pos < len; pos++)
           {
-            c = denovoSpec[(int)pos];
+            c = denovoSpec[pos];
             if (!Char.IsDigit(c))
               break;
 
@@ -369,11 +369,11 @@ namespace quasanix.purifier_api.denovo
           long tmod = -1;
           long nl = 0;
           // Assumes a character follows A; an A at the end of the spec throws IndexOutOfRange.
-          char res = denovoSpec[(int)pos];
+          char res = denovoSpec[pos];
 
           // Only a comma right after the residue brings the three modification fields. Without it
           // the defaults stay at mod -1, tmod -1, nl 0.
-          if (pos + 1 < len && denovoSpec[(int)pos + 1] == ',')
+          if (pos + 1 < len && denovoSpec[pos + 1] == ',')
           {
             pos++;
             pos++;
@@ -382,7 +382,7 @@ namespace quasanix.purifier_api.denovo
             StringBuilder sbnl = new StringBuilder();
             for (; pos < len; pos++)
             {
-              c = denovoSpec[(int)pos];
+              c = denovoSpec[pos];
               if (!(Char.IsDigit(c) || c == '-'))
                 break;
 
@@ -393,7 +393,7 @@ namespace quasanix.purifier_api.denovo
             pos++;
             for (; pos < len; pos++)
             {
-              c = denovoSpec[(int)pos];
+              c = denovoSpec[pos];
               if (!(Char.IsDigit(c) || c == '-'))
                 break;
 
@@ -402,7 +402,7 @@ namespace quasanix.purifier_api.denovo
             pos++;
             for (; pos < len; pos++)
             {
-              c = denovoSpec[(int)pos];
+              c = denovoSpec[pos];
               if (!(Char.IsDigit(c) || c == '-'))
                 break;
 

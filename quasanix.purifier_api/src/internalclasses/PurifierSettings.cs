@@ -550,14 +550,14 @@ namespace quasanix.purifier_api.internalclasses
                                 if (settingvalue is bool)
                                 {
                                     // Text is converted to a bool, keeping the stored type bool.
-                                    settings_[setting] = (bool)init.ReadKey(keystring, "Settings", 1024, "").ToBool();
+                                    settings_[setting] = init.ReadKey(keystring, "Settings", 1024, "").ToBool();
                                     continue;
                                 }
                                 else if (settingvalue is double)
                                 {
                                     // Text that does not parse becomes 0, not the previous
                                     // default.
-                                    settings_[setting] = (double)init.ReadKey(keystring, "Settings", 1024, "").ToDouble(0d);
+                                    settings_[setting] = init.ReadKey(keystring, "Settings", 1024, "").ToDouble(0d);
                                     continue;
                                 }
                                 else if (settingvalue is int)

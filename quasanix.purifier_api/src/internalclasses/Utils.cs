@@ -293,7 +293,7 @@ namespace quasanix.purifier_api.internalclasses
 			{
 				// Always reports 100% at the end. The status is Cancelled or Finished, depending
 				// on whether a cancel was sent.
-				progress.UpdateProgress(processID, 1, (short)100, (short)100, false, "",
+				progress.UpdateProgress(processID, 1, 100, 100, false, "",
 					(cancelRequested) ? ProgressStatus.Cancelled : ProgressStatus.Finished);
 
 				// Remove the item - don't care about errors (one possibility would be

@@ -285,7 +285,7 @@ namespace quasanix.purifier_api.progress
 		/// </summary>
 		/// <param name="message">Task description</param>
 		/// <param name="status">Completion status, ie complete/incompete etc.</param>
-		internal void UpdateProgressIndeterminate(string message, ProgressStatus status, short taskPercentageCompleted = (short)-1)
+		internal void UpdateProgressIndeterminate(string message, ProgressStatus status, short taskPercentageCompleted = -1)
 		{
 			// The status is stored even when no event is raised.
 			status_ = status;

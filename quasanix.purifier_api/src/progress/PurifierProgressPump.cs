@@ -365,7 +365,7 @@ namespace quasanix.purifier_api.progress
 		/// <param name="message">The task description</param>
 		/// <param name="status">The completion status of the task, ie complete/not complete etc.</param>
 		/// <returns></returns>
-		public bool UpdateProgressIndeterminate(long id, string message, ProgressStatus status, short taskPercentageCompleted = (short)-1)
+		public bool UpdateProgressIndeterminate(long id, string message, ProgressStatus status, short taskPercentageCompleted = -1)
 		{
 			if (mProgressItems_.ContainsKey(id))
 			{

@@ -82,7 +82,7 @@ namespace quasanix.purifier_api.xic
                     for (int i = 1; i <= panoramaDataScansCollection.Count; ++i)
                     {
                         IScan scan = panoramaDataScansCollection[i];
-                        int scanIndex = (int) (scan as IScan5).Id;
+                        int scanIndex = (scan as IScan5).Id;
                         double rt = scan[mdroUnits_e.mdroUnitsSeconds];
 
                         // A scan extends the last range when its id equals that range's end or the

@@ -139,7 +139,7 @@ namespace quasanix.purifier_api.xic
                 // null and this throws.
                 if (multisourceProject_ != null)
                 {
-                    return multisourceProject_.MdroDataSourceCollection.Scans as ScanCollection;
+                    return multisourceProject_.MdroDataSourceCollection.Scans;
                 }
                 else
                 {
