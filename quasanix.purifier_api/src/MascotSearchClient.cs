@@ -1369,7 +1369,7 @@ namespace quasanix.purifier_api
                 errorHandler.addError(ErrorCodes_e.ERR_INVALID_PARAMETER_VALUE, "null", "search");
                 return false;
             }
-            long actualProgressId = -1;
+            long actualProgressId = PurifierProgressPump.NO_PROGRESS_ID;
 
             bool progressIdIsNull = progressId == null;
 

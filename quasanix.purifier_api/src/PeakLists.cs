@@ -842,7 +842,7 @@ namespace quasanix.purifier_api
         /// Writes the peak lists into the project, or into the given project for save-as. Metadata
         /// is saved in the finally block, so it is written even on an early return or a failure.
         /// </summary>
-        public bool SavePeakListCollectionToProject(mdroapi.MDROProject project = null, bool saveAs = false, long progressId = -1)
+        public bool SavePeakListCollectionToProject(mdroapi.MDROProject project = null, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID)
         {
             if (project == null)
                 project = Project.MdroProject;
@@ -932,7 +932,7 @@ namespace quasanix.purifier_api
             }
         }
 
-        public bool SaveProcessingOptionsToProject(mdroapi.MDROProject project = null, bool saveAs = false, long progressId = -1)
+        public bool SaveProcessingOptionsToProject(mdroapi.MDROProject project = null, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID)
         {
             return (this.ProcessingOptions as mdroapi.ProcessingOptions).SaveToProject(project ?? this.Project.MdroProject);
         }

@@ -2131,7 +2131,7 @@ namespace quasanix.purifier_api
         /// </summary>
         /// <param name="project">The project handle to access the project</param>
         /// <returns></returns>
-        internal bool UpdateProjectFile(mdroapi.MDROProject project, DistillerData2 dd = null, bool saveAs = false, long progressId = -1)
+        internal bool UpdateProjectFile(mdroapi.MDROProject project, DistillerData2 dd = null, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID)
         {
             if (!this.IsMS1Quantitation)
             {
@@ -2475,7 +2475,7 @@ namespace quasanix.purifier_api
         /// </summary>
         /// <param name="project"></param>
         /// <returns></returns>
-        private bool doUpdateMS1QuantitationInRovFile(MDROProject project, DistillerData2 dd = null, bool saveAs = false, long progressId = -1)
+        private bool doUpdateMS1QuantitationInRovFile(MDROProject project, DistillerData2 dd = null, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID)
         {
             if (!IsMS1Quantitation)
             {
@@ -2802,7 +2802,7 @@ namespace quasanix.purifier_api
         /// <param name="project"></param>
         /// <param name="dd"></param>
         /// <returns></returns>
-        private bool doUpdateMS2QuantitationInRovFile(MDROProject project, DistillerData2 dd = null, bool saveAs = false, long progressId = -1)
+        private bool doUpdateMS2QuantitationInRovFile(MDROProject project, DistillerData2 dd = null, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID)
         {
             if (IsMS1Quantitation)
             {

@@ -4688,16 +4688,16 @@ namespace quasanix.purifier_api
             // A method with no protocol means the search has no quantitation.
             return qm != null && qm.getProtocol() != null;
         }
-        internal bool SaveToProjectFile(mdroapi.MDROProject project, Boolean saveAs = false, long progressId = -1, int task = 1, short taskPercentage = 100)
+        internal bool SaveToProjectFile(mdroapi.MDROProject project, Boolean saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID, int task = 1, short taskPercentage = 100)
         {
             short startPercent = 0;
-            if (progressId != -1)
+            if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
             {
                 // Progress for this search continues from whatever the shared item already shows.
                 ProjectManager.ProgressPump.TryGetProgressItemPercentageCompleted(progressId, out startPercent);
             }
 
-            if (progressId != -1)
+            if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
             {
                 ProjectManager.ProgressPump.UpdateProgress(progressId, task, 0, startPercent, false, IsDelete ? "RemovingSearchFromProject".ToResourceMessage(Title) : "SavingSearchToProject".ToResourceMessage(Title), ProgressStatus.RunningNoCancel);
                 ProjectManager.ProgressPump.SetJobInfo(progressId, Title);
@@ -5061,7 +5061,7 @@ namespace quasanix.purifier_api
                 {
                     // The progress item always advances by taskPercentage, whether the save
                     // succeeded, failed or returned early.
-                    if (progressId != -1)
+                    if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
                     {
                         ProjectManager.ProgressPump.SetJobInfo(progressId, string.Empty);
                         ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, (short)(startPercent + taskPercentage), false, IsDelete ? "RemovingSearchFromProject".ToResourceMessage(Title) : "SavingSearchToProject".ToResourceMessage(Title),

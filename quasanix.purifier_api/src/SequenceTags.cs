@@ -447,7 +447,7 @@ namespace quasanix.purifier_api
             return project_ == project;
         }
 
-        internal bool SaveToProjectFile(MDROProject project, bool saveAs = false, long progressId = -1, int task = 1, short taskPercentage = 100)
+        internal bool SaveToProjectFile(MDROProject project, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID, int task = 1, short taskPercentage = 100)
         {
             using (MDROProjectStreamHelper stmHlpr = new MDROProjectStreamHelper(project))
             {
@@ -491,10 +491,10 @@ namespace quasanix.purifier_api
                     short pp = 0;
                     // The current percentage is kept so that the progress step in finally adds
                     // taskPercentage on top of it instead of resetting it.
-                    if (progressId != -1)
+                    if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
                         project_.ProjectManager.ProgressPump.TryGetProgressItemPercentageCompleted(progressId, out pp);
 
-                    if (progressId != -1)
+                    if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
                         project_.ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, pp, false, ExtensionMethods.ToResourceMessage("SavingSequenceTagsToProject"), ProgressStatus.RunningNoCancel);
 
                     try
@@ -540,7 +540,7 @@ namespace quasanix.purifier_api
                     }
                     finally
                     {
-                        if (progressId != -1)
+                        if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
                             project_.ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, (short)(pp + taskPercentage), false, ExtensionMethods.ToResourceMessage("SavingSequenceTagsToProject"), ProgressStatus.RunningNoCancel);
                     }
                 }

@@ -355,11 +355,11 @@ namespace quasanix.purifier_api.denovo
             return denovoSearch;
         }
 
-        internal XmlDocument ToXML(long progressId = -1)
+        internal XmlDocument ToXML(long progressId = PurifierProgressPump.NO_PROGRESS_ID)
         {
             if (result_ == null) parseResults();
             bool createdProgressId = false;
-            if (progressId == -1)
+            if (progressId == PurifierProgressPump.NO_PROGRESS_ID)
             {
                 progressId = project_.ProjectManager.ProgressPump.AddProgressItem(1, TaskNames.TASK_EXPORTDENOVO,true,false,true);
                 // Creating a progress item here is what lets this method run on its own; only an
@@ -521,15 +521,15 @@ namespace quasanix.purifier_api.denovo
             return doc;
         }
 
-        internal bool SaveToProjectFile(MDROProject project, bool saveAs = false, long progressId = -1, int task = 1, short taskPercentage = 100)
+        internal bool SaveToProjectFile(MDROProject project, bool saveAs = false, long progressId = PurifierProgressPump.NO_PROGRESS_ID, int task = 1, short taskPercentage = 100)
         {
             short startPercentage = 0;
-            if (progressId != -1)
+            if (progressId != PurifierProgressPump.NO_PROGRESS_ID)
             {
                 project_.ProjectManager.ProgressPump.TryGetProgressItemPercentageCompleted(progressId, out startPercentage);
             }
 
-            if (progressId != -1) project_.ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, startPercentage, false, IsDelete ? "RemovingDenovoFromProject".ToResourceMessage() : "SavingDenovoToProject".ToResourceMessage(), ProgressStatus.RunningNoCancel);
+            if (progressId != PurifierProgressPump.NO_PROGRESS_ID) project_.ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, startPercentage, false, IsDelete ? "RemovingDenovoFromProject".ToResourceMessage() : "SavingDenovoToProject".ToResourceMessage(), ProgressStatus.RunningNoCancel);
 
             using (MDROProjectStreamHelper helper = new MDROProjectStreamHelper(project))
             {
@@ -602,7 +602,7 @@ namespace quasanix.purifier_api.denovo
                 {
                     // The progress item always advances by this task's share, whatever the
                     // outcome, e.g. from 40 to 60 with a share of 20.
-                    if (progressId != -1) project_.ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, (short)(startPercentage + taskPercentage), false, IsDelete ? "RemovingDenovoFromProject".ToResourceMessage() : "SavingDenovoToProject".ToResourceMessage(), ProgressStatus.RunningNoCancel);
+                    if (progressId != PurifierProgressPump.NO_PROGRESS_ID) project_.ProjectManager.ProgressPump.UpdateProgress(progressId, task, 100, (short)(startPercentage + taskPercentage), false, IsDelete ? "RemovingDenovoFromProject".ToResourceMessage() : "SavingDenovoToProject".ToResourceMessage(), ProgressStatus.RunningNoCancel);
                 }
             }
         }

@@ -1249,7 +1249,7 @@ namespace quasanix.purifier_api.distillerdata
                      // stored on ProjectManager for reuse.
                      var loadedFrom = configFiles.GetParams(3, false, true, null);
 
-                     if ((int)loadedFrom == 0)
+                     if (loadedFrom == MascotConfigFiles.ConfigFileSources_e.Unavailable)
                      {
                         bRet = false;
                      }
