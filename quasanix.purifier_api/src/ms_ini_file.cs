@@ -63,8 +63,7 @@ namespace quasanix.purifier_api
 
       public int ReadInt(String key, String section, int defaultVal = 0)
       {
-        int val = (int)NativeMethods.GetPrivateProfileInt(section, key, defaultVal, path_);
-        return val;        
+        return (int)NativeMethods.GetPrivateProfileInt(section, key, defaultVal, path_);
       }
 
       public void WriteKey(String key, String value, String section)

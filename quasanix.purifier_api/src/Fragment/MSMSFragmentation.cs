@@ -790,8 +790,7 @@ namespace quasanix.purifier_api.Fragment {
                     break;
             }
             if (g != PurifierIonSeries.GROUPS_e.GROUP_NONE) {
-                PurifierIonSeries i = new PurifierIonSeries(label, (long)g, (ms_fragmentationrules.FRAG_SERIES_TYPE)d, doublyCharged, showAsMassMarker, showMatchedIonsOnly);
-                return i;
+                return new PurifierIonSeries(label, (long)g, (ms_fragmentationrules.FRAG_SERIES_TYPE)d, doublyCharged, showAsMassMarker, showMatchedIonsOnly);
             }
             return null;
         }

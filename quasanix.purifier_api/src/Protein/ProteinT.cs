@@ -218,8 +218,7 @@ namespace quasanix.purifier_api.Protein
 		/// </summary>
 		public int GetPeptideCount(int start, int end)
 		{
-			int count = 1;
-			return count;
+			return 1;
 		}
 
 		/// <summary>

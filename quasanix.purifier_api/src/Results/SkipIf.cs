@@ -87,8 +87,7 @@ namespace quasanix.purifier_api.Results
             }
 
             // An empty group never skips.
-            bool skipPage = parameters_.Count > 0 && numOfMatchingParameters == parameters_.Count;
-            return skipPage;
+            return parameters_.Count > 0 && numOfMatchingParameters == parameters_.Count;
         }
 
         #region IEnumerable implementation

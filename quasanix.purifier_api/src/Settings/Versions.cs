@@ -242,9 +242,7 @@ namespace quasanix.purifier_api.Settings
         public static Version GetAssemblyVersion(this Type type)
         {
             // Gives the assembly's declared version, not the file version.
-            Version retValue = GetAssemblyVersion(Assembly.GetAssembly(type));
-
-            return retValue;
+            return GetAssemblyVersion(Assembly.GetAssembly(type));
         }
 
         /// <summary>
@@ -254,8 +252,7 @@ namespace quasanix.purifier_api.Settings
         /// <returns></returns>
         public static Version GetAssemblyVersion(this Assembly assembly)
         {
-            Version retValue = assembly.GetName().Version;
-            return retValue;
+            return assembly.GetName().Version;
         }
 
         /// <summary>

@@ -180,8 +180,7 @@ namespace quasanix.purifier_api.denovo
     public PurifierDenovoCombs ConvertSequences(string spec)
     {
       ms_denovo_specconverter deNovoSpec = new ms_denovo_specconverter(spec);
-      var res = ConvertSequences(deNovoSpec.GetDeNovoSol());
-      return res;
+      return ConvertSequences(deNovoSpec.GetDeNovoSol());
     }
 
     internal PurifierDenovoCombs ConvertSequences(ms_denovo_sol solution)
