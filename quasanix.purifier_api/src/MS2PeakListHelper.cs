@@ -97,7 +97,7 @@ namespace quasanix.purifier_api
 
         private void doWork_ProcessResultFiles(Worker sender, DoWorkEventArgs args)
         {
-            // DAT-617: Multiplexing ranges require the precursor peak in the reporter ion
+            // Multiplexing ranges require the precursor peak in the reporter ion
             // extraction window.  Therefore, there is no MZ range for filtering.
             double mzMin;
             double mzMax;

@@ -1419,7 +1419,7 @@ namespace quasanix.purifier_api
             }
             else
             {
-                //need to store the quantfiels for the proper preferences for OMT-2578
+                //need to store the quantfiels for the proper preferences
                 if (projectManager.IsIndependentMultifile)
                 {
                     bool isMatchFound = false;
@@ -1954,7 +1954,7 @@ namespace quasanix.purifier_api
                         // option depends on this file.
                         extractPercolatorCacheFile();
 
-                        // OMT-2406 look to see if we have a peptide summary cache the mascot server may have created and we can then use
+                        // look to see if we have a peptide summary cache the mascot server may have created and we can then use
                         // We are doing this because we can't do this on Switch (don't have sufficient access rights) and the mascot
                         // server can be very slow serving up the ~200MB file so caching it speeds up subsequest operations.
                         String pepSumCachePath = getPeptideSummaryCacheFilename();
@@ -2824,7 +2824,7 @@ namespace quasanix.purifier_api
             if (project.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (53248L + id)))
             {
                 string cache = null;
-                // OMT-2103 if the result file was from a "properly" derived stream then it will own the actual results file creation timestamp (seconds since epoch)
+                // if the result file was from a "properly" derived stream then it will own the actual results file creation timestamp (seconds since epoch)
                 // this date is needed for creating the cache file name so we have one if Mascot Server generated it
                 // we thus reset the created date of the ones we extract to the simulated derived date as well to make sure it can be found in future
                 Int64 timestamp = ms_distiller_data.getDistillerResfileTimestamp();
@@ -3397,7 +3397,7 @@ namespace quasanix.purifier_api
             // Locally defined modifications from the quantitation method's modification groups are
             // appended to the unimod set. This must happen before the lookup dictionary below is
             // built, so that those modifications can be matched.
-            if (ok) //OMT-2391, add any modifications used by the ms quant method to the list of modifications
+            if (ok) //add any modifications used by the ms quant method to the list of modifications
             {
 
                 if (UmodConfigFile != null && UmodConfigFile.isValid())
@@ -3909,7 +3909,7 @@ namespace quasanix.purifier_api
                         cachingRequired == false)
                     {
                         // Try to recover.  Delete the cache file and re-do
-                        // OMT-2174.  Sometime mascot server reports big nr and fails to generate peptide summary cache even
+                        // Sometime mascot server reports big nr and fails to generate peptide summary cache even
                         // it was requested as being returned as was required. Ideally it shouldnt of been returned in the
                         // XML if it failed to create it, but it was creating a full XML file before it started sending
                         // so blames the serverside code so after a previous clean up job or high server load when requested it
@@ -4255,7 +4255,7 @@ namespace quasanix.purifier_api
             {
                 if (this.IsMergedSearch())
                 {
-                    //OMT-2474 will not extract percolator cache file from merged search stream.
+                    //will not extract percolator cache file from merged search stream.
                     return;
                 }
                 else
@@ -4362,7 +4362,7 @@ namespace quasanix.purifier_api
                         // appended to it.
                         if (Mascotresfile == null)
                         {
-                            //We now derive create timestamp from Rover derived date. OMT-2103 appending other result files did not require the same diff fix
+                            //We now derive create timestamp from Rover derived date. Appending other result files did not require the same diff fix
 
                             Int64 timestampSecondsUTC = ms_distiller_data.getDistillerResfileTimestamp();
                             // Only the first file, the one that opens the result file, gets the

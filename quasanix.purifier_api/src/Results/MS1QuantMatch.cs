@@ -484,7 +484,6 @@ namespace quasanix.purifier_api.Results
 
         /// <summary>
         /// Returns the peptide ratio for this match from the protein's quantitation data.
-        /// case: 35125
         /// </summary>
         public ms_peptide_quant_ratio GetRatio(string ratioName)
         {
@@ -710,7 +709,6 @@ namespace quasanix.purifier_api.Results
         /// <summary>
         /// fix for refreshing grid containing these types of objects when 
         /// a source is loaded on-demand.
-        /// jira: PUR-563
         /// </summary>
         protected override void source_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

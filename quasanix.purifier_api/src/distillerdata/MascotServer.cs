@@ -171,7 +171,7 @@ namespace quasanix.purifier_api.distillerdata
                 {
                     return !Connection.GetSessionId().IsNullOrWhiteSpace() && !Connection.GetSessionId().EqualsIgnoreCase("all_secdisabledsession");
                 }
-                //MSDEV-12889 - Update the status if it hasn't been checked yet
+                //Update the status if it hasn't been checked yet
                 if (lastStatus_ == ServerStatus_e.msStatusUnknown || String.IsNullOrEmpty(Version))
                 {
                     Test();
@@ -680,7 +680,6 @@ namespace quasanix.purifier_api.distillerdata
                     LoginCancellationToken.IsConnecting = false;
                 }
 
-                // MSDEV-11562
                 // Updates of schema files have to be done after releasing the connection_ object because it would
                 // still hold a lock on credentials.xml
                 if (updateSchemaNeeded)
@@ -764,7 +763,7 @@ namespace quasanix.purifier_api.distillerdata
                         // treated as the fileset not existing.
                         if (response.Contains("problem="))
                         {
-                            // MSDEV-9344 the fileset id doesn't belong to this user might as 
+                            // the fileset id doesn't belong to this user might as 
                             // well say it doesn't exist
                             ErrorCodes_e.DB2_SERVER_RESPONSE_TEXT.LogMessage(ms_loggingmonitor.Source_e.srvr, response);
                             return false;
@@ -911,7 +910,7 @@ namespace quasanix.purifier_api.distillerdata
             string url = GetResultURL(dataSearch, datFile, includeSession);
             if (resultIsFileset)
             {
-                // MSDEV-9292 "freetext=" in requested URL to Mascot. But should be "fileset="
+                // "freetext=" in requested URL to Mascot. But should be "fileset="
                 url = url.Replace("file=", "fileset=");
             }
             return url;
@@ -1233,7 +1232,7 @@ namespace quasanix.purifier_api.distillerdata
             {
                 return ServerStatus_e.msStatusCantAccess;
             }
-            // MSDEV-8211 Use the cached status if the server has been checked in the last 60 seconds
+            // Use the cached status if the server has been checked in the last 60 seconds
             if (!ignoreLastStatus && (DateTime.Now.ToUnixTimestamp() - serverLastChecked_ < 60000))
             {
                 ms_loggingmonitor.getDefaultMonitor().logMessage(ms_loggingmonitor.Level_e.debug, ms_loggingmonitor.Source_e.srvr, 263181, ErrorCodes_e.LOG_USING_CACHED_SERVER_STATUS.GetErrorString(URL));
@@ -1272,7 +1271,7 @@ namespace quasanix.purifier_api.distillerdata
 
                 if (httpReturn.isOk() && !string.IsNullOrWhiteSpace(version))
                 {
-                    // MSDEV-6041 Mascot 2.1 or 2.2? Note Mascot 2.2 is version 2.1.x, revision 3 onward
+                    // Mascot 2.1 or 2.2? Note Mascot 2.2 is version 2.1.x, revision 3 onward
                     if (version.StartsWith("2.1."))
                     {
                         try
@@ -1306,11 +1305,11 @@ namespace quasanix.purifier_api.distillerdata
                 {
                     lastStatus_ = ServerStatus_e.msStatusWrongVersion;
                 }
-                else if (httpReturn.httpStatusCode() == 407) // MSDEV-11936 
+                else if (httpReturn.httpStatusCode() == 407)
                 {
                     lastStatus_ = ServerStatus_e.msStatusProxyAuthenticationRequired;
                 }
-                else if (httpReturn.httpStatusCode() == 401) // MSDEV-12289 
+                else if (httpReturn.httpStatusCode() == 401)
                 {
                     lastStatus_ = ServerStatus_e.msStatusWebAuthenticationRequired;
                 }
@@ -1399,7 +1398,7 @@ namespace quasanix.purifier_api.distillerdata
             // version comparison returns false.
             if (string.IsNullOrEmpty(Version))
             {
-                // MSDEV-10206 Not found current Mascot version, possibly because this
+                // Not found current Mascot version, possibly because this
                 // xml was saved from a Distiller, so we need to see if the server is is
                 if (LoginCancellationToken.IsCancelRequested)
                 {

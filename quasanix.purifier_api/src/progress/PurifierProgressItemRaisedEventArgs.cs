@@ -21,7 +21,7 @@ namespace quasanix.purifier_api.progress
 		/// Flag to identify whether all tasks in the the progress item will take the same amount of time.
 		/// </summary>
 		/// <remarks>Some progress items like mascot search may have different numbers of search tasks per spectral file
-		/// resulting in an inaccurate estimate of time remaining for user. See PUR-1445 on JIRA.
+		/// resulting in an inaccurate estimate of time remaining for user.
 		/// </remarks>
 		public bool ShowTotalProgress { get; private set; }
 

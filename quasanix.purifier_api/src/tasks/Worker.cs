@@ -864,7 +864,7 @@ namespace quasanix.purifier_api.tasks
             }
             finally
             {
-                //MSPARSER-9348: Move RunWorkerCompleted to the finally block. It should inform anyone waiting on events to be completed.
+                //RunWorkerCompleted is raised in the finally block, so anyone waiting on events is told of completion.
                 if (RunWorkerCompleted != null)
                 {
                     // Cancelled carries CancellationPending, so a job that was only asked to
@@ -942,7 +942,7 @@ namespace quasanix.purifier_api.tasks
             }
             catch (Exception)
             {
-                //MSPARSER-3360 Return without doing anything if the progress pump is not registered
+                //Return without doing anything if the progress pump is not registered
             }
         }
 
