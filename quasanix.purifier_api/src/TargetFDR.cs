@@ -41,14 +41,14 @@ namespace quasanix.purifier_api
         {
             get
             {
-                return p_;
+                return calculatedPValue_;
             }
 
             set
             {
-                if (p_ != value)
+                if (calculatedPValue_ != value)
                 {
-                    p_ = value;
+                    calculatedPValue_ = value;
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace quasanix.purifier_api
 
         private double targetFdr_;
 
-        private double? p_ = null;
+        private double? calculatedPValue_ = null;
         #endregion
     }
 }

@@ -19,7 +19,7 @@ namespace quasanix.purifier_api.Results
     internal class MS1InternalQuantCache
     {
         private readonly IProjectManager manager_;
-        private readonly int qp_;
+        private readonly int quantPage_;
 
         /// <summary>
         /// definitions are sacred! never change these, you'll break serialized data in older projects.
@@ -41,10 +41,10 @@ namespace quasanix.purifier_api.Results
         /// </summary>
         private Dictionary<MS1QuantInternalCacheKeys_e, object> cache_;
 
-        internal MS1InternalQuantCache(IProjectManager manager, int qp)
+        internal MS1InternalQuantCache(IProjectManager manager, int quantPage)
         {
             manager_ = manager;
-            qp_ = qp;
+            quantPage_ = quantPage;
         }
 
         internal bool Load()
@@ -59,14 +59,14 @@ namespace quasanix.purifier_api.Results
 
                 // The rover stream id is 13000 plus the quant page number; SaveCacheToProject must
                 // use the same offset or a saved cache is never found again.
-                if (s.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, 13000L + qp_))
+                if (s.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, 13000L + quantPage_))
                 {
                     using (var tempFile = new TemporaryFile(manager_, ".tmp"))
                     {
                         // msparser's tinycdb reads from a file path, so the stream is copied to a
                         // temporary file first. The file lives only inside this using block and
                         // has to be closed before the block ends.
-                        if (s.ExtractStreamToFile(tempFile.FilePath, mdroapi.mdroProjectStm_e.mdroProjectStmRover, 13000L + qp_))
+                        if (s.ExtractStreamToFile(tempFile.FilePath, mdroapi.mdroProjectStm_e.mdroProjectStmRover, 13000L + quantPage_))
                         {
                             var tinycdb = new ms_tinycdb(tempFile.FilePath, "1.0", string.Empty);
                             // Opening read-only. If it fails, nothing is loaded and Load returns

@@ -147,7 +147,7 @@ namespace quasanix.purifier_api.distillerdata
         private List<int> ionsSeries_;
 
         private bool show_;
-        private string tt_;
+        private string toolTip_;
         private string name_;
         private string label_;
         private string instrument_;
@@ -235,15 +235,15 @@ namespace quasanix.purifier_api.distillerdata
         {
             get
             {
-                if (this.tt_ == null)
+                if (this.toolTip_ == null)
                 {
-                    this.tt_ = string.Empty;
+                    this.toolTip_ = string.Empty;
                 }
-                return this.tt_;
+                return this.toolTip_;
             }
             set
             {
-                this.tt_ = value;
+                this.toolTip_ = value;
             }
         }
 
