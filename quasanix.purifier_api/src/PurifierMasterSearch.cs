@@ -8,6 +8,7 @@ using quasanix.purifier_api;
 using quasanix.purifier_api.errors;
 using quasanix.purifier_api.Utils;
 using PurifierApiExtensionMethods;
+using quasanix.purifier_api.internalclasses;
 
 namespace quasanix.purifier_api
 {
@@ -60,7 +61,7 @@ namespace quasanix.purifier_api
         /// <returns>cache name</returns>
         override public string getCombinedPeptideSummaryCacheStreamName()
         {
-            return "rover_data+" + ((51904L + this.getId())).ToString("X");
+            return "rover_data+" + ((RovFileStreamNamesAndOffsets.PEPTIDE_SUMMARY_CACHE_OFFSET + this.getId())).ToString("X");
         }
 
         /// <summary>

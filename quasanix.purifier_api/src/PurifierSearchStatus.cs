@@ -15,6 +15,7 @@ using System.Text;
 using System.Xml;
 using Alphaleonis.Win32.Filesystem;
 using PurifierApiExtensionMethods;
+using quasanix.purifier_api.internalclasses;
 
 namespace quasanix.purifier_api
 {
@@ -199,7 +200,7 @@ namespace quasanix.purifier_api
             StringBuilder cachedPeptideStreamName = new StringBuilder();
             cachedPeptideStreamName.Append("rover_data");
             cachedPeptideStreamName.Append("+");
-            cachedPeptideStreamName.Append((51904L + this.id_).ToString("X"));
+            cachedPeptideStreamName.Append((RovFileStreamNamesAndOffsets.PEPTIDE_SUMMARY_CACHE_OFFSET + this.id_).ToString("X"));
             return cachedPeptideStreamName.ToString();
         }
 

@@ -1922,20 +1922,20 @@ namespace quasanix.purifier_api
                             // When the files are not on disk and nothing is loaded, the result and
                             // cache streams are extracted from the open project.
                             int streamID = this.ProjectStreamId;
-                            if (streamHelper.DoesStreamExist(mdroProjectStm_e.mdroProjectStmRover, 3000L + streamID) == true)
+                            if (streamHelper.DoesStreamExist(mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamID) == true)
                             {
-                                IMDROProjectIOStream outStream = mdroProject.OpenStream(1, mdroProjectStm_e.mdroProjectStmRover, 3000L + streamID);
+                                IMDROProjectIOStream outStream = mdroProject.OpenStream(1, mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamID);
                                 outStream.SaveToFile(u, true);
                                 outStream.Close();
                             }
                             else
                             {
-                                ErrorCodes_e.ERR_MDRO_MISSING_STREAM.LogMessage(ms_loggingmonitor.Source_e.Database, "mdroProjectStmRover", 3000L + streamID, this.Search.MDROProject.Path);
+                                ErrorCodes_e.ERR_MDRO_MISSING_STREAM.LogMessage(ms_loggingmonitor.Source_e.Database, "mdroProjectStmRover", RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamID, this.Search.MDROProject.Path);
                             }
 
-                            if (streamHelper.DoesStreamExist(mdroProjectStm_e.mdroProjectStmRover, 8000L + streamID) == true)
+                            if (streamHelper.DoesStreamExist(mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.QUANTRESULT_CACHE_OFFSET + streamID) == true)
                             {
-                                IMDROProjectIOStream outStream = mdroProject.OpenStream(1, mdroProjectStm_e.mdroProjectStmRover, 8000L + streamID);
+                                IMDROProjectIOStream outStream = mdroProject.OpenStream(1, mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.QUANTRESULT_CACHE_OFFSET + streamID);
                                 outStream.SaveToFile(v, true);
                                 outStream.Close();
                             }
@@ -2369,7 +2369,7 @@ namespace quasanix.purifier_api
                     {
                         IProject prj = search.ProjectManager.GetProject(p);
                         string tempFile = search.ProjectManager.GetTempFileName();
-                        if (PurifierApiExtensionMethods.MdroExtensionMethods.ExtractStreamToFile(prj.MdroProject, tempFile, mdroapi.mdroProjectStm_e.mdroProjectStmRover, 50000L + search.GetSubsearch(p).SearchId))
+                        if (PurifierApiExtensionMethods.MdroExtensionMethods.ExtractStreamToFile(prj.MdroProject, tempFile, mdroapi.mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + search.GetSubsearch(p).SearchId))
                         {
                             cdbFiles.Add(tempFile);                           
                             if (PurifierApiExtensionMethods.MsParserExtensionMethods.IsLogLevelSet(search.ProjectManager.getLoggingMonitor(), ms_loggingmonitor.Level_e.Debug, ms_loggingmonitor.Source_e.Database))
@@ -2500,13 +2500,13 @@ namespace quasanix.purifier_api
                     {
                         using (MDROProjectStreamHelper streamHelper = new MDROProjectStreamHelper(project))
                         {
-                            if (PurifierApiUtils.DoesRoverStreamExist(streamHelper, 3000L + streamId) == true)
+                            if (PurifierApiUtils.DoesRoverStreamExist(streamHelper, RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamId) == true)
                             {
-                                PurifierApiUtils.DeleteRoverStream(streamHelper, 3000L + streamId);
+                                PurifierApiUtils.DeleteRoverStream(streamHelper, RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamId);
                             }
-                            if (PurifierApiUtils.DoesRoverStreamExist(streamHelper, 8000L + streamId) == true)
+                            if (PurifierApiUtils.DoesRoverStreamExist(streamHelper, RovFileStreamNamesAndOffsets.QUANTRESULT_CACHE_OFFSET + streamId) == true)
                             {
-                                PurifierApiUtils.DeleteRoverStream(streamHelper, 8000L + streamId);
+                                PurifierApiUtils.DeleteRoverStream(streamHelper, RovFileStreamNamesAndOffsets.QUANTRESULT_CACHE_OFFSET + streamId);
                             }
                         }
                     }
@@ -2565,8 +2565,8 @@ namespace quasanix.purifier_api
                         // Each quantitation has two rover streams, both offset by the stream
                         // number: the results at 3000 + n and the cache at 8000 + n. For example,
                         // stream number 2 uses streams 3002 and 8002.
-                        long roverStreamid = 3000L + streamNum;
-                        long roverCacheStreamid = 8000L + streamNum;
+                        long roverStreamid = RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamNum;
+                        long roverCacheStreamid = RovFileStreamNamesAndOffsets.QUANTRESULT_CACHE_OFFSET + streamNum;
 
                         //Ok so if the quant results have not been changed by the user, and there is no update to ms1 thresholds, those results are already in the mdro project (not the same as the search mdro project mind)
                         //so copy them straight to the temp cdb/cache file without fetching the data out of the cache.
@@ -2690,7 +2690,7 @@ namespace quasanix.purifier_api
                                     }
                                     else
                                     {
-                                        this.Search.addError(ErrorCodes_e.ERR_MDRO_MISSING_STREAM, "mdroProjectStmRover", (3000L + streamNum), project.Path);
+                                        this.Search.addError(ErrorCodes_e.ERR_MDRO_MISSING_STREAM, "mdroProjectStmRover", (RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamNum), project.Path);
                                         return false;
                                     }
                                 }
@@ -2769,7 +2769,7 @@ namespace quasanix.purifier_api
                         }
                         else
                         {
-                            this.Search.addError(ErrorCodes_e.ERR_MDRO_MISSING_STREAM, "mdroProjectStmRover", (3000L + streamNum), project.Path);
+                            this.Search.addError(ErrorCodes_e.ERR_MDRO_MISSING_STREAM, "mdroProjectStmRover", (RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + streamNum), project.Path);
                             return false;
                         }
                     }
@@ -2819,7 +2819,7 @@ namespace quasanix.purifier_api
                     {
                         // MS2 results live in one rover stream keyed by 50000 + SearchId, with no
                         // separate cache stream. For example, SearchId 7 uses stream 50007.
-                        long streamNum = 50000L + this.Search.SearchId;
+                        long streamNum = RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + this.Search.SearchId;
                         if (PurifierApiUtils.DoesRoverStreamExist(ProjectStreamHelper, streamNum))
                         {
                             PurifierApiUtils.DeleteRoverStream(ProjectStreamHelper, streamNum);
@@ -2855,13 +2855,13 @@ namespace quasanix.purifier_api
                             {
                                 using (MDROProjectStreamHelper ProjectStreamHelperSrc = new MDROProjectStreamHelper(srcMDROProject))
                                 {
-                                    if (PurifierApiUtils.DoesRoverStreamExist(ProjectStreamHelperSrc, 50000L + this.Search.SearchId))
+                                    if (PurifierApiUtils.DoesRoverStreamExist(ProjectStreamHelperSrc, RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + this.Search.SearchId))
                                     {
                                         if (this.ms2QuantCDBFile_.IsNullOrWhiteSpace())
                                         {
                                             this.ms2QuantCDBFile_ = this.Search.ProjectManager.GetTempFileName();
                                         }
-                                        PurifierApiUtils.ExtractRoverStreamToFile(ProjectStreamHelperSrc, this.ms2QuantCDBFile_, 50000L + this.Search.SearchId);
+                                        PurifierApiUtils.ExtractRoverStreamToFile(ProjectStreamHelperSrc, this.ms2QuantCDBFile_, RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + this.Search.SearchId);
                                     }
                                 }
                             }
@@ -2872,11 +2872,11 @@ namespace quasanix.purifier_api
                     if (this.ms2QuantCDBFile_.IsNullOrWhiteSpace() == false && File.Exists(this.ms2QuantCDBFile_))
                     {
                         //Only overwrite the previous if this exists as the user hasnt gone in and outlier excluded/restored (all of which load the search results and thus write the stream back to project)
-                        if (PurifierApiUtils.DoesRoverStreamExist(ProjectStreamHelper, 50000L + this.Search.SearchId))
+                        if (PurifierApiUtils.DoesRoverStreamExist(ProjectStreamHelper, RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + this.Search.SearchId))
                         {
-                            PurifierApiUtils.DeleteRoverStream(ProjectStreamHelper, 50000L + this.Search.SearchId);
+                            PurifierApiUtils.DeleteRoverStream(ProjectStreamHelper, RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + this.Search.SearchId);
                         }
-                        PurifierApiUtils.SaveFileToRoverStream(ProjectStreamHelper, this.ms2QuantCDBFile_, 50000L + this.Search.SearchId, true);
+                        PurifierApiUtils.SaveFileToRoverStream(ProjectStreamHelper, this.ms2QuantCDBFile_, RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + this.Search.SearchId, true);
                     }
                 }
                 return true;

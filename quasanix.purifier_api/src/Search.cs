@@ -1438,7 +1438,7 @@ namespace quasanix.purifier_api
                                 // Quantitation is attached only when its project stream actually
                                 // exists. This lets a search that is not loaded still offer its
                                 // quantitation later.
-                                if (proj.ProjectSettings.getQuantForSearch(TaskId) != null && proj.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (3000L + proj.ProjectSettings.getQuantForSearch(TaskId).getStreamNumber())))
+                                if (proj.ProjectSettings.getQuantForSearch(TaskId) != null && proj.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + proj.ProjectSettings.getQuantForSearch(TaskId).getStreamNumber())))
                                 {
                                     QuantitationResults = new QuantitationData(this, proj.ProjectSettings.getQuantForSearch(TaskId));
                                 }
@@ -1457,7 +1457,7 @@ namespace quasanix.purifier_api
                 }
                 else
                 {
-                    if (projectManager.DistillerData.getQuantForSearch(TaskId) != null && ProjectManager.GetProject(1).DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (3000L + ProjectManager.GetProject(1).ProjectSettings.getQuantForSearch(TaskId).getStreamNumber())))
+                    if (projectManager.DistillerData.getQuantForSearch(TaskId) != null && ProjectManager.GetProject(1).DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET + ProjectManager.GetProject(1).ProjectSettings.getQuantForSearch(TaskId).getStreamNumber())))
                     {
                         this.QuantitationResults = new QuantitationData(this, projectManager.DistillerData.getQuantForSearch(TaskId));
                     }
@@ -1496,7 +1496,7 @@ namespace quasanix.purifier_api
             {
                 //not loading still need to create the qunatData for later loading
                 if (projectManager.DistillerData.getQuantForSearch(TaskId) != null &&
-                    projectManager.Multiproject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (3000L +
+                    projectManager.Multiproject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.QUANTRESULT_OFFSET +
                     projectManager.DistillerData.getQuantForSearch(TaskId).getStreamNumber())))
                 {
                     this.QuantitationResults = new QuantitationData(this, projectManager.DistillerData.getQuantForSearch(TaskId));
@@ -1910,7 +1910,7 @@ namespace quasanix.purifier_api
                                 // If the project has no stored MS2 quantitation cache, the local
                                 // peptide summary cache is flagged for deletion so it gets
                                 // rebuilt.
-                                if (MDROProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (50000L + SearchId)))
+                                if (MDROProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.MS2_QUANT_CDB_OFFSET + SearchId)))
                                 {
                                     MsParserExtensionMethods.LogMessage(ms_loggingmonitor.getDefaultMonitor(), "PepSum cache file contains MS2 quantitation information.",
                                         ms_loggingmonitor.Source_e.CONTEXT_API, ms_loggingmonitor.Level_e.DETAIL);
@@ -2821,7 +2821,7 @@ namespace quasanix.purifier_api
         /// <returns></returns>
         private Boolean extractResfileCache(String resfilePathname, IProject project, Int64 id)
         {
-            if (project.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (53248L + id)))
+            if (project.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.RESFILE_CACHE_OFFSET + id)))
             {
                 string cache = null;
                 // if the result file was from a "properly" derived stream then it will own the actual results file creation timestamp (seconds since epoch)
@@ -2832,7 +2832,7 @@ namespace quasanix.purifier_api
                 // 86400 gives 1970-01-02 00:00 UTC.
                 DateTime date = new DateTime(1970, 1, 1).AddSeconds(timestamp);
                 System.IO.File.SetLastWriteTimeUtc(resfilePathname, date);
-                if (project.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (53248L + id)))
+                if (project.MdroProject.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.RESFILE_CACHE_OFFSET + id)))
                 {
                     // willCreateCache is used here only to learn the cache file name that the
                     // parser would look for. The stored stream is written to that name so the
@@ -2841,7 +2841,7 @@ namespace quasanix.purifier_api
                     {
                         if(!cache.IsNullOrWhiteSpace() && !File.Exists(cache))
                         {
-                            project.MdroProject.ExtractStreamToFile(cache, mdroapi.mdroProjectStm_e.mdroProjectStmRover, (53248L + id));
+                            project.MdroProject.ExtractStreamToFile(cache, mdroapi.mdroProjectStm_e.mdroProjectStmRover, (RovFileStreamNamesAndOffsets.RESFILE_CACHE_OFFSET + id));
                             MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(),
                                 ms_loggingmonitor.Level_e.INT3,
                                 ms_loggingmonitor.Source_e.CONTEXT_API, (int)ErrorCodes_e.DB1_EXTRACT_RESFILE_CACHE,
@@ -4778,9 +4778,9 @@ namespace quasanix.purifier_api
 
                         // we may not always need to save streams particularly if this is a save as and a quant export and/or project is read only
 
-                        long resfileCacheStreamNum = 53248 + SearchId;
-                        long peptideCacheStreamNum = 51904 + SearchId;
-                        long percolatorCacheStreamNum = 40960 + SearchId;
+                        long resfileCacheStreamNum = RovFileStreamNamesAndOffsets.RESFILE_CACHE_OFFSET + SearchId;
+                        long peptideCacheStreamNum = RovFileStreamNamesAndOffsets.PEPTIDE_SUMMARY_CACHE_OFFSET + SearchId;
+                        long percolatorCacheStreamNum = RovFileStreamNamesAndOffsets.PERCOLATOR_CACHE_OFFSET + SearchId;
 
                         // On a plain save of a stored search, streams that already exist are kept.
                         // The peptide summary cache is rewritten only if it was flagged for

@@ -291,7 +291,7 @@ namespace PurifierApiExtensionMethods
                         MDROProject mdroProject = result.ProjectManager.GetProject(1).MdroProject;
                         // The stream id is a fixed offset plus the search id, so search id 5 looks
                         // up stream 40965 in the first project's file.
-                        long percolatorTaskId = 40960 + result.SearchId;
+                        long percolatorTaskId = RovFileStreamNamesAndOffsets.PERCOLATOR_CACHE_OFFSET + result.SearchId;
                         if (mdroProject.DoesStreamExist(mdroProjectStm_e.mdroProjectStmRover, percolatorTaskId))
                         {
                             return true;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using quasanix.msparser;
 using PurifierApiExtensionMethods;
+using quasanix.purifier_api.internalclasses;
 
 namespace quasanix.purifier_api.Results
 {
@@ -59,14 +60,14 @@ namespace quasanix.purifier_api.Results
 
                 // The rover stream id is 13000 plus the quant page number; SaveCacheToProject must
                 // use the same offset or a saved cache is never found again.
-                if (s.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, 13000L + quantPage_))
+                if (s.DoesStreamExist(mdroapi.mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.QUANTRESULT_PURIFIER_CACHE_OFFSET + quantPage_))
                 {
                     using (var tempFile = new TemporaryFile(manager_, ".tmp"))
                     {
                         // msparser's tinycdb reads from a file path, so the stream is copied to a
                         // temporary file first. The file lives only inside this using block and
                         // has to be closed before the block ends.
-                        if (s.ExtractStreamToFile(tempFile.FilePath, mdroapi.mdroProjectStm_e.mdroProjectStmRover, 13000L + quantPage_))
+                        if (s.ExtractStreamToFile(tempFile.FilePath, mdroapi.mdroProjectStm_e.mdroProjectStmRover, RovFileStreamNamesAndOffsets.QUANTRESULT_PURIFIER_CACHE_OFFSET + quantPage_))
                         {
                             var tinycdb = new ms_tinycdb(tempFile.FilePath, "1.0", string.Empty);
                             // Opening read-only. If it fails, nothing is loaded and Load returns
@@ -135,8 +136,8 @@ namespace quasanix.purifier_api.Results
                         {
                             // Success is only reported if the stream can be found again after
                             // writing, not just when the write call succeeds.
-                            if (s.SaveFileToRoverStream(tempFile.FilePath, 13000L + projectStreamId, true, ""))
-                                return s.DoesRoverStreamExist(13000L + projectStreamId);
+                            if (s.SaveFileToRoverStream(tempFile.FilePath, RovFileStreamNamesAndOffsets.QUANTRESULT_PURIFIER_CACHE_OFFSET + projectStreamId, true, ""))
+                                return s.DoesRoverStreamExist(RovFileStreamNamesAndOffsets.QUANTRESULT_PURIFIER_CACHE_OFFSET + projectStreamId);
                         }
                     }
                 }
