@@ -519,15 +519,15 @@ namespace quasanix.purifier_api
             Version ver;
             if (Version.TryParse(resfile.getMascotVer(), out ver))
             {
-                bool index = true;
+                bool removeChimericDupes = true;
                 // Chimeric-duplicate removal is only requested for result files whose version is
                 // 2.4.100 or later. For example, 2.4.1 parses with Build 1, so it turns this off.
                 // A version string that does not parse leaves the current value untouched.
                 if (ver.Major < 2 || (ver.Major == 2 && ver.Minor < 4) || (ver.Major == 2 && ver.Minor == 4 && ver.Build < 100))
                 {
-                    index = false;
+                    removeChimericDupes = false;
                 }
-                specifyRemoveChimericDupes_ = index;
+                specifyRemoveChimericDupes_ = removeChimericDupes;
             }
             if (useQuantMethod)
             {
