@@ -163,7 +163,7 @@ namespace quasanix.purifier.gui
             }
         }
 
-        // Called by OpenExistingProject (App2MainWindow.2.xaml.cs) on the UI thread.
+        // Called by OpenExistingProject (PurifierMainWindow.NewProjectAndProcessingMenu.cs) on the UI thread.
         private async void addExistingProject(string filename)
         {
             using (new ApplicationBusyLock())
