@@ -111,7 +111,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 #if false // No caller, and these name types that exist nowhere (DataFieldManager, PurifierProgressDialog, LogManager,
-          // ContextMenuItem, GUIUtils.FindOwningWindow); the Percolator job is getPercolator_Click (.7), digest/fragmentation deletes are in .7.
+          // ContextMenuItem, GUIUtils.FindOwningWindow); the Percolator job and the digest/fragmentation deletes run through getPercolator_Click, deleteDigestNode_Click and deleteFragmentationNode_Click.
         /// <summary>
         /// Downloads rescoring files for the Search in the menu's CommandParameter and, on success,
         /// runs the regression over its data field.
