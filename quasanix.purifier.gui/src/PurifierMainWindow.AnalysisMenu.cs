@@ -44,7 +44,7 @@ using quasanix.purifier.gui.resources;
 namespace quasanix.purifier.gui
 {
     /// <summary>
-    /// Interaction logic for App2MainWindow.xaml
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code
     /// </summary>
     public partial class PurifierMainWindow : Window, IPurifierGUIApplication
     {

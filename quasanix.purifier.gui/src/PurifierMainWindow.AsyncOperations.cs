@@ -36,7 +36,7 @@ using PurifierApiExtensionMethods;
 namespace quasanix.purifier.gui
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code
     /// </summary>
     public partial class PurifierMainWindow : Window, System.IDisposable, System.ComponentModel.INotifyPropertyChanged, IDynamicFields, IPurifierGUIApplication
     {

@@ -22,7 +22,7 @@ namespace quasanix.purifier.gui
   using PurifierApiExtensionMethods;
 
   /// <summary>
-    /// Interaction logic for PurifierMainWindow.xaml
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code
     /// </summary>
   public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
   {

@@ -50,7 +50,7 @@ using ScanViewAx;
 namespace quasanix.purifier.gui
 {
 	/// <summary>
-	/// Interaction logic for MainWindow.xaml
+	/// Interaction logic for the main window, whose layout InitializeComponent builds in code
 	/// </summary>
 	public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
 	{

@@ -30,7 +30,7 @@ using System.Xaml;
 namespace quasanix.purifier.gui
 {
     /// <summary>
-    /// Interaction logic for PurifierMainWindow.xaml
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code
     /// </summary>
     public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
     {

@@ -46,7 +46,7 @@ using DevExpress.Xpf.Controls.Helpers;
 namespace quasanix.purifier.gui
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code
     /// </summary>
     public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
     {

@@ -58,7 +58,7 @@ namespace quasanix.purifier.gui
     using quasanix.purifier.gui.Lib;
 
     /// <summary>
-    /// Interaction logic for App2MainWindow.xaml.
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code.
     /// </summary>
     public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
     {

@@ -34,7 +34,7 @@ using PurifierApiExtensionMethods;
 
 namespace quasanix.purifier.gui {
 	/// <summary>
-	/// Interaction logic for App2MainWindow.xaml
+	/// Interaction logic for the main window, whose layout InitializeComponent builds in code
 	/// </summary>
 	public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields {
 #region general utilities

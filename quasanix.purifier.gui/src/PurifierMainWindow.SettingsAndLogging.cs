@@ -21,7 +21,7 @@ using Source_e = quasanix.msparser.ms_loggingmonitor.Source_e;
 namespace quasanix.purifier.gui
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for the main window, whose layout InitializeComponent builds in code
     /// </summary>
     public partial class PurifierMainWindow : Window, IDisposable, IPurifierGUIApplication, INotifyPropertyChanged, IDynamicFields
     {
