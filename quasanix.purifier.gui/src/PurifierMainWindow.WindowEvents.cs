@@ -31,11 +31,11 @@ namespace quasanix.purifier.gui
             // 1.5 on both axes and triggers the warning.
             System.Windows.Media.Matrix matrix = presentationSource.CompositionTarget.TransformToDevice;
 
-            double accelerationX = matrix.M11;
-            double accelerationY = matrix.M22;
+            double scaleX = matrix.M11;
+            double scaleY = matrix.M22;
             // Exact comparison with 1.0 is enough here, because unscaled displays give exactly
             // 1.0.
-            if ((accelerationX != 1.00d) || (accelerationY != 1.00d))
+            if ((scaleX != 1.00d) || (scaleY != 1.00d))
             {
                 // The dialog writes its suppression flag under the same
                 // "DontDisplayScalingWarning" name that is read here. A non-zero value skips the
@@ -52,7 +52,7 @@ namespace quasanix.purifier.gui
                     dismissableDlg.DoShowDialog();
                 }
 
-                string warningMessage = string.Format(resources.ErrorMessagesGUI.WRN_DOTNET_SCALING, accelerationX, accelerationY);
+                string warningMessage = string.Format(resources.ErrorMessagesGUI.WRN_DOTNET_SCALING, scaleX, scaleY);
                 quasanix.purifier_api.internalclasses.PurifierApiEnvironment.LoggingMonitor.LogMessage(warningMessage,
                             msparser.ms_loggingmonitor.Source_e.Purifier_GUI,
                             msparser.ms_loggingmonitor.Level_e.warning);

@@ -404,13 +404,13 @@ namespace quasanix.purifier.gui.Menus
         #endregion
         #region MSBlast
         /// <summary>
-        /// The MS-BLAST launch is left to CreateGoogleSearchHandler, which is not awaited here.
+        /// The MS-BLAST launch is left to launchMSBlastSearch, which is not awaited here.
         /// </summary>
         private async static void msblast_Click(object sender, RoutedEventArgs e)
         {
             if ((sender is MenuItem) && ((sender as MenuItem).CommandParameter != null))
             {
-                CreateGoogleSearchHandler(sender, e);
+                launchMSBlastSearch(sender, e);
             }
         }
         #endregion

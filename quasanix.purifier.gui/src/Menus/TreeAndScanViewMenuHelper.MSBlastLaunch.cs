@@ -24,7 +24,7 @@ namespace quasanix.purifier.gui.Menus
 {
     public static partial class TreeAndScanViewMenuHelper
     {
-        private static async void CreateGoogleSearchHandler(object sender, RoutedEventArgs e)
+        private static async void launchMSBlastSearch(object sender, RoutedEventArgs e)
         {
             IProjectManager manager = null;
             // Starts as LAUNCH_FAILED so any path that never reaches a Launch call reports a

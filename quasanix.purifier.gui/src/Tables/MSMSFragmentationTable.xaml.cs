@@ -279,11 +279,11 @@ namespace quasanix.purifier.gui.Tables
                     // -1 and -2, and cells are addressed with the absolute value so both
                     // polarities fill the same slots.
                     int charge = 1;
-                    int negcharge = 2;
+                    int doubleCharge = 2;
                     if (Fragmentation.FragmentPolarity == mdroapi.mdroIonPolarity_e.mdroIonPolarityNeg)
                     {
                         charge = -1;
-                        negcharge = -2;
+                        doubleCharge = -2;
                     }
 
                     foreach (PurifierIonSeries series in ioncollection)
@@ -311,8 +311,8 @@ namespace quasanix.purifier.gui.Tables
                                 fragments = null;
                                 if (series.DoublyCharged && Fragmentation.DoublyCharged)
                                 {
-                                    fragments = Fragmentation.CalculateOneSeries(series.GetMascotIonNumber(), negcharge);
-                                    fillRegularTableColumn(series, fragments, negcharge);
+                                    fragments = Fragmentation.CalculateOneSeries(series.GetMascotIonNumber(), doubleCharge);
+                                    fillRegularTableColumn(series, fragments, doubleCharge);
 
                                     fragments.Dispose();
                                     fragments = null;
