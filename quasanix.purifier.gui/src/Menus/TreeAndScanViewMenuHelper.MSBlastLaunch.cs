@@ -54,7 +54,7 @@ namespace quasanix.purifier.gui.Menus
                             ISequenceTagProvider source = ((MenuItem)sender).CommandParameter as ISequenceTagProvider;
                             manager = source.GetProjectDocument().ProjectManager;
                             launchResponse = manager.DistillerData.MSBlastPrefs.DefaultServer
-                                .Launch((ISequenceTagProvider)source, default(int?));
+                                .Launch(source, default(int?));
                         }
                         else if (((MenuItem)sender).CommandParameter is IDeNovoSolutionProvider)
                         {

@@ -678,7 +678,7 @@ namespace quasanix.purifier.gui.Tables
                         {
                             DataGridTextColumn column = new DataGridTextColumn()
                             {
-                                Header = getColumnTitle((PurifierIonSeries)series),
+                                Header = getColumnTitle(series),
                                 Binding = new Binding("[" + (int)series.MascotIonSeries + ",1]"),
                                 IsReadOnly = true,
                                 CellStyle = new Style(typeof(DataGridCell)),
@@ -710,7 +710,7 @@ namespace quasanix.purifier.gui.Tables
                             {
                                 column = new DataGridTextColumn()
                                 {
-                                    Header = getColumnTitle((PurifierIonSeries)series, true),
+                                    Header = getColumnTitle(series, true),
                                     Binding = new Binding("[" + (int)series.MascotIonSeries + ",2]"),
                                     IsReadOnly = true,
                                     CellStyle = new Style(typeof(DataGridCell)),
@@ -739,7 +739,7 @@ namespace quasanix.purifier.gui.Tables
                                 // 2nd column for f ions
                                 column = new DataGridTextColumn()
                                 {
-                                    Header = getColumnTitle((PurifierIonSeries)series, true),
+                                    Header = getColumnTitle(series, true),
                                     Binding = new Binding("[" + (int)series.MascotIonSeries + ",2]"),
                                     IsReadOnly = true,
                                     CellStyle = new Style(typeof(DataGridCell)),
