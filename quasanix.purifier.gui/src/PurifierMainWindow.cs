@@ -193,7 +193,7 @@ namespace quasanix.purifier.gui
 
                             // IsMDRONTA is compared with true, so null behaves like false. That
                             // means the synchronous open, with the explorer trees swapped for
-                            // screenshots at line 198.
+                            // screenshots above.
                             if (PurifierApiEnvironment.IsMDRONTA == true)
                             {
                                 // A single indeterminate step is reported, because the async open
@@ -239,7 +239,7 @@ namespace quasanix.purifier.gui
                                                 loadingProgress.UpdateProgressIndeterminate("", ProgressStatus.Started);
                                                 // The trailing true asks for a read-only open. The
                                                 // first attempt omitted it (async) or passed false
-                                                // (line 220).
+                                                // (the synchronous open above).
                                                 manager = await IProjectManagerFactory.OpenProjectFileAsync(IProjectManagerFactory.CreateProjectFileDefinition(filename), XmlSchemaPath, true, clh.Token, true);
                                                 if (loadingProgress.IsCancelRequested())
                                                 {
@@ -292,7 +292,7 @@ namespace quasanix.purifier.gui
                                 {
                                     // If a connection already exists, its last result is reused
                                     // instead of logging in again. If cancellation was requested,
-                                    // the result stays Unknown, and line 293 skips the prompt for
+                                    // the result stays Unknown, and the check below skips the prompt for
                                     // the same reason.
                                     var loginResult = ms_http_client.LoginResultCode.LoginResultUnknown;
                                     if (manager.MascotServer.Connection != null)
@@ -306,7 +306,7 @@ namespace quasanix.purifier.gui
                                             // The login runs on a worker thread so the UI thread
                                             // is not blocked. The lambda writes the captured
                                             // loginResult, and the await guarantees the write
-                                            // happens before line 293 reads it.
+                                            // happens before the check below reads it.
                                             await Task.Run(() => loginResult = manager.MascotServer.LoginToServer());
                                         }
                                     }
@@ -359,7 +359,7 @@ namespace quasanix.purifier.gui
                                         {
                                             if (manager.MascotServer.Connection == null)
                                             {
-                                                // Connection is dereferenced at line 336, so this
+                                                // Connection is dereferenced just below, so this
                                                 // branch relies on Login() leaving a connection in
                                                 // place.
                                                 manager.MascotServer.Login();
@@ -369,7 +369,7 @@ namespace quasanix.purifier.gui
                                             {
                                                 // The wait cursor is paused while the user chooses a
                                                 // configuration source. UnpauseWait is in a finally,
-                                                // so the cursor is restored even when line 344
+                                                // so the cursor is restored even when the branch below
                                                 // returns.
                                                 wt.Cursor.PauseWait();
                                                 try
@@ -395,7 +395,7 @@ namespace quasanix.purifier.gui
                                 // succeeds. Otherwise it is reported and disposed here.
                                 if (manager.ContinueLoading())
                                 {
-                                    // This must come before line 375, which reads the sample
+                                    // This must come before the recent-file entry below, which reads the sample
                                     // through ActiveProjectManager and ActiveProjectDocument.
                                     ActiveProjectManager = manager;
 
