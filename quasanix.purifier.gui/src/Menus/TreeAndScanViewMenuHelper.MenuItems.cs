@@ -448,7 +448,7 @@ namespace quasanix.purifier.gui.Menus
         /// </summary>
         /// <param name="tagSource">Source to BLAST search from.</param>
         /// <returns>Menu item for BLAST search.</returns>
-        private static MenuItem makeBLASTNode( Lib.ISequenceTagProvider tagSource )
+        private static MenuItem makeBlastMenuItem( Lib.ISequenceTagProvider tagSource )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_BLAST;
@@ -460,7 +460,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 
-        private static MenuItem makeBLASTNode( Lib.IDeNovoSolutionProvider denovoProvider )
+        private static MenuItem makeBlastMenuItem( Lib.IDeNovoSolutionProvider denovoProvider )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_BLAST;
@@ -478,7 +478,7 @@ namespace quasanix.purifier.gui.Menus
         /// </summary>
         /// <param name="peptideSource">Source to BLAST search from.</param>
         /// <returns>Menu item for BLAST search.</returns>
-        private static MenuItem makeBLASTNode( Peptide.IPeptideSource peptideSource, IPurifierGUIApplication parentWindow )
+        private static MenuItem makeBlastMenuItem( Peptide.IPeptideSource peptideSource, IPurifierGUIApplication parentWindow )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_BLAST;
@@ -493,7 +493,7 @@ namespace quasanix.purifier.gui.Menus
         /// </summary>
         /// <param name="proteinSource">Source to BLAST search from.</param>
         /// <returns>Menu item for BLAST search.</returns>
-        private static MenuItem makeBLASTNode( Protein.IProteinSource proteinSource )
+        private static MenuItem makeBlastMenuItem( Protein.IProteinSource proteinSource )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_BLAST;
@@ -508,7 +508,7 @@ namespace quasanix.purifier.gui.Menus
         /// </summary>
         /// <param name="peptideSource">Source to BLAST search from.</param>
         /// <returns>Menu item for BLAST search.</returns>
-        private static MenuItem makeMSBLASTNode( Peptide.IPeptideSource peptideSource, IPurifierGUIApplication parentWindow )
+        private static MenuItem makeMSBlastMenuItem( Peptide.IPeptideSource peptideSource, IPurifierGUIApplication parentWindow )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_MS_BLAST;
@@ -523,7 +523,7 @@ namespace quasanix.purifier.gui.Menus
         /// </summary>
         /// <param name="tagSource">Source to BLAST search from.</param>
         /// <returns>Menu item for BLAST search.</returns>
-        private static MenuItem makeMSBlastNode( Lib.ISequenceTagProvider tagSource )
+        private static MenuItem makeMSBlastMenuItem( Lib.ISequenceTagProvider tagSource )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_MS_BLAST;
@@ -534,7 +534,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 
-        private static MenuItem makeMSBlastNode( Lib.IDeNovoSolutionProvider denovoProvider )
+        private static MenuItem makeMSBlastMenuItem( Lib.IDeNovoSolutionProvider denovoProvider )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDS_MS_BLAST;
@@ -546,11 +546,11 @@ namespace quasanix.purifier.gui.Menus
 
 
         /// <summary>
-        /// Make the PeptideView node.
+        /// Make the PeptideView menu item.
         /// </summary>
         /// <param name="peptideSource">Node to make report for.</param>
         /// <returns>Menu item for PeptideView.</returns>
-        private static MenuItem makePeptideViewNode( Peptide.IPeptideSource peptideSource, IPurifierGUIApplication parentWindow )
+        private static MenuItem makePeptideViewMenuItem( Peptide.IPeptideSource peptideSource, IPurifierGUIApplication parentWindow )
         {
             MenuItem item = new MenuItem();
             item.Header = resources.Purifier.IDM_OPEN_REPORT_BROWSER;
@@ -577,7 +577,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 
-        private static MenuItem makeCopyPeptideToClipboardNode( Peptide.IPeptideSource peptideSource )
+        private static MenuItem makeCopyPeptideToClipboardMenuItem( Peptide.IPeptideSource peptideSource )
         {
             // create copy clipboard node
             MenuItem copySequenceItem = new MenuItem();
@@ -590,7 +590,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 
-        private static MenuItem makeCopyProteinToClipboard( Protein.IProteinSource proteinSource )
+        private static MenuItem makeCopyProteinToClipboardMenuItem( Protein.IProteinSource proteinSource )
         {
             MenuItem copySequenceItem = new MenuItem();
             copySequenceItem.Header = resources.Purifier.IDM_COPY_SEQUENCE_TO_CLIPBOARD;
@@ -601,7 +601,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 
-        private static MenuItem makeCopyTagToClipboad( Lib.ISequenceTagProvider tagSource )
+        private static MenuItem makeCopyTagToClipboardMenuItem( Lib.ISequenceTagProvider tagSource )
         {
             MenuItem copySequenceItem = new MenuItem();
             copySequenceItem.Header = resources.Purifier.IDM_COPY_SEQUENCE_TO_CLIPBOARD;
@@ -614,7 +614,7 @@ namespace quasanix.purifier.gui.Menus
         }
 
 
-        private static MenuItem makeCopyDeNovoToClipboad( Lib.IDeNovoSolutionProvider denovoSource )
+        private static MenuItem makeCopyDeNovoToClipboardMenuItem( Lib.IDeNovoSolutionProvider denovoSource )
         {
             MenuItem copySequenceItem = new MenuItem();
             copySequenceItem.Header = resources.Purifier.IDM_COPY_SEQUENCE_TO_CLIPBOARD;

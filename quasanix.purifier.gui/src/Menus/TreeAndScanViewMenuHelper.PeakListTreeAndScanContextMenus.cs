@@ -129,17 +129,17 @@ namespace quasanix.purifier.gui.Menus
 				//peptide specific
 				menu.Items.Add (new Separator ());
 				// BLAST
-				menu.Items.Add (makeBLASTNode (node as IPeptideSource, app));
+				menu.Items.Add (makeBlastMenuItem (node as IPeptideSource, app));
 				//MSBLAST
-				menu.Items.Add (makeMSBLASTNode (node as IPeptideSource, app));
+				menu.Items.Add (makeMSBlastMenuItem (node as IPeptideSource, app));
 				//Peptides options
 				menu.Items.Add (new Separator ());
 				menu.Items.Add (makeShowPeptideTableMenuItem (node as IPeptideSource));
-				menu.Items.Add (makePeptideViewNode (node as IPeptideSource, app));
+				menu.Items.Add (makePeptideViewMenuItem (node as IPeptideSource, app));
 
 				menu.Items.Add (new Separator ());
 
-				menu.Items.Add (makeCopyPeptideToClipboardNode (node as IPeptideSource));
+				menu.Items.Add (makeCopyPeptideToClipboardMenuItem (node as IPeptideSource));
 
 			} else if (node is PeakListTreePeptideTableNode) {
 				MenuItem deleteMenuItem = new MenuItem ();
@@ -151,7 +151,7 @@ namespace quasanix.purifier.gui.Menus
 			} else if (node is PeakListTreeProteinNode) {
 				//protein specific
 				// BLAST
-				menu.Items.Add (makeBLASTNode (node as IProteinSource));
+				menu.Items.Add (makeBlastMenuItem (node as IProteinSource));
 
 				//Proteins stuff
 				menu.Items.Add (new Separator ());
@@ -160,7 +160,7 @@ namespace quasanix.purifier.gui.Menus
 
 				menu.Items.Add (new Separator ());
 
-				menu.Items.Add (makeCopyProteinToClipboard (node as IProteinSource));
+				menu.Items.Add (makeCopyProteinToClipboardMenuItem (node as IProteinSource));
 			} else if (node is PeakListTreeProteinViewNode) {
 
 				MenuItem deleteMenuItem = new MenuItem ();
@@ -216,10 +216,10 @@ namespace quasanix.purifier.gui.Menus
 				//sequence tag specific
 				//BLAST
 				menu.Items.Add (new Separator ());
-				menu.Items.Add (makeBLASTNode (node as ISequenceTagProvider));
+				menu.Items.Add (makeBlastMenuItem (node as ISequenceTagProvider));
 
 				//MSBLAST
-				menu.Items.Add (makeMSBlastNode (node as ISequenceTagProvider));
+				menu.Items.Add (makeMSBlastMenuItem (node as ISequenceTagProvider));
 
 				//common
 				menu.Items.Add (new Separator ());
@@ -232,7 +232,7 @@ namespace quasanix.purifier.gui.Menus
 
 				menu.Items.Add (deleteMenuItem);
 
-				menu.Items.Add (makeCopyTagToClipboad (node as ISequenceTagProvider));
+				menu.Items.Add (makeCopyTagToClipboardMenuItem (node as ISequenceTagProvider));
 			} else if (node is PeakListTreeDeNovoSolutionsNode) {
 				// Delete is offered only for a top-level solutions node. It is left out when the
 				// node has no parent or when its parent is itself a solutions node.
@@ -273,14 +273,14 @@ namespace quasanix.purifier.gui.Menus
 
 				// BLAST
 				menu.Items.Add (new Separator ());
-				menu.Items.Add (makeBLASTNode (node as IDeNovoSolutionProvider));
+				menu.Items.Add (makeBlastMenuItem (node as IDeNovoSolutionProvider));
 				//MSBLAST
-				menu.Items.Add (makeMSBlastNode (node as IDeNovoSolutionProvider));
+				menu.Items.Add (makeMSBlastMenuItem (node as IDeNovoSolutionProvider));
 				menu.Items.Add (new Separator ());
 				menu.Items.Add (makeShowDeNovoTableMenuItem (node as IDeNovoSolutionProvider));
 
 				menu.Items.Add (new Separator ());
-				menu.Items.Add (makeCopyDeNovoToClipboad (node as IDeNovoSolutionProvider));
+				menu.Items.Add (makeCopyDeNovoToClipboardMenuItem (node as IDeNovoSolutionProvider));
 			} else if (node is PeakListTreeDeNovoTableNode) {
 				MenuItem deleteMenuItem = new MenuItem ();
 				deleteMenuItem.Header = Purifier.IDM_DELETE;

@@ -218,7 +218,7 @@ namespace quasanix.purifier.gui.Menus
 
             else if (hit_node is PurifierCalculatorTreeDigestsNode || hit_node is PurifierCalculatorTreeFragmentationsNode)
             {
-                menu.Items.Add(makeDefaultOptionsNode(hit_node));
+                menu.Items.Add(makeDefaultOptionsMenuItem(hit_node));
                 return;
             }
 
@@ -238,7 +238,7 @@ namespace quasanix.purifier.gui.Menus
                 setupDigestChargeState(menu, hit_node as PurifierCalculatorTreeDigestNode);
                 menu.Items.Add(new Separator());
 
-                menu.Items.Add(makeBLASTNode(hit_node as PurifierCalculatorTreeDigestNode));
+                menu.Items.Add(makeBlastMenuItem(hit_node as PurifierCalculatorTreeDigestNode));
                 menu.Items.Add(new Separator());
 
                 var bt_delete_items = new MenuItem() { Header = resources.Purifier.IDM_DELETE };
@@ -247,7 +247,7 @@ namespace quasanix.purifier.gui.Menus
                 bt_delete_items.IsEnabled = !(PurifierGUISettings.IsViewerMode);
                 menu.Items.Add(bt_delete_items);
 
-                menu.Items.Add(makeCopyProteinToClipboard(hit_node as IProteinSource));
+                menu.Items.Add(makeCopyProteinToClipboardMenuItem(hit_node as IProteinSource));
                 return;
             }
 
@@ -267,8 +267,8 @@ namespace quasanix.purifier.gui.Menus
                 // Fragmentation nodes are peptide sources. They get both BLAST and MS-BLAST
                 // lookups, with the application object passed as the owner. Digest nodes are
                 // protein sources and get only BLAST.
-                menu.Items.Add(makeBLASTNode(hit_node as IPeptideSource, purifier_app));
-                menu.Items.Add(makeMSBLASTNode(hit_node as IPeptideSource, purifier_app));
+                menu.Items.Add(makeBlastMenuItem(hit_node as IPeptideSource, purifier_app));
+                menu.Items.Add(makeMSBlastMenuItem(hit_node as IPeptideSource, purifier_app));
 
                 menu.Items.Add(new Separator());
 
@@ -277,12 +277,12 @@ namespace quasanix.purifier.gui.Menus
                 bt_delete_items.CommandParameter = hit_node;
                 bt_delete_items.IsEnabled = !(PurifierGUISettings.IsViewerMode);
                 menu.Items.Add(bt_delete_items);
-                menu.Items.Add(makeCopyPeptideToClipboardNode(hit_node as IPeptideSource));
+                menu.Items.Add(makeCopyPeptideToClipboardMenuItem(hit_node as IPeptideSource));
                 return;
             }
         }
 
-        private static MenuItem makeDefaultOptionsNode(IPurifierTreeNode node)
+        private static MenuItem makeDefaultOptionsMenuItem(IPurifierTreeNode node)
         {
             var bt_defaults = new MenuItem() { Header = resources.Purifier.IDM_DEFAULT_OPTIONS };
             bt_defaults.Click += defaultOptions_Click;
@@ -323,11 +323,11 @@ namespace quasanix.purifier.gui.Menus
 
             else if (hit_node is ProteinsTreeProteinNode)
             {
-                menu.Items.Add(makeBLASTNode(hit_node as IProteinSource));
+                menu.Items.Add(makeBlastMenuItem(hit_node as IProteinSource));
                 menu.Items.Add(new Separator());
                 menu.Items.Add(makeProteinViewMenuItem(hit_node as IProteinSource));
                 menu.Items.Add(new Separator());
-                menu.Items.Add(makeCopyProteinToClipboard(hit_node as IProteinSource));
+                menu.Items.Add(makeCopyProteinToClipboardMenuItem(hit_node as IProteinSource));
                 return;
             }
 
@@ -337,13 +337,13 @@ namespace quasanix.purifier.gui.Menus
                 // peptide table and view items use the parent window found from this menu.
                 menu.Items.Add(makeCalculateXICMenuItem(hit_node));
                 menu.Items.Add(new Separator());
-                menu.Items.Add(makeBLASTNode(hit_node as IPeptideSource, mw));
-                menu.Items.Add(makeMSBLASTNode(hit_node as IPeptideSource, mw));
+                menu.Items.Add(makeBlastMenuItem(hit_node as IPeptideSource, mw));
+                menu.Items.Add(makeMSBlastMenuItem(hit_node as IPeptideSource, mw));
                 menu.Items.Add(new Separator());
                 menu.Items.Add(makeShowPeptideTableMenuItem(hit_node as IPeptideSource));
-                menu.Items.Add(makePeptideViewNode(hit_node as IPeptideSource, mw));
+                menu.Items.Add(makePeptideViewMenuItem(hit_node as IPeptideSource, mw));
                 menu.Items.Add(new Separator());
-                menu.Items.Add(makeCopyPeptideToClipboardNode(hit_node as IPeptideSource));
+                menu.Items.Add(makeCopyPeptideToClipboardMenuItem(hit_node as IPeptideSource));
                 return;
             }
 
