@@ -62,8 +62,7 @@ namespace quasanix.purifier.gui.Menus
                             manager = denovoSource.Document.ProjectManager;
 
                             CancellationTokenSource cts = new CancellationTokenSource();
-                            var token = cts.Token;
-                            token.ThrowIfCancellationRequested();
+                            cts.Token.ThrowIfCancellationRequested();
                             PurifierProgressPump.GetDefaultProgressPump().CreateLinkedCancellationTokenSource(cts.Token);
 
                             // The de novo launch runs on a worker thread so the UI thread stays
