@@ -268,7 +268,7 @@ namespace quasanix.purifier.gui.Menus
             item.CommandParameter = node;
             // The icon is chosen once, from the CanExecute state at build time, and picks the
             // normal or the disabled image to match.
-            item.Icon = parentWindow.CanExecuteProcessScan( item ) ? parentWindow.Scan16NormalImages.GetWpfImage( 7, parentWindow.Magenta ) : parentWindow.Scan16NormalImages.GetDisabledWpfImage( 7, parentWindow.Magenta );
+            item.Icon = parentWindow.CanExecuteProcessScan( item ) ? parentWindow.Scan16NormalImages.GetWpfImage( (int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_ProcessScan, parentWindow.Magenta ) : parentWindow.Scan16NormalImages.GetDisabledWpfImage( (int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_ProcessScan, parentWindow.Magenta );
             return item;
         }
 

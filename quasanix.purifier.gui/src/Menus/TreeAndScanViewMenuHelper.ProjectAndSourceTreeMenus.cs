@@ -37,7 +37,7 @@ namespace quasanix.purifier.gui.Menus {
 				wnd.EditProcessingOptionsCommand_Executed, 
 				wnd.CommandBinding_CanExecuteEditProcessingOptions));
 			editProcessingOptionsMenu.Header = wnd.MenuHelper.EditProcessingOptionsHeader;
-            editProcessingOptionsMenu.Icon = wnd.Scan16NormalImages.GetWpfImage(10, wnd.Magenta);
+            editProcessingOptionsMenu.Icon = wnd.Scan16NormalImages.GetWpfImage((int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_EditProcessingOpts, wnd.Magenta);
 			menu.Items.Add(editProcessingOptionsMenu);
 
 			menu.Items.Add(new Separator());
@@ -49,8 +49,8 @@ namespace quasanix.purifier.gui.Menus {
             // The icon is chosen once, from CanExecute at build time. It does not follow later
             // changes while the menu is open, although the item's enabled state still follows the
             // command binding.
-            processMenu.Icon = wnd.CanExecuteProcessAllScans() ? wnd.Scan16NormalImages.GetWpfImage(9, wnd.Magenta) :
-                                                                 wnd.Scan16NormalImages.GetDisabledWpfImage(9, wnd.Magenta);
+            processMenu.Icon = wnd.CanExecuteProcessAllScans() ? wnd.Scan16NormalImages.GetWpfImage((int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_ProcessAll, wnd.Magenta) :
+                                                                 wnd.Scan16NormalImages.GetDisabledWpfImage((int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_ProcessAll, wnd.Magenta);
 			processMenu.Header = wnd.MenuHelper.ProcessAllScansHeader;
 			menu.Items.Add(processMenu);
 
@@ -58,8 +58,8 @@ namespace quasanix.purifier.gui.Menus {
 			processRangeMenu.DataContext = wnd;
 			processRangeMenu.Command = PurifierMainWindow.ProcessScanRangeCommand;
 			processRangeMenu.CommandBindings.Add(new CommandBinding(PurifierMainWindow.ProcessScanRangeCommand, wnd.ProcessScanRangeCommand_Executed, wnd.CommandBinding_CanExecuteProcessScanRange));
-            processRangeMenu.Icon = wnd.CanExecuteProcessScanRange() ? wnd.Scan16NormalImages.GetWpfImage(8, wnd.Magenta) :
-                                                                       wnd.Scan16NormalImages.GetDisabledWpfImage(8, wnd.Magenta);
+            processRangeMenu.Icon = wnd.CanExecuteProcessScanRange() ? wnd.Scan16NormalImages.GetWpfImage((int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_ProcessRange, wnd.Magenta) :
+                                                                       wnd.Scan16NormalImages.GetDisabledWpfImage((int)System_Drawing_ScanView.ScanViewControl.ScanViewIcons.ScanView16NormalIndex_ProcessRange, wnd.Magenta);
 			processRangeMenu.Header = wnd.MenuHelper.ProcessRangeHeader;
 			menu.Items.Add(processRangeMenu);
 
@@ -135,13 +135,13 @@ namespace quasanix.purifier.gui.Menus {
             mascotSearchAll.Header = Purifier.IDS_MASCOT_SEARCH;
             mascotSearchAll.Command = PurifierMainWindow.MascotSearchAllPeakListsCommand;
             mascotSearchAll.CommandBindings.Add(new CommandBinding(PurifierMainWindow.MascotSearchAllPeakListsCommand, wnd.MascotSearchAllPeakListsCommand_Executed, wnd.CommandBinding_CanExecuteMascotSearchAllPeakLists));
-            mascotSearchAll.Icon = wnd.CanExecuteMascotSearchAllPeakLists() ? wnd.Peak16Images.GetWpfImage(4, wnd.Magenta) :
-                                                                           wnd.Peak16Images.GetDisabledWpfImage(4, wnd.Magenta);
+            mascotSearchAll.Icon = wnd.CanExecuteMascotSearchAllPeakLists() ? wnd.Peak16Images.GetWpfImage((int)Peaks16.Mascot, wnd.Magenta) :
+                                                                           wnd.Peak16Images.GetDisabledWpfImage((int)Peaks16.Mascot, wnd.Magenta);
 			menu.Items.Add(mascotSearchAll);
 			MenuItem mascotSearchAll2 = new MenuItem();
 			mascotSearchAll2.Header = Purifier.IDM_MASCOT_SEARCH_ALL_TAGS;
-            mascotSearchAll2.Icon = wnd.CanExecuteMascotSearchAllTags() ? wnd.Peak16Images.GetWpfImage(4, wnd.Magenta) :
-                                                                           wnd.Peak16Images.GetDisabledWpfImage(4, wnd.Magenta);
+            mascotSearchAll2.Icon = wnd.CanExecuteMascotSearchAllTags() ? wnd.Peak16Images.GetWpfImage((int)Peaks16.Mascot, wnd.Magenta) :
+                                                                           wnd.Peak16Images.GetDisabledWpfImage((int)Peaks16.Mascot, wnd.Magenta);
 			mascotSearchAll2.Command = PurifierMainWindow.MascotSearchAllTagsCommand;
             mascotSearchAll2.CommandBindings.Add(new CommandBinding(PurifierMainWindow.MascotSearchAllTagsCommand, wnd.MascotSearchAllTags_Executed, wnd.CommandBinding_CanExecuteMascotSearchAllTags));
             menu.Items.Add(mascotSearchAll2);
