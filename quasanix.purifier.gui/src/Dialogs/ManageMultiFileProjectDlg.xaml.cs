@@ -25,7 +25,7 @@ using PurifierApiExtensionMethods;
 namespace quasanix.purifier.gui.Dialogs
 {
 	/// <summary>
-	/// Interaction logic for managemultifileprojectdlg.xaml
+	/// Interaction logic for ManageMultiFileProjectDlg.xaml
 	/// </summary>
 	public partial class ManageMultiFileProjectDlg : Window, INotifyPropertyChanged
 	{
