@@ -96,7 +96,7 @@ namespace quasanix.purifier.gui
                     airspaceImage_.Visibility = System.Windows.Visibility.Visible;
                 }
 
-                // Ref #187: Channel 9 suggested that it can be helpful to explicitly collect garbage here.
+                // Channel 9 suggested that it can be helpful to explicitly collect garbage here.
                 asd_.RedirectionVisibility = RedirectionVisibility.RedirectionOff;
                 GC.Collect();
             }

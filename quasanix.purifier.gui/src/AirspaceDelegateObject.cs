@@ -93,7 +93,7 @@ namespace quasanix.purifier.gui
         private void mdiLayoutSizeChanged(object sender, EventArgs e)
         {
 
-            // Ref #5785 - Although MDILocation and Size properties are all mostly zeroes, the column layout may
+            // Although MDILocation and Size properties are all mostly zeroes, the column layout may
             // mean that there is non-zero space below the panels. This may then cause the panels to be resized when
             // sub-panels are shrunk.
             // Simple fix is to adjust everything based on a ratio that is updated using an EventHandler.

@@ -1055,7 +1055,7 @@ namespace quasanix.purifier.gui.Dialogs
 						// causes conflicts when parsing the resulting XML. 
 						// These checks ensure that the default value of "do not use" for mascot_quantitation_method
 						// in quant_mascot is not overridden by "itraq4", "itraq8", "tmt6", "tmt10" or "tmt11".
-						// PF-1808: quant_mascot.dat09 options no longer need to be saved
+						// quant_mascot.dat09 options no longer need to be saved
 						if ((option == SearchMimeNames_e.QUANTITATION.ToString() || option == SearchMimeNames_e.IT_MODS.ToString()) && parent_.ActiveProjectManager.MascotServer.IsNewerThanOrSame(2, 2, 100))
 						{
 							continue;

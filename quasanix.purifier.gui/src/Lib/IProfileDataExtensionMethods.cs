@@ -61,7 +61,7 @@ namespace quasanix.purifier.gui.Lib {
                   PurifierGUISettings.PurifierApplication.DisplayMessage(
                       string.Format(Purifier.TXT_PROFILE_DATA_EXPORTED, saveFileDlg.FileName));
                 } catch (Exception e) {
-                  // Write Log, Bug ID s0055048
+                  // Write Log
                   PurifierGUISettings.PurifierApplication.LoggingMonitor.LogException(
                                                                                       e,
                                                                                       ms_loggingmonitor.Source_e.ms_SourceFiles,

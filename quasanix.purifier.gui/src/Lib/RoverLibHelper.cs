@@ -67,7 +67,6 @@ namespace quasanix.purifier.gui.Lib
         {
             var roverSol = new RoverLibLib.RoverDenovoSolution();
 
-            //Bug #445
             // Set charges according to polarity
 			var ionPolarity = peakList.FragmentPolarity;
             var combsN = roverSol.NSeries;
@@ -108,12 +107,11 @@ namespace quasanix.purifier.gui.Lib
 
                     // Calculate fragments for the peptide up to the max allowed fragment charge
                     // Do not calculate fragments for ion series that we do not wish to see in 
-                    // the sequence viewer (rover) - Bug #2773
+                    // the sequence viewer (rover)
 
 					var instrument = searchOptions.Instrument;
                     var instrumentIons = peakList.GetProjectManager().MascotConfigFiles.GetIonsForInstrument(instrument);
 
-                    //Bug #2969
                     //Make sure ion series are at least the same ones as the instrument ions
                     var selectedIons = ions;
                     // If the caller gives a null or empty ion set, the fragmentation preferences
@@ -477,7 +475,6 @@ namespace quasanix.purifier.gui.Lib
                     }
                 }
 
-                //Bug #2555
                 //Add terminal resiudes by calculating the masses of each term starting
                 //With the nterm and cterm residues mass for each individual modification
                 ms_masses masses = conFiles.Masses;
@@ -550,7 +547,6 @@ namespace quasanix.purifier.gui.Lib
                         }
                     }
 
-                    //Bug #2740
                     //Do not forget the N- and C- term cleavage virgin masses of each amino-acid
                     if (isFixedMNDelta)
                         nTerminalMasses.Add(h_mass);

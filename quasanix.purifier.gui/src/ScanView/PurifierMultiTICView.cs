@@ -343,7 +343,6 @@ namespace quasanix.purifier.gui.ScanView
                 LayoutPanel.Closed = false;
             }
 
-            //Bug 6307
             if (LayoutPanel != null && LayoutPanel.Visibility == System.Windows.Visibility.Hidden)
             {
                  // Showing the panel is deferred until the dispatcher is idle, so the refresh runs

@@ -222,7 +222,6 @@ namespace quasanix.purifier.gui.ScanView
                     // on screen.
                     if (wrapper.LayoutPanel.Visibility == Visibility.Visible)
                     {
-                        // SPR 30970
                         wrapper.BringToFront(0);
                         Application.DockLayoutManager.ActiveMDIItem = wrapper.LayoutPanel;
                         (Application.DockLayoutManager.MDIController as IActiveItemOwner).ActiveItem = wrapper.LayoutPanel;
@@ -324,7 +323,7 @@ namespace quasanix.purifier.gui.ScanView
                 Application.MdiViewBindingHelper.RegisterNewMDIPanel( dp , PurifierMDIView_e.TIC );
                 projectManager.DistillerData.Document.SetViewPosition( DistillerDocument.ROVERVIEWS_e.TIC, dp );
 
-                // SPR 30970
+                // The new TIC view comes to the front with the document's other visible views.
                 ActivateProjectDocumentScanViewers( Application.GetProjectDocument(projectManager) );
 
                 ( ticView.ScanViewer ).AllowDrop = true;
@@ -378,7 +377,7 @@ namespace quasanix.purifier.gui.ScanView
             // PointToScreen and the cursor move would be meaningless.
             if (panel != null && panel.IsVisible && panel.Visibility == Visibility.Visible)
             {
-                // Bugfix:#2143361. Mimic user behaviour (switching windows) so ScanView activities after programatically creating/showing it work correctly.
+                // Mimic user behaviour (switching windows) so ScanView activities after programatically creating/showing it work correctly.
                 PurifierGUISettings.PurifierApplication.ApplicationMainWindow.Activate();
                 // Turning Topmost on and off raises the window to the front without leaving it
                 // pinned above other windows.
@@ -491,7 +490,7 @@ namespace quasanix.purifier.gui.ScanView
         }
 
         /// <summary>
-        /// SPR31150 This method generates a single summed spectrum for the selected scan range.
+        /// Generates a single summed spectrum for the selected scan range.
         /// </summary>
         void TIC_ScanRange( object sender , _IScanViewerEvents_ScanRangeEvent e )
         {
@@ -764,7 +763,6 @@ namespace quasanix.purifier.gui.ScanView
                     // controls.
                     Application.InvokeOnUIThread(() =>
                     {
-                        // SPR 30970
                         ActivateProjectDocumentScanViewers(Application.ActiveProjectDocument);
                     });
                 }
@@ -835,7 +833,7 @@ namespace quasanix.purifier.gui.ScanView
                         {
                             var document = s.Source.Project.ProjectManager.GetProjectDocument();
                             document.SetSuppressClearQuantXICs(true);
-                            //SPR 32365:Sometimes the spectrum does not display on a mouse click because modified masses are in use and the active pane
+                            //Sometimes the spectrum does not display on a mouse click because modified masses are in use and the active pane
                             //is not updated resulting in unexpected behaviour with the sequence tag location. Needs to be identical behaviour to peak
                             //list table keeping sequence tag and error limits.
                             Application.TICView.ScanViewer.ActivePane = e.pane;
@@ -893,7 +891,7 @@ namespace quasanix.purifier.gui.ScanView
                         // Set after the spectrum is shown. The tree handler ignores SelectedScan
                         // changes, so this does not reopen the TIC.
                         Application.ExplorerTreesManager.SelectedScan = s;
-                        // SPR33739: keep the selected scan inside the visible TIC region
+                        // Keep the selected scan inside the visible TIC region
                         if ( !Application.Settings.IsDisplayedMassRangeLocked )
                         {
                             double startTime , endTime;

@@ -448,7 +448,7 @@ namespace quasanix.purifier.gui.Tables
         /// </summary>
         private void mainGrid_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            // BugFix #26750, enabled this code to prevent the table from bouncing back to the selected row
+            // This prevents the table from bouncing back to the selected row
             // after it's been scrolled. By using this method we can know if the current event comes directly
             // from the mouse, or if it is from a navigation or row selection via the API, while leaving
             // the event flow intact otherwise.
@@ -805,7 +805,7 @@ namespace quasanix.purifier.gui.Tables
                             this.peptidesTable_.quantMatchesGrid_.UnselectAll();
                         }
 
-                        /* Cause of Bug 24996 should be fix by below 2 lines */
+                        // The old rows and columns go before the new match is shown.
                         this.Data.Clear();
                         this.QuantMatchesGrid.Columns.Clear();
 
@@ -958,7 +958,7 @@ namespace quasanix.purifier.gui.Tables
                                     });
                                 }
                                 
-                                // Only add these columns when the table is LandQ or Turbo (Not HighRes - Bug #283)
+                                // Only add these columns when the table is LandQ or Turbo (not HighRes)
                                 if ((value.QuantitationMethod.IsMS1QuantMethod()))
                                 {
                                     this.QuantMatchesGrid.Columns.Add(new GridColumn()
