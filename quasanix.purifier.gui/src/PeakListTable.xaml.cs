@@ -269,7 +269,7 @@ namespace quasanix.purifier.gui
         }
     }
     ));
-            (spectrumTable_ as Control).SetBinding(DataGrid.FontSizeProperty, new Binding("DisplayFontSize") { Source = this });
+            spectrumTable_.SetBinding(DataGrid.FontSizeProperty, new Binding("DisplayFontSize") { Source = this });
         }
         public bool CopySelectedPeak()
         {

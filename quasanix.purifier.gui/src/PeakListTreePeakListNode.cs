@@ -493,11 +493,11 @@ namespace quasanix.purifier.gui
                 // Runs on the UI thread. The node is added and the peak list tree becomes the
                 // active tree.
                 Application.InvokeOnUIThread(
-                    (Action)(() =>
+                    () =>
                     {
                         AddChildNode(new PeakListTreeSearchResultNode(search));
                         Application.ExplorerTreesManager.ActiveTree = Application.ExplorerTreesManager.PeakListsTree;
-                    })
+                    }
                 );
                 return true;
             }

@@ -79,13 +79,13 @@ namespace quasanix.purifier.gui
             // only has children when the project reports peak lists.
             if (Project.PeakLists.Loaded == true)
             {
-                ImageId = (int)project_.Sources.First().GetSourceIconIndex();
+                ImageId = project_.Sources.First().GetSourceIconIndex();
 
                 HasChildren = true;
             }
             else if (source_.IsLoaded == true)
             {
-                ImageId = (int)source_.GetSourceIconIndex();
+                ImageId = source_.GetSourceIconIndex();
                 HasChildren = Project.HasPeaklists;
             }
             else
@@ -153,7 +153,7 @@ namespace quasanix.purifier.gui
                     Action updateFn = () =>
                     {
                         HasChildren = Project.HasPeaklists;
-                        ImageId = (int)source_.GetSourceIconIndex();
+                        ImageId = source_.GetSourceIconIndex();
                         // expand children if existing, e.g. in case of merged projects.
                         Expanded = NodesCount > 0;
                     };

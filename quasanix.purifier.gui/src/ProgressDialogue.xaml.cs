@@ -437,7 +437,7 @@ namespace quasanix.purifier.gui
                     {
                         mstring = string.Format("{0}",  hoursString);
                     }
-                    rt = string.Format(Purifier.IDS_APPROX_REMAINING, (int)(hrs), mstring);
+                    rt = string.Format(Purifier.IDS_APPROX_REMAINING, hrs, mstring);
                 }
                 else if ((int)remainingTime.TotalHours > 0 || (remainingTime.Minutes > 55))
                 {
@@ -446,7 +446,7 @@ namespace quasanix.purifier.gui
                     {
                         hrs++;
                     }
-                    rt = string.Format(Purifier.IDS_APPROX_REMAINING, (int)hrs, hrs > 1 ? Purifier.TXT_HOURS : Purifier.TXT_HOUR);
+                    rt = string.Format(Purifier.IDS_APPROX_REMAINING, hrs, hrs > 1 ? Purifier.TXT_HOURS : Purifier.TXT_HOUR);
                 }
                 else if (remainingTime.Minutes > 0)
                 {
@@ -470,7 +470,7 @@ namespace quasanix.purifier.gui
                         }
                         if (hrs > 0)
                         {
-                            rt = string.Format(Purifier.IDS_APPROX_REMAINING, (int)(1), Purifier.TXT_HOUR);
+                            rt = string.Format(Purifier.IDS_APPROX_REMAINING, 1, Purifier.TXT_HOUR);
                         }
                         else
                         {
@@ -814,7 +814,7 @@ namespace quasanix.purifier.gui
                     }
                     // TotalProgress is fed only while the total grid is shown. Its setter records
                     // timings for the estimate, which are meaningless otherwise.
-                    if ((bool)Dispatcher.Invoke(new Func<bool>(() => totalStatusGrid_.Visibility == Visibility.Visible)))
+                    if (Dispatcher.Invoke(new Func<bool>(() => totalStatusGrid_.Visibility == Visibility.Visible)))
                     {
                         TotalProgress = args.TotalPercentageComplete;
                     }

@@ -259,12 +259,12 @@ namespace quasanix.purifier.gui
                     else
                     {
                         PurifierGUISettings.PurifierApplication.InvokeOnUIThread
-                            ((Action)(() =>
+                            (() =>
                                       {
                                           data.PropertyChanged -= quantitationResults_PropertyChanged;
 
                                           SEARCH = data.Search;
-                                      }));
+                                      });
 
                         // After the marshalled bind, this event is not processed further on the
                         // worker thread. The bind itself rebuilds the table.
@@ -292,7 +292,7 @@ namespace quasanix.purifier.gui
                     else
                     {
                         PurifierGUISettings.PurifierApplication.InvokeOnUIThread
-                            ((Action)(() =>
+                            (() =>
                                       {
                                           if (data.Loaded)
                                           {
@@ -304,7 +304,7 @@ namespace quasanix.purifier.gui
                                           {
                                               PROTEINS.Clear();
                                           }
-                                      }));
+                                      });
                     }
                 }
             }
@@ -350,12 +350,12 @@ namespace quasanix.purifier.gui
                     search_.PropertyChanged -= search__PropertyChanged;
 
                     PurifierGUISettings.PurifierApplication.InvokeOnUIThread
-                        ((Action)(() =>
+                        (() =>
                                  {
                                      PROTEINS.Clear();
 
                                      search_ = null;
-                                 }));
+                                 });
                 }
             }
         }

@@ -970,7 +970,7 @@ namespace quasanix.purifier.gui
                     SelectedNodes.Clear();
                     SelectedNodes.Add(selectedNode);
 
-                    var parentNode = selectedNode as IPurifierTreeNode;
+                    var parentNode = selectedNode;
                     // Every collapsed ancestor is expanded first, before EnsureVisible, so the
                     // node has a row to scroll to. SilentlyExpand is used instead of the normal
                     // expand event.

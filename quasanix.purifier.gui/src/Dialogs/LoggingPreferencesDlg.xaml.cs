@@ -154,7 +154,7 @@ namespace quasanix.purifier.gui.Dialogs
         {
             // A checkbox is only three-state while ALL is selected. A specific source always has a
             // definite on or off value, so its box shows two states.
-            get { return ((ms_loggingmonitor.Source_e)LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGERROR); }
+            get { return (LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGERROR); }
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace quasanix.purifier.gui.Dialogs
         /// </summary>
         public bool IsWarningThreeState
         {
-            get { return ((ms_loggingmonitor.Source_e)LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGWARN); }
+            get { return (LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGWARN); }
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace quasanix.purifier.gui.Dialogs
         /// </summary>
         public bool IsInfoThreeState
         {
-            get { return ((ms_loggingmonitor.Source_e)LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGINFO); }
+            get { return (LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGINFO); }
         }
 
         /// <summary>
@@ -237,7 +237,7 @@ namespace quasanix.purifier.gui.Dialogs
         /// </summary>
         public bool IsDebug1ThreeState
         {
-            get { return ((ms_loggingmonitor.Source_e)LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGDEBUG1); }
+            get { return (LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGDEBUG1); }
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace quasanix.purifier.gui.Dialogs
         /// </summary>
         public bool IsDebug2ThreeState
         {
-            get { return ((ms_loggingmonitor.Source_e)LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGDEBUG2); }
+            get { return (LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGDEBUG2); }
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace quasanix.purifier.gui.Dialogs
         /// </summary>
         public bool IsDebug3ThreeState
         {
-            get { return ((ms_loggingmonitor.Source_e)LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGDEBUG3); }
+            get { return (LoggingSource == ms_loggingmonitor.Source_e.LOGSRC_ALL) && isLogLevelThreeState(ms_loggingmonitor.Level_e.LOGDEBUG3); }
         }
 
 

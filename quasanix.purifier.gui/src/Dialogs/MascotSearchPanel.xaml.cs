@@ -855,7 +855,7 @@ namespace quasanix.purifier.gui.Dialogs
             FormatOptionsDlg dlg = new FormatOptionsDlg
             {
                 YellowOptionsVisibility = Visibility.Hidden,
-                Owner = (Window)this.FindParentWindow()
+                Owner = this.FindParentWindow()
             };
 
             // The first time, the settings are built from the saved import options; later openings

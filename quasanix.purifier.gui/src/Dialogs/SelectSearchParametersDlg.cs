@@ -315,14 +315,14 @@ namespace quasanix.purifier.gui.Dialogs
                 }
                 else if ( project.GetDistillerSubProjectDetails( out subProject ) )
                 {
-                    if ( ( (ms_distiller_sub_project)subProject ).getRawSampleNumber() > 1 )
+                    if ( subProject.getRawSampleNumber() > 1 )
                     {
-                        return Path.GetFileNameWithoutExtension( ( (ms_distiller_sub_project)subProject ).getRawAbsolutePath() ) +
-                            " Sample " + ( (ms_distiller_sub_project)subProject ).getRawSampleNumber();
+                        return Path.GetFileNameWithoutExtension( subProject.getRawAbsolutePath() ) +
+                            " Sample " + subProject.getRawSampleNumber();
                     }
                     else
                     {
-                        return Path.GetFileNameWithoutExtension( ( (ms_distiller_sub_project)subProject ).getRawAbsolutePath() );
+                        return Path.GetFileNameWithoutExtension( subProject.getRawAbsolutePath() );
                     }
                 }
                 else

@@ -786,7 +786,7 @@ namespace quasanix.purifier.gui.Lib {
       STBDelegates.Connect(this);
       QTBDelegates.Connect(this);
 
-      (ProjectManager as INotifyPropertyChanged).PropertyChanged += projectManager_PropertyChanged;
+      ProjectManager.PropertyChanged += projectManager_PropertyChanged;
       ProjectManager.DistillerData.GeneralPrefs.PropertyChanged += generalPrefs_PropertyChanged;
       ProjectManager.DistillerData.TicPrefs.PropertyChanged += ticPrefs_PropertyChanged;
       ProjectManager.DistillerData.ScanPrefs.PropertyChanged += scanPrefs_PropertyChanged;
@@ -812,10 +812,10 @@ namespace quasanix.purifier.gui.Lib {
       GUIRefreshRequested += Application.ExplorerTreesManager.ProjectDocument_RefreshRequested;
 
       if ((ProjectManager.Searches != null) && (ProjectManager.Searches.Count > 0) &&
-          (((ms_distiller_data)ProjectManager.DistillerData).getLoadedSearchIndex() > 0)) {
+          (ProjectManager.DistillerData.getLoadedSearchIndex() > 0)) {
         // The loaded search index is 1-based, and 0 means no search is loaded. Index 2 selects
         // Searches[1].
-        var search = ProjectManager.Searches[((ms_distiller_data)ProjectManager.DistillerData).getLoadedSearchIndex() - 1];
+        var search = ProjectManager.Searches[ProjectManager.DistillerData.getLoadedSearchIndex() - 1];
 
         LoadSearch(search, true);
       }
@@ -1626,14 +1626,14 @@ namespace quasanix.purifier.gui.Lib {
             bool? ret = pargs.TryGetParameterValueBool("UpdatePeaklists");
             if (ret.HasValue && ret.Value) {
               // Refresh the peaklists in the GUI
-              Application.InvokeOnUIThread((Action)(() => Application.ExplorerTreesManager.PeakListsTree.UpdateProjectPeakLists(ProjectManager, 1)));
+              Application.InvokeOnUIThread(() => Application.ExplorerTreesManager.PeakListsTree.UpdateProjectPeakLists(ProjectManager, 1));
             }
             if (args.Result is Search) {
               ret = pargs.TryGetParameterValueBool("NewSearch");
               if (ret.HasValue) {
                 if (ret.Value) {
                   // Oh, its a new search!
-                  Application.InvokeOnUIThread((Action)(() => {
+                  Application.InvokeOnUIThread(() => {
                     using (new WFHLongWaitHelper(PurifierGUISettings.PurifierApplication)) {
                       if (Application.ExplorerTreesManager.SearchResultsTreeBindingHelper.PanelVisibility != Visibility.Visible &&
                           !(Application.ExplorerTreesManager.SearchResultsTreeBindingHelper.Panel.IsClosed)) {
@@ -1643,10 +1643,10 @@ namespace quasanix.purifier.gui.Lib {
                       Application.ExplorerTreesManager.SearchResultsTree.AddSearchToTree(args.Result as Search);
                       Application.ExplorerTreesManager.ActiveTree = Application.ExplorerTreesManager.SearchResultsTree;
                     }
-                  }));
+                  });
                 }
                 else {
-                  Application.InvokeOnUIThread((Action)(() => {
+                  Application.InvokeOnUIThread(() => {
                     using (new WFHLongWaitHelper(PurifierGUISettings.PurifierApplication)) {
                       if (Application.ExplorerTreesManager.SearchResultsTreeBindingHelper.PanelVisibility != Visibility.Visible &&
                           !(Application.ExplorerTreesManager.SearchResultsTreeBindingHelper.Panel.IsClosed)) {
@@ -1655,7 +1655,7 @@ namespace quasanix.purifier.gui.Lib {
                       }
                       Application.ExplorerTreesManager.SearchResultsTree.SelectSearchResultNode(args.Result as Search);
                     }
-                  }));
+                  });
                 }
               }
               else {
@@ -1666,7 +1666,7 @@ namespace quasanix.purifier.gui.Lib {
             }
             else if (args.Result is NewSearchDetails) {
               NewSearchDetails nuSearch = args.Result as NewSearchDetails;
-              Application.InvokeOnUIThread((Action)(() => {
+              Application.InvokeOnUIThread(() => {
                 using (new WFHLongWaitHelper(PurifierGUISettings.PurifierApplication)) {
                   Application.ExplorerTreesManager.SearchResultsTree.AddNewMergedSearchToTree(nuSearch, Application);
                   (Application.ExplorerTreesManager.SearchResultsTree as IPurifierWinFormsTree).RequestRefresh();
@@ -1676,7 +1676,7 @@ namespace quasanix.purifier.gui.Lib {
                     Application.ApplicationMainWindow.ProcessUITasks();
                   }
                 }
-              }));
+              });
             }
           }
         }
@@ -1906,7 +1906,7 @@ namespace quasanix.purifier.gui.Lib {
         Action update = () => {
           IProjectDocumentNode pdNode = Application.ExplorerTreesManager.GetProjectDocumentNode(TreeType_e.PeakList, this);
           if (pdNode != null) {
-            (Application.ExplorerTreesManager.PeakListsTree as Control).SuspendLayout();
+            Application.ExplorerTreesManager.PeakListsTree.SuspendLayout();
             List<IPurifierTreeNode> lst = new List<IPurifierTreeNode>();
             (pdNode as IPurifierTreeNode).GetAllLoadedDescendentNodes(ref lst);
             PeakListTreePeakListNode peaklistNode =
@@ -1934,7 +1934,7 @@ namespace quasanix.purifier.gui.Lib {
                 Application.ExplorerTreesManager.PeakListsTree.EnsureVisible(deNovoNode);
               }
             }
-            (Application.ExplorerTreesManager.PeakListsTree as Control).ResumeLayout();
+            Application.ExplorerTreesManager.PeakListsTree.ResumeLayout();
             if (expandAndShowNode) {
               Application.ExplorerTreesManager.PeakListsTree.RecalcLayout();
             }
@@ -1949,7 +1949,7 @@ namespace quasanix.purifier.gui.Lib {
       if (ntaDenovoPeakLists_ != null && ntaDenovoPeakLists_.Count > 0) {
         Action update = () => {
           int cnt = ntaDenovoPeakLists_.Count;
-          (Application.ExplorerTreesManager.PeakListsTree as Control).SuspendLayout();
+          Application.ExplorerTreesManager.PeakListsTree.SuspendLayout();
           {
             IProjectDocumentNode pdNode = Application.ExplorerTreesManager.GetProjectDocumentNode(TreeType_e.PeakList, this);
             // Peak list nodes gathered when the de novo run started are reused. The tree is walked
@@ -2002,7 +2002,7 @@ namespace quasanix.purifier.gui.Lib {
                   finally {
                     if (Application.ExplorerTreesManager.PeakListsTree != null) {
                       Application.ExplorerTreesManager.PeakListsTree.CallEndUpdate();
-                      (Application.ExplorerTreesManager.PeakListsTree as Control).ResumeLayout();
+                      Application.ExplorerTreesManager.PeakListsTree.ResumeLayout();
                       Application.ExplorerTreesManager.PeakListsTree.RecalcLayout();
                     }
                   }
@@ -2018,7 +2018,7 @@ namespace quasanix.purifier.gui.Lib {
           ntaDenovoPeakLists_.Clear();
           if (Application.ExplorerTreesManager.PeakListsTree != null) {
             Application.ExplorerTreesManager.PeakListsTree.CallEndUpdate();
-            (Application.ExplorerTreesManager.PeakListsTree as Control).ResumeLayout();
+            Application.ExplorerTreesManager.PeakListsTree.ResumeLayout();
             Application.ExplorerTreesManager.PeakListsTree.RecalcLayout();
           }
         };
@@ -2321,7 +2321,7 @@ namespace quasanix.purifier.gui.Lib {
             // ProjectManager is unloaded and disposed only after every view, tree node and table
             // that refers to it has been detached above.
             ProjectManager.Unload();
-            ((IDisposable)ProjectManager).Dispose();
+            ProjectManager.Dispose();
             // Dropping every subscriber stops late events from reaching views of a document that
             // is now closed.
             PropertyChanged = null;
@@ -3007,7 +3007,7 @@ namespace quasanix.purifier.gui.Lib {
     }
 
     private void disconnectPropertyChangedHandlers() {
-      (ProjectManager as INotifyPropertyChanged).PropertyChanged -= projectManager_PropertyChanged;
+      ProjectManager.PropertyChanged -= projectManager_PropertyChanged;
       ProjectManager.DistillerData.GeneralPrefs.PropertyChanged -= generalPrefs_PropertyChanged;
       ProjectManager.DistillerData.TicPrefs.PropertyChanged -= ticPrefs_PropertyChanged;
       ProjectManager.DistillerData.ScanPrefs.PropertyChanged -= scanPrefs_PropertyChanged;
@@ -3245,7 +3245,7 @@ namespace quasanix.purifier.gui.Lib {
               finally {
                 if (Application.ExplorerTreesManager.PeakListsTree != null) {
                   Application.ExplorerTreesManager.PeakListsTree.CallEndUpdate();
-                  (Application.ExplorerTreesManager.PeakListsTree as Control).ResumeLayout();
+                  Application.ExplorerTreesManager.PeakListsTree.ResumeLayout();
                   Application.ExplorerTreesManager.PeakListsTree.RecalcLayout();
                 }
               }
@@ -3260,7 +3260,7 @@ namespace quasanix.purifier.gui.Lib {
       ntaDenovoPeakLists_.Clear();
       if (Application.ExplorerTreesManager.PeakListsTree != null) {
         Application.ExplorerTreesManager.PeakListsTree.CallEndUpdate();
-        (Application.ExplorerTreesManager.PeakListsTree as Control).ResumeLayout();
+        Application.ExplorerTreesManager.PeakListsTree.ResumeLayout();
         Application.ExplorerTreesManager.PeakListsTree.RecalcLayout();
       }
     }

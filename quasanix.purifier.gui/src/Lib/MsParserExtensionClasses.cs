@@ -90,7 +90,7 @@ namespace quasanix.purifier.gui.Lib
 
                 // The significance threshold must be above 0 (at least 1e-18) and at most 1; it
                 // defaults to 0.05 when the stored text is not a number.
-                item = new PurifierTreeViewItem(method.getSigThresholdValue().ToDouble(.05), !isreadonly, Purifier.IDH_SIGNIFICANCE_THRESHOLD, typeof(double), (double)1e-18, (double)1);
+                item = new PurifierTreeViewItem(method.getSigThresholdValue().ToDouble(.05), !isreadonly, Purifier.IDH_SIGNIFICANCE_THRESHOLD, typeof(double), 1e-18, 1);
                 item.SetHelpTextString(HtmlFormattedText.TXT_SIG_THRESHOLD_HELP);
                 item.SetSetMethodString("setSigThresholdValue", method);
                 methodNode.Items.Add(item);
@@ -119,7 +119,7 @@ namespace quasanix.purifier.gui.Lib
                 // ModificationGroupsToPurifierTreeViewItems also handles zero groups.
                 if (method.getNumberOfModificationGroups() > 0)
                 {
-                    methodNode.Items.Add(((ms_quant_method)method).ModificationGroupsToPurifierTreeViewItems());
+                    methodNode.Items.Add(method.ModificationGroupsToPurifierTreeViewItems());
                 }
 
                 if (method.getProtocol() != null)

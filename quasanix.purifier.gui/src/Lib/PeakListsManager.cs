@@ -681,7 +681,7 @@ namespace quasanix.purifier.gui.Lib
 
                                                if (!ok)
                                                {
-                                                   this.Application.ReportError((ErrorHandler)manager, false);
+                                                   this.Application.ReportError(manager, false);
                                                }
                                            }), DispatcherPriority.Render, new object[0]);
                     }

@@ -314,7 +314,7 @@ namespace quasanix.purifier.gui.Lib
                         }
                     }
                 }
-                combination.AddBack(rov_terminal as RoverLibLib.RoverAminoAcids);
+                combination.AddBack(rov_terminal);
             }
             return combination;
         }
@@ -758,7 +758,7 @@ namespace quasanix.purifier.gui.Lib
                     roverSequenceTag.AddRight(tag[i].ToRoverLib() as RoverLibLib.RoverSequence);
                 }
 
-                roverTag.Add(roverSequenceTag as RoverLibLib.RoverSequenceTag);
+                roverTag.Add(roverSequenceTag);
             }
 
             return roverTag;
@@ -978,7 +978,7 @@ namespace quasanix.purifier.gui.Lib
                         case UnitTypes.utMinsSecs:
                             // The format is minutes:seconds.hundredths. Example: 125 s gives
                             // "2:5.00"; the seconds field is not padded.
-                            timeString = string.Format("{0}:{1}.{2} {3}", (int)((xic.ShiftValue / (double)60)), (int)Math.Abs(xic.ShiftValue.Value) % 60,
+                            timeString = string.Format("{0}:{1}.{2} {3}", (int)((xic.ShiftValue / 60)), (int)Math.Abs(xic.ShiftValue.Value) % 60,
                                 string.Concat((int)(Math.Floor(Math.Abs((xic.ShiftValue) ?? 0) * 100 + 0.5) % 100)).PadLeft(2, '0'), PurifierGUISettings.PurifierApplication.ActiveProjectManager.DistillerData.TicPrefs.GetUnits().ToShortDisplayString());
                             break;
                         default:

@@ -147,7 +147,7 @@ namespace quasanix.purifier.gui.Lib
                     return strArray.Last(); 
                 }
                 strArray.Insert(strArray.Count - 1, "...");
-                str2 = string.Join(delimiter.ToString(), (IEnumerable<string>)strArray);
+                str2 = string.Join(delimiter.ToString(), strArray);
                 // Strictly shorter than the reduced maxLength, so the result is at least three
                 // characters under the original limit.
                 if (str2.Length < maxLength)

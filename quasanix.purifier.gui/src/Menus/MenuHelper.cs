@@ -1895,7 +1895,7 @@ namespace quasanix.purifier.gui.Menus
                     // While a project document is open and not closed, the settings come from that
                     // project. Otherwise they come from the default preferences, so toggles made
                     // with no project change the defaults.
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
                     return globalDD.GlobalPrefs.StatusBar;
                 }
 
@@ -1905,7 +1905,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
 
                     if (globalDD != null && globalDD.GlobalPrefs.StatusBar != value)
                     {
@@ -1925,7 +1925,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
                     return globalDD.GlobalPrefs.LargeIcons;
                 }
 
@@ -1935,7 +1935,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
 
                     if (globalDD != null && globalDD.GlobalPrefs.LargeIcons != value)
                     {
@@ -1955,7 +1955,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
                     return globalDD.GlobalPrefs.ToolBar;
                 }
 
@@ -1967,7 +1967,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
 
                     if (globalDD != null && globalDD.GlobalPrefs.ToolBar != value)
                     {
@@ -1987,7 +1987,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
                     return globalDD.GlobalPrefs.SpectrumBar;
                 }
 
@@ -1997,7 +1997,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
 
                     if (globalDD != null && globalDD.GlobalPrefs.SpectrumBar != value)
                     {
@@ -2017,7 +2017,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
                     return globalDD.GlobalPrefs.PeaklistBar;
                 }
 
@@ -2027,7 +2027,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
 
                     if (globalDD != null && globalDD.GlobalPrefs.PeaklistBar != value)
                     {
@@ -2061,7 +2061,7 @@ namespace quasanix.purifier.gui.Menus
             {
                 if (parentWindow != null)
                 {
-                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : (DistillerData2)parentWindow.DefaultPreferences;
+                    DistillerData2 globalDD = (parentWindow.ActiveProjectDocument != null && !parentWindow.ActiveProjectDocument.IsClosed) ? parentWindow.ActiveProjectManager.DistillerData : parentWindow.DefaultPreferences;
 
                     if (globalDD != null && globalDD.GeneralPrefs.AutoArrange != value)
                     {
@@ -2189,7 +2189,7 @@ namespace quasanix.purifier.gui.Menus
                 {
                     Content = format.GetDataFormatNewProjectMenuText(),
                     CommandParameter = tuple,
-                    Glyph = tree16Images.GetWpfImage((int)format.GetTree16IconIndex(), matrixWhite).Source
+                    Glyph = tree16Images.GetWpfImage(format.GetTree16IconIndex(), matrixWhite).Source
                 };
 
                 dxItem.ItemClick += (s, e) =>
@@ -2826,8 +2826,8 @@ namespace quasanix.purifier.gui.Menus
                     {
                         // On failure the manager's errors are reported and then cleared, so they
                         // are not reported again next time.
-                        parentWindow.ReportError((ErrorHandler)manager, false);
-                        ((ErrorHandler)manager).clearAllErrors();
+                        parentWindow.ReportError(manager, false);
+                        manager.clearAllErrors();
                         return;
                     }
                     else

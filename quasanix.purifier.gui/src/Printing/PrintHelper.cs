@@ -100,7 +100,7 @@ namespace quasanix.purifier.gui.Printing {
                 cursor.PauseWait();
                 // The sequence is read from the open package, so the dialog must be modal and
                 // close before fixedPrintDocument is disposed.
-                printDocumentViewer.Document = ( System.Windows.Documents.IDocumentPaginatorSource ) s;
+                printDocumentViewer.Document = s;
 
                 //Set the owner of the print preview to the main application window
                 printPreview.Owner = applicationWindow.ApplicationMainWindow;
@@ -164,7 +164,7 @@ namespace quasanix.purifier.gui.Printing {
               if (printPreview.FindName("dv1") is DocumentViewer printDocumentViewer) {
                 //Stop showing wait cursor during preview...
                 cursor.PauseWait();
-                printDocumentViewer.Document = ( System.Windows.Documents.IDocumentPaginatorSource ) s;
+                printDocumentViewer.Document = s;
 
                 //Set the owner of the print preview to the main application window
                 printPreview.Owner = applicationWindow.ApplicationMainWindow;
@@ -221,7 +221,7 @@ namespace quasanix.purifier.gui.Printing {
               if (printPreview.FindName("dv1") is DocumentViewer printDocumentViewer) {
                 //Stop showing wait cursor during preview...
                 cursor.PauseWait();
-                printDocumentViewer.Document = ( System.Windows.Documents.IDocumentPaginatorSource ) s;
+                printDocumentViewer.Document = s;
 
                 //Set the owner of the print preview to the main application window
                 printPreview.Owner = applicationWindow.ApplicationMainWindow;
@@ -279,7 +279,7 @@ namespace quasanix.purifier.gui.Printing {
               if (printPreview.FindName("dv1") is DocumentViewer printDocumentViewer) {
                 //Stop showing wait cursor during preview...
                 cursor.PauseWait();
-                printDocumentViewer.Document = ( System.Windows.Documents.IDocumentPaginatorSource ) s;
+                printDocumentViewer.Document = s;
 
                 //Set the owner of the print preview to the main application window
                 printPreview.Owner = applicationWindow.ApplicationMainWindow;

@@ -250,8 +250,8 @@ namespace quasanix.purifier.gui.ScanView
                             // apply any offset introduced by time alignment
                             if (xic.ShiftValue != null)
                             {
-                                if (((ErrorHandler)ProjectManager).getLoggingMonitor().IsLogLevelSet(Level_e.DEBUG, Source_e.TASK))
-                                    ((ErrorHandler)ProjectManager).getLoggingMonitor().LogMessage(string.Format(ErrorMessagesGUI.DBG_APPLYING_TIMESHIFT, xic.ShiftValue.Value), Source_e.GUI, Level_e.DEBUG);
+                                if (ProjectManager.getLoggingMonitor().IsLogLevelSet(Level_e.DEBUG, Source_e.TASK))
+                                    ProjectManager.getLoggingMonitor().LogMessage(string.Format(ErrorMessagesGUI.DBG_APPLYING_TIMESHIFT, xic.ShiftValue.Value), Source_e.GUI, Level_e.DEBUG);
 
                                 // XIC panes draw aligned traces. The scan position must be moved
                                 // by the same shift, or the scroll test would compare unshifted
@@ -283,7 +283,7 @@ namespace quasanix.purifier.gui.ScanView
                         }
 
                         // The cursor itself is set by scan id, not by the shifted unit position.
-                        ScanViewerTic.CursorPos = (int)CurrentScan.MdroScan.Id;
+                        ScanViewerTic.CursorPos = CurrentScan.MdroScan.Id;
 
                         ScanViewerTic.Invalidate(false);
 
@@ -578,7 +578,7 @@ namespace quasanix.purifier.gui.ScanView
                     // while the same source is redrawn.
                     if (currentSource_ != source)
                     {
-                        ticRanges.InitMultiXIC((mdroapi.IScanCollection3)source.MdroScanCollection);
+                        ticRanges.InitMultiXIC(source.MdroScanCollection);
                     }
                     currentSource_ = source;
 
@@ -655,7 +655,7 @@ namespace quasanix.purifier.gui.ScanView
                     }
 
                     if (!source.Project.ProjectManager.IsValid)
-                        parentWindow_.ReportError((ErrorHandler)source.Project.ProjectManager, false);
+                        parentWindow_.ReportError(source.Project.ProjectManager, false);
 
                     ScanViewerTic.SuspendLayout();
 
@@ -743,7 +743,7 @@ namespace quasanix.purifier.gui.ScanView
         {
             if (currentSource_ != null)
             {
-                Scan purifierScan = currentSource_.FindScanById((int)iD);
+                Scan purifierScan = currentSource_.FindScanById(iD);
 
                 // For memory-efficient replicate matches, a scan clicked in an XIC pane may belong
                 // to another replicate source, so the view switches to that source first.
@@ -801,7 +801,7 @@ namespace quasanix.purifier.gui.ScanView
 
                                 // The scan is looked up again in the new source, because ids
                                 // belong to a source.
-                                purifierScan = pointedToScanSource.FindScanById((int)iD);
+                                purifierScan = pointedToScanSource.FindScanById(iD);
                             }
                         }
                     }

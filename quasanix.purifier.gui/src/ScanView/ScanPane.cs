@@ -1236,7 +1236,7 @@ namespace quasanix.purifier.gui.ScanView
                         EnzymeDigest ed = document.GetDigest(digest);
                         ed.DefaultCharge = digest.GetCharge();
                         ed.ScanType = scanType2;
-                        ed.AddProtein((quasanix.purifier_api.Protein.IPurifierProtein)digest.Protein);
+                        ed.AddProtein(digest.Protein);
                         ed.ApplyPreferences();
 
                         // A null source gives a calculation with no peak list.

@@ -421,7 +421,7 @@ namespace quasanix.purifier.gui.ScanView
             if (!appliedMouseMovedScanViewVS2015Fix_.Value)
             {
                 // Creating the panel and hosted control must happen on the UI thread.
-                Application.InvokeOnUIThread((Action)(() =>
+                Application.InvokeOnUIThread(() =>
                 {
                     ScanViewerPane scanView = new ScanViewerPane();
                     scanView.parentWindow_ = Application;
@@ -449,7 +449,7 @@ namespace quasanix.purifier.gui.ScanView
                     // removal code never sees it.
                     scanView.ScanViewer.Visible = true;
                     scanView.ScanViewer.InitialiseTooltip();
-                }));
+                });
             }
         }
 

@@ -141,8 +141,8 @@ namespace quasanix.purifier.gui.Tables
                     if (document_ != null)
                     {
                         document_.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(document__PropertyChanged);
-                        this.NumDeciTable = (int)this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.NumDeciTable;
-                        this.FontSize = (int)this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.FontSize;
+                        this.NumDeciTable = this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.NumDeciTable;
+                        this.FontSize = this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.FontSize;
                     }
                 }
             }
@@ -284,7 +284,7 @@ namespace quasanix.purifier.gui.Tables
                                                     // A delta belongs to this cell only when both its
                                                     // ion mask and its peak match. Deltas use a mask, so
                                                     // the table ion ID is converted before comparing.
-                                                    if ((long)DenovoHelper.GetDeNovoMaskFromID((int)ion) == deltas.get_IonID(j) && deltas[j] == peakID)
+                                                    if (DenovoHelper.GetDeNovoMaskFromID((int)ion) == deltas.get_IonID(j) && deltas[j] == peakID)
                                                     {
                                                         double delta = deltas.get_Delta(j);
                                                         this.MassErrorGraph.AddData(new FragmentMassError() { Mass = p.MZRatio, DeltaDa = delta, MascotIonSeries = (int)ion, Charge = col, TableRow = row, ToolTip = getColHeader(ion, col) });
@@ -353,7 +353,7 @@ namespace quasanix.purifier.gui.Tables
                     for (int i = 1; i <= maxCharge; i++)
                     {
                         //Correct for the polarity change
-                        int col = DenovoSolution.SolutionPeakList.FragmentPolarity == mdroapi.mdroIonPolarity_e.mdroIonPolarityNeg ? -(int)i : (int)i;
+                        int col = DenovoSolution.SolutionPeakList.FragmentPolarity == mdroapi.mdroIonPolarity_e.mdroIonPolarityNeg ? -i : i;
                         DataGridTextColumn column = new DataGridTextColumn()
                         {
                             Header = getColHeader((int)ion, col),
@@ -471,11 +471,11 @@ namespace quasanix.purifier.gui.Tables
             {
                 // The sender is taken to be a GUIProjectDocument; only the document set in
                 // ProjectDocument is subscribed here.
-                this.TextSize = (int)(sender as GUIProjectDocument).ProjectManager.DistillerData.GeneralPrefs.FontSize;
+                this.TextSize = (sender as GUIProjectDocument).ProjectManager.DistillerData.GeneralPrefs.FontSize;
             }
             else if (e.PropertyName == "NumDeciTable")
             {
-                this.NumDeciTable = (int)(sender as GUIProjectDocument).ProjectManager.DistillerData.GeneralPrefs.NumDeciTable;
+                this.NumDeciTable = (sender as GUIProjectDocument).ProjectManager.DistillerData.GeneralPrefs.NumDeciTable;
                 foreach (FragmentRow row in this.TableData)
                 {
                     // Each row keeps its own copy of the decimal count, so every row must be

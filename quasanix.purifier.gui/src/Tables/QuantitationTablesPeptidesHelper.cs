@@ -232,7 +232,7 @@ namespace quasanix.purifier.gui.Tables
                     QuantitationTableOptions op = sender as QuantitationTableOptions;
                     // Column visibility must be changed on the UI thread, and the options change
                     // may be raised from another thread.
-                    PurifierGUISettings.PurifierApplication.InvokeOnUIThread((Action)(() =>
+                    PurifierGUISettings.PurifierApplication.InvokeOnUIThread(() =>
                     {
                         foreach (GridColumn gc in this.QuantMatchesGrid.Columns)
                         {
@@ -293,7 +293,7 @@ namespace quasanix.purifier.gui.Tables
                                 gc.Visible = op.IsColumnVisible(QuantitationTableOptions.QuantTableColumns_e.IonScore);
                             }
                         }
-                    }));
+                    });
                 }
             }
         }
@@ -431,7 +431,7 @@ namespace quasanix.purifier.gui.Tables
                 else if (e.Value is System.Nullable<System.Double>)
                 {
                     System.Nullable<double> v = e.Value as System.Nullable<double>;
-                    if ((v != null) && ((System.Nullable<double>)v).HasValue)
+                    if ((v != null) && v.HasValue)
                     {
                         e.DisplayText = v.Value.ToString("F" + PurifierGUISettings.QuantitationTablesDecimalPlaces);
                     }
@@ -1181,7 +1181,7 @@ namespace quasanix.purifier.gui.Tables
                         value.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(this.protein_PropertyChanged);
                                                 
                         // Cleanup this here....
-                        PurifierGUISettings.PurifierApplication.QuantitationPeptidesHeader = string.Format(resources.Purifier.IDS_MATCHESTABLE_TITLE, " [" + (value as PurifierProteinMascot).Accession + "]");
+                        PurifierGUISettings.PurifierApplication.QuantitationPeptidesHeader = string.Format(resources.Purifier.IDS_MATCHESTABLE_TITLE, " [" + value.Accession + "]");
                         this.protein_ = value;
                         using (new WFHLongWaitHelper(PurifierGUISettings.PurifierApplication))
                         {

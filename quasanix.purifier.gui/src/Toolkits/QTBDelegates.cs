@@ -816,9 +816,9 @@ namespace quasanix.purifier.gui.Toolkits
 					else
 					{
 						configFile.appendMethod(
-							((((document.ProjectManager.DistillerData as ms_distiller_data).getQuantMethod()) != null)
-							 && (document.ProjectManager.DistillerData as ms_distiller_data).getQuantMethod().haveName()) ?
-							 (document.ProjectManager.DistillerData as ms_distiller_data).getQuantMethod() :
+							(((document.ProjectManager.DistillerData.getQuantMethod()) != null)
+							 && document.ProjectManager.DistillerData.getQuantMethod().haveName()) ?
+							 document.ProjectManager.DistillerData.getQuantMethod() :
 							 proj.LoadedSearch.QuantitationMethod);
 					}
 
@@ -1406,7 +1406,7 @@ namespace quasanix.purifier.gui.Toolkits
 			{
 				PurifierXYTrace xyTrace = new PurifierXYTrace();
 				// Sample the fit trace over twice the peak width.
-				xyTrace.Init(((peak as IPeak3).FitTrace as IXYTrace).ToEnumerable(peak.Width * 2), 0, false);
+				xyTrace.Init((peak as IPeak3).FitTrace.ToEnumerable(peak.Width * 2), 0, false);
 				traces.Add(xyTrace);
 			}
 			else
@@ -1589,7 +1589,7 @@ namespace quasanix.purifier.gui.Toolkits
 					{
 						// relies on the match.Id being the same between ms1quant and ms1quantreplicate
 						// this may not be the case when unrelated search results are merged.
-						ms_peptide_quant_key mp = new ms_peptide_quant_key((int)(match.Id.ToInt()));
+						ms_peptide_quant_key mp = new ms_peptide_quant_key(match.Id.ToInt());
 						ms_ms1quant_match qmatch = mms1q.getMatch(mp);
 
 						// ensure that this quantified match matches the peptide in question. 
@@ -1626,7 +1626,7 @@ namespace quasanix.purifier.gui.Toolkits
 			// the buckets.
 			Dictionary<uint, double> bucketAreas = comps.GetBuckets(projectId).Select(bucket => bucket).ToDictionary(x => x.ScanId, y => y.Area);
 
-			quasanix.purifier_api.Spectrum profileSpectrum = new quasanix.purifier_api.Spectrum((ISpectrum)spectrum.ToSpectrum().MdroSpectrum);
+			quasanix.purifier_api.Spectrum profileSpectrum = new quasanix.purifier_api.Spectrum(spectrum.ToSpectrum().MdroSpectrum);
 
 			int maxNumberOfThreads = PurifierApiEnvironment.MaxThreads;
 			// A MaxThreads value of -1 means use one thread per logical processor.
@@ -1980,7 +1980,7 @@ namespace quasanix.purifier.gui.Toolkits
 			int chargeState = match.QuantMatch.getChargeState();
 			Dictionary<uint, double> bucketAreas = comps.GetBuckets(null).Select(bucket => bucket).ToDictionary(x => x.ScanId, y => y.Area);
 
-			quasanix.purifier_api.Spectrum profileSpectrum = new quasanix.purifier_api.Spectrum((ISpectrum)spectrum.ToSpectrum().MdroSpectrum);
+			quasanix.purifier_api.Spectrum profileSpectrum = new quasanix.purifier_api.Spectrum(spectrum.ToSpectrum().MdroSpectrum);
 
 			int maxNumberOfThreads = PurifierApiEnvironment.MaxThreads;
 			if (maxNumberOfThreads == -1)

@@ -956,7 +956,7 @@ namespace quasanix.purifier.gui.Toolkits
 
                             // Peptides are numbered from 1. Duplicates, including duplicates from
                             // the same query, are dropped before grouping.
-                            if (protein.GetPeptide((int)pepCount, out peptide) && protein.GetPeptideDuplicate(peptide, out peptideDuplicateType))
+                            if (protein.GetPeptide(pepCount, out peptide) && protein.GetPeptideDuplicate(peptide, out peptideDuplicateType))
                             {
                                 switch (peptideDuplicateType)
                                 {
@@ -1190,7 +1190,7 @@ namespace quasanix.purifier.gui.Toolkits
                     Int16 lastPct = 0;
                     using (quasanix.purifier_api.progress.PurifierProgressWrapper progress = new quasanix.purifier_api.progress.PurifierProgressWrapper(1, "Populating unassigned peptides", true))
                     {
-                        var treeviewControl = node.Application.ExplorerTreesManager.GetWinFormsTree(TreeType_e.Proteins) as IPurifierWinFormsTree;
+                        var treeviewControl = node.Application.ExplorerTreesManager.GetWinFormsTree(TreeType_e.Proteins);
 
                         if (treeviewControl != null)
                         {
@@ -1765,7 +1765,7 @@ namespace quasanix.purifier.gui.Toolkits
                                 // example, m/z 500.5 at charge 2 gives a mass near 999, while the
                                 // clicked peak's m/z uses that peak's own charge.
                                 double mrR = CalcMass.CalcRelMassFromMZ(smartPeaklist.PrecursorMZRatio, charge);
-                                double mrP = CalcMass.CalcRelMassFromMZ(peak.MZRatio, (int)peak.Charge);
+                                double mrP = CalcMass.CalcRelMassFromMZ(peak.MZRatio, peak.Charge);
                                 // The tuple is read back by position in startSequenceTag_Clicked,
                                 // so the item order here and there must stay the same.
                                 var applyToVariable = new Tuple<quasanix.purifier.gui.Lib.GUIProjectDocument, quasanix.purifier.gui.ScanView.ScanViewerPane, AxScanViewLib._IScanViewerEvents_ItemRClickEvent, int, int, quasanix.purifier_api.PeakList>

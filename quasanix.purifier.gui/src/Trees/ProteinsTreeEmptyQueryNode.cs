@@ -160,7 +160,7 @@ namespace quasanix.purifier.gui.Trees
                     ImageId = 40;
 
                 }
-                ((INotifyPropertyChanged)(search.ProjectManager.GetProject(projectIndex).Sources.First())).PropertyChanged +=
+                search.ProjectManager.GetProject(projectIndex).Sources.First().PropertyChanged +=
                     new PropertyChangedEventHandler(proteinsTreeEmptyQueryNode_PropertyChanged);
             }
             else
@@ -196,7 +196,7 @@ namespace quasanix.purifier.gui.Trees
                 {
                     ImageId = 40;
                 }
-                ((INotifyPropertyChanged)search.ProjectManager.GetProject(projectIndex).Sources.First()).PropertyChanged +=
+                search.ProjectManager.GetProject(projectIndex).Sources.First().PropertyChanged +=
                     new PropertyChangedEventHandler(proteinsTreeEmptyQueryNode_PropertyChanged);
 
             }

@@ -86,7 +86,7 @@ namespace quasanix.purifier.gui.Trees
                     // icon and drop references.
                     if ((project_ != null) && project_.ProjectManager.IsIndependentMultifile)
                     {
-                        ((INotifyPropertyChanged)project_.Sources.First()).PropertyChanged +=
+                        project_.Sources.First().PropertyChanged +=
                             new PropertyChangedEventHandler(source_PropertyChanged);
                     }
                 }
@@ -273,7 +273,7 @@ namespace quasanix.purifier.gui.Trees
             this[0] = Peptide.GetTreeDisplayText();
             // Icon 13 means the data is available (not an independent multifile project, or its
             // first source is loaded); 40 marks an unloaded source.
-            ImageId = ((!((IProjectManager)search.ProjectManager).IsIndependentMultifile == true) ||
+            ImageId = ((!search.ProjectManager.IsIndependentMultifile == true) ||
                        ((Project != null) && (Project.Sources.First().IsLoaded))) ?
                 13 :
                 40;

@@ -235,7 +235,7 @@ namespace quasanix.purifier.gui.Trees
 
         public override string GetNodeId()
         {
-            return string.Format("{0}_{1}_{2}", "ProteinsTreePDNode", ProjectDocument.ProjectManager.Title, ((System.Object)ProjectDocument.ProjectManager).GetHashCode());
+            return string.Format("{0}_{1}_{2}", "ProteinsTreePDNode", ProjectDocument.ProjectManager.Title, ProjectDocument.ProjectManager.GetHashCode());
         }
 
         void ProjectDocument_PropertyChanged(object sender, PropertyChangedEventArgs e)

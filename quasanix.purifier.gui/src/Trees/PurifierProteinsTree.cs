@@ -756,7 +756,7 @@ namespace quasanix.purifier.gui.Trees
                         {
                             // Revert the node expand state in the original state
                             if (node.Expanded && !originalState)
-                                (node as IPurifierTreeNode).SilentlyCollapse();
+                                node.SilentlyCollapse();
                         }
                     }
                 }

@@ -166,7 +166,7 @@ namespace quasanix.purifier.gui.Trees
                 {
                     // This node is excluded so that its own Dispose is not called again from
                     // inside the loop.
-                    var list = this.AsDepthFirst(false).Where(n => n is IDisposable && ((IPurifierTreeNode) n) != this)
+                    var list = this.AsDepthFirst(false).Where(n => n is IDisposable && n != this)
                                    .Select(n => n as IDisposable);
                     if (list != null)
                     {

@@ -265,11 +265,11 @@ namespace quasanix.purifier.gui.Trees
                 case PurifierPeakListTree.PeakListTreeSortOrder_e.Precursor_MZ:
                     // Precursor m/z and Mr orders have their own comparers; every other value
                     // falls back to scan id order.
-                    return new IncreasingMoverZSort() as IComparer<IPurifierTreeNode>;
+                    return new IncreasingMoverZSort();
                 case PurifierPeakListTree.PeakListTreeSortOrder_e.Precursor_Mr:
-                    return new IncreasingMrSort() as IComparer<IPurifierTreeNode>;
+                    return new IncreasingMrSort();
             }
-            return new IncreasingScanIdSort() as IComparer<IPurifierTreeNode>;
+            return new IncreasingScanIdSort();
         }
 
         //Just get all child nodes, lazy version

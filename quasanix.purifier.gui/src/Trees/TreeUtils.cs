@@ -280,7 +280,7 @@ namespace quasanix.purifier.gui.Trees
 
                         // For example, with count 40 and i = 9: 10/40*50 = 12.5, so 12 and 6 are
                         // shown.
-                        var percentage = (((i + 1f) / (float)count) * 50);
+                        var percentage = (((i + 1f) / count) * 50);
                         if ((short)dPreviousPercentage != (short)percentage)
                         {
                             worker.UpdateProgress(
@@ -392,7 +392,7 @@ namespace quasanix.purifier.gui.Trees
 
             if (tree != null)
             {
-                (tree as IPurifierTree).CallEndUpdate();
+                tree.CallEndUpdate();
             }
 
             parentNode.Application.ExplorerTreesManager.ResumeTreeLayout(TreeType_e.PeakList);

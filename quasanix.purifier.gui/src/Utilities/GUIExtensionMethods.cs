@@ -529,7 +529,7 @@ namespace quasanix.purifier.gui.Utilities
         {
             // Packs the colour as 0x00BBGGRR, the Win32 COLORREF byte order; for example red 0x12,
             // green 0x34, blue 0x56 gives 0x563412. Alpha is dropped.
-            return (uint)((uint)colour.R | (uint)colour.G << 8 | (uint)colour.B << 16);
+            return (uint)colour.R | (uint)colour.G << 8 | (uint)colour.B << 16;
         }
 
         public static System.Windows.Media.Color ToMediaColour(this System.Drawing.Color colour)

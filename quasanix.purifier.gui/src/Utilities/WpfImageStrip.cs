@@ -84,10 +84,10 @@ namespace quasanix.purifier.gui.Utilities
             BitmapSource source = sourceStrip.ToBitmapSource();
             // Integer division drops any partial tile. For example, a strip 100 pixels wide gives
             // 4 tiles and the last 4 pixels are ignored. Every tile is 24 pixels high.
-            for (int i = 0; i < (((int)source.PixelWidth) / 24); i++)
+            for (int i = 0; i < (source.PixelWidth / 24); i++)
             {
 	            CroppedBitmap cb = new CroppedBitmap(source,new Int32Rect(i * 24, 0, 24, 24));
-                images_.Add(cb.ToBitmapImage() as BitmapSource);
+                images_.Add(cb.ToBitmapImage());
             }
         }
         public void Add(BitmapSource image)

@@ -1944,14 +1944,14 @@ namespace quasanix.purifier.gui.Trees.Managers
                             if (protein != null)
                             {
                                 // find the first parent occuring protein node of this peptide, we need one surely? or we null the display
-                                (ApplicationMainWindow.GetProjectDocument(protein.ProjectManager) as GUIProjectDocument).SelectedProtein = protein.ToProtein();
+                                ApplicationMainWindow.GetProjectDocument(protein.ProjectManager).SelectedProtein = protein.ToProtein();
                             }
                             else
                             {
                                 // all peptides are supposed to have proteins but this is broken so this stops it showing in multiple project docs currently 
                                 args.SourceNode.GetProjectDocumentNode().ProjectDocument.SelectedProtein = null;
                             }
-                            (ApplicationMainWindow.GetProjectDocument((args.SourceNode as ProteinsTreePeptideNode).Project.ProjectManager) as GUIProjectDocument).SelectedPeptide = (args.SourceNode as IPeptideSource).ToPeptide();
+                            ApplicationMainWindow.GetProjectDocument((args.SourceNode as ProteinsTreePeptideNode).Project.ProjectManager).SelectedPeptide = (args.SourceNode as IPeptideSource).ToPeptide();
                             ApplicationMainWindow.RawScanViewer.ShowSpectrum((args.SourceNode as ProteinsTreePeptideNode), args.CtrlDown, ApplicationMainWindow.Settings.IsDisplayedMassRangeLocked);
                         }
                         else if (args.SourceNode is ProteinsTreeEmptyQueryNode)
@@ -1974,7 +1974,7 @@ namespace quasanix.purifier.gui.Trees.Managers
                         else if (args.SourceNode is ProteinsTreeProteinNode)
                         {
                             IProteinSource node = args.SourceNode as IProteinSource;
-                            (ApplicationMainWindow.GetProjectDocument(node.ProjectManager) as GUIProjectDocument).SelectedProtein = node.ToProtein();
+                            ApplicationMainWindow.GetProjectDocument(node.ProjectManager).SelectedProtein = node.ToProtein();
                         }
                     }
                     else if (sender == CalculatorTree)
