@@ -160,16 +160,13 @@ namespace quasanix.purifier.gui.Lib
                     var solutionPeaks = devSol.SolutionPeaks ?? new List<ms_denovo_solpeak>();
                     foreach (var sol in solutionPeaks)
                     {
-                        var nseq = new RoverLibLib.RoverDenovoComb();
                         var cseq = new RoverLibLib.RoverDenovoComb();
+                        var nseq = new RoverLibLib.RoverDenovoComb();
                         var seq = converter.ConvertCombination(sol);
-                        nseq.Sequence = seq as RoverLibLib.RoverSequence;
                         cseq.Sequence = seq as RoverLibLib.RoverSequence;
-                        // The names are crossed on purpose and must stay that way. nseq receives
-                        // y-series (C-terminal) peaks and goes into CSeries. cseq receives
-                        // b-series peaks and goes into NSeries.
-                        combsC.Add(nseq as RoverLibLib.RoverDenovoComb);
-                        combsN.Add(cseq as RoverLibLib.RoverDenovoComb);
+                        nseq.Sequence = seq as RoverLibLib.RoverSequence;
+                        combsC.Add(cseq);
+                        combsN.Add(nseq);
                         var terminal = seq.Item(0);
                         // This is a running total of residues across solution peaks. It is the
                         // fragment column that the calculated placeholders below are matched
@@ -192,12 +189,12 @@ namespace quasanix.purifier.gui.Lib
                                 // solution.
                                 if ((ionid & denovo.denovo.MASK_B_SERIES) != 0 && charge == nTermCharge)
                                 {
-                                    cseq.AddPeak((int)peakPosition, (int)ionid, 0);
+                                    nseq.AddPeak((int)peakPosition, (int)ionid, 0);
                                     bppeaks.Add((int)mascotIonID);
                                 }
                                 else if ((ionid & denovo.denovo.MASK_Y_SERIES) != 0 && charge == cTermCharge)
                                 {
-                                    nseq.AddPeak((int)peakPosition, (int)ionid, 0);
+                                    cseq.AddPeak((int)peakPosition, (int)ionid, 0);
                                     yppeaks.Add((int)mascotIonID);
                                 }
                             }
@@ -223,7 +220,7 @@ namespace quasanix.purifier.gui.Lib
                                     {
                                         var fragment = currentFragments.getFragmentByNumber((uint)i);
                                         if (fragment.getColumn() == pos)
-                                            cseq.AddPeak(0, (int)mascotMask, fragment.getMass());
+                                            nseq.AddPeak(0, (int)mascotMask, fragment.getMass());
                                     }
                                 }
                             }
@@ -240,7 +237,7 @@ namespace quasanix.purifier.gui.Lib
                                     {
                                         var fragment = currentFragments.getFragmentByNumber((uint)i);
                                         if (fragment.getColumn() == pos)
-                                            nseq.AddPeak(0, (int)mascotMask, fragment.getMass());
+                                            cseq.AddPeak(0, (int)mascotMask, fragment.getMass());
                                     }
                                 }
                             }
