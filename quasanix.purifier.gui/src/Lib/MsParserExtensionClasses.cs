@@ -1231,8 +1231,7 @@ namespace quasanix.purifier.gui.Lib
 
         public static PurifierTreeViewItem ToPurifierTreeViewItem(this ms_quant_element element)
         {
-            var node = new PurifierTreeViewItem(false, false, null, element.getSymbol(), element.getNumber() + "");
-            return node;
+            return new PurifierTreeViewItem(false, false, null, element.getSymbol(), element.getNumber() + "");
         }
 
         /// <summary>

@@ -203,8 +203,7 @@ namespace quasanix.purifier.gui.Utilities
 
                 if (presenter == null)
                     return null;
-                System.Windows.Controls.DataGridCell cell = (System.Windows.Controls.DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
-                return cell;
+                return (System.Windows.Controls.DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
             }
             return null;
         }
