@@ -404,7 +404,7 @@ namespace quasanix.purifier.gui.Dialogs
 
             // GetIndex is 0-based, so adding one gives the series number, e.g. row 0 is series 1.
             int index = e.Row.GetIndex() + 1;
-            if (index < 4)
+            if (index < SERIES_FIRST_ION)
             {
                 switch (index)
                 {
