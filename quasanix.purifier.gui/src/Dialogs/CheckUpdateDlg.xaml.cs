@@ -159,16 +159,16 @@ namespace quasanix.purifier.gui.Dialogs
       PurifierGUISettings.PurifierApplication.SetIsEnabled(false);
       try
       {
-        bool flag = false;
+        bool updateAvailable = false;
 
         using (var wait = new WaitCursor(PurifierGUISettings.PurifierApplication))
         {
           // The wait cursor is disposed before any message is shown, so it does not stay up behind
           // the dialog.
-          flag = await doCheckForUpdates(wait);
+          updateAvailable = await doCheckForUpdates(wait);
         }
         
-        if(!flag)
+        if(!updateAvailable)
         {
           // A false result means either no update or a failed check; isValid tells the two apart.
           if(UpdateServer.isValid())
@@ -179,7 +179,7 @@ namespace quasanix.purifier.gui.Dialogs
       }
       finally
       {
-        // The chosen interval and background flag are saved even when the check fails.
+        // The chosen interval and background updateAvailable are saved even when the check fails.
         UpdateServer.UpdateServerSettings(UpdateCheckFrequency, IsCheckInBackground);
         
         PurifierGUISettings.PurifierApplication.SetIsEnabled(true);
@@ -197,9 +197,9 @@ namespace quasanix.purifier.gui.Dialogs
       { 
         string url;
 
-        var flag = UpdateServer.UpdateAvailable(out url);
+        var updateAvailable = UpdateServer.UpdateAvailable(out url);
         
-        if(flag)
+        if(updateAvailable)
         {
           try{Process.Start(url);}
           catch
@@ -214,7 +214,7 @@ namespace quasanix.purifier.gui.Dialogs
           }
         }
 
-        return flag;
+        return updateAvailable;
       });
     }
 

@@ -118,10 +118,10 @@ namespace quasanix.purifier.gui.Lib
             return shortname;
         }
 
-        public static string EllipsisFilePath(this string str1, int maxLength, char delimiter = '\\', bool bAtLeastName = true)
+        public static string EllipsisFilePath(this string path, int maxLength, char delimiter = '\\', bool bAtLeastName = true)
         {
-            if (str1.Length <= maxLength) return str1;
-            string filename = Alphaleonis.Win32.Filesystem.Path.GetFileName(str1);
+            if (path.Length <= maxLength) return path;
+            string filename = Alphaleonis.Win32.Filesystem.Path.GetFileName(path);
             if (maxLength < filename.Length)
             {
                 //******************************************************************
@@ -131,31 +131,31 @@ namespace quasanix.purifier.gui.Lib
             }    
             // Reserves room for the "..." that replaces the dropped segments.
             maxLength = maxLength - 3;
-            string str2 = str1;
+            string shortened = path;
             int i = 0;
             // i is incremented before use, so the first pass already drops one segment. The cap of
             // 100 bounds the loop for paths with many segments.
             while (i++ < 100)
             {
-                List<string> strArray = str1.Split(new char[] { delimiter }).ToList();
+                List<string> segments = path.Split(new char[] { delimiter }).ToList();
                 // Drops i segments directly before the last one (the file name). Example:
                 // "C:\a\b\file.txt" drops "b", then "a\b", and so on.
-                strArray.RemoveRange(strArray.Count - 1 - i, i);
+                segments.RemoveRange(segments.Count - 1 - i, i);
                 // Only the file name is left once every earlier segment has been removed.
-                if (strArray.Count == 1)
+                if (segments.Count == 1)
                 {
-                    return strArray.Last(); 
+                    return segments.Last(); 
                 }
-                strArray.Insert(strArray.Count - 1, "...");
-                str2 = string.Join(delimiter.ToString(), strArray);
+                segments.Insert(segments.Count - 1, "...");
+                shortened = string.Join(delimiter.ToString(), segments);
                 // Strictly shorter than the reduced maxLength, so the result is at least three
                 // characters under the original limit.
-                if (str2.Length < maxLength)
+                if (shortened.Length < maxLength)
                 {
-                    return str2; 
+                    return shortened; 
                 }
             }
-            return str1.Split(new char[] { delimiter }).ToList().Last();
+            return path.Split(new char[] { delimiter }).ToList().Last();
         }
     }
 }
