@@ -121,12 +121,12 @@ namespace quasanix.purifier.gui.Dialogs
 				{
 					if (inline is ResidueRun)
 					{
-						var obj = inline as ResidueRun;
+						var residueRun = inline as ResidueRun;
 						// Whitespace runs, such as the block spaces from a previous refresh, are
 						// dropped so they never count as residues.
-						if (!string.IsNullOrWhiteSpace(obj.Text))
+						if (!string.IsNullOrWhiteSpace(residueRun.Text))
 						{
-							if (obj.Text.Length == 1)
+							if (residueRun.Text.Length == 1)
 							{
 								residues.Add(inline as ResidueRun);
 							}
@@ -134,7 +134,7 @@ namespace quasanix.purifier.gui.Dialogs
 							{
 								// A multi-character run is split into new single-letter runs;
 								// modifications on the original run are not carried over.
-								foreach (var ch in obj.Text)
+								foreach (var ch in residueRun.Text)
 								{
 									residues.Add(new ResidueRun(ch + string.Empty, sequenceEditor_));
 								}

@@ -39,7 +39,7 @@ namespace quasanix.purifier.gui.ScanView
     {
         ISpectrumSource currentSpectrum_;
         Dictionary<int, purifierapi.ISpectrumSource> mMultiScanIndexes2_;
-        Dictionary<int, IPeakList> mMultiScanPeakListIndexes2_;
+        Dictionary<int, IPeakList> mMultiScanPeakLists_;
         Dictionary<int, int> mMultiScanPeakListPrecursorIndexes_;
         List<ScanPane> mRoverLibManagers_;
         PropertyChangeNotifier captionChangeNotifier_;
@@ -558,9 +558,9 @@ namespace quasanix.purifier.gui.ScanView
 
                                 this.ScanViewer.DeleteTrace(-1);
                                 this.ScanViewer.AddPeaklist(null);
-                                if (this.mMultiScanPeakListIndexes2_ != null && this.mMultiScanPeakListIndexes2_.ContainsKey(this.ScanViewer.ActivePane))
+                                if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(this.ScanViewer.ActivePane))
                                 {
-                                    this.mMultiScanPeakListIndexes2_.Remove(this.ScanViewer.ActivePane);
+                                    this.mMultiScanPeakLists_.Remove(this.ScanViewer.ActivePane);
                                 }
                                 if (this.mMultiScanPeakListPrecursorIndexes_ != null && this.mMultiScanPeakListPrecursorIndexes_.ContainsKey(this.ScanViewer.ActivePane))
                                 {
@@ -586,9 +586,9 @@ namespace quasanix.purifier.gui.ScanView
                                 this.createPane(pane);
                                 this.ScanViewer.ActivePane = pane;
                                 this.mMultiScanIndexes2_[pane] = spectrumSource;
-                                if (this.mMultiScanPeakListIndexes2_ != null && this.mMultiScanPeakListIndexes2_.ContainsKey(this.ScanViewer.ActivePane))
+                                if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(this.ScanViewer.ActivePane))
                                 {
-                                    this.mMultiScanPeakListIndexes2_.Remove(this.ScanViewer.ActivePane);
+                                    this.mMultiScanPeakLists_.Remove(this.ScanViewer.ActivePane);
                                 }
                                 if (this.mMultiScanPeakListPrecursorIndexes_ != null && this.mMultiScanPeakListPrecursorIndexes_.ContainsKey(this.ScanViewer.ActivePane))
                                 {
@@ -815,7 +815,7 @@ namespace quasanix.purifier.gui.ScanView
                     // lookups, but leaves the spectrum lookup in place.
                     this.ScanViewer.DeleteTrace(-1);
                     this.ScanViewer.AddPeaklist(null);
-                    this.mMultiScanPeakListIndexes2_ = null;
+                    this.mMultiScanPeakLists_ = null;
                     this.mMultiScanPeakListPrecursorIndexes_ = null;
                     return true;
                 }
@@ -994,9 +994,9 @@ namespace quasanix.purifier.gui.ScanView
             {
                 try
                 {
-                    if (this.mMultiScanPeakListIndexes2_ == null)
+                    if (this.mMultiScanPeakLists_ == null)
                     {
-                        this.mMultiScanPeakListIndexes2_ = new Dictionary<int, IPeakList>();
+                        this.mMultiScanPeakLists_ = new Dictionary<int, IPeakList>();
                     }
                     if (this.mMultiScanPeakListPrecursorIndexes_ == null)
                     {
@@ -1004,7 +1004,7 @@ namespace quasanix.purifier.gui.ScanView
                     }
                     if (this.mMultiScanIndexes2_.ContainsKey(this.ScanViewer.ActivePane) && this.mMultiScanIndexes2_[this.ScanViewer.ActivePane] == source)
                     {
-                        this.mMultiScanPeakListIndexes2_[this.ScanViewer.ActivePane] = peaklist.MdroPeakList;
+                        this.mMultiScanPeakLists_[this.ScanViewer.ActivePane] = peaklist.MdroPeakList;
                         this.mMultiScanPeakListPrecursorIndexes_[this.ScanViewer.ActivePane] = peaklist.PrecursorIndex;
                         this.ScanViewer.AddPeaklist(peaklist.MdroPeakList);
                         this.ScanViewer.SetRecalc(true);
@@ -1021,7 +1021,7 @@ namespace quasanix.purifier.gui.ScanView
                             int pane = panes.First();
                             this.ScanViewer.ActivePane = pane;
                             this.ScanViewer.AddPeaklist(peaklist.MdroPeakList);
-                            this.mMultiScanPeakListIndexes2_[this.ScanViewer.ActivePane] = peaklist.MdroPeakList;
+                            this.mMultiScanPeakLists_[this.ScanViewer.ActivePane] = peaklist.MdroPeakList;
                             this.mMultiScanPeakListPrecursorIndexes_[this.ScanViewer.ActivePane] = peaklist.PrecursorIndex;
                             this.ScanViewer.ActivePane = originalPane;
                             this.ScanViewer.SetRecalc(true);
@@ -1042,9 +1042,9 @@ namespace quasanix.purifier.gui.ScanView
         {
             peaklist = null;
             precursorIndex = 0;
-            if (this.mMultiScanPeakListIndexes2_ != null && this.mMultiScanPeakListIndexes2_.ContainsKey(pane))
+            if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(pane))
             {
-                peaklist = this.mMultiScanPeakListIndexes2_[pane];
+                peaklist = this.mMultiScanPeakLists_[pane];
                 if (this.mMultiScanPeakListPrecursorIndexes_ != null && this.mMultiScanPeakListPrecursorIndexes_.ContainsKey(pane))
                 {
                     precursorIndex = this.mMultiScanPeakListPrecursorIndexes_[pane];
@@ -1071,9 +1071,9 @@ namespace quasanix.purifier.gui.ScanView
                     this.dumpMulitscanLookups();
                     int oldNumPanes = this.ScanViewer.NumPanes;
                     this.ScanViewer.DeletePane(pane);
-                    if (this.mMultiScanPeakListIndexes2_ != null && this.mMultiScanPeakListIndexes2_.ContainsKey(pane))
+                    if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(pane))
                     {
-                        this.mMultiScanPeakListIndexes2_.Remove(pane);
+                        this.mMultiScanPeakLists_.Remove(pane);
                     }
                     if (this.mMultiScanPeakListPrecursorIndexes_ != null && this.mMultiScanPeakListPrecursorIndexes_.ContainsKey(pane))
                     {
@@ -1108,10 +1108,10 @@ namespace quasanix.purifier.gui.ScanView
                             this.mMultiScanIndexes2_[newPane] = this.mMultiScanIndexes2_[newPane + 1];
                             this.mMultiScanIndexes2_.Remove(newPane + 1);
                         }
-                        if (this.mMultiScanPeakListIndexes2_ != null && this.mMultiScanPeakListIndexes2_.ContainsKey(newPane + 1))
+                        if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(newPane + 1))
                         {
-                            this.mMultiScanPeakListIndexes2_[newPane] = this.mMultiScanPeakListIndexes2_[newPane + 1];
-                            this.mMultiScanPeakListIndexes2_.Remove(newPane + 1);
+                            this.mMultiScanPeakLists_[newPane] = this.mMultiScanPeakLists_[newPane + 1];
+                            this.mMultiScanPeakLists_.Remove(newPane + 1);
                         }
                         if (this.mMultiScanPeakListPrecursorIndexes_ != null && this.mMultiScanPeakListPrecursorIndexes_.ContainsKey(newPane + 1))
                         {
@@ -1622,7 +1622,7 @@ namespace quasanix.purifier.gui.ScanView
                 // any repeat call do nothing.
                 this.currentSpectrum_ = null;
                 this.mMultiScanIndexes2_ = null;
-                this.mMultiScanPeakListIndexes2_ = null;
+                this.mMultiScanPeakLists_ = null;
                 this.mMultiScanPeakListPrecursorIndexes_ = null;
                 this.mRoverLibManagers_ = null;
                 this.parentWindow_ = null;

@@ -425,11 +425,11 @@ namespace quasanix.purifier.gui.Trees
                         else
                         {
                             // Now see if it's a text string:
-                            Regex nonAlphabets = new Regex(@"^[a-zA-Z]+$");
-                            // Despite its name, the pattern accepts only strings made entirely of
+                            Regex lettersOnly = new Regex(@"^[a-zA-Z]+$");
+                            // The pattern accepts only strings made entirely of
                             // ASCII letters, i.e. a possible peptide sequence. Digits, spaces or
                             // symbols skip this stage.
-                            if (nonAlphabets.IsMatch(searchString))
+                            if (lettersOnly.IsMatch(searchString))
                             {
                                 bool isNodeOpened = false;
                                 // ok, so it's a plain string.
