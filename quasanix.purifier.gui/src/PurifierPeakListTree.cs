@@ -719,7 +719,7 @@ namespace quasanix.purifier.gui
                                             if (node is PeakListTreeProjectManagerNode && ((PeakListTreeProjectManagerNode)node).ProjectManager == search.ProjectManager)
                                             {
                                                 BeginUpdate();
-                                                using (TaskTimer makesureOut0 = new TaskTimer("Silently expanding peak list tree project manager node", ErrorCodes_e.PEPTIDE_SELECT))
+                                                using (TaskTimer timer = new TaskTimer("Silently expanding peak list tree project manager node", ErrorCodes_e.PEPTIDE_SELECT))
                                                 {
                                                     node.SilentlyExpand();
                                                 }
@@ -744,7 +744,7 @@ namespace quasanix.purifier.gui
                                             if (projectNode != null && projectNode.NodesCount == 0)
                                             {
                                                 BeginUpdate();
-                                                using (TaskTimer makesureOut0 = new TaskTimer("Silently expanding project node", ErrorCodes_e.PEPTIDE_SELECT))
+                                                using (TaskTimer timer = new TaskTimer("Silently expanding project node", ErrorCodes_e.PEPTIDE_SELECT))
                                                 {
                                                     projectNode.SilentlyExpand();
                                                 }
@@ -760,7 +760,7 @@ namespace quasanix.purifier.gui
 
                                             // ensure on peptide's search node
                                             IPurifierTreeNode peptideNode = null;
-                                            using (TaskTimer makesureOut0 = new TaskTimer("Finding peptide node", ErrorCodes_e.PEPTIDE_SELECT))
+                                            using (TaskTimer timer = new TaskTimer("Finding peptide node", ErrorCodes_e.PEPTIDE_SELECT))
                                             {
                                                 var searchNode = matchingNode.FindMatchingNode(searchHandler.IsParentNode);
                                                 if (searchNode != null)

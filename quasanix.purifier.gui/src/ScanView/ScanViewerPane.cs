@@ -38,7 +38,7 @@ namespace quasanix.purifier.gui.ScanView
     public class ScanViewerPane : ScanViewAxWrapper, INotifyPropertyChanged, System.IDisposable
     {
         ISpectrumSource currentSpectrum_;
-        Dictionary<int, purifierapi.ISpectrumSource> mMultiScanIndexes2_;
+        Dictionary<int, purifierapi.ISpectrumSource> mMultiScanSources_;
         Dictionary<int, IPeakList> mMultiScanPeakLists_;
         Dictionary<int, int> mMultiScanPeakListPrecursorIndexes_;
         List<ScanPane> mRoverLibManagers_;
@@ -461,9 +461,9 @@ namespace quasanix.purifier.gui.ScanView
                     {
                         // In multiselect mode, a spectrum that is already shown in a pane is not
                         // added again. That pane is activated instead.
-                        if (this.mMultiScanIndexes2_ != null && this.mMultiScanIndexes2_.ContainsValue(spectrumSource))
+                        if (this.mMultiScanSources_ != null && this.mMultiScanSources_.ContainsValue(spectrumSource))
                         {
-                            var panes = this.mMultiScanIndexes2_.GetKeysForValue(spectrumSource);
+                            var panes = this.mMultiScanSources_.GetKeysForValue(spectrumSource);
                             if (panes != null && panes.Count() > 0)
                             {
                                 if (!panes.Contains(this.ScanViewer.ActivePane))
@@ -476,7 +476,7 @@ namespace quasanix.purifier.gui.ScanView
                                 return false;
                             }
                         }
-                        else if (this.mMultiScanIndexes2_ != null)
+                        else if (this.mMultiScanSources_ != null)
                         {
                             // A peptide or protein that matches one shown in a pane counts as a
                             // duplicate even if it is a different source object. The lowest
@@ -485,18 +485,18 @@ namespace quasanix.purifier.gui.ScanView
                                 spectrumSource is IProteinSource)
                             {
                                 List<int> potentialPanes = new List<int>();
-                                foreach (int pane in this.mMultiScanIndexes2_.Keys)
+                                foreach (int pane in this.mMultiScanSources_.Keys)
                                 {
                                     bool same = false;
-                                    if (this.mMultiScanIndexes2_[pane] is IPeptideSource &&
+                                    if (this.mMultiScanSources_[pane] is IPeptideSource &&
                                         spectrumSource is IPeptideSource)
                                     {
-                                        same = (this.mMultiScanIndexes2_[pane] as IPeptideSource).ToPeptide() == (spectrumSource as IPeptideSource).ToPeptide();
+                                        same = (this.mMultiScanSources_[pane] as IPeptideSource).ToPeptide() == (spectrumSource as IPeptideSource).ToPeptide();
                                     }
-                                    else if (this.mMultiScanIndexes2_[pane] is IProteinSource &&
+                                    else if (this.mMultiScanSources_[pane] is IProteinSource &&
                                              spectrumSource is IProteinSource)
                                     {
-                                        same = (this.mMultiScanIndexes2_[pane] as IProteinSource).ToProtein() == (spectrumSource as IProteinSource).ToProtein();
+                                        same = (this.mMultiScanSources_[pane] as IProteinSource).ToProtein() == (spectrumSource as IProteinSource).ToProtein();
                                     }
                                     if (same)
                                     {
@@ -540,13 +540,13 @@ namespace quasanix.purifier.gui.ScanView
                         {
                             if (!multiselect)
                             {
-                                if (this.mMultiScanIndexes2_ == null)
+                                if (this.mMultiScanSources_ == null)
                                 {
-                                    this.mMultiScanIndexes2_ = new Dictionary<int, purifierapi.ISpectrumSource>();
+                                    this.mMultiScanSources_ = new Dictionary<int, purifierapi.ISpectrumSource>();
                                 }
                                 // In single mode the active pane is reused: its spectrum entry is
                                 // replaced, and its traces and peak-list lookups are dropped.
-                                this.mMultiScanIndexes2_[this.ScanViewer.ActivePane] = spectrumSource;
+                                this.mMultiScanSources_[this.ScanViewer.ActivePane] = spectrumSource;
 
                                 double oldStart;
                                 double oldEnd;
@@ -576,16 +576,16 @@ namespace quasanix.purifier.gui.ScanView
                             }
                             else
                             {
-                                if (this.mMultiScanIndexes2_ == null)
+                                if (this.mMultiScanSources_ == null)
                                 {
-                                    this.mMultiScanIndexes2_ = new Dictionary<int, purifierapi.ISpectrumSource>();
+                                    this.mMultiScanSources_ = new Dictionary<int, purifierapi.ISpectrumSource>();
                                 }
                                 // New panes are appended, so the new pane's index equals the old
                                 // pane count.
                                 int pane = this.ScanViewer.NumPanes;
                                 this.createPane(pane);
                                 this.ScanViewer.ActivePane = pane;
-                                this.mMultiScanIndexes2_[pane] = spectrumSource;
+                                this.mMultiScanSources_[pane] = spectrumSource;
                                 if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(this.ScanViewer.ActivePane))
                                 {
                                     this.mMultiScanPeakLists_.Remove(this.ScanViewer.ActivePane);
@@ -990,7 +990,7 @@ namespace quasanix.purifier.gui.ScanView
         {
             // Peak lists are only attached to spectra that are currently shown in some pane. If
             // the source is not shown, nothing happens.
-            if (this.mMultiScanIndexes2_.ContainsValue(source))
+            if (this.mMultiScanSources_.ContainsValue(source))
             {
                 try
                 {
@@ -1002,7 +1002,7 @@ namespace quasanix.purifier.gui.ScanView
                     {
                         this.mMultiScanPeakListPrecursorIndexes_ = new Dictionary<int, int>();
                     }
-                    if (this.mMultiScanIndexes2_.ContainsKey(this.ScanViewer.ActivePane) && this.mMultiScanIndexes2_[this.ScanViewer.ActivePane] == source)
+                    if (this.mMultiScanSources_.ContainsKey(this.ScanViewer.ActivePane) && this.mMultiScanSources_[this.ScanViewer.ActivePane] == source)
                     {
                         this.mMultiScanPeakLists_[this.ScanViewer.ActivePane] = peaklist.MdroPeakList;
                         this.mMultiScanPeakListPrecursorIndexes_[this.ScanViewer.ActivePane] = peaklist.PrecursorIndex;
@@ -1015,7 +1015,7 @@ namespace quasanix.purifier.gui.ScanView
                         // because AddPeaklist acts on the active pane. The original pane is
                         // restored afterwards.
                         int originalPane = this.ScanViewer.ActivePane;
-                        var panes = this.mMultiScanIndexes2_.GetKeysForValue(source);
+                        var panes = this.mMultiScanSources_.GetKeysForValue(source);
                         if (panes != null && panes.Count() > 0)
                         {
                             int pane = panes.First();
@@ -1079,9 +1079,9 @@ namespace quasanix.purifier.gui.ScanView
                     {
                         this.mMultiScanPeakListPrecursorIndexes_.Remove(pane);
                     }
-                    if (this.mMultiScanIndexes2_.ContainsKey(pane))
+                    if (this.mMultiScanSources_.ContainsKey(pane))
                     {
-                        this.mMultiScanIndexes2_.Remove(pane);
+                        this.mMultiScanSources_.Remove(pane);
                     }
                     try
                     {
@@ -1103,10 +1103,10 @@ namespace quasanix.purifier.gui.ScanView
                     // 4 moves entries 2 to 1 and 3 to 2.
                     for (int newPane = pane; newPane < (oldNumPanes - 1); newPane++)
                     {
-                        if (this.mMultiScanIndexes2_.ContainsKey(newPane + 1))
+                        if (this.mMultiScanSources_.ContainsKey(newPane + 1))
                         {
-                            this.mMultiScanIndexes2_[newPane] = this.mMultiScanIndexes2_[newPane + 1];
-                            this.mMultiScanIndexes2_.Remove(newPane + 1);
+                            this.mMultiScanSources_[newPane] = this.mMultiScanSources_[newPane + 1];
+                            this.mMultiScanSources_.Remove(newPane + 1);
                         }
                         if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(newPane + 1))
                         {
@@ -1133,9 +1133,9 @@ namespace quasanix.purifier.gui.ScanView
                     this.ScanViewer.SetRecalc(true);
                     // After the deletion the control's active pane may now refer to a different
                     // spectrum, so CurrentSpectrum is synced to it. If that pane has no entry in
-                    // mMultiScanIndexes2_, this throws, and the exception is caught and reported
+                    // mMultiScanSources_, this throws, and the exception is caught and reported
                     // below.
-                    this.CurrentSpectrum = this.mMultiScanIndexes2_[ScanViewer.ActivePane];
+                    this.CurrentSpectrum = this.mMultiScanSources_[ScanViewer.ActivePane];
                     this.dumpMulitscanLookups();
                     return true;
                 }
@@ -1185,9 +1185,9 @@ namespace quasanix.purifier.gui.ScanView
         {
             if (pane >= 0 && pane < this.ScanViewer.NumPanes)
             {
-                if (this.mMultiScanIndexes2_ != null && this.mMultiScanIndexes2_.ContainsKey(pane))
+                if (this.mMultiScanSources_ != null && this.mMultiScanSources_.ContainsKey(pane))
                 {
-                    return this.mMultiScanIndexes2_[pane];
+                    return this.mMultiScanSources_[pane];
                 }
             }
             return null;
@@ -1222,11 +1222,11 @@ namespace quasanix.purifier.gui.ScanView
         internal void UpdateSelectedPane()
         {
             int pane = this.ScanViewer.ActivePane;
-            if (this.mMultiScanIndexes2_ != null && this.mMultiScanIndexes2_.ContainsKey(pane))
+            if (this.mMultiScanSources_ != null && this.mMultiScanSources_.ContainsKey(pane))
             {
-                if (this.CurrentSpectrum != this.mMultiScanIndexes2_[pane])
+                if (this.CurrentSpectrum != this.mMultiScanSources_[pane])
                 {
-                    this.CurrentSpectrum = this.mMultiScanIndexes2_[pane];
+                    this.CurrentSpectrum = this.mMultiScanSources_[pane];
                     this.LayoutPanel.Focus();
                     this.scanViewAx_.Focus();
                 }
@@ -1573,9 +1573,9 @@ namespace quasanix.purifier.gui.ScanView
             {
                 for (int i = 0; i < this.ScanViewer.NumPanes; i++)
                 {
-                    if (this.mMultiScanIndexes2_.ContainsKey(i))
+                    if (this.mMultiScanSources_.ContainsKey(i))
                     {
-                        this.parentWindow_.LogMessage(String.Format("{0} = '{1}' = {2}", i, this.mMultiScanIndexes2_[i].GetTitle(), i), Level_e.DEBUG);
+                        this.parentWindow_.LogMessage(String.Format("{0} = '{1}' = {2}", i, this.mMultiScanSources_[i].GetTitle(), i), Level_e.DEBUG);
                     }
                 }
             }
@@ -1621,7 +1621,7 @@ namespace quasanix.purifier.gui.ScanView
                 // References are cleared whether or not disposing is true. disposedValue_ makes
                 // any repeat call do nothing.
                 this.currentSpectrum_ = null;
-                this.mMultiScanIndexes2_ = null;
+                this.mMultiScanSources_ = null;
                 this.mMultiScanPeakLists_ = null;
                 this.mMultiScanPeakListPrecursorIndexes_ = null;
                 this.mRoverLibManagers_ = null;
