@@ -272,11 +272,11 @@ namespace quasanix.purifier.gui
           }
 
           // Dispose children
-          var disposeableNodes = this.AsDepthFirst(false)
+          var disposableNodes = this.AsDepthFirst(false)
                                     .Where(node => (node is IDisposable) && (node != this))
                                     .Select(node => node as IDisposable);
-          if (disposeableNodes != null)
-            foreach (IDisposable node in disposeableNodes)
+          if (disposableNodes != null)
+            foreach (IDisposable node in disposableNodes)
               node.Dispose();
         }
 

@@ -490,7 +490,7 @@ namespace quasanix.purifier.gui.Dialogs
 
         #endregion
 
-        #region Intial call...
+        #region Initial call...
 
         public MascotSearchPanel()
         {

@@ -337,7 +337,7 @@ namespace quasanix.purifier.gui.Dialogs
                 PropertyChanged(this, new PropertyChangedEventArgs(property));
         }
 
-        #region IprojectFileDefinition explicit interface implementation
+        #region IProjectFileDefinition explicit interface implementation
 
         bool IProjectFileDefinition.IsRovProjectFile
         {

@@ -40,7 +40,7 @@ namespace quasanix.purifier.gui.Dialogs
             Report          = script;
             projectManagers_ = projectManagers;
 
-            msIntialise();
+            msInitialise();
         }
 
         /// <summary>Gets the report XML document</summary>
@@ -48,7 +48,7 @@ namespace quasanix.purifier.gui.Dialogs
 
         /// <summary>Build the pages of the wizard
         /// </summary>
-        void msIntialise()
+        void msInitialise()
         {
             if (!Report.IsWizard)
                 return;

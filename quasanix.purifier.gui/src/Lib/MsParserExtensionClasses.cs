@@ -819,12 +819,12 @@ namespace quasanix.purifier.gui.Lib
                 {
                     // With a single correction for the element there is no other item, so nothing
                     // changes and the check fails below.
-                    var itemForCHange = otherItems.Where(n => n != item).FirstOrDefault();
-                    if (itemForCHange != null)
+                    var itemForChange = otherItems.Where(n => n != item).FirstOrDefault();
+                    if (itemForChange != null)
                     {
-                        var otherItemNumber = itemForCHange.TextBoxValue.ToString().ToDouble(0);
+                        var otherItemNumber = itemForChange.TextBoxValue.ToString().ToDouble(0);
                         otherItemNumber += diff;
-                        itemForCHange.TextBoxValue = otherItemNumber.ToString();
+                        itemForChange.TextBoxValue = otherItemNumber.ToString();
                     }
                 }
             }

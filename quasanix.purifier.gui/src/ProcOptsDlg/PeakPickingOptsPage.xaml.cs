@@ -18,7 +18,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
 
         /// <summary>
         /// Registered as a dependency property so XAML can set the level before ProcessingOptions
-        /// is assigned, which matters because msInitalise reads the level.
+        /// is assigned, which matters because msInitialise reads the level.
         /// </summary>
         public static readonly DependencyProperty PeakPickingLevelProperty = DependencyProperty.Register("PeakPickingLevel", typeof(PeakPickingLevel_e), typeof(PeakPickingOptsPage));
 
@@ -31,7 +31,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
         }
 
         /// <summary>
-        /// Assigning a different object re-runs msInitalise, so PeakPickingLevel must already hold
+        /// Assigning a different object re-runs msInitialise, so PeakPickingLevel must already hold
         /// its final value; assigning the same object again does nothing.
         /// </summary>
         public IProcessingOptions ProcessingOptions
@@ -41,7 +41,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
                 if (procOpts_ != value)
                 {
                     procOpts_ = value;
-                    msInitalise();
+                    msInitialise();
                 }
             }
             get
@@ -187,7 +187,7 @@ namespace quasanix.purifier.gui.ProcOptsDlg
         /// Handlers are removed before adding so repeated calls, one per new ProcessingOptions,
         /// never attach the same handler twice.
         /// </summary>
-        private void msInitalise()
+        private void msInitialise()
         {
             generalPanel_.PropertyChanged -= generalPanel__PropertyChanged;
             generalPanel_.PropertyChanged += generalPanel__PropertyChanged;

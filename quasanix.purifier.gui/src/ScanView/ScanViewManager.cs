@@ -1123,7 +1123,7 @@ namespace quasanix.purifier.gui.ScanView
         // This bool is a switch that 'turns off' the V2015 fix for the TIC/RAW views not getting MouseMoveEvents.
         private LockableValue<bool> appliedMouseMovedScanViewVS2015Fix_ = new LockableValue<bool>(false);
 
-        #region Public Memebers
+        #region Public Members
 
         /// <summary>
         /// Set once in the constructor.

@@ -1068,7 +1068,7 @@ namespace quasanix.purifier.gui.ScanView
                     // The lookups are logged before and after the deletion so the index shift can
                     // be traced. This only happens when TRACE logging is enabled for the GUI
                     // source.
-                    this.dumpMulitscanLookups();
+                    this.dumpMultiscanLookups();
                     int oldNumPanes = this.ScanViewer.NumPanes;
                     this.ScanViewer.DeletePane(pane);
                     if (this.mMultiScanPeakLists_ != null && this.mMultiScanPeakLists_.ContainsKey(pane))
@@ -1136,7 +1136,7 @@ namespace quasanix.purifier.gui.ScanView
                     // mMultiScanSources_, this throws, and the exception is caught and reported
                     // below.
                     this.CurrentSpectrum = this.mMultiScanSources_[ScanViewer.ActivePane];
-                    this.dumpMulitscanLookups();
+                    this.dumpMultiscanLookups();
                     return true;
                 }
             }
@@ -1156,7 +1156,7 @@ namespace quasanix.purifier.gui.ScanView
         {
             if (pane >= 0 && pane < this.ScanViewer.NumPanes && this.ScanViewer.NumPanes > 1)
             {
-                this.dumpMulitscanLookups();
+                this.dumpMultiscanLookups();
                 int oldNumPanes = this.ScanViewer.NumPanes;
                 int panesDeleted = 0;
                 // Each deletion shifts the remaining panes down. So the loop keeps deleting at
@@ -1174,7 +1174,7 @@ namespace quasanix.purifier.gui.ScanView
                         this.DeletePane(panesDeleted);
                     }
                 }
-                this.dumpMulitscanLookups();
+                this.dumpMultiscanLookups();
                 return true;
             }
 
@@ -1567,7 +1567,7 @@ namespace quasanix.purifier.gui.ScanView
             }
         }
 
-        private void dumpMulitscanLookups()
+        private void dumpMultiscanLookups()
         {
             if (this.parentWindow_.LoggingMonitor.IsLogLevelSet(Level_e.TRACE, Source_e.GUI))
             {

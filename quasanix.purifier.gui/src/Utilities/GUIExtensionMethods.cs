@@ -788,14 +788,14 @@ namespace quasanix.purifier.gui.Utilities
         public static bool IsOpen(this Window window)
         {
             //check if the window is open
-            bool retrun = System.Windows.Application.Current.Windows.Cast<Window>().Any(x => x == window);
+            bool isOpen = System.Windows.Application.Current.Windows.Cast<Window>().Any(x => x == window);
             // A hidden window still in the application's window list counts as closed.
-            if (retrun)
+            if (isOpen)
             {
                 //check for visibility, (hidden equals closed)
-                retrun = window.IsVisible;
+                isOpen = window.IsVisible;
             }
-            return retrun;
+            return isOpen;
         }
 
         /// <summary>
