@@ -478,8 +478,7 @@ namespace quasanix.purifier.gui
                 }
                 catch (Exception e)
                 {
-                    PurifierApiInternalException purifierException = e.ToPurifierException();
-                    PurifierGUISettings.PurifierApplication.ReportException(purifierException, ms_loggingmonitor.Source_e.QuantTable);
+                    PurifierGUISettings.PurifierApplication.ReportException(e.ToPurifierException(), ms_loggingmonitor.Source_e.QuantTable);
                     MsParserExtensionMethods.LogException(PurifierGUISettings.PurifierApplication.LoggingMonitor, e, ms_loggingmonitor.Source_e.QuantTable, PurifierApiEnvironment.IsLogExceptionStackTrace);
                 }
             }

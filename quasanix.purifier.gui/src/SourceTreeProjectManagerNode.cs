@@ -195,8 +195,7 @@ namespace quasanix.purifier.gui
                 {
                     foreach (ISource source in p.Sources)
                     {
-                        var source1 = (Source)source;
-                        AddChildNode(new SourceTreeRawFileNode(source1));
+                        AddChildNode(new SourceTreeRawFileNode((Source)source));
                     }
                 }
             }

@@ -168,8 +168,7 @@ namespace quasanix.purifier.gui.Dialogs
 		{
             // The features are read again rather than taken from the text box, so the clipboard
             // gets the current text.
-            ms_datfile datFile = new ms_datfile();
-			Clipboard.SetText( datFile.GetFeaturesText() );
+			Clipboard.SetText( new ms_datfile().GetFeaturesText() );
 			PurifierGUISettings.PurifierApplication.DisplayMessage( Purifier.TXT_LINFO_CLIPBOARD );
 		}
 	}

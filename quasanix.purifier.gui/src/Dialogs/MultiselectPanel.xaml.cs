@@ -161,8 +161,7 @@ namespace quasanix.purifier.gui.Dialogs
                 try
                 {
                     var type = Option.GetType();
-                    var retVal = type.GetProperty(propertyName_).GetValue(Option);
-                    return retVal.ToString();
+                    return type.GetProperty(propertyName_).GetValue(Option).ToString();
                 }
                 catch (Exception e)
                 {

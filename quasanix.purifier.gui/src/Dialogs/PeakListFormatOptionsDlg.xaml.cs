@@ -575,8 +575,7 @@ namespace quasanix.purifier.gui.Dialogs
         /// </summary>
         private Tuple<mdroapi.mdroMSCVDissociationTypes_e, string> createDissociationTuple(mdroapi.mdroMSCVDissociationTypes_e dissType,mdroapi.IScanExtInfo scanExtInfo)
         {
-            Tuple<mdroapi.mdroMSCVDissociationTypes_e, string> retval = new Tuple<mdroapi.mdroMSCVDissociationTypes_e, string>(dissType, scanExtInfo[dissType]);
-            return retval;
+            return new Tuple<mdroapi.mdroMSCVDissociationTypes_e, string>(dissType, scanExtInfo[dissType]);
         }
         #endregion INTERFACE_TO_DATA
 

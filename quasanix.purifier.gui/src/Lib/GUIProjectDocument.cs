@@ -654,8 +654,7 @@ namespace quasanix.purifier.gui.Lib {
           }
         }
         catch (Exception exception) {
-          var ex = exception.ToPurifierException();
-          PurifierGUISettings.PurifierApplication.ReportException(ex, Source_e.gui);
+          PurifierGUISettings.PurifierApplication.ReportException(exception.ToPurifierException(), Source_e.gui);
           PurifierGUISettings.PurifierApplication.LoggingMonitor.LogException(exception, Source_e.gui, PurifierApiEnvironment.IsLogExceptionStackTrace);
         }
       }
@@ -1985,8 +1984,7 @@ namespace quasanix.purifier.gui.Lib {
                       }
 
                       if (plNode != null) {
-                        PeakListTreeDeNovoSolutionsNode pklNode = new PeakListTreeDeNovoSolutionsNode(plNode);
-                        pklNode.AddToTree();
+                        new PeakListTreeDeNovoSolutionsNode(plNode).AddToTree();
                       }
 
                       // The percentage is the share of the queue already drained. For example, cnt
@@ -2216,8 +2214,7 @@ namespace quasanix.purifier.gui.Lib {
             }
           }
           catch (Exception exception) {
-            var ex = exception.ToPurifierException();
-            PurifierApiEnvironment.LoggingMonitor.LogException(ex, Source_e.gui, PurifierApiEnvironment.IsLogExceptionStackTrace);
+            PurifierApiEnvironment.LoggingMonitor.LogException(exception.ToPurifierException(), Source_e.gui, PurifierApiEnvironment.IsLogExceptionStackTrace);
           }
         }), DispatcherPriority.Render);
       }
@@ -3229,8 +3226,7 @@ namespace quasanix.purifier.gui.Lib {
                   }
 
                   if (plNode != null) {
-                    PeakListTreeDeNovoSolutionsNode pklNode = new PeakListTreeDeNovoSolutionsNode(plNode);
-                    pklNode.AddToTree();
+                    new PeakListTreeDeNovoSolutionsNode(plNode).AddToTree();
                   }
                   // The percentage is the share of the queue drained since cnt was taken. For
                   // example, cnt = 10 with 4 left gives 60.

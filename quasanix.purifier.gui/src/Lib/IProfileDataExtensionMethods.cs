@@ -112,8 +112,7 @@ namespace quasanix.purifier.gui.Lib {
           }
         }
         catch (Exception e) {
-          PurifierApiInternalException exception = e.ToPurifierException();
-          PurifierGUISettings.PurifierApplication.ReportException(exception,ms_loggingmonitor.Source_e.ms_SourceFiles);
+          PurifierGUISettings.PurifierApplication.ReportException(e.ToPurifierException(),ms_loggingmonitor.Source_e.ms_SourceFiles);
           PurifierGUISettings.PurifierApplication.LoggingMonitor.LogException(
                                                                               e,
                                                                               ms_loggingmonitor.Source_e.ms_SourceFiles,

@@ -255,14 +255,12 @@ namespace quasanix.purifier.gui.Lib
             {
                 if (normalisation.havePeptides())
                 {
-                    var peptidesNode = ToPurifierTreeViewItems(normalisation.getPeptides(), isreadonly);
-                    list.Add(peptidesNode);
+                    list.Add(ToPurifierTreeViewItems(normalisation.getPeptides(), isreadonly));
                 }
 
                 if (normalisation.haveProteins())
                 {
-                    var proteinsNode = ToPurifierTreeViewItems(normalisation.getProteins(), isreadonly);
-                    list.Add(proteinsNode);
+                    list.Add(ToPurifierTreeViewItems(normalisation.getProteins(), isreadonly));
                 }
             }
 
@@ -732,8 +730,7 @@ namespace quasanix.purifier.gui.Lib
             }
             else if (correction.haveShift())
             {
-                var valueNode = new PurifierTreeViewItem(false, false, null, Purifier.IDS_VALUE, correction.getContent());
-                parameters.Add(valueNode);
+                parameters.Add(new PurifierTreeViewItem(false, false, null, Purifier.IDS_VALUE, correction.getContent()));
             }
 
             var correctionNode = new PurifierTreeViewItem(false, false, null, Purifier.IDH_CORRECTION, header.ToString());
@@ -1109,8 +1106,7 @@ namespace quasanix.purifier.gui.Lib
                     unmodified.SetHelpTextString(HtmlFormattedText.TXT_UNMODIFIED_HELP);
                     modifierGroup.Items.Add(unmodified);
 
-                    var siteNode = toSiteNode(modgroup.getUnmodified(iUnmod).getSite());
-                    unmodified.Items.Add(siteNode);
+                    unmodified.Items.Add(toSiteNode(modgroup.getUnmodified(iUnmod).getSite()));
 
                     var positionNode = toPositionNode(modgroup.getUnmodified(iUnmod).getPosition());
                     unmodified.Items.Add(positionNode);

@@ -140,8 +140,7 @@ namespace quasanix.purifier.gui.Lib
         /// </summary>
         public static double WpfFontSize(this GeneralPreferences prefs)
         {
-            FontSizeConverter converter = new FontSizeConverter();
-            return (double)converter.ConvertFrom(string.Format("{0}pt", prefs.FontSize));
+            return (double)new FontSizeConverter().ConvertFrom(string.Format("{0}pt", prefs.FontSize));
         }
 
         public static string FormatScanViewNumber(this GeneralPreferences prefs, double number)

@@ -27,8 +27,7 @@ namespace quasanix.purifier.gui.Lib
                 throw new ArgumentOutOfRangeException("fntSize");
             }
 
-            var text = new FormattedText(str, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fntSize, Brushes.Black);
-            return text.Width;
+            return new FormattedText(str, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fntSize, Brushes.Black).Width;
         }
 
         //******************************************************************

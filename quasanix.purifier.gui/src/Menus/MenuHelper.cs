@@ -2325,8 +2325,7 @@ namespace quasanix.purifier.gui.Menus
                 // escape the menu click.
                 parentWindow.LoggingMonitor.LogException(e, ms_loggingmonitor.Source_e.Application, true);
 
-                var x = e.ToPurifierException();
-                parentWindow.ReportException(x, ms_loggingmonitor.Source_e.Gui);
+                parentWindow.ReportException(e.ToPurifierException(), ms_loggingmonitor.Source_e.Gui);
             }
 
         }

@@ -373,8 +373,7 @@ namespace quasanix.purifier.gui.Printing
             bitmaptemp.Render(element);
             Image img = new Image();
             img.Source = bitmaptemp;
-            BitmapFrame final = createResizedImage(img.Source, (int)(scaledPageWidth / 10), (int)(scaledPageHeight / 10), 1);
-            img.Source = final;
+            img.Source = createResizedImage(img.Source, (int)(scaledPageWidth / 10), (int)(scaledPageHeight / 10), 1);
 
             //set back to normal view
             mainWindow.LayoutTransform = new ScaleTransform(1 / elementScaleW, 1 / elementScaleH);

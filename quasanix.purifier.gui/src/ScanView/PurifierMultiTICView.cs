@@ -187,8 +187,7 @@ namespace quasanix.purifier.gui.ScanView
             // reported as an invalid project.
             if (ProjectManager != source.Project.ProjectManager)
             {
-                var error = ErrorCodes_e.ERR_PROJECT_INVALID.GenerateException(source.Project.ProjectManager.Title);
-                throw error;
+                throw ErrorCodes_e.ERR_PROJECT_INVALID.GenerateException(source.Project.ProjectManager.Title);
             }
 
             // In single-source mode the pane list is always rebuilt, so only the chosen source

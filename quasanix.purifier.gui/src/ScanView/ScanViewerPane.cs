@@ -1410,8 +1410,7 @@ namespace quasanix.purifier.gui.ScanView
             {
                 this.dppTraces_.Clear();
             }
-            var roverLibMgr = this.GetRoverLibManagersForPane(this.ScanViewer.ActivePane);
-            roverLibMgr.ClearMS1QuantInformation();
+            this.GetRoverLibManagersForPane(this.ScanViewer.ActivePane).ClearMS1QuantInformation();
             this.ScanViewer.RequestRefresh();
         }
 

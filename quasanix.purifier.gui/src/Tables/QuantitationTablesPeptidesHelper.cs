@@ -1317,8 +1317,7 @@ namespace quasanix.purifier.gui.Tables
                 }
                 catch (Exception e)
                 {
-                    PurifierApiInternalException ex = e.ToPurifierException();
-                    PurifierGUISettings.PurifierApplication.ReportException(ex, ms_loggingmonitor.Source_e.log_source_api);
+                    PurifierGUISettings.PurifierApplication.ReportException(e.ToPurifierException(), ms_loggingmonitor.Source_e.log_source_api);
                     MsParserExtensionMethods.LogException(PurifierGUISettings.PurifierApplication.LoggingMonitor, e, ms_loggingmonitor.Source_e.log_source_api, PurifierApiEnvironment.IsLogExceptionStackTrace);
                 }
             }

@@ -131,8 +131,7 @@ namespace quasanix.purifier.gui.Trees
                 IPurifierWinFormsTree winFormsTree = null;
                 if (Application.ExplorerTreesManager.ProteinsTree != null)
                 {
-                    IPurifierWinFormsTree winFormsTree2 = Application.ExplorerTreesManager.ProteinsTree;
-                    winFormsTree = winFormsTree2;
+                    winFormsTree = Application.ExplorerTreesManager.ProteinsTree;
                 }
                 if (winFormsTree != null)
                     winFormsTree.SuspendLayout();

@@ -138,8 +138,7 @@ namespace quasanix.purifier.gui.Trees
                                 {
                                     var ds = ProjectManager.DistillerData.GetSearch(webTask.getTaskId());
                                     // completed search
-                                    var  result = new PurifierSearchResultNode(ProjectManager, webTask, ds);
-                                    AddChildNode(result);
+                                    AddChildNode(new PurifierSearchResultNode(ProjectManager, webTask, ds));
                                 }
 
                             }

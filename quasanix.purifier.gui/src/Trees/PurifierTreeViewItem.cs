@@ -193,8 +193,7 @@ namespace quasanix.purifier.gui.Trees
             combobox_.GotFocus += Combobox__GotFocus;
 
             // An empty item style is set so the combo box items use default container styling.
-            Style containerStyle = new Style(typeof(ComboBoxItem));
-            combobox_.ItemContainerStyle = containerStyle;
+            combobox_.ItemContainerStyle = new Style(typeof(ComboBoxItem));
 
             this.IsDefinableValueNode = isenabled;
         }
@@ -279,8 +278,7 @@ namespace quasanix.purifier.gui.Trees
                     {
                         if (button.Position == ButtonOptions.Position_e.Item)
                         {
-                            Button b = new Button { Content = button.Text, Margin = new Thickness(5, 0, 0, 0) };
-                            sp.Children.Add(b);
+                            sp.Children.Add(new Button { Content = button.Text, Margin = new Thickness(5, 0, 0, 0) });
                         }
                     }
                 }

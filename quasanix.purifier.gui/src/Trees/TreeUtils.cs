@@ -273,8 +273,7 @@ namespace quasanix.purifier.gui.Trees
                         {
                             for (var j = 2; j <= pkcount; j++)
                             {
-                                var pfpk = new PeakListTreePeakListNode(project, i + 1, j, pmNode);
-                                peakListNodes.Add(pfpk);
+                                peakListNodes.Add(new PeakListTreePeakListNode(project, i + 1, j, pmNode));
                             }
                         }
 
@@ -316,8 +315,7 @@ namespace quasanix.purifier.gui.Trees
                         Purifier.IDS_SORTING_NODES
                         , ProgressStatus.Indeterminate);
 
-                    IEnumerable<PeakListTreePeakListNode> sortedNodes = (args.SortHandler as PeakListNodeSorter).Order(peakListNodes);
-                    childNodes.AddRange(sortedNodes);
+                    childNodes.AddRange((args.SortHandler as PeakListNodeSorter).Order(peakListNodes));
                     // Clearing the handler after applying it marks the sort as already done on
                     // these args.
                     args.SortHandler = null;

@@ -36,8 +36,7 @@ namespace quasanix.purifier.gui.Utilities
                       object parameter, System.Globalization.CultureInfo culture)
         {
             // value must be a boxed int. Any other type, or null, throws an InvalidCastException.
-            int iColorRef = (int)value;
-            return colorRefToColor(iColorRef);
+            return colorRefToColor((int)value);
         }
 
         /// <summary>

@@ -743,8 +743,7 @@ namespace quasanix.purifier.gui.Utilities
 		}
 		public static System.Windows.Media.Color ToWpfColor(this int colorref)
 		{
-			ColorRefToWpfColorConverter converter = new ColorRefToWpfColorConverter();
-			return (System.Windows.Media.Color)converter.Convert(colorref, null, null, null);
+			return (System.Windows.Media.Color)new ColorRefToWpfColorConverter().Convert(colorref, null, null, null);
 		}
 		public static System.Drawing.Color ToWinFormsColor(this int colorref)
 		{

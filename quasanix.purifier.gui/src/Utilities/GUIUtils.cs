@@ -192,8 +192,7 @@ namespace quasanix.purifier.gui.Utilities
                 // is included only when the environment setting asks for it.
                 MessageBox.Show(e.Message, Resources.Purifier.IDH_MASCOT_DISTILLER, messageBoxButtons, messageBoxImage, MessageBoxResult.OK, boxOptions);
 
-                ms_loggingmonitor monitor = ms_loggingmonitor.getDefaultMonitor();
-                monitor.LogException(e, source, PurifierApiEnvironment.IsLogExceptionStackTrace);
+                ms_loggingmonitor.getDefaultMonitor().LogException(e, source, PurifierApiEnvironment.IsLogExceptionStackTrace);
             }
         }
         //--------------------------------------
