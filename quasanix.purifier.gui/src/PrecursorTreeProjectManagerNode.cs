@@ -218,7 +218,7 @@ namespace quasanix.purifier.gui
                     {
                         if (!Thread.CurrentThread.IsUIThread())
                         {
-                            MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.Warning, ms_loggingmonitor.Source_e.GUI_EXTERNAL, 262149, "Warning: Attempting action which will call MDRO on thread other than the main UI thread.  This may cause the application to freeze for a long period of time.", 0);
+                            MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.Warning, ms_loggingmonitor.Source_e.GUI_EXTERNAL, (int)quasanix.purifier_api.errors.ErrorCodes_e.ERR_MDRO_WARNING, "Warning: Attempting action which will call MDRO on thread other than the main UI thread.  This may cause the application to freeze for a long period of time.", 0);
                         }
                             
 

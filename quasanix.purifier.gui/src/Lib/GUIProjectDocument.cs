@@ -1043,7 +1043,7 @@ namespace quasanix.purifier.gui.Lib {
         else {
           // Unknown property names are only logged.
           quasanix.msparser.ms_loggingmonitor.getDefaultMonitor().LogMessage(string.Format("PropertyChanged: {0}, but I don't know what to do with it...", e.PropertyName),
-                                                                                  Source_e.purifier, Level_e.Info, 263068);
+                                                                                  Source_e.purifier, Level_e.Info, (int)ErrorCodes_e.ERR_INFO);
         }
       }
     }

@@ -1757,7 +1757,7 @@ namespace quasanix.purifier.gui.Menus
                     }
                     else
                     {
-                        MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.Error, ms_loggingmonitor.Source_e.Gui, 263066, "Failed to find host for current scan view control", 0);
+                        MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.Error, ms_loggingmonitor.Source_e.Gui, (int)ErrorCodes_e.ERR_FATAL, "Failed to find host for current scan view control", 0);
                     }
                 }
 
@@ -1811,7 +1811,7 @@ namespace quasanix.purifier.gui.Menus
                     }
                     else
                     {
-                        MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.Error, ms_loggingmonitor.Source_e.Gui, 263066, "Failed to find host for current scan view control", 0);
+                        MsParserExtensionMethods.logMessage(ms_loggingmonitor.getDefaultMonitor(), ms_loggingmonitor.Level_e.Error, ms_loggingmonitor.Source_e.Gui, (int)ErrorCodes_e.ERR_FATAL, "Failed to find host for current scan view control", 0);
                     }
                 }
 

@@ -510,22 +510,22 @@ namespace quasanix.purifier.gui.settings
                 switch (lvl)
                 {
                     case ms_loggingmonitor.Level_e.LOGGING_LEVEL_DEBUG1:
-                        messageId = 263069;
+                        messageId = (int)ErrorCodes_e.ERR_DEBUG1;
                         break;
                     case ms_loggingmonitor.Level_e.LOGGING_LEVEL_DEBUG2:
-                        messageId = 263070;
+                        messageId = (int)ErrorCodes_e.ERR_DEBUG2;
                         break;
                     case ms_loggingmonitor.Level_e.LOGGING_LEVEL_DEBUG3:
-                        messageId = 263071;
+                        messageId = (int)ErrorCodes_e.ERR_DEBUG3;
                         break;
                     case ms_loggingmonitor.Level_e.LOGGING_LEVEL_ERROR:
-                        messageId = 263066;
+                        messageId = (int)ErrorCodes_e.ERR_FATAL;
                         break;
                     case ms_loggingmonitor.Level_e.LOGGING_LEVEL_WARNING:
-                        messageId = 263067;
+                        messageId = (int)ErrorCodes_e.ERR_WARNING;
                         break;
                     default:
-                        messageId = 263068;
+                        messageId = (int)ErrorCodes_e.ERR_INFO;
                         break;
                 }
                 LoggingMonitor.logMessage(lvl, ms_loggingmonitor.Source_e.LOGGING_SOURCE_DISTILLER_GUI, messageId, message, 0);
