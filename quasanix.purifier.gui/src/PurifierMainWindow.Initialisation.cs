@@ -272,7 +272,7 @@ namespace quasanix.purifier.gui
             }
 
             // Window Settings are attached properties in the XAML. This initialised properties from settings
-            ShowWindowSettings.InitaliseWindow(this);
+            ShowWindowSettings.InitialiseWindow(this);
         }
 
         /// <summary>

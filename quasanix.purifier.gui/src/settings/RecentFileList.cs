@@ -706,7 +706,7 @@ namespace quasanix.purifier.gui.settings
 		/// Given the input application main window, set its user setting as read from the registry.
 		/// </summary>
 		/// <param name="application">Application whose main window has to be configured based on user settings</param>
-		public static void InitaliseWindow(IPurifierGUIApplication application)
+		public static void InitialiseWindow(IPurifierGUIApplication application)
 		{
 			// Saved geometry is used only when a Left value exists. Otherwise the window keeps its
 			// default placement.
@@ -767,7 +767,7 @@ namespace quasanix.purifier.gui.settings
 		/// <param name="application">Appliaction whose window settings are to be saved.</param>
         public static void SaveWindowState(IPurifierGUIApplication application)
 		{
-            // Width and height are saved as right and bottom edges, matching how InitaliseWindow
+            // Width and height are saved as right and bottom edges, matching how InitialiseWindow
             // reads them back. Values are cut to whole pixels. If the window is maximised, these
             // are the maximised bounds, not the restored ones.
             int left = (int)application.ApplicationMainWindow.Left;
