@@ -65,9 +65,9 @@ namespace quasanix.purifier.gui
 
             // The header TextBlock binds HeaderLabelText on this window. HeaderLabelText raises no
             // change notification, so the filename must be set before the binding first reads it.
-            headerLabel_.DataContext = this;
-
             HeaderLabelText = filename;
+
+            headerLabel_.DataContext = this;
             Title = resources.Purifier.IDS_AMBIGUOUS_DATA;
         }
 
