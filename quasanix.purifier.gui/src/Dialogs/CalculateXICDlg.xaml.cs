@@ -935,12 +935,13 @@ namespace quasanix.purifier.gui.Dialogs
                         maxMz = MZMax;
                     }
 
-                    // Minutes are passed on unchanged. Seconds values are multiplied by 60, and
-                    // scan ids are replaced by the value of the scan with that id.
-                    if (Unit != UnitTypes.UNITS_MINUTES)
+                    // The calculator takes seconds. Seconds are passed on unchanged, minutes are
+                    // multiplied by 60, and scan ids are replaced by the time in seconds of the
+                    // scan with that id.
+                    if (Unit != UnitTypes.UNITS_SECONDS)
                         switch (Unit)
                         {
-                            case UnitTypes.UNITS_SECONDS:
+                            case UnitTypes.UNITS_MINUTES:
                                 rtStart = rtStart * 60;
                                 rtEnd = rtEnd * 60;
                                 break;
@@ -949,9 +950,9 @@ namespace quasanix.purifier.gui.Dialogs
                                     // The ids are truncated to int and looked up by id, not by
                                     // position, so a typed id must match an existing scan.
                                     var startScan = source_.FindScanById((int)rtStart);
-                                    rtStart = startScan.MdroScan[Unit.ToMdroUnits()];
+                                    rtStart = startScan.MdroScan[mdroapi.mdroUnits_e.mdroUnitsSeconds];
                                     var endScan = source_.FindScanById((int)rtEnd);
-                                    rtEnd = endScan.MdroScan[Unit.ToMdroUnits()];
+                                    rtEnd = endScan.MdroScan[mdroapi.mdroUnits_e.mdroUnitsSeconds];
                                 }
                                 break;
                         }
