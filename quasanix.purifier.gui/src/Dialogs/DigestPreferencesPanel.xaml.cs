@@ -535,16 +535,16 @@ namespace quasanix.purifier.gui.Dialogs
                 if (configFiles != null && configFiles.TaxonomyFile != null)
                 {
                     IsConfigAvailable = true;
-                }
 
-                var enzymes = configFiles.EnzymeFile;
-                // Only enzymes that report themselves as valid are offered, and they are shown by
-                // title.
-                for (var i = 0; i < enzymes.getNumberOfEnzymes(); i++)
-                {
-                    if (enzymes.getEnzymeByNumber(i).isValid())
+                    var enzymes = configFiles.EnzymeFile;
+                    // Only enzymes that report themselves as valid are offered, and they are shown by
+                    // title.
+                    for (var i = 0; i < enzymes.getNumberOfEnzymes(); i++)
                     {
-                        Enzymes.Add(enzymes.getEnzymeByNumber(i).getTitle());
+                        if (enzymes.getEnzymeByNumber(i).isValid())
+                        {
+                            Enzymes.Add(enzymes.getEnzymeByNumber(i).getTitle());
+                        }
                     }
                 }
 
