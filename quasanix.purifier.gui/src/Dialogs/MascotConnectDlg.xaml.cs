@@ -67,9 +67,9 @@ namespace quasanix.purifier.gui.Dialogs
     public MascotConnectDlg(MascotServer server)
     {
       InitializeComponent();
-      DataContext = this;
 
       server_ = server;
+      DataContext = this;
       Title = Header;
 
       // PasswordBox cannot be bound. It is seeded first and the handler is attached after, so
