@@ -373,10 +373,10 @@ namespace quasanix.purifier.gui.Dialogs
                                     CurrentScanType.Item1 == SpotTypes.Survey ? StyleSurvey : StyleZoom;
 
                 // This is null if the stored style is not one of the five in MarkerStyles. The
-                // next branch then reads CurrentMarkerStyle.Item1.
+                // next branch then leaves the stored style as it is.
                 CurrentMarkerStyle = MarkerStyles.Where(m => m.Item1 == targetStyle).FirstOrDefault();
             }
-            else if (sender == this && e.PropertyName.Equals("CurrentMarkerStyle"))
+            else if (sender == this && e.PropertyName.Equals("CurrentMarkerStyle") && CurrentMarkerStyle != null)
             {
                 // Having to set it this convoluted way because the combo box makes a new tuples everyt ime instead of being pointed to some
                 // tuples that are set during initialisation and hence it confuses it
