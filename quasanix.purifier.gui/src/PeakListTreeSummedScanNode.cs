@@ -97,7 +97,7 @@ namespace quasanix.purifier.gui
         {
             StringBuilder buf = new StringBuilder();
 
-            // A null scan type skips the polarity line but is still dereferenced below.
+            // A null scan type leaves the tooltip empty.
             mdroapi.ScanType scanType = (PeakList.MdroPeakList as mdroapi.PeakList).ScanType2;
             if (scanType != null)
             {
@@ -113,14 +113,14 @@ namespace quasanix.purifier.gui
                         buf.AppendFormat(resources.Trees.IDS_TT_SCAN_POLARITY, Purifier.TXT_UNKNOWN);
                         break;
                 }
-            }
 
-            buf.AppendFormat(PurifierGlobals.FormatControlCharacters(resources.Trees.IDS_TT_SCAN_CLASS), scanType.GetScanClassStr(false));
-            int msLevel = scanType.MSLevel;
-            // MS level shows in the tooltip only above 2.
-            if (msLevel > 2)
-            {
-                buf.AppendFormat(PurifierGlobals.FormatControlCharacters(resources.Trees.IDS_TT_SCAN_MSLEVEL), msLevel);
+                buf.AppendFormat(PurifierGlobals.FormatControlCharacters(resources.Trees.IDS_TT_SCAN_CLASS), scanType.GetScanClassStr(false));
+                int msLevel = scanType.MSLevel;
+                // MS level shows in the tooltip only above 2.
+                if (msLevel > 2)
+                {
+                    buf.AppendFormat(PurifierGlobals.FormatControlCharacters(resources.Trees.IDS_TT_SCAN_MSLEVEL), msLevel);
+                }
             }
 
             return buf.ToString();
