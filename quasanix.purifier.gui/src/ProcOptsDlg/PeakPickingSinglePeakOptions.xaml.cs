@@ -208,8 +208,8 @@ namespace quasanix.purifier.gui.ProcOptsDlg
                 if (isotopeDistributionSinglePeakWindow_ != null)
                 {
                     IsPickSinglePeaks = (bool)isotopeDistributionSinglePeakWindow_;
-                    ArePeakMZRangeTextBoxesEnabled = IsPickSinglePeaks;
                 }
+                ArePeakMZRangeTextBoxesEnabled = IsPickSinglePeaks;
             }
             else
             {
