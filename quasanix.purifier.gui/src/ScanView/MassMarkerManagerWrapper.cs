@@ -37,10 +37,10 @@ namespace quasanix.purifier.gui.ScanView
                 // actually shown.
                 if (marks != null && marks_.Contains(marks))
                 {
-                    DeleteAll();
-                    // Snapshot the remaining sets before clearing, because DeleteAll just emptied
-                    // the viewer and each one must be re-added to the COM manager.
+                    // Snapshot the sets before DeleteAll empties both the viewer and marks_, so
+                    // each remaining one can be re-added to the COM manager.
                     var tmp = new List<RoverMassMarks>(marks_);
+                    DeleteAll();
                     marks_.Clear();
                     foreach (var m in tmp)
                     {
