@@ -466,7 +466,7 @@ namespace quasanix.purifier.gui.Tables
                         if (i > 0)
                         {
                             prev = fragments.getFragmentByNumber((uint)(i - 1)).getColumn();
-                            prev = (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_C_TERM)) ? TableData.Count - columnIndex + 1 : prev;
+                            prev = (series.InGroup(PurifierIonSeries.GROUPS_e.GROUP_C_TERM)) ? TableData.Count - prev + 1 : prev;
                             if (prev < 1)
                             {
                                 prev = 1;
