@@ -70,7 +70,7 @@ namespace quasanix.purifier.gui.Trees
                 ))
                     != null)
             {
-                AddChildNode(new PeakListTreeProteinNode(protein_grouping, search));
+                AddChildNode(new ProteinsTreeProteinNode(protein_grouping, search, true));
                 count++;
             }
         }
