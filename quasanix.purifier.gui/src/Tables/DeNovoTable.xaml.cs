@@ -142,7 +142,7 @@ namespace quasanix.purifier.gui.Tables
                     {
                         document_.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(document__PropertyChanged);
                         this.NumDeciTable = this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.NumDeciTable;
-                        this.FontSize = this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.FontSize;
+                        this.TextSize = this.ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.FontSize;
                     }
                 }
             }

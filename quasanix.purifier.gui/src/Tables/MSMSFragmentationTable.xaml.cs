@@ -86,7 +86,7 @@ namespace quasanix.purifier.gui.Tables
                         // Preferences are copied when the document is attached; later changes
                         // arrive through document__PropertyChanged.
                         NumDeciTable = ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.NumDeciTable;
-                        FontSize = (double)ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.FontSize;
+                        TextSize = ProjectDocument.ProjectManager.DistillerData.GeneralPrefs.FontSize;
                     }
                 }
             }
