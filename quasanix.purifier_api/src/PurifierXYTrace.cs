@@ -107,11 +107,11 @@ namespace quasanix.purifier_api
                 }
             }
 
+            init_ = true;
             if (normalise)
             {
                 this.normalise();
             }
-            init_ = true;
         }
 
         private double gradient(double x1, double y1, double x2, double y2)
