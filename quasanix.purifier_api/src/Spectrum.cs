@@ -260,10 +260,10 @@ namespace quasanix.purifier_api
                 int noPoints = pData.GetUpperBound(0) - lower + 1;
                 xVals_ = new double[noPoints];
                 yVals_ = new double[noPoints];
-                if (baseline)
+                if (baseline || baseline_ == null)
                 {
-                    // When baseline is false, baseline_ keeps its old value, possibly null.
-                    // CalcXICValue and CalculateBaseline then read it without checking.
+                    // When baseline is false, baseline_ keeps its old value; a spectrum that has
+                    // none yet gets a zero baseline, which CalcXICValue and CalculateBaseline read.
                     baseline_ = new double[noPoints];
                 }
                 if (noThreads < 1)

@@ -1,14 +1,47 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using mdroapi;
 using NUnit.Framework;
 using quasanix.purifier_api;
 
 namespace PurifierApi.Tests
 {
-    // Profile data as quantitation reads it: traces of (x, y) points, normalised to unit area.
+    // Profile data as quantitation reads it: spectra summed over an m/z window, and traces of
+    // (x, y) points normalised to unit area.
     [TestFixture]
     public class ProfileDataTests
     {
+        /// <summary>A spectrum of the given (m/z, intensity) points, read by the raw-data engine stand-in.</summary>
+        private static quasanix.purifier_api.Spectrum spectrum(params double[] points)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "LIST\t1\tScan 1\n" + string.Join("", Enumerable.Range(0, points.Length / 2)
+                .Select(i => string.Format(CultureInfo.InvariantCulture, "PEAK\t{0}\t{1}\t\t0\n", points[2 * i], points[2 * i + 1]))));
+            var stream = new stmobjapi.FileIOStream();
+            var lists = new PeakListCollection();
+            try
+            {
+                stream.Open(file, 1);
+                lists.LoadFromStream(stream, null);
+            }
+            finally
+            {
+                stream.Close();
+                File.Delete(file);
+            }
+            return new quasanix.purifier_api.Spectrum((ISpectrum)lists[1].CreateSpectrum(null));
+        }
+
+        [Test]
+        public void Spectrum_WindowSumWithoutABaseline()
+        {
+            var s = spectrum(100, 5, 101, 7, 102, 9);
+            s.Init(false);
+            Assert.AreEqual(16.0, s.CalcXICValue(100.5, 102));
+        }
+
         [Test]
         public void Trace_NormalisedOnItsFirstInitialisation()
         {
