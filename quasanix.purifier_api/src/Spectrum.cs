@@ -478,6 +478,7 @@ namespace quasanix.purifier_api
                     }
                     else
                     {
+                        first = middle;
                         break;  //Exactly equals minMz
                     }
                 }

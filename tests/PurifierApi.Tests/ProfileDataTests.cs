@@ -43,6 +43,16 @@ namespace PurifierApi.Tests
         }
 
         [Test]
+        public void Spectrum_PointsAndLowestIntensityFromAWindowStartingOnAPoint()
+        {
+            var s = spectrum(100, 1, 101, 8, 102, 6, 103, 7, 104, 9);
+            s.Init();
+            double minIntensity;
+            Assert.AreEqual(2, s.CalcNumPointsFindMinIntensity(102, 104, out minIntensity));
+            Assert.AreEqual(6.0, minIntensity);
+        }
+
+        [Test]
         public void Trace_NormalisedOnItsFirstInitialisation()
         {
             var trace = new PurifierXYTrace();
