@@ -237,7 +237,8 @@ namespace quasanix.purifier_api
         }
 
         /// <summary>
-        /// An empty spectrum leaves initialised_ false and only records a warning, so callers that
+        /// An empty spectrum leaves initialised_ false and only records a warning, and a copy
+        /// cancelled through the default progress pump leaves it false too, so callers that
         /// initialise on demand will try again next time.
         /// </summary>
         public void Init(bool baseline = true, int average = 1, int noThreads = 1)
@@ -290,6 +291,8 @@ namespace quasanix.purifier_api
                 }
                 catch (OperationCanceledException)
                 {
+                    initialised_ = false;
+                    return;
                 }
                 initialised_ = true;
             }

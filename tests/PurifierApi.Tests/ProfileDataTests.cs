@@ -2,9 +2,11 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using mdroapi;
 using NUnit.Framework;
 using quasanix.purifier_api;
+using quasanix.purifier_api.progress;
 
 namespace PurifierApi.Tests
 {
@@ -40,6 +42,27 @@ namespace PurifierApi.Tests
             var s = spectrum(100, 5, 101, 7, 102, 9);
             s.Init(false);
             Assert.AreEqual(16.0, s.CalcXICValue(100.5, 102));
+        }
+
+        [Test]
+        public void Spectrum_ACancelledCopyIsMadeAgainForTheNextSum()
+        {
+            var s = spectrum(100, 5, 101, 7);
+            // The copy is cancelled through a default progress pump of the test's own, so the
+            // shared one stays usable.
+            FieldInfo pump = typeof(PurifierProgressPump).GetField("defaultProgressPump_", BindingFlags.NonPublic | BindingFlags.Static);
+            object shared = pump.GetValue(null);
+            pump.SetValue(null, new PurifierProgressPump());
+            try
+            {
+                PurifierProgressPump.GetDefaultProgressPump().CancellationSource.Cancel();
+                s.Init();
+            }
+            finally
+            {
+                pump.SetValue(null, shared);
+            }
+            Assert.AreEqual(12.0, s.CalcXICValue(99, 102));
         }
 
         [Test]
