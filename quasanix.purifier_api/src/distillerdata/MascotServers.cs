@@ -252,9 +252,9 @@ namespace quasanix.purifier_api.distillerdata
         /// Clears this instance.
         /// </summary>
         public void Clear() {
-            // The default index is not reset, so it can point past the end until servers are added
-            // again.
+            // The default goes back to the first server, as when the default itself is removed.
             this.servers_.Clear();
+            this.defaultServer_ = 0;
         }
 
         /// <summary>
