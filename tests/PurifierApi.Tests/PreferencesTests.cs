@@ -1,10 +1,13 @@
+using System;
 using NUnit.Framework;
+using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
+using quasanix.purifier_api.settings;
 
 namespace PurifierApi.Tests
 {
     // The user's preferences: the search servers with their default, as the preferences dialog
-    // replaces them.
+    // replaces them, and the logins they hold.
     [TestFixture]
     public class PreferencesTests
     {
@@ -20,6 +23,27 @@ namespace PurifierApi.Tests
             var only = new MascotServer { URL = "http://four.invalid/cgi/" };
             servers.Add(only);
             Assert.AreSame(only, servers.DefaultServer);
+        }
+
+        [Test]
+        public void PasswordManager_HoldsTheLoginOfEachServerInThePreferences()
+        {
+            // Preferences read before the password manager is set up become its source of logins.
+            var preferences = new DistillerData2(false);
+            try
+            {
+                // The password as the preferences store it, already encrypted.
+                preferences.MascotServers.Add(new MascotServer { URL = "http://secure.invalid/cgi/", Username = "jane", Password = " 104 97" });
+                var manager = (PurifierPasswordManager)Activator.CreateInstance(typeof(PurifierPasswordManager), true);
+
+                var login = manager.GetPassword(PasswordType_e.MASCOT_SECURITY, "http://secure.invalid", "", false);
+                Assert.IsNotNull(login);
+                Assert.AreEqual("jane", login.Username);
+            }
+            finally
+            {
+                PurifierPasswordManager.RSTPreferences = null;
+            }
         }
     }
 }

@@ -147,9 +147,9 @@ namespace quasanix.purifier_api.settings
                {
                   if (!mServer.Username.IsNullOrWhiteSpace() && !mServer.Password.IsNullOrWhiteSpace())
                   {
-                     // The server user name is passed in the server slot and the password in the
-                     // user name slot, so the entry's password stays empty.
-                     this.AddPassword(PasswordType_e.MASCOT_SECURITY, mServer.Username, mServer.Password);
+                     // Keyed by the server's address without its cgi path, as the servers look
+                     // their logins up.
+                     this.AddPassword(PasswordType_e.MASCOT_SECURITY, mServer.ServerWithoutCGI(), mServer.Username, mServer.Password);
                   }
                }
             }
