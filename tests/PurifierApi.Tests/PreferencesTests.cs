@@ -2,12 +2,13 @@ using System;
 using NUnit.Framework;
 using quasanix.purifier_api;
 using quasanix.purifier_api.distillerdata;
+using quasanix.purifier_api.internalclasses;
 using quasanix.purifier_api.settings;
 
 namespace PurifierApi.Tests
 {
     // The user's preferences: the search servers with their default, as the preferences dialog
-    // replaces them, and the logins they hold.
+    // replaces them, and the logins they hold; and the program's own settings.
     [TestFixture]
     public class PreferencesTests
     {
@@ -44,6 +45,17 @@ namespace PurifierApi.Tests
             {
                 PurifierPasswordManager.RSTPreferences = null;
             }
+        }
+
+        [Test]
+        public void Settings_RemoteDesktopSwitchAndVirtualMachineModelsAreApart()
+        {
+            var settings = new PurifierSettings();
+            string text;
+            // The switch is held as a bool, off; the models as text.
+            Assert.IsFalse(settings.TryGetStringValue(PurifierSettings.SettingsNames_e.ForceRDPMode, out text), text);
+            Assert.IsTrue(settings.TryGetStringValue(PurifierSettings.SettingsNames_e.VMModelIDText, out text));
+            Assert.AreEqual("Virtual Machine,VMware Virtual Platform,VirtualBox", text);
         }
     }
 }

@@ -602,7 +602,7 @@ namespace quasanix.purifier_api.internalclasses
         }
 
         /// <summary>
-        /// Here the same ForceRDPMode setting is read as a CSV list of model names. The machine
+        /// The VMModelIDText setting is read as a CSV list of model names. The machine
         /// counts as a VM when a wmic output line matches one of them exactly after trimming. If
         /// wmic fails before a result is cached, the call returns false without caching, so the
         /// next call tries again.
@@ -614,7 +614,7 @@ namespace quasanix.purifier_api.internalclasses
                 if (!vm_.Value.HasValue)
                 {
                     HashSet<string> rdpModels = new HashSet<string>();
-                    rdpModels.AddAll(PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.ForceRDPMode).SplitCSV());
+                    rdpModels.AddAll(PurifierSettings.GetDefaultSettings().GetStringValue(PurifierSettings.SettingsNames_e.VMModelIDText).SplitCSV());
                     try
                     {
                         Process p = new Process

@@ -218,8 +218,8 @@ namespace quasanix.purifier_api.internalclasses
             UseMDROProcessingOptionsPropertySheet,
             QuantLibFileDebugOptions,
             Associations_16,
-            VMModelIDText,
-            CMDAppRawVerificationFailWarning,
+            VMModelIDText = 186,
+            CMDAppRawVerificationFailWarning = 182,
             LFQQuantMaxProjectsToSetPeakListsMetaData,
             /// <summary>The offline registration case text printed on the registration form.</summary>
             OFFLINE_CASE,
@@ -505,7 +505,7 @@ namespace quasanix.purifier_api.internalclasses
             settings_[SettingsNames_e.CacheCleanThresholdInDays] = 30;
             settings_[SettingsNames_e.UseMDROProcessingOptionsPropertySheet] = false;
             settings_[SettingsNames_e.QuantLibFileDebugOptions] = 0;
-            settings_[SettingsNames_e.ForceRDPMode] = "Virtual Machine,VMware Virtual Platform,VirtualBox";
+            settings_[SettingsNames_e.VMModelIDText] = "Virtual Machine,VMware Virtual Platform,VirtualBox";
             settings_[SettingsNames_e.CMDAppRawVerificationFailWarning] = true;
             settings_[SettingsNames_e.LFQQuantMaxProjectsToSetPeakListsMetaData] = 12; // up to 12 experiments, 
 
@@ -531,7 +531,7 @@ namespace quasanix.purifier_api.internalclasses
                     SettingsNames_e.UseMDROProcessingOptionsPropertySheet,
                     SettingsNames_e.QuantLibFileDebugOptions,
                     SettingsNames_e.ForceRDPMode,
-                    SettingsNames_e.ForceRDPMode,
+                    SettingsNames_e.VMModelIDText,
                     SettingsNames_e.CMDAppRawVerificationFailWarning,
                     SettingsNames_e.LFQQuantMaxProjectsToSetPeakListsMetaData })
                 {
