@@ -385,6 +385,7 @@
                   }
 
                   distillerData_ = new DistillerData2(project.ProjectManager, project);
+                  bool valid = true;
                   // With no stored stream the data is built through ParseRSTFile(null) and a
                   // missing-stream error is recorded, but loading still continues and can return
                   // true.
@@ -394,7 +395,7 @@
                       MdroTextStream p_stm = new MdroTextStream(stream);
 
                       bool parsed = distillerData_.loadXmlStream(project.ProjectManager.XmlSchemaPath, p_stm);
-                      bool valid = parsed && distillerData_.IsValid();
+                      valid = parsed && distillerData_.IsValid();
                       // Closed here on success; the finally block closes it only when an exception
                       // skipped this line.
                       stream.Close();
@@ -434,7 +435,9 @@
                       }
                   }
 
-                  return true;
+                  // Searches load either way; a stored stream that fails to parse or validate
+                  // makes the load report failure.
+                  return valid;
               }
               catch (System.Runtime.InteropServices.COMException mdroEx)
               {
