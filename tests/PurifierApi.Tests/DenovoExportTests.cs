@@ -148,6 +148,21 @@ namespace PurifierApi.Tests
         }
 
         [Test]
+        public void Denovo_SettingTheSolutionsOfAPrecursorKeepsAnotherPrecursorsSet()
+        {
+            // Peak list 1 (precursor 400.5) holds a set for precursor 400.25 only.
+            string rov = StandInProject.Make(Path.Combine(dir_, "run.rov"),
+                (mdroProjectStm_e.mdroProjectStmRover, 1, string.Format(ResultsXml, DistillerNamespaces.DENOVO_XMLNS)));
+            var manager = open(rov, PeakListsText);
+            var project = (Project)manager.GetProject(1);
+            project.PeakLists.LoadPeaklists();
+
+            project.DenovoSearch.DeNovoResults.SetSolutionsForPeakList(project.PeakLists[1], new[] { new ms_denovo_solutions(1, 400.5) });
+
+            Assert.That(exportRows(manager), Has.Member("1,\"Scan 12\",2,400.250,57,\"yes\",\"PEPTIDE\",\"PEPTIDE\""));
+        }
+
+        [Test]
         public void Denovo_TolerancesOfTheProjectsPreferencesReadBack()
         {
             // The project keeps its de novo tolerances in its preferences, as Base64 numbers.

@@ -444,7 +444,13 @@ namespace quasanix.purifier_api.denovo
         /// </summary>
         internal void SetSolutionsForPeakList(PeakList peaklist, IEnumerable<ms_denovo_solutions> solutions)
         {
-            ClearSolutionsForPeakList(peaklist.Index, peaklist.PrecursorMZRatio);
+            // Only the set of this precursor, or one that names none, is replaced; a set stored
+            // for another precursor of the peak list stays beside the new ones.
+            ms_denovo_solutions stored = GetSolutionsForPeakList(peaklist.Index, peaklist.PrecursorMZRatio);
+            if (!stored.PrecursorMass.HasValue || stored.PrecursorMass.Value == peaklist.PrecursorMZRatio)
+            {
+                ClearSolutionsForPeakList(peaklist.Index, peaklist.PrecursorMZRatio);
+            }
             lock (lock_)
             {
                 solutions_.AddRange(peaklist.Index, solutions);
