@@ -481,9 +481,19 @@ namespace quasanix.purifier_api.xic
         /// <returns></returns>
         double getXICScan(int scanID)
         {
-            // Builds a spectrum from this scan alone.
+            // Builds a spectrum from this scan alone, with the fit data retained; the engine's own
+            // features are put back afterwards.
             IScanCollection one = subScanCollection_.Subset(scanID, scanID);
-            spectrum_ = Distiller.CreateSpectrum(one);
+            IDistillerFeatures2 features = Distiller.Features;
+            Distiller.Features = distillerFeatures_;
+            try
+            {
+                spectrum_ = Distiller.CreateSpectrum(one);
+            }
+            finally
+            {
+                Distiller.Features = features;
+            }
             purifierSpectrum_ = new Spectrum(spectrum_);
             // -1 means no limit, so every processor is used.
             int nthreads = PurifierApiEnvironment.MaxThreads;
