@@ -1276,9 +1276,9 @@ namespace quasanix.purifier_api.Results
         /// m/z - query->get_observed() (DOUBLE)
         /// thresholds - search->gethHomologyThreshold() & search->peptide_identity_threshold() (INT)
         /// Pretty_Rank - peptideRankPmMod->pretty_rank_string() (STRING)
-        /// N-term_flank - peptide->getPreAA() (CHAR)
+        /// N-term_flank - the residue before the peptide in each of its proteins, from getTerminalResiduesString (STRING)
         /// Peptide - peptide->getPeptideStr() (STRING)
-        /// C-term_flank - peptide->getPostAA() (CHAR)
+        /// C-term_flank - the residue after the peptide in each of its proteins, from getTerminalResiduesString (STRING)
         /// Protein_Hits - getall_proteins() (LIST(STRING))
         /// Peptide_Modifications - full list of getTotalNumModifications mods, using getModifiedSequence to show the modifications on each amino acid
         /// Query_title - query->get_string_title('1', '0') (STRING)
@@ -1466,15 +1466,16 @@ namespace quasanix.purifier_api.Results
             _out.Write(peptide != null ? peptide.GetPrettyRank().ToString() : MISSINGVALUE);
 
             _out.Write(DELIMINATOR);
-            // With a peptide, the three cells after Pretty rank are accessions, sequence and
-            // descriptions, with '-' when the protein lists are empty. Proteins and Modifications
-            // follow. This order differs from the header, which names the N-term flank, Sequence
-            // and C-term flank here.
+            // With a peptide, the three cells after Pretty rank are the N-term flanking residues,
+            // sequence and C-term flanking residues, with '-' when the peptide summary gives no
+            // flanks. Proteins and Modifications follow.
             if (peptide != null)
             {
-                if (ProteinAccessions.Count > 0)
+                // One "before,after" pair for each protein the peptide is in, colon separated.
+                string[] flanks = search.PeptideSummary != null ? search.PeptideSummary.getTerminalResiduesString(peptide.Query, peptide.Rank).Split(new[] { ':' }, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+                if (flanks.Length > 0)
                 {
-                    _out.Write(ProteinAccessions.Distinct().ToDelimitedString(";"));// No TSV support
+                    _out.Write(flanks.Select(f => f.Split(',').First()).Distinct().ToDelimitedString(";"));// No TSV support
                 }
                 else
                 {
@@ -1484,9 +1485,9 @@ namespace quasanix.purifier_api.Results
                 _out.Write(peptide.Sequence);
 
                 _out.Write(DELIMINATOR);
-                if (ProteinDescriptions.Count > 0)
+                if (flanks.Length > 0)
                 {
-                    _out.Write(ProteinDescriptions.Distinct().ToDelimitedString(";"));// No TSV support
+                    _out.Write(flanks.Select(f => f.Split(',').Last()).Distinct().ToDelimitedString(";"));// No TSV support
                 }
                 else
                 {
