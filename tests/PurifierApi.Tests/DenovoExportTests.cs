@@ -17,7 +17,7 @@ namespace PurifierApi.Tests
     // solutions the project holds are exported as CSV, one row each with its peak list's number
     // and title, after a header block of the search parameters.
     [TestFixture]
-    public class DenovoExportTests
+    public class DenovoExportTests : TempDirectoryFixture
     {
         // Two MS/MS peak lists, in the form the stand-in's peak-list file holds them.
         private const string PeakListsText =
@@ -45,21 +45,6 @@ namespace PurifierApi.Tests
 
         // Monoisotopic residue masses.
         private const double S = 87.03203, E = 129.04259, F = 147.06841, W = 186.07931;
-
-        private string dir_;
-
-        [SetUp]
-        public void MakeDirectory()
-        {
-            dir_ = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir_);
-        }
-
-        [TearDown]
-        public void RemoveDirectory()
-        {
-            Directory.Delete(dir_, true);
-        }
 
         private string write(string name, string content)
         {

@@ -13,23 +13,8 @@ namespace PurifierApi.Tests
     // The calculator's Fragment Peptide: a peptide entered in the calculator is fragmented into the
     // ion series it asks for, at the charge chosen for each terminus.
     [TestFixture]
-    public class FragmentationTests
+    public class FragmentationTests : TempDirectoryFixture
     {
-        private string dir_;
-
-        [SetUp]
-        public void MakeDirectory()
-        {
-            dir_ = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir_);
-        }
-
-        [TearDown]
-        public void RemoveDirectory()
-        {
-            Directory.Delete(dir_, true);
-        }
-
         [Test]
         public void FragmentPeptideGivesTheBAndYIonsOfThePeptide()
         {
