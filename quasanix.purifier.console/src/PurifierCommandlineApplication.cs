@@ -430,9 +430,8 @@ namespace quasanix.purifier.console
 						purifierManager_.MascotServer.Connection.SetSessionID(cmd_.SessionId);
 					}
 
-					// MascotServer is dereferenced here before the null check on the next lines,
-					// so a project without a server throws at this point.
-					if (purifierManager_.MascotServer.LastKnownStatus != MascotServer.ServerStatus_e.msStatusReady)
+					// A project without a server has no login to refresh.
+					if (purifierManager_.MascotServer != null && purifierManager_.MascotServer.LastKnownStatus != MascotServer.ServerStatus_e.msStatusReady)
 					{
 						if (purifierManager_.MascotServer != null && purifierManager_.MascotServer.Connection != null)
 						{
