@@ -808,12 +808,14 @@ namespace quasanix.purifier.console
 
                     doDeNovoProjectTask.Start();
 
-                    // Polls every 100 ms with no timeout. If the finished callback never fires,
-                    // the tool waits forever.
-                    while (!finished.Value)
+                    // Polls every 100 ms with no timeout, until the task signals completion or
+                    // fails; a failure goes on to the general catch.
+                    while (!finished.Value && !doDeNovoProjectTask.IsFaulted)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
+                    if (doDeNovoProjectTask.IsFaulted)
+                        throw doDeNovoProjectTask.Exception.InnerException;
 
                     if (project.DenovoManager.getLastError() != (int)ErrorCodes_e.NO_ERROR)
                     {
