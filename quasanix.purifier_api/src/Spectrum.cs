@@ -165,16 +165,16 @@ namespace quasanix.purifier_api
 
 
         /// <summary>
-        /// Reads spectrum_ directly rather than MdroSpectrum, so it only works once the spectrum
-        /// has been created or supplied. Returns true only when y is a double; both outputs stay -1
-        /// for values that are not doubles.
+        /// Reads through MdroSpectrum, so a spectrum built from a scan range is created on first
+        /// use. Returns true only when y is a double; both outputs stay -1 for values that are not
+        /// doubles.
         /// </summary>
         public bool GetXY(int index, out double xVal, out double yVal)
         {
             xVal = -1;
             yVal = -1;
             bool resultX = false;
-            spectrum_.GetXY(index, out object x, out object y);
+            MdroSpectrum.GetXY(index, out object x, out object y);
             if (x != null && x is double)
             {
                 xVal = (double)x;
