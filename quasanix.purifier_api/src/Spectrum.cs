@@ -402,6 +402,12 @@ namespace quasanix.purifier_api
                 Init(true, 1, numThreads);
             }
 
+            // A spectrum with no points has no baseline to calculate.
+            if (xVals_ == null || xVals_.Length == 0)
+            {
+                return;
+            }
+
             // The filter width is about a tenth of the point count, forced odd so there is a
             // centre element. For 1000 points it is 101. Results under 10 become the whole length,
             // and the width is capped at 999.
@@ -427,8 +433,7 @@ namespace quasanix.purifier_api
             tempBaseline.AddRange(baseline_);
 
             // medianFilter writes the running median into tempBaseline; tempData is read but left
-            // unchanged, so yVals_ keeps the raw intensities. Unlike CalcXICValue, this path has
-            // no empty-data check.
+            // unchanged, so yVals_ keeps the raw intensities.
             medianFilter(tempData, baselineWidth, tempBaseline);
             yVals_ = tempData.ToArray();
             baseline_ = tempBaseline.ToArray();
@@ -444,10 +449,10 @@ namespace quasanix.purifier_api
         /// <returns>The number of data points collected</returns>
         public int CalcNumPointsFindMinIntensity(double minMz, double maxMz, out double minIntensity)
         {
-            // Unlike CalcXICValue, this method does not initialise on demand, so Init must already
-            // have run.
+            // Unlike CalcXICValue, this method does not initialise on demand: before Init has run,
+            // as for an empty spectrum, no points are found.
             minIntensity = 0.0f;
-            if (xVals_.Length == 0)
+            if (xVals_ == null || xVals_.Length == 0)
             {
                 return 0;
             }

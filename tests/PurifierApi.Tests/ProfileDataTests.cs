@@ -76,6 +76,15 @@ namespace PurifierApi.Tests
         }
 
         [Test]
+        public void Spectrum_WithNoPointsHasNoBaselineAndNoPointsInAWindow()
+        {
+            var s = spectrum();
+            s.CalculateBaseline();
+            double minIntensity;
+            Assert.AreEqual(0, s.CalcNumPointsFindMinIntensity(100, 104, out minIntensity));
+        }
+
+        [Test]
         public void Trace_NormalisedOnItsFirstInitialisation()
         {
             var trace = new PurifierXYTrace();
