@@ -317,11 +317,13 @@ namespace quasanix.purifier.gui.Tables
                                     fragments.Dispose();
                                     fragments = null;
                                 }
-                                else if (columns_.ContainsKey(series.GetMascotIonNumber()) && columns_[series.GetMascotIonNumber()].Count > 1)
+                                else if (columns_.ContainsKey(series.GetMascotIonNumber()) && columns_[series.GetMascotIonNumber()].Count > 1
+                                    && series.MascotIonSeries != ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_SERIES_e_prot
+                                    && series.MascotIonSeries != ms_fragmentationrules.FRAG_SERIES_TYPE.FRAG_SERIES_eno_prot)
                                 {
                                     // When this fragmentation shows no doubly charged values, the
                                     // second column built for the series is hidden instead of left
-                                    // empty.
+                                    // empty. An e series keeps it: it holds the f ions.
                                     columns_[series.GetMascotIonNumber()][1].Visibility = Visibility.Hidden;
                                 }
                             }
