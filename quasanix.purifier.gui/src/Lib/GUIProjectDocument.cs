@@ -2061,7 +2061,7 @@ namespace quasanix.purifier.gui.Lib {
                         progress.AddChildProgressInformation(TaskNames.TASK_EXPORTDENOVO, t);
                       }
                     }
-                    if (ProjectManager.ExportDeNovoCSV(sfd.FileName, 0)) {
+                    if (ProjectManager.ExportDeNovoCSV(sfd.FileName, projectIndex)) {
                       ret = true;
                       fn = sfd.FileName;
                     }
