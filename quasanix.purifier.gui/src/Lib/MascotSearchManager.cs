@@ -710,22 +710,29 @@ namespace quasanix.purifier.gui.Lib
                                     TaskNames.TASK_SUBMITMASCOTSEARCH + " " + getSearchTaskNameOffset(),
                                     WorkerJob.ThreadSettings.NoLogging_ReportProgress_ShowUIWindow);
                                 WorkerJobQueue.GetDefaultWorkerJobQueue().QueueWorker(searchJob);
-                                // This blocks the calling thread until the search worker
-                                // completes, polling once a second. While cancellation is pending,
-                                // the cancellation and kill requests are sent again on every pass.
+                                // This waits until the search worker completes, polling once a
+                                // second; on the UI thread it polls every tenth of a second and
+                                // runs the window's pending work, so the window does not freeze.
+                                // While cancellation is pending, the cancellation and kill
+                                // requests are sent on every pass until a kill has been queued.
+                                bool killQueued = false;
                                 while (!worker.IsCompleted)
                                 {
                                     application.ApplicationMainWindow.RequestRefresh();
-                                    if (progress.IsCancelRequested() || worker.IsCancelled)
+                                    if ((progress.IsCancelRequested() || worker.IsCancelled) && !killQueued)
                                     {
                                         worker.RequestCancellation();
                                         // The kill uses whatever task id the client currently
                                         // holds. It is a no-op when that id is empty or no client
                                         // of this document owns it.
-                                        KillSearch(searchClient.CurrentTaskId,document);
+                                        killQueued = KillSearch(searchClient.CurrentTaskId,document);
                                     }
                                     application.ApplicationMainWindow.RequestRefresh();
-                                    Thread.Sleep(1000);
+                                    if (GUIUtils.IsUIThread)
+                                    {
+                                        application.ApplicationMainWindow.ProcessUITasks();
+                                    }
+                                    Thread.Sleep(GUIUtils.IsUIThread ? 100 : 1000);
                                 }
                                 // The worker error is reported only for independent multifile
                                 // projects.
